@@ -1,0 +1,13 @@
+using System;
+using System.Diagnostics;
+
+/// <summary>
+/// Kept only in editor builds through Conditional; marks damage id fields.
+/// </summary>
+[AttributeUsage(
+    AttributeTargets.All,
+    AllowMultiple = false, Inherited = true)]
+[Conditional(conditionString: "UNITY_EDITOR")]
+public class DamageTypeEnumAttribute : Attribute
+{
+}
