@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Renrovio;
+using Renrovio.CoolUtils;
 using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 using UnityEngine;

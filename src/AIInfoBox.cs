@@ -241,7 +241,7 @@ public class AIInfoBox : AnchoredUI
             return;
         }
 
-        if (unit.data.behavior.pattern == AIBehavior.Pattern.Patrol)
+        if (unit.data.behavior.pattern == AIPatternMaker.Pattern.Patrol)
         {
             moveAction.SetActive(false);
             attackAction.SetActive(false);
@@ -600,7 +600,7 @@ public class AIInfoBox : AnchoredUI
         if (hoveredTile.triggers == null || hoveredTile.triggers.Count == 0) return false;
         // The squad is read from the first persistent target of each trigger's event; triggers
         // with other targets give null, and these are ignored below.
-        List<UnitSquad> squads = hoveredTile.triggers.NotNull().Select(t => t.OnTrigger?.GetPersistentTarget(0)?.GetComponent<UnitSquad>()).ToList();
+        List<UnitSquad> squads = hoveredTile.triggers.NotNull().Select(t => (t.OnTrigger?.GetPersistentTarget(0) as Component)?.GetComponent<UnitSquad>()).ToList();
         if (squads.Count == 0) return false;
         return squads.Any(s => s?.squadMembers?.Contains(unit) == true);
     }

@@ -27,7 +27,8 @@ public static class AIPatternMaker
         ExplodingInvocation,
         MadKingCarabiner,
         MadKingMixed,
-        MadKingInvoker
+        MadKingInvoker,
+        Patrol
     }
 
     public static Action GetNoneAction()
@@ -276,6 +277,7 @@ public static class AIPatternMaker
             Pattern.MadKingCarabiner => GetMadKingCarabinerAction(),
             Pattern.MadKingMixed => GetMadKingMixedAction(),
             Pattern.MadKingInvoker => GetMadKingInvokerAction(),
+            Pattern.Patrol => GetNoneAction(),
             _ => throw new ArgumentOutOfRangeException(nameof(pattern), pattern, "no action exists for this pattern!")
         };
         return action;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Renrovio.CoolUtils;
-using Save;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;

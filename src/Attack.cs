@@ -180,7 +180,7 @@ public class Attack
 
         #region Creation
 
-        public EntityHit(Unit attacker, IDamageableEntity target, HitResult result, bool isCrit)
+        public EntityHit(Unit attacker, IDamageableEntity target, HitResult result, bool isCrit = false)
         {
             this.attacker = attacker;
             this.target = target;

@@ -18,6 +18,40 @@ public static class AttackUtils {
     
     #region METHODS
     #region MAIN
+    /// <summary>
+    /// Builds the hits: Target hits each destination tile; All, First and Last walk the attack line
+    /// to each destination and hit every tile on it, its first or its last hittable entity. Units
+    /// of the attacker's team are hit only with friendlyFire, the attacker only if its attack data
+    /// canDamageThemself. Hits already built are kept. preview is true while the hero aims: the
+    /// hero's crit is rolled then; the real attack (false) may spend the last chance shield.
+    /// </summary>
+    public static void UpdateHits(this Attack a, bool preview = true) {
+        if (preview) a.isCrit = a.ComputeHeroCrit();
+        bool CanHit(Tile t) => t.entity is not Unit u || (u == a.attacker
+            ? a.attacker.currentAttackData?.canDamageThemself == true
+            : a.friendlyFire || u.data.team != a.attacker.data.team);
+        a.darknessTouched = new List<DarknessArea>();
+        foreach (Tile destination in a.destinations) {
+            List<Tile> line = a.source.ComputeAttackLine(destination, a.attacker);
+            List<Tile> targets = line.Where(t => t.damageableEntity != null && CanHit(t)).ToList();
+            List<Tile> hitTiles = a.losBehavior switch {
+                Attack.LOSBehavior.Target => destination.ToSingletonList(),
+                Attack.LOSBehavior.First => targets.Take(1).ToList(),
+                Attack.LOSBehavior.Last => targets.TakeLast(1).ToList(),
+                _ => line
+            };
+            foreach (Tile t in hitTiles.Where(CanHit))
+                a.AddHit(t);
+            // Darkness is touched on the line up to the farthest tile hit.
+            a.darknessTouched.AddRange(line.Take(line.IndexOf(hitTiles.LastOrDefault()) + 1)
+                .SelectMany(t => t.darknessArea).Where(d => !d.isDissipated));
+        }
+        a.displayedPrecision = a.GetDisplayedPrecision(a.intendedMainTarget as ITargetableEntity, a.projectileDestination);
+        if (!preview) a.LastChanceShield(a.intendedMainTarget);
+        a.mainTarget = a.GetMainTarget();
+        a.ComputeSuccessful();
+    }
+    
     public static void AddHit(this Attack a, Tile tile) {
         if (a.attackOnlySpawnsHazard) return;
         
@@ -189,7 +223,7 @@ public static class AttackUtils {
     /// Only these two target types check cover. A null cover tile means nothing blocks.
     /// </summary>
     public static bool BlockedByHighCover(this Attack a, Tile target) {
-        if (a.targetType != Attack.TargetType.TileAndItsNeighbours && 
+        if (a.targetType != Attack.TargetType.UnitsWithCover && 
             a.targetType != Attack.TargetType.TargetOrTheirCoverAndEverythingBefore) return false;
         
         Tile tileWithHighCover = target.ComputeCoverFrom(a.source);
@@ -254,7 +288,7 @@ public static class AttackUtils {
     /// bonus and any movement cover buff are added to the loss.
     /// </summary>
     public static int GetCoverLoss(this Attack a, Tile target, bool isPreview) => 
-        a.targetType == Attack.TargetType.TileAndItsNeighbours || a.targetType == Attack.TargetType.TargetOrTheirCoverAndEverythingBefore ?
+        a.targetType == Attack.TargetType.UnitsWithCover || a.targetType == Attack.TargetType.TargetOrTheirCoverAndEverythingBefore ?
             target.HasCoverFrom(a.source) ? Managers.U.data.coverEvasionBonus + a.GetHeroPowerCoverBonus(target, isPreview) : 0 : 0;
     public static int GetDistanceLoss(this Attack a, Tile target) => 
         ((GeometryUtils.DistanceTo(a.source, target) - 1.5f).AtLeast(0) * Managers.U.data.precisionLossPerTile).Round();

@@ -28,7 +28,7 @@ public static class AttackUtilsPlayer
         // target. Otherwise only the aimed target is. An empty long line returns before any
         // feedback is shown.
         var allTargets = Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.DamageToEnemiesBehind) != 0
-            ? LOSUtils.GetLongLineTo(Managers.HERO, target.GetTile()).Select(t => t.entity).NotNull().ToList()
+            ? LOSUtils.GetLongLineTo(Managers.HERO.tile, target.GetTile()).Select(t => t.entity).NotNull().ToList()
             : new List<ITargetableEntity> { target };
         if (allTargets.Count == 0)
         {

@@ -465,7 +465,7 @@ public class BoardManager : MonoBehaviour
     {
         // Some quests reveal the tide slope from the start.
         if (quest.previewTideSlope) Tide.SetTilesAltitude(false);
-        if (quest.progressCondition == QuestData.ProgressCondition.tideActivated) CompleteQuest();
+        if (quest.progressCondition == Quest.ProgressCondition.TideActivated) CompleteQuest();
         if (quest.startTideEarly) CompleteQuest();
     }
     public void CompleteQuest()

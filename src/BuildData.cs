@@ -9,7 +9,7 @@ public class BuildData : ScriptableObject
     [Header("Build Identity")] 
     public ContentContext contentContext; // desired set of assets
 
-    public enum ContentContext { Full, Demo }
+    public enum ContentContext { Full, Demo, None }
 
     public bool isDevelopmentBuild;
 

@@ -587,7 +587,7 @@ public class CameraManager : MonoBehaviour
     {
         SetPostProcessWeightTo(ref flankingPostProcessTween, flankingPostProcess, value, duration);
     }
-    public void SetWeaponPostProcessWeightTo(float value, float duration)
+    public void SetWeaponPostProcessWeightTo(float value, float duration = 0.2f)
     {
         SetPostProcessWeightTo(ref weaponPostProcessTween, weaponPostProcess, value, duration);
     }

@@ -33,8 +33,8 @@ public class CardIcon : MonoBehaviour
         lockIcon.SetActive(!unlocked);
         icon.color = completionRatio.IsAbout(1) ? Color.white : Color.gray;
         // The NEW label shows only once: this sets the saved flag, so later refreshes leave the
-        // label hidden. Powers whose condition is Always never get it.
-        if (!p.seenInShop && p.unlockCondition.progressCondition != ProgressCondition.Always && completionRatio.IsAbout(1))
+        // label hidden. Powers whose condition is NONE never get it.
+        if (!p.seenInShop && p.unlockCondition.progressCondition != Achievements.Type.NONE && completionRatio.IsAbout(1))
         {
             p.save.seenInShop = true;
             newLabel.SetActive(true);

@@ -168,7 +168,7 @@ public class CheatControls : MonoBehaviour
     public void GoToLevelVariant(ProcDifRoom.World world)
     {
         Managers.UI.cheatMenu.OpenCustomCheats(
-            Managers.L.GetAllLevels().Where(l => (l.type == ProcDifRoom.Type.Battle || l.type == ProcDifRoom.Type.Miniboss) && world == l.world)
+            Managers.L.GetAllLevels().Where(l => (l.type == ProcDifRoom.Type.Fight || l.type == ProcDifRoom.Type.Miniboss) && world == l.world)
                 .NotNull().Distinct().SelectMany((Func<ProcDifLevel, IEnumerable<LevelWithVariant>>)(r =>
                 {
                     List<LevelWithVariant> list = new List<LevelWithVariant>();

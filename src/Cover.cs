@@ -67,7 +67,7 @@ public class Cover : MonoBehaviour {
     public List<Renderer> renderers => extraRenderers.Union(GetComponentsInChildren<Renderer>()).Append(GetComponent<Renderer>())
         .NotUnityNull().WhereImmediate(r => r?.gameObject.activeInHierarchy ?? false);
 
-    public void TakeHit(int damage, Unit attacker) {
+    public void TakeHit(int damage = 1, Unit attacker = null) {
         if (isSegmented) segmentedParent.TakeHit();
         lastAttacker = attacker;
 

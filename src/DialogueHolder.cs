@@ -185,7 +185,7 @@ public class DialogueHolder : MonoBehaviour
     }
     public void SetDialogueLine(DialogueLine line)
     {
-        text.text = Format(line.text.GetLocalizedString());
+        text.text = Utils.Format(line.text.GetLocalizedString());
         portrait.sprite = line.portrait;
         portrait.SetAlpha(0);
         portrait.TweenAlphaTo(1, 0.3f);

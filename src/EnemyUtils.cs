@@ -102,7 +102,7 @@ public static class EnemyUtils
             e.unit.attack = null;
         }
 
-        if (e.unit.currentAttackData.cancelIfLoseLOS && e.unit.currentAttackData.attackMode is AIBehavior.AttackMode.Tile && !LOSUtils.HasLineOfSightTo(e.unit.tile, Managers.HERO))
+        if (e.unit.currentAttackData.cancelIfLoseLOS && e.unit.currentAttackData.attackMode is AIBehavior.AttackMode.Tile && !LOSUtils.HasLineOfSightTo(e.unit.tile, Managers.HERO.tile))
         {
             e.unit.attack = null;
         }
@@ -824,7 +824,7 @@ public static class EnemyUtils
     public static void TryBleed(this UnitControllerAI e)
     {
         if (e.bleedDamage <= 0) return;
-        e.unit.TakeDamage(e.bleedDamage, AttackUtils.DamageSource.Bleed, Managers.HERO, source_color: TextFeedback.Color.RED);
+        e.unit.TakeDamage(e.bleedDamage, AttackUtils.DamageSource.Bleed, Managers.HERO, color: TextFeedback.Color.RED);
     }
 
     public static void TryUnAnchorOrb(this UnitControllerAI e)

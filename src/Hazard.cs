@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Attack;
+using static Attack;
 using DG.Tweening;
 using Renrovio;
 using Renrovio.CoolerTween;

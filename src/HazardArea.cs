@@ -140,11 +140,11 @@ public class HazardArea : MonoBehaviour
 
         // Allied units come first because sorting by isEnemy puts false before true. The earlier
         // shuffle randomizes order within each group.
-        List<Tile> unitTargets = spawnArea.tiles.Where(t => t.cover == null && t.builder.cover == Cover.CoverType.None && t.currentHazards.IsEmpty() && t.targetedByAHazard <= 0 && t.unit != null && t.unit?.data.cannotBeTargetedByHazard != true)
+        List<Tile> unitTargets = spawnArea.tiles.Where(t => t.cover == null && t.builder.cover == TileBuilder.Cover.None && t.currentHazards.IsEmpty() && t.targetedByAHazard <= 0 && t.unit != null && t.unit?.data.cannotBeTargetedByHazard != true)
                                                                             .Shuffle()
                                                                             .OrderBy(t => t.unit.isEnemy)
                                                                             .ToList();
-        List<Tile> emptyTargets = spawnArea.tiles.Where(t => t.cover == null && t.builder.cover == Cover.CoverType.None && t.currentHazards.IsEmpty() && t.targetedByAHazard <= 0 && unitTargets.Contains(t) == false && t.unit?.data.cannotBeTargetedByHazard != true)
+        List<Tile> emptyTargets = spawnArea.tiles.Where(t => t.cover == null && t.builder.cover == TileBuilder.Cover.None && t.currentHazards.IsEmpty() && t.targetedByAHazard <= 0 && unitTargets.Contains(t) == false && t.unit?.data.cannotBeTargetedByHazard != true)
                                                                             .Shuffle()
                                                                             .ToList();
 

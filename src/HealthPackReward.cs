@@ -9,7 +9,7 @@ public class HealthPackReward : MonoBehaviour {
         // Taking a pickup in a merchant or power-reward room while the merchant panel is closed is
         // recorded in the run and saved at once.
         if (roomType == ProcDifRoom.Type.Merchant || roomType == ProcDifRoom.Type.PowerReward) {
-            if (Managers.UI.universalMerchant.uiPanel.state == PanelAnimator.State.Closed)
+            if (Managers.UI.universalMerchant.uiPanel.state == UIPanel.State.Closed)
             {
                 Managers.S.currentRun.currentLevelTookMango = true;
                 Managers.S.Save();

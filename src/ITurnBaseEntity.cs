@@ -1,7 +1,6 @@
 using DamageNumbersPro;
 using Unity.VisualScripting;
 using UnityEngine;
-using static ColorManager;
 
 public interface ITurnBaseEntity
 {

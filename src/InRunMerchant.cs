@@ -185,7 +185,7 @@ public class InRunMerchant : MonoBehaviour
         if (item == null) { ClearItemCloseup(); }
 
         // Relic, minor power and scroll share the power closeup; arcana only shows the card.
-        if (item?.type == InRunItem.Type.Arcana)
+        if (item?.type == InRunItem.Type.Power)
         {
             SetUpArcanaCloseup(item.power);
             return;

@@ -1,5 +1,6 @@
 using System.Linq;
 using Renrovio;
+using Renrovio.CoolUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Renrovio;
+using Renrovio.CoolUtils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -248,7 +249,7 @@ public class InputManager : MonoBehaviour
         #endregion
         #region inputlayers
 
-            public void SetLayerActive(Layer l, bool active)
+            public void SetLayerActive(Layer l, bool active = true)
             {
                 // Nothing happens if the layer is already in the requested state, so duplicate
                 // calls cause no notifications.

@@ -1,4 +1,5 @@
 using Renrovio;
+using Renrovio.CoolUtils;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Day of the Shell/Managers/InputManagerData", order = -100)]

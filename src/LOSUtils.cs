@@ -7,10 +7,10 @@ using Object = UnityEngine.Object;
 
 public static class LOSUtils {
 	public static List<Tile> GetLineTo(this Unit origin, Unit destination) =>
-		GetLineTo(origin.tile, destination);
+		GetLineTo(origin.tile, destination.tile);
 
 	public static List<Tile> GetLineTo(this Tile origin, Tile destination) =>
-		GetLineTo(origin.pos, destination);
+		GetLineTo(origin.pos, destination.pos);
 
 	public static List<Tile> GetLineTo(this Vector2Int origin, Vector2Int destination) {
 		return GetLineToInternal(origin, destination);
@@ -58,7 +58,7 @@ public static class LOSUtils {
 	}
 
 	public static List<Tile> GetLongLineTo(this Unit origin, Unit destination) =>
-		GetLongLineTo(origin.tile, destination);
+		GetLongLineTo(origin.tile, destination.tile);
 
 	public static List<Tile> GetLongLineTo(this Tile origin, Tile destination) =>
 		GetLongLineTo(origin.pos, destination.pos);
@@ -78,7 +78,7 @@ public static class LOSUtils {
 	}
 
 	public static List<Tile> GetThickLineTo(this Unit origin, Unit destination) =>
-		GetThickLineTo(origin.tile, destination);
+		GetThickLineTo(origin.tile, destination.tile);
 
 	public static List<Tile> GetThickLineTo(this Tile origin, Tile destination) =>
 		GetThickLineTo(origin.pos, destination.pos);

@@ -8,7 +8,6 @@ using Febucci.UI;
 using Renrovio;
 using Renrovio.CoolUtils;
 using Renrovio.CoolerTween;
-using Title;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

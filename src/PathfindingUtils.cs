@@ -21,6 +21,9 @@ public static class PathfindingUtils {
 		return t == u.tile;
 	}
 
+	public static IEnumerable<Tile> FreeAdjacentTiles(this Tile tile, Unit unit) =>
+		tile.AdjacentTiles().Where(t => unit.CanGo(t));
+
 	public static Tile Origin(this List<Tile> path) =>
 		path.FirstOrDefault();
 	public static Tile Destination(this List<Tile> path) =>
@@ -61,7 +64,7 @@ public static class PathfindingUtils {
 	/// </summary>
 	public static int Twistiness(this List<Tile> path) =>
 		Managers.L.Numbers((path.Count - 2).AtLeast(0)).SelectImmediateExt(
-			i => path[i].Twistiness(path[i + 1], path[i + 2])
+			i => Twistiness(path[i], path[i + 1], path[i + 2])
 		).Sum();
 
 	private static int Twistiness(Tile previousTile, Tile Tile, Tile nexttile) {

@@ -280,7 +280,7 @@ public class ConditionalEffectPower
         {
             // Overwrites the stored amount on every call, so the serialized value matters only
             // when amountIsDynamic is false.
-            amount = amountVariable.GetValue();
+            amount = amountVariable.GetValue(Utils.ToPower(powerName));
 
             float amountToBeAdded = amountPerLevel;
             
@@ -313,7 +313,7 @@ public class ConditionalEffectPower
     {
         if (thresholdAmountIsDynamic)
         {
-            thresholdAmount = conditionThreshold.GetValue().Round();
+            thresholdAmount = conditionThreshold.GetValue(Utils.ToPower(powerName)).Round();
 
             float amountToBeAdded = amountPerLevel;
             
@@ -507,7 +507,7 @@ public class ConditionalTriggerPower
     {
         if (amountIsDynamic)
         {
-            amount = amountVariable.GetValue();
+            amount = amountVariable.GetValue(Utils.ToPower(powerName));
 
             float amountToBeAdded = amountPerLevel;
             
@@ -544,7 +544,7 @@ public class ConditionalTriggerPower
         {
             // Overwrites the stored chance, so the serialized value matters only when
             // chanceTriggeringIsDynamic is false.
-            chanceTriggering = chanceTriggeringVariable.GetValue();
+            chanceTriggering = chanceTriggeringVariable.GetValue(Utils.ToPower(powerName));
         }
 
         // Without level-up-only scaling, or when scaling is disabled, the chance is only capped
@@ -576,7 +576,7 @@ public class ConditionalTriggerPower
     {
         if (thresholdAmountIsDynamic)
         {
-            thresholdAmount = conditionThreshold.GetValue().Round();
+            thresholdAmount = conditionThreshold.GetValue(Utils.ToPower(powerName)).Round();
 
             float amountToBeAdded = amountPerLevel;
             

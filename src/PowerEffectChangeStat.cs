@@ -179,7 +179,7 @@ public class PowerEffectChangeStat : PowerEffect {
         Managers.S.currentRun.temporaryStatModifiers.Add(new Save.TeamModifier(target, basicStat, currValue));
         Managers.U.units.Where(u => u.data.team == target)
             .ForEach(u => {
-                u.GetStat(basicStat).Add(currValue);
+                u.GetStat(basicStat).AddThisRun(currValue, StatModifier.SourceType.RELIC);
                 if (basicStat == UnitStats.Name.MaxHealth) {
                     // Increase current health in line with increasing max health
                     u.PostIncreaseMaxHealth(currValue);
@@ -193,7 +193,7 @@ public class PowerEffectChangeStat : PowerEffect {
         Managers.S.save.permanentStatModifiers.Add(new Save.TeamModifier(target, basicStat, currValue));
         Managers.U.units.Where(u => u.data.team == target)
                 .ForEach(u => {
-                    u.GetStat(basicStat).Add(currValue);
+                    u.GetStat(basicStat).AddPermanent(currValue, StatModifier.SourceType.RELIC);
                     if (basicStat == UnitStats.Name.MaxHealth) {
                         // Permanent max health upgrades fill the unit to full health, while
                         // temporary ones only raise current health by the added amount.

@@ -50,4 +50,10 @@ public class PowerEffectUnlockAbility : PowerEffect
         }
         action();
     }
+
+    // An unlocked ability has no levels, so upgrading changes nothing.
+    public override void Upgrade()
+    {
+        
+    }
 }

@@ -74,7 +74,7 @@ public class PowerReward : MonoBehaviour {
                 // Rerolls stay locked if a reroll was already used on this cached selection.
                 Managers.UI.OpenPowersMenu(cachedPowers, GetPowerType(),
                     Managers.S.currentRun.cachedUsedRerolls == 0, qualities:qualities,
-                    rerollDisabled: Managers.S.currentRun.cachedUsedRerolls > 0, cached:true);
+                    rerolled: Managers.S.currentRun.cachedUsedRerolls > 0, loadedCachedPowers:true);
             });
         }
         

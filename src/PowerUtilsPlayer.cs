@@ -136,6 +136,14 @@ public static class PowerUtilsPlayer
         TryCreateOrb();
     }
 
+    /// <summary>
+    /// Called when a level starts, after its intro: the new level's hero gets its power projectiles
+    /// </summary>
+    public static void OnLevelStart()
+    {
+        TryCreateOrb();
+    }
+
     public static void OnHoverEnterEntity(ITargetableEntity other)
     {
         if (other is Unit { ai: { isLinkMarked: true } })
@@ -344,6 +352,20 @@ public static class PowerUtilsPlayer
         }
         
         TriggerConditionalTriggersWithTarget(ConditionalTriggerPower.TriggerCondition.AfterAttackSuccess, target.damageableEntity, cachedDamageList);
+    }
+
+    public static void AfterAttackTry(Tile target)
+    {
+        if (Managers.HERO.attack == null || Managers.HERO.attack.completedEntityHits == null || target == null) return;
+        
+        // The list cached at OnAttackTry is replayed on the tile when its entity is gone.
+        if (target.damageableEntity == null)
+        {
+            Managers.HERO.player.cachedAfterAttackTryTriggers.ForEach(t => ComputeTriggerPowerOnTile(t, target));
+            return;
+        }
+        
+        TriggerConditionalTriggersWithTarget(ConditionalTriggerPower.TriggerCondition.AfterAttackTry, target.damageableEntity, cachedDamageList);
     }
 
     public static void OnEnemyTakeDamage(this Unit unit, int amount, AttackUtils.DamageSource source)
@@ -1927,7 +1949,7 @@ public static class PowerUtilsPlayer
 
                 if (!Managers.U.powerData.explosionsHitPlayer && t.unit == Managers.HERO) return;
 
-                var hit = new Attack.EntityHit(Managers.HERO, t.damageableEntity, Attack.HitResult.Successful, isAoeDamage: false, damage.ToSingletonList());
+                var hit = new Attack.EntityHit(Managers.HERO, t.damageableEntity, Attack.HitResult.Successful, isCrit: false, damage.ToSingletonList());
                 Managers.HERO.TryAttackElementImpact(hit);
                 
                 if (!Managers.U.powerData.explosionsPush) return;
@@ -1959,7 +1981,7 @@ public static class PowerUtilsPlayer
         
         var damage = new Attack.EntityHit.Damage(Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.LightningBoltDamage), AttackUtils.DamageSource.Power, "thunder");
         AttackUtils.ApplyParchmentBuffs(damage);
-        var hit = new Attack.EntityHit(Managers.HERO, target.damageableEntity, Attack.HitResult.Successful, isAoeDamage: false, damage.ToSingletonList());
+        var hit = new Attack.EntityHit(Managers.HERO, target.damageableEntity, Attack.HitResult.Successful, isCrit: false, damage.ToSingletonList());
         Managers.HERO.TryAttackElementImpact(hit);
         
         switch (target.damageableEntity)
@@ -2828,7 +2850,7 @@ public static class PowerUtilsPlayer
     {
         Managers.S.currentRun.conditionalBonus.ForEach(b =>
         {
-            if (b.bonusType == ConditionalEffectPower.EffectBonus.FlatDamage && DoesConditionTrigger(b.condition, b.GetConditionThreshold()))
+            if (b.bonusType == ConditionalEffectPower.EffectBonus.Damage && DoesConditionTrigger(b.condition, b.GetConditionThreshold()))
             {
                 list.Add(new Attack.EntityHit.Damage(b.GetAmount().Round(), AttackUtils.DamageSource.Power, b.damageType));
             }

@@ -31,6 +31,7 @@ public class Quest
 				case ProgressCondition.PickUpCard:
 					return 1;
 				case ProgressCondition.KillEnemies:
+				case ProgressCondition.AfterRoomClear:
 					return Managers.U.enemies.Where(u => !u.data.notRequiredToBeKilled).ToList().Count + Managers.U.otherTurnEntities.Count(e => e is SkeletonBones);
 				case ProgressCondition.KillElites:
 					return Managers.U.elites.Sum(e => e.currentHealth);
@@ -60,6 +61,7 @@ public class Quest
 		UnityEvent progressEvent = data.progressCondition switch
 		{
 			ProgressCondition.KillEnemies => Managers.U.OnEnemyDeath,
+			ProgressCondition.AfterRoomClear => Managers.U.OnEnemyDeath,
 			ProgressCondition.KillBoss => Managers.U.OnBossTakeDamage,
 			ProgressCondition.Survive => Managers.U.OnPhaseStart,
 			ProgressCondition.PickUpCard => Managers.U.OnPhaseStart,
@@ -67,8 +69,8 @@ public class Quest
 			ProgressCondition.Waves => Managers.L.OnWaveFinished,
 			_ => null
 		};
-		// Conditions with no event here (None, EnterPortal, CustomEvent) need Progress or Complete
-		// to be called from outside.
+		// Conditions with no event here (None, EnterPortal, CustomEvent, TideActivated) need Progress
+		// or Complete to be called from outside.
 		progressEvent?.AddListener(Progress);
 	}
 
@@ -100,7 +102,9 @@ public class Quest
 		EnterPortal,
 		KillElites,
 		CustomEvent,
-		Waves
+		Waves,
+		AfterRoomClear,
+		TideActivated
 	}
 }
 

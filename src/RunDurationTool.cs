@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Renrovio.SmartEvents;
+using Renrovio.CoolUtils;
 using UnityEngine;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;

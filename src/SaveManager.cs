@@ -112,7 +112,7 @@ public class SaveManager : SerializedMonoBehaviour
     {
         switch (buildData.contentContext)
         {
-            case BuildData.ContentContext.Default:
+            case BuildData.ContentContext.Full:
                 if (buildData.storeData.context == StoreData.StoreContext.Steam && buildData.storeData.steam.appName == StoreData.SteamAppName.Playtest)
                     return "DOTSPlaytestSave";
                 else

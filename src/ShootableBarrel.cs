@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Attack;
+using static Attack;
 using FMODUnity;
 using Renrovio.CoolUtils;
 using UnityEngine;
@@ -169,13 +169,13 @@ public class ShootableBarrel : DestructibleObject
         {
             case BarrelType.Explosion:
                 Attack.EntityHit.Damage damageInstance =
-                    new Attack.EntityHit.Damage(damage: GetDamageOnTarget(target), AttackUtils.DamageSource.Hazard, damageType);
+                    new Attack.EntityHit.Damage(amount: GetDamageOnTarget(target), AttackUtils.DamageSource.Hazard, damageType);
                 EntityHit hit = new EntityHit(
-                    source: null,
+                    attacker: null,
                     target: target,
                     result: HitResult.Successful,
-                    forward: false,
-                    damageInstances: damageInstance.ToSingletonList()
+                    isCrit: false,
+                    damages: damageInstance.ToSingletonList()
                 );
 
                 (hit.target as Unit)?.OnTakeDamageTry.Invoke();

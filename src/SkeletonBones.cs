@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Attack;
 using Renrovio.CoolerTween;
 using Renrovio.CoolUtils;
 using UnityEngine;

@@ -23,7 +23,7 @@ public class StatIcon : MonoBehaviour
     public void OnHoverEnter()
     {
 		Managers.UI.hUD.statToolTip.gameObject.SetActive(true);
-		Managers.UI.hUD.statToolTip.SetContent(this.stat.StatToString(), this.stat.GetDescription());
+		Managers.UI.hUD.statToolTip.SetContent(UnitStats.StatToString(this.stat), UnitStats.GetDescription(this.stat));
     }
 
     public void OnHoverExit()

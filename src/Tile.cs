@@ -418,6 +418,18 @@ public partial class Tile : MonoBehaviour
         Managers.INPUT.SetLayerActive(InputManager.Layer.Standby, false);
     }
 
+    public void InitTweens()
+    {
+        fogTween = CreateFeedbackTween(TileUtils.Feedback.Fog);
+        moveTween = CreateFeedbackTween(TileUtils.Feedback.Move);
+        grassTween = CreateFeedbackTween(TileUtils.Feedback.Grass);
+        fullCoverTween = CreateFeedbackTween(TileUtils.Feedback.Cover);
+        partialCoverTween = CreateFeedbackTween(TileUtils.Feedback.CoverLow);
+        attackTween = CreateFeedbackTween(TileUtils.Feedback.Attack);
+        // The tide tween moves the tile itself; SetAltitude also carries its content and sinks it.
+        tideTween = new TileTween(() => this.GetY(), SetAltitude, this);
+    }
+
     private TileTween CreateFeedbackTween(TileUtils.Feedback feedback) =>
         new TileTween(() => TileUtils.GetFeedback(this, feedback), f => TileUtils.SetFeedback(this, feedback, f), this);
 }

@@ -9,7 +9,7 @@ public class Transition : MonoBehaviour
 {
 	public Image image;
 
-	public void FadeIn(string sceneName, bool save)
+	public void FadeIn(string sceneName, bool save = true)
 	{
 		// Returns while the overlay is already active, so a second call during a transition does
 		// nothing.

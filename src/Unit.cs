@@ -741,7 +741,7 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
       }
    }
 
-   public void Buff(StatBonusData buff, StatModifier.SourceType source, Unit unitSource = null) {
+   public void Buff(StatBonusData buff, StatModifier.SourceType source = StatModifier.SourceType.POWER, Unit unitSource = null) {
       ApplyStatBonusData(buff, source, unitSource);
       SpawnBuffFX();
       if (isAlly) {
@@ -877,6 +877,11 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
       return cachedPath.Any(t => t != null);
    }
 
+   public void UpdatePossiblePaths() {
+      possiblePaths = Pathfinding.WalkablePathsInRange(this);
+      tilesInWalkRange = possiblePaths.Select(PathfindingUtils.Destination).ToList();
+   }
+
    public void MoveAlongPath(List<Tile> path, bool force = false) {
       if (!force && turnState != TurnState.AWAITING_INPUTS) {
          FinishTurn(false);
@@ -907,7 +912,7 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
 
    private void MoveToNextTile() {
       Tile nextTile = NextTile();
-      TileBuilder.Floor floor = tile?.builder?.floor ?? TileBuilder.Floor.Normal;
+      TileBuilder.Floor floor = tile?.builder?.floor ?? TileBuilder.Floor.Ground;
       float speedMultiplier = Managers.B.data.floorDatas[floor].moveSpeedMultiplier;
       SetRunSpeed(speedMultiplier);
       UpdateMudFX(tile);
@@ -944,7 +949,7 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
 
    private void MidPathToNextTile() {
       Tile nextTile = NextTile();
-      TileBuilder.Floor floor = nextTile?.builder?.floor ?? TileBuilder.Floor.Normal;
+      TileBuilder.Floor floor = nextTile?.builder?.floor ?? TileBuilder.Floor.Ground;
       float speedMultiplier = Managers.B.data.floorDatas[floor].moveSpeedMultiplier;
       SetRunSpeed(speedMultiplier);
       UpdateMudFX(nextTile);
@@ -1405,7 +1410,7 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
    }
 
    public void TryAttackElementImpact(Attack.CoverHit hit, Attack inAttack = null) {
-      if (hit.result == Attack.HitResult.Hit) {
+      if (hit.result == Attack.HitResult.Successful) {
          hit.Impact();
       } else {
          TextFeedback.NewTransient(0.75f).Init(hit.target, Managers.U.data.missFeedbackText.GetLocalizedString(), TextFeedback.Color.WHITE);
@@ -1436,12 +1441,12 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
       bool protectionWasIceShield = false;
       // Protection absorbs a whole damaging hit and breaks. Shield type is read before the break
       // clears isIceShielded.
-      if (hit.target.GetProtected() && hit.totalDamage > 0 && hit.result == Attack.HitResult.Hit) {
+      if (hit.target.GetProtected() && hit.totalDamage > 0 && hit.result == Attack.HitResult.Successful) {
          protectionWasIceShield = (hit.target as Unit)?.isIceShielded ?? false;
          hit.target.SetProtection(false);
          hit.result = Attack.HitResult.Protected;
       }
-      if (hit.result == Attack.HitResult.Hit) {
+      if (hit.result == Attack.HitResult.Successful) {
          AttackElementImpact(hit, inAttack);
       } else if (hit.result == Attack.HitResult.Protected) {
          HitOnProtected(hit, inAttack, protectionWasIceShield);

@@ -338,7 +338,7 @@ public class UnitControllerAI : UnitController
         this.When(
             () => !exitingIdle && !unit.beingPushed,
             WaitForExitingIdle,
-            maxIte: 1000);
+            checkLimit: 1000);
     }
 
     private void WaitForExitingIdle()

@@ -459,7 +459,7 @@ public class UnitManager : MonoBehaviour
         hero.player.lastAction = UnitControllerPlayer.PlayerAction.Skip;
         PowerUtilsPlayer.StopIconPreview();
         PowerUtilsPlayer.OnSkipTurn();
-        hero.FinishTurn(skipAnim: true);
+        hero.FinishTurn(force: true);
     }
     
     public void CheckIfTurnsCrashed()
@@ -623,7 +623,7 @@ public class UnitManager : MonoBehaviour
         // called directly.
         if (playingEntity != null)
         {
-            playingEntity.FinishTurn(skipAnim: true);
+            playingEntity.FinishTurn(force: true);
         }
         else
         {

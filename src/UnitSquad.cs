@@ -34,7 +34,7 @@ public class UnitSquad : MonoBehaviour
 		// them.
 		ListUtils.NotNull( transform.Children().Select( c => c.GetComponent<Unit>() ) )
 				.Where( u => u.isEnemy && u.ai != null )
-				.ForEach( u => { AddUnitToSquad( u ); u.ai.SetIdle( spawnIdle, singleCall:false); } );
+				.ForEach( u => { AddUnitToSquad( u ); u.ai.SetIdle( spawnIdle, withSurprise:false); } );
 
 		transform.Children().Select( c => c.GetComponent<EnemySpawner>() ).ForEach( AddSpawner );
 		U.squads.Add(this );

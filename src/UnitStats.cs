@@ -1,4 +1,4 @@
-using Save;
+using static Save;
 using Sirenix.Utilities;
 using System;
 using System.Collections.Generic;

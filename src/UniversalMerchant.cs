@@ -211,7 +211,7 @@ public class UniversalMerchant : MonoBehaviour
         Managers.HERO?.OnBuyItem.Invoke();
         if (item.power.type != Power.Type.Skin)
             Instantiate(Managers.U.powerData.RewardBuffGenericFX, Managers.HERO.chest, Quaternion.identity, Managers.B.VFXHolder);
-        if (currentData.onBuyIncreaseAchievement != Achievements.Type.Null)
+        if (currentData.onBuyIncreaseAchievement != Achievements.Type.NONE)
             Managers.S.IncrementAchievement(currentData.onBuyIncreaseAchievement);
         // Saves after the power, achievement and currency change, so all are written together.
         Managers.S.Save();

@@ -1,0 +1,42 @@
+// Stand-in for Unity's legacy UnityEngine.Input, KeyCode, Cursor, CursorLockMode and CursorMode (engine not rebuilt): headless, no key or button is ever down and the mouse stays at (0, 0, 0).
+namespace UnityEngine
+{
+    public static class Input
+    {
+        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector2 mouseScrollDelta => Vector2.zero;
+
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+    }
+
+    public enum CursorLockMode
+    {
+        None,
+        Locked,
+        Confined,
+    }
+
+    public enum CursorMode
+    {
+        Auto,
+        ForceSoftware,
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+}
