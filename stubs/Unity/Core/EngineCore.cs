@@ -19,6 +19,7 @@ namespace UnityEngine
     {
         const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static int s_version, s_defer;
+        internal static List<ScriptableObject> s_assetsCreatedWhileBuilding;
         internal static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         internal static List<GameObject> s_createdWhileDeferred;
         static readonly List<Behaviour> s_updaters = new List<Behaviour>(), s_lateUpdaters = new List<Behaviour>();
@@ -169,6 +170,7 @@ namespace UnityEngine
         internal static void Register(ScriptableObject so)
         {
             s_assets.Add(new WeakReference<ScriptableObject>(so));
+            s_assetsCreatedWhileBuilding?.Add(so);
             s_version++;
         }
 

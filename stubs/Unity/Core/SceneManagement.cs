@@ -174,6 +174,7 @@ namespace UnityEngine.SceneManagement
             s_building = sd;
             EngineCore.s_createdWhileDeferred = created;
             EngineCore.s_defer++;
+            EngineCore.s_assetsCreatedWhileBuilding = new List<ScriptableObject>();
             try { build?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             finally
@@ -182,6 +183,9 @@ namespace UnityEngine.SceneManagement
                 s_building = outerBuilding;
                 EngineCore.s_createdWhileDeferred = outerCreated;
                 outerCreated?.AddRange(created);
+                foreach (var go in created) foreach (var c in go.m_components) SerializedDefaults.Fill(c);
+                foreach (var so in EngineCore.s_assetsCreatedWhileBuilding) SerializedDefaults.Fill(so);
+                EngineCore.s_assetsCreatedWhileBuilding = null;
             }
             if (EngineCore.s_defer == 0)
                 foreach (var go in created)

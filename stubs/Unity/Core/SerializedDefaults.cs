@@ -1,7 +1,9 @@
 // Stand-in for Unity's serializer defaults (engine not rebuilt): as Unity does for a new component or
 // ScriptableObject, null serialized fields (public or [SerializeField], not [NonSerialized]) of a
-// string, list, array or [Serializable] class type get an empty value, nested classes too.
+// string, list, array or [Serializable] class type get an empty value, nested classes too; the
+// objects and assets that a scene's builder made are filled again once it returns, as a loaded scene is.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -17,18 +19,18 @@ namespace UnityEngine
             if (depth > 7) return;
             foreach (var f in Fields(o.GetType()))
             {
-                if (f.GetValue(o) != null) continue;
                 var t = f.FieldType;
-                object v = null;
-                if (t == typeof(string)) v = "";
-                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
-                else if (IsPlainSerializable(t))
+                var v = f.GetValue(o);
+                if (v == null)
                 {
-                    v = Activator.CreateInstance(t, true);
-                    Fill(v, depth + 1);
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                    else if (IsPlainSerializable(t)) v = Activator.CreateInstance(t, true);
+                    if (v != null) f.SetValue(o, v);
                 }
-                if (v != null) f.SetValue(o, v);
+                if (v is IList list) { foreach (var e in list) if (e != null && IsPlainSerializable(e.GetType())) Fill(e, depth + 1); }
+                else if (v != null && IsPlainSerializable(v.GetType())) Fill(v, depth + 1);
             }
         }
 
