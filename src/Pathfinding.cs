@@ -52,7 +52,9 @@ public static class Pathfinding
         openSet.Add(from);
         gScore[from] = 0;
         hScore[from] = HeuristicCostTo(from, to);
-        fScore[from] = hScore[from];
+        // HeuristicCostTo counts cardinal steps, where a diagonal step of cost 1.4 gains 2: half of
+        // it never overestimates, so the first path to reach to is the cheapest.
+        fScore[from] = hScore[from] / 2;
         while (openSet.Count > 0)
         {
             Tile current = openSet.OrderBy(t => fScore[t]).First();
@@ -68,7 +70,7 @@ public static class Pathfinding
                 parents[next] = current;
                 gScore[next] = g;
                 hScore[next] = HeuristicCostTo(next, to);
-                fScore[next] = g + hScore[next];
+                fScore[next] = g + hScore[next] / 2;
                 if (!openSet.Contains(next)) openSet.Add(next);
             }
         }
