@@ -29,9 +29,7 @@ namespace DG.Tweening
         internal AnimationCurve easeCurve;
         internal EaseFunction easeFunction;
         internal float overshoot = 1.70158f, period;
-        internal bool active = true, playing = true, autoKill = true, unscaled, startupDone, started, complete, recyclable;
-        internal Sequence parent;
-
+        internal bool active = true, playing = true, autoKill = true, unscaled, startupDone, started, complete;
         internal virtual void Startup() { }
         internal abstract void Render(float loopPosition, int loopIndex);
 
@@ -120,7 +118,6 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         internal readonly List<(float at, Tween tween, TweenCallback callback)> items = new List<(float, Tween, TweenCallback)>();
-        internal float lastStart;
         float rendered = -1f;
         int renderedLoop;
 
@@ -152,16 +149,6 @@ namespace DG.Tweening
                 if (local < tween.elapsed) tween.complete = false;
                 if (!tween.complete) tween.Goto(local);
             }
-        }
-
-        internal void Add(float at, Tween t)
-        {
-            DOTween.active.Remove(t);
-            t.parent = this;
-            items.Add((at, t, null));
-            float end = at + t.delay + (t.loops < 0 ? t.duration : t.duration * t.loops);
-            if (end > duration) duration = end;
-            lastStart = at;
         }
     }
 
@@ -222,27 +209,8 @@ namespace DG.Tweening
         public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
             => Make<float, float, FloatOptions>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
 
-        public static TweenerCore<int, int, NoOptions> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-            => Make<int, int, NoOptions>(getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * (double)t));
-
-        public static TweenerCore<Vector2, Vector2, VectorOptions> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-            => Make<Vector2, Vector2, VectorOptions>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
-
         public static TweenerCore<Vector3, Vector3, VectorOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
             => Make<Vector3, Vector3, VectorOptions>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
-
-        public static TweenerCore<Vector4, Vector4, VectorOptions> To(DOGetter<Vector4> getter, DOSetter<Vector4> setter, Vector4 endValue, float duration)
-            => Make<Vector4, Vector4, VectorOptions>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
-
-        public static TweenerCore<Color, Color, ColorOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
-            => Make<Color, Color, ColorOptions>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
-
-        public static TweenerCore<Quaternion, Vector3, QuaternionOptions> To(DOGetter<Quaternion> getter, DOSetter<Quaternion> setter, Vector3 endValue, float duration)
-            => Make<Quaternion, Vector3, QuaternionOptions>(getter, setter, endValue, duration, (a, b, t) =>
-            {
-                Vector3 s = a.eulerAngles;
-                return Quaternion.Euler(s.x + Mathf.DeltaAngle(s.x, b.x) * t, s.y + Mathf.DeltaAngle(s.y, b.y) * t, s.z + Mathf.DeltaAngle(s.z, b.z) * t);
-            });
 
         // Punch: oscillates around the start value, `vibrato` times, decaying to it at the end.
         internal static Tweener Punch(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 punch, float duration, int vibrato, float elasticity)
@@ -251,8 +219,6 @@ namespace DG.Tweening
                 float s = Mathf.Sin(t * Mathf.PI * Math.Max(vibrato, 1)) * (1f - t);
                 return a + b * (s < 0f ? s * Mathf.Clamp01(elasticity) : s);
             });
-
-        public static Sequence Sequence() => Register(new Sequence());
 
         static int Kill(Func<Tween, bool> match, bool complete)
         {
@@ -268,11 +234,6 @@ namespace DG.Tweening
 
         public static int Kill(object targetOrId, bool complete = false)
             => targetOrId == null ? 0 : Kill(t => Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId), complete);
-
-        public static int KillAll(bool complete = false) => Kill(t => true, complete);
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-            => active.Exists(t => t.active && (Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId)) && (!alsoCheckIfIsPlaying || t.playing));
     }
 }
 
@@ -282,7 +243,6 @@ namespace DG.Tweening.Core
     {
         public T1 startValue;
         public T2 endValue;
-        public TPlugOptions plugOptions;
         public DOGetter<T1> getter;
         public DOSetter<T1> setter;
         readonly Func<T1, T2, float, T1> lerp;
@@ -325,11 +285,8 @@ namespace DG.Tweening.Core
 
 namespace DG.Tweening.Plugins.Options
 {
-    public struct NoOptions { }
-    public struct FloatOptions { public bool snapping; }
-    public struct VectorOptions { public bool snapping; }
-    public struct ColorOptions { public bool alphaOnly; }
-    public struct QuaternionOptions { }
+    public struct FloatOptions { }
+    public struct VectorOptions { }
 }
 
 namespace DG.Tweening.Plugins.Core.PathCore

@@ -14,7 +14,7 @@ namespace FMOD
 
     public struct ATTRIBUTES_3D
     {
-        public VECTOR position, velocity, forward, up;
+        public VECTOR position, forward, up;
     }
 
     public struct GUID
@@ -32,15 +32,14 @@ namespace FMOD
 namespace FMOD.Studio
 {
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED }
 
     public struct EventInstance
     {
         sealed class State
         {
             public PLAYBACK_STATE playback = PLAYBACK_STATE.STOPPED;
-            public bool released, paused;
-            public float volume = 1f;
+            public bool released;
             public ATTRIBUTES_3D attributes;
             public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
@@ -63,20 +62,6 @@ namespace FMOD.Studio
         public RESULT release() => Do(s => s.released = true);
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => Do(s => s.parameters[name] = value);
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(s => s.attributes = attributes);
-        public RESULT setVolume(float volume) => Do(s => s.volume = volume);
-        public RESULT setPaused(bool paused) => Do(s => s.paused = paused);
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            value = 0f;
-            return isValid() && state.parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT getPlaybackState(out PLAYBACK_STATE state)
-        {
-            state = this.state?.playback ?? PLAYBACK_STATE.STOPPED;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
     }
 
     public struct Bus
@@ -89,19 +74,6 @@ namespace FMOD.Studio
         public RESULT setVolume(float volume)
         {
             states[path] = (volume, states.TryGetValue(path, out var s) && s.paused);
-            return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = states.TryGetValue(path, out var s) ? s.volume : 1f;
-            return RESULT.OK;
-        }
-
-        public RESULT setPaused(bool paused)
-        {
-            getVolume(out float volume);
-            states[path] = (volume, paused);
             return RESULT.OK;
         }
 
@@ -120,12 +92,6 @@ namespace FMOD.Studio
             volumes[path] = volume;
             return RESULT.OK;
         }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = volumes.TryGetValue(path, out float v) ? v : 1f;
-            return RESULT.OK;
-        }
     }
 
     public struct Bank
@@ -141,8 +107,6 @@ namespace FMOD.Studio
             parameters[name] = value;
             return RESULT.OK;
         }
-
-        public RESULT getParameterByName(string name, out float value) => parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
     }
 }
 

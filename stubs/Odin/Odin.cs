@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Sirenix.OdinInspector
 {
-    public enum ButtonSizes { Small = 0, Medium = 22, Large = 31, Gigantic = 62 }
+    public enum ButtonSizes { Small = 0 }
 
     public class SerializedMonoBehaviour : MonoBehaviour { }
     public class SerializedScriptableObject : ScriptableObject { }
@@ -20,7 +20,6 @@ namespace Sirenix.OdinInspector
     public class HideIfAttribute : Attribute
     {
         public HideIfAttribute(string condition, bool animate = true) { }
-        public HideIfAttribute(string condition, object optionalValue, bool animate = true) { }
     }
 
     public class FoldoutGroupAttribute : Attribute
@@ -36,7 +35,6 @@ namespace Sirenix.OdinInspector
 
     public class TabGroupAttribute : Attribute
     {
-        public TabGroupAttribute(string tab, bool useFixedHeight = false, float order = 0f) { }
         public TabGroupAttribute(string group, string tab, bool useFixedHeight = false, float order = 0f) { }
     }
 
@@ -67,7 +65,7 @@ namespace Sirenix.OdinInspector
         public TitleAttribute(string title, string subtitle = null, TitleAlignments titleAlignment = TitleAlignments.Left, bool horizontalLine = true, bool bold = true) { }
     }
 
-    public enum TitleAlignments { Left, Centered, Right, Split }
+    public enum TitleAlignments { Left }
 
     public class GUIColorAttribute : Attribute
     {
@@ -77,7 +75,6 @@ namespace Sirenix.OdinInspector
     public class ColorPaletteAttribute : Attribute
     {
         public ColorPaletteAttribute() { }
-        public ColorPaletteAttribute(string paletteName) { }
     }
 
     public class TypeRegistryItemAttribute : Attribute

@@ -11,14 +11,12 @@ namespace Renrovio.CoolUtils
 
         // Halves round away from zero.
         public static int Round(this float v) => (int)Math.Round(v, MidpointRounding.AwayFromZero);
-        public static int Round(this int v) => v;
         // To the nearest multiple of 10^digit.
         public static float Round(this float v, int digit) { float p = (float)Math.Pow(10, digit); return (float)Math.Round(v / p, MidpointRounding.AwayFromZero) * p; }
         public static int RoundDown(this float v) => (int)Math.Floor(v);
         public static int RoundUp(this float v) => (int)Math.Ceiling(v);
         // Rounds up with a probability equal to the fractional part.
         public static int CoinFlipRound(this float v) => RoundDown(v) + (Random.value < Frac(v) ? 1 : 0);
-        public static int CoinFlipRound(this int v) => v;
         public static float Frac(this float v) => v - (float)Math.Floor(v);
         public static int Abs(this int v) => Math.Abs(v);
         public static float Abs(this float v) => Math.Abs(v);

@@ -19,9 +19,7 @@ namespace Renrovio.CoolUtils
         public static bool PercentChance(this float percent) => UnityEngine.Random.value * 100f < percent;
         public static bool CoinFlip(object host) => UnityEngine.Random.value < 0.5f;
         // Ints: max excluded.
-        public static int Random(object host, int max) => UnityEngine.Random.Range(0, max);
         public static int Random(object host, int min, int max) => UnityEngine.Random.Range(min, max);
-        public static float Random(object host, float min, float max) => UnityEngine.Random.Range(min, max);
         public static int Random(object host, params int[] choices) => choices[UnityEngine.Random.Range(0, choices.Length)];
         public static int Random(this MonoBehaviour host, int max) => UnityEngine.Random.Range(0, max);
         public static int Random(this MonoBehaviour host, int min, int max) => UnityEngine.Random.Range(min, max);

@@ -28,10 +28,6 @@ namespace TMPro
     {
     }
 
-    public class TextMeshPro : TMP_Text
-    {
-    }
-
     public class TMP_InputField : Selectable
     {
         public string text { get; set; } = "";

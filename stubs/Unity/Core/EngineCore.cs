@@ -303,9 +303,6 @@ namespace UnityEngine
                 if (ReferenceEquals(e.owner, owner) && (name == null || e.name == name)) e.cancelled = true;
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string name) =>
-            s_invokes.Exists(e => !e.cancelled && ReferenceEquals(e.owner, owner) && (name == null || e.name == name));
-
         static void CallInvoke(InvokeEntry e)
         {
             foreach (var m in Methods(e.owner.GetType(), e.name))

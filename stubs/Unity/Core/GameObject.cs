@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(null, name, null) { }
-        public GameObject(string name, params Type[] components) : this(null, name, components) { }
-
         internal GameObject(Type transformType, string name, Type[] components)
         {
             this.name = name;
@@ -39,7 +37,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool CompareTag(string tag) => this.tag == tag;
         public Scene scene => new Scene(transform.root.gameObject.m_scene);
 
         public bool activeSelf => m_activeSelf;
@@ -109,17 +106,6 @@ namespace UnityEngine
                 if (c is T t) return t;
             return default;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in m_components)
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
         public T[] GetComponents<T>()
         {
             var res = new List<T>();
@@ -127,14 +113,6 @@ namespace UnityEngine
                 if (c is T t) res.Add(t);
             return res.ToArray();
         }
-        public Component[] GetComponents(Type type)
-        {
-            var res = new List<Component>();
-            foreach (var c in m_components)
-                if (type.IsInstanceOfType(c)) res.Add(c);
-            return res.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -177,18 +155,6 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var res = new List<T>();
-            for (var t = m_transform; (object)t != null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) res.AddRange(t.m_gameObject.GetComponents<T>());
-            return res.ToArray();
-        }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;

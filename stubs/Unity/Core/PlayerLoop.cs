@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop surface (engine not rebuilt): EngineHost (not a Unity API: the
 // entry point a host uses to step frames), Time on a virtual clock, Application, and the coroutine
-// yield instructions (YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame, WaitUntil,
-// WaitWhile, CustomYieldInstruction, Coroutine, AsyncOperation).
+// yield instructions (YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame,
+// CustomYieldInstruction, Coroutine, AsyncOperation).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,12 +67,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)s_time;
-        public static float unscaledTime => (float)s_unscaled;
         public static float realtimeSinceStartup => (float)s_unscaled;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
         internal static void Advance(float step)
         {
             frameCount++;
@@ -102,11 +99,9 @@ namespace UnityEngine
     {
         internal static bool s_quit;
         public static bool isPlaying { get; internal set; }
-        public static bool isEditor => false;
         public static bool isFocused => true;
         public static string persistentDataPath => EngineHost.persistentDataPath;
         public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Studio";
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
@@ -150,20 +145,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
@@ -196,13 +177,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else m_completed += value; }
-            remove => m_completed -= value;
-        }
 
         internal void Finish()
         {

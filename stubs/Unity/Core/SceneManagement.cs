@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     internal sealed class SceneData
     {
@@ -24,10 +24,7 @@ namespace UnityEngine.SceneManagement
 
         public int handle => m_data?.handle ?? 0;
         public string name => m_data?.name;
-        public string path => m_data?.path;
-        public int buildIndex => m_data?.buildIndex ?? -1;
         public bool isLoaded => m_data?.isLoaded ?? false;
-        public bool IsValid() => m_data != null;
         public GameObject[] GetRootGameObjects()
         {
             var res = new List<GameObject>();
@@ -39,8 +36,6 @@ namespace UnityEngine.SceneManagement
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
     }
 
     public static class SceneManager
@@ -95,7 +90,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCountInBuildSettings => s_registered.Count;
         public static Scene GetActiveScene() => new Scene(s_active);
         public static Scene GetSceneAt(int index) => new Scene(s_loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(s_loaded.Find(s => s.name == name));
         public static bool SetActiveScene(Scene scene)
         {
             if (scene.data == null || !scene.data.isLoaded || scene.data == s_ddol) return false;
@@ -106,14 +100,6 @@ namespace UnityEngine.SceneManagement
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_registered.Count ? s_registered[buildIndex].name : null;
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var name = NameOf(sceneBuildIndex);
-            if (name != null) return LoadSceneAsync(name, mode);
-            Debug.LogError($"Scene with build index {sceneBuildIndex} couldn't be loaded because it has not been added to the build settings");
-            return null;
-        }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var p = new Pending { name = sceneName, mode = mode, op = new AsyncOperation() };
@@ -128,9 +114,6 @@ namespace UnityEngine.SceneManagement
             s_pending.Add(p);
             return p.op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByName(NameOf(sceneBuildIndex)));
-
         // Called by the player loop: at the start of a frame (loads requested between frames) and at its end.
         internal static void ProcessPending()
         {
@@ -207,11 +190,5 @@ namespace UnityEngine.SceneManagement
     public static class SceneUtility
     {
         public static string GetScenePathByBuildIndex(int buildIndex) => SceneManager.PathOf(buildIndex);
-        public static int GetBuildIndexByScenePath(string scenePath)
-        {
-            for (int i = 0; i < SceneManager.sceneCountInBuildSettings; i++)
-                if (SceneManager.PathOf(i) == scenePath) return i;
-            return -1;
-        }
     }
 }

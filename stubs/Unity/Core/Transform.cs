@@ -50,19 +50,9 @@ namespace UnityEngine
             var p = (object)m_parent == null ? position : m_parent.InverseTransformPoint(position);
             return Div(Quaternion.Inverse(m_lr) * (p - m_lp), m_ls);
         }
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public void Translate(Vector3 translation) => position += TransformDirection(translation);
         public void Rotate(Vector3 eulers) => m_lr = m_lr * Quaternion.Euler(eulers);
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
         public void Rotate(Vector3 axis, float angle) => m_lr = m_lr * Quaternion.AngleAxis(angle, axis);
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -111,35 +101,18 @@ namespace UnityEngine
         {
             for (int i = 0; i < m_children.Count; i++) yield return m_children[i];
         }
-        public Transform Find(string n)
-        {
-            var t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t.m_children.Find(c => c.name == part);
-                if ((object)t == null) return null;
-            }
-            return t;
-        }
         public bool IsChildOf(Transform parent)
         {
             for (var t = this; (object)t != null; t = t.m_parent)
                 if ((object)t == parent) return true;
             return false;
         }
-        public int GetSiblingIndex() => m_parent?.m_children.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index)
         {
             if ((object)m_parent == null) return;
             var list = m_parent.m_children;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren()
-        {
-            foreach (var c in m_children.ToArray()) c.SetParent(null);
         }
     }
 }

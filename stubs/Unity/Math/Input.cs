@@ -12,11 +12,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        F1 = 282, F2, F3, F4, F5, F6,
     }
 
     public enum CursorLockMode
@@ -29,7 +25,6 @@ namespace UnityEngine
     public enum CursorMode
     {
         Auto,
-        ForceSoftware,
     }
 
     public static class Cursor

@@ -27,14 +27,5 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)System.Math.Cbrt(value);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float t = 2f * Mathf.PI * value, r = Mathf.Sqrt(value);
-                return new Vector2(r * Mathf.Cos(t), r * Mathf.Sin(t));
-            }
-        }
     }
 }

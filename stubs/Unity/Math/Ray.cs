@@ -22,24 +22,13 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public Transform transform { get; internal set; }
     }
 
     public struct LayerMask
     {
         private static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Interactibles", "Enemies" };
-
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
-
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : names.IndexOf(layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

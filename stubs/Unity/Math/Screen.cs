@@ -46,8 +46,6 @@ namespace UnityEngine
         private static int level;
 
         public static int vSyncCount { get; set; } = 1;
-
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
     }
 }
@@ -56,12 +54,5 @@ namespace UnityEngine.Device
 {
     public static class Screen
     {
-        public static int width => UnityEngine.Screen.width;
-        public static int height => UnityEngine.Screen.height;
-        public static bool fullScreen { get => UnityEngine.Screen.fullScreen; set => UnityEngine.Screen.fullScreen = value; }
-
-        public static void SetResolution(int width, int height, bool fullscreen) => UnityEngine.Screen.SetResolution(width, height, fullscreen);
-        public static void GetDisplayLayout(List<DisplayInfo> displayLayout) => UnityEngine.Screen.GetDisplayLayout(displayLayout);
-        public static void MoveMainWindowTo(ref DisplayInfo display, Vector2Int position) => UnityEngine.Screen.MoveMainWindowTo(ref display, position);
     }
 }

@@ -8,14 +8,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Float = 1, Bool = 4, Trigger = 9 }
 
     public class AnimatorControllerParameter
     {
         public string name;
         public AnimatorControllerParameterType type;
         public float defaultFloat;
-        public int defaultInt;
         public bool defaultBool;
     }
 

@@ -10,7 +10,6 @@ namespace UnityEngine.InputSystem
     public class InputControl
     {
         public string name { get; set; }
-        public InputDevice device { get; set; }
     }
 
     public class InputDevice : InputControl { }
@@ -30,7 +29,6 @@ namespace UnityEngine.InputSystem
 
             public InputActionPhase phase { get; }
             public InputControl control { get; }
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => value is TValue v ? v : default;

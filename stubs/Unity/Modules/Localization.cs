@@ -10,7 +10,7 @@ using UnityEngine.Localization.Tables;
 
 namespace UnityEngine
 {
-    public enum SystemLanguage { English = 10, French = 14, Unknown = 42 }
+    public enum SystemLanguage { English = 10, French = 14 }
 }
 
 namespace UnityEngine.Localization
@@ -39,12 +39,6 @@ namespace UnityEngine.Localization
         [SerializeField] TableEntryReference m_TableEntryReference;
 
         public LocalizedString() { }
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference)
-        {
-            m_TableReference = tableReference;
-            m_TableEntryReference = entryReference;
-        }
-
         public TableReference TableReference { get => m_TableReference; set => m_TableReference = value; }
         public TableEntryReference TableEntryReference { get => m_TableEntryReference; set => m_TableEntryReference = value; }
         public bool IsEmpty => TableReference.ReferenceType == TableReference.Type.Empty || TableEntryReference.ReferenceType == TableEntryReference.Type.Empty;
@@ -63,7 +57,6 @@ namespace UnityEngine.Localization.Tables
 
         [SerializeField] string m_TableCollectionName;
         public Type ReferenceType => string.IsNullOrEmpty(m_TableCollectionName) ? Type.Empty : Type.Name;
-        public string TableCollectionName => m_TableCollectionName;
         public static implicit operator TableReference(string tableCollectionName) => new TableReference { m_TableCollectionName = tableCollectionName };
     }
 
@@ -75,10 +68,6 @@ namespace UnityEngine.Localization.Tables
         [SerializeField] string m_Key;
         [SerializeField] long m_KeyId;
         public Type ReferenceType => !string.IsNullOrEmpty(m_Key) ? Type.Key : m_KeyId != 0 ? Type.Id : Type.Empty;
-        public string Key => m_Key;
-        public long KeyId => m_KeyId;
-        public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { m_KeyId = keyId };
         internal string Text => ReferenceType == Type.Key ? m_Key : ReferenceType == Type.Id ? m_KeyId.ToString() : "";
     }
 
@@ -98,7 +87,7 @@ namespace UnityEngine.Localization.Tables
 
 namespace UnityEngine.Localization.Settings
 {
-    public enum FallbackBehavior { UseProjectSettings, DontUseFallback, UseFallback }
+    public enum FallbackBehavior { UseProjectSettings }
 
     public interface ILocalesProvider
     {
