@@ -157,7 +157,9 @@ namespace UnityEngine.SceneManagement
             s_building = sd;
             EngineCore.s_createdWhileDeferred = created;
             EngineCore.s_defer++;
-            EngineCore.s_assetsCreatedWhileBuilding = new List<ScriptableObject>();
+            var assets = new List<ScriptableObject>();
+            var outerAssets = EngineCore.s_assetsCreatedWhileBuilding;
+            EngineCore.s_assetsCreatedWhileBuilding = assets;
             try { build?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             finally
@@ -167,8 +169,9 @@ namespace UnityEngine.SceneManagement
                 EngineCore.s_createdWhileDeferred = outerCreated;
                 outerCreated?.AddRange(created);
                 foreach (var go in created) foreach (var c in go.m_components) SerializedDefaults.Fill(c);
-                foreach (var so in EngineCore.s_assetsCreatedWhileBuilding) SerializedDefaults.Fill(so);
-                EngineCore.s_assetsCreatedWhileBuilding = null;
+                EngineCore.s_assetsCreatedWhileBuilding = outerAssets;
+                outerAssets?.AddRange(assets);
+                foreach (var so in assets) SerializedDefaults.Fill(so);
             }
             if (EngineCore.s_defer == 0)
                 foreach (var go in created)
