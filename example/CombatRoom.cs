@@ -1,12 +1,12 @@
-// The engine's part for one combat room: the objects that the room's scene and the persistent
-// managers hold, as far as the game's code reads them, with plain data values and blank
-// placeholders for art. Data assets are ScriptableObject instances filled here.
+// The engine's part for a combat room's scene: the objects that a room holds, as far as the game's
+// code reads them, with blank placeholders for art. One builder serves every room scene, varied by
+// its RoomSpec (board size, hero, enemies, quest, and what else the room holds); the data assets come
+// from GameData.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using ChocDino.UIFX;
 using TMPro;
 using UnityEngine;
@@ -14,128 +14,83 @@ using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static Kit;
 using EventSystem = UnityEngine.EventSystems.EventSystem;
 using Object = UnityEngine.Object;
+
+// What one room scene holds besides the common objects.
+public class RoomSpec
+{
+    public string scene;
+    public int width = 7, height = 7;
+    public Vector2Int heroPos = new Vector2Int(1, 1);
+    public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
+    public QuestData quest;
+    public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
+}
 
 public static class CombatRoom
 {
     public const string SceneName = "W1_Fight_01";
 
-    // What the program and the tests look at once the room is loaded.
+    // What the program and the tests look at once a room is loaded.
     public class Handles
     {
+        public RoomSpec spec;
         public Unit hero;
-        public Unit gunner;
-        public Unit brute;
-        public List<Unit> enemies => new List<Unit> { gunner, brute };
+        public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
+        public Unit gunner => units.GetValueOrDefault("Gunner");
+        public Unit brute => units.GetValueOrDefault("Brute");
+        public List<Unit> enemies => units.Values.ToList();
     }
 
-    static readonly List<GameObject> roots = new List<GameObject>();
-    static Transform prefabs;
+    public static Handles current;
 
-    // Registers the room for its scene name and loads it; the handles are filled when it is built.
+    // The example's first fight: a ranged Gunner and a melee Brute.
+    public static RoomSpec FirstFight() => new RoomSpec
+    {
+        scene = SceneName,
+        enemies = { ("Gunner", GameData.gunner, new Vector2Int(5, 5)), ("Brute", GameData.brute, new Vector2Int(5, 1)) },
+    };
+
+    // Registers a room for its scene name.
+    public static void Register(Func<RoomSpec> spec) => Kit.Scene(spec().scene, () => Build(spec()));
+
+    // Registers the first fight and loads it; the handles are filled when it is built.
     public static Handles Load()
     {
         var h = new Handles();
-        EngineHost.RegisterScene(SceneName, () => Build(h));
+        Kit.Scene(SceneName, () => { Build(FirstFight(), h); });
         SceneManager.LoadScene(SceneName);
         return h;
     }
 
-    static void Build(Handles h)
+    static void Build(RoomSpec spec, Handles h = null)
     {
-        roots.Clear();
-        prefabs = Root("Prefabs").transform; // templates stay under an inactive root, as assets do
-        if (SaveManager.instance == null) BuildPersistent();
+        h ??= new Handles();
+        h.spec = spec;
+        current = h;
+        // A room that the game starts in (a test's shortcut) is the run's first room, as the hub portal leaves it.
+        if (Persistent.builtInThisScene != null) Persistent.builtInThisScene.save.currentRun.currentRoom = 1;
         BuildRoom(h);
-        roots.Where(r => r.transform != prefabs).ToList().ForEach(r => r.SetActive(true));
-    }
-
-    // ---------------------------------------------------------------- persistent managers
-    static void BuildPersistent()
-    {
-        var metaData = Asset<MetaData>();
-        metaData.achievementData = Asset<PlatformAchievementData>();
-        var gameConfig = Asset<GameConfig>();
-        gameConfig.metaData = metaData;
-        var buildData = Asset<BuildData>();
-        buildData.contentContext = BuildData.ContentContext.Full;
-        buildData.storeData = Asset<StoreData>();
-        buildData.gameConfig = gameConfig;
-        var save = Root("SaveManager").AddComponent<SaveManager>();
-        save.runtimeSettings = Asset<BuildRuntimeSettings>();
-        save.runtimeSettings.currentBuildData = buildData;
-        save.save = new Save();
-        save.save.currentRun.currentRoom = 1; // the first room of a run, as the hub portal leaves it
-
-        var input = Root("InputManager").AddComponent<InputManager>();
-        input.data = Asset<InputManagerData>();
-        input.data.pointerWakingUpDuration = 0.1f;
-        input.data.firstMoveDelay = 0.3f;
-        input.data.heldMoveDelay = 0.15f;
-        input.data.cursorMoveDelay = 0.1f;
-        input.playerInput = input.gameObject.AddComponent<PlayerInput>();
-        input.playerInput.currentControlScheme = "Mouse & Keyboard";
-        var go = input.gameObject;
-        input.combat = go.AddComponent<InputsCombat>();
-        input.dialogue = go.AddComponent<InputsDialogue>();
-        input.powerSelect = go.AddComponent<InputsPowerSelect>();
-        input.pause = go.AddComponent<InputsPause>();
-        input.settings = go.AddComponent<InputsSettings>();
-        input.merchant = go.AddComponent<InputsMerchant>();
-        input.cheats = go.AddComponent<InputsCheats>();
-        input.titleScreen = go.AddComponent<InputsTitleScreen>();
-        input.cutscene = go.AddComponent<InputsCutscene>();
-        input.uiPrompt = go.AddComponent<InputsUIPrompt>();
-        input.credits = go.AddComponent<InputsCredits>();
-
-        Root("SoundManager").AddComponent<SoundManager>();
-        Root("RumbleManager").AddComponent<RumbleManager>();
-        var music = Root("MusicManager").AddComponent<MusicManager>();
-        var playlist = Asset<MusicPlaylistSoundData>();
-        playlist.playlist.Add(Asset<MusicSongSoundData>());
-        var md = music.musicData = Asset<MusicManagerSoundData>();
-        md.mainMenuPlaylist = md.creditsPlaylist = md.world1Playlist = md.world2Playlist = md.world3Playlist = playlist;
-        md.world1BossPlaylist = md.world2BossPlaylist = md.world3BossPlaylist = md.hellPlaylist = md.altarPlaylist = md.hubPlaylist = playlist;
     }
 
     // ---------------------------------------------------------------- the room
-    static void BuildRoom(Handles h)
+    public static void BuildRoom(Handles h)
     {
         Root("EventSystem").AddComponent<EventSystem>();
 
+        var spec = h.spec;
         // Level
         var level = Root("LevelManager").AddComponent<LevelManager>();
-        var ld = level.data = Asset<LevelManagerData>();
-        var room = (ProcDifRoom)RuntimeHelpers.GetUninitializedObject(typeof(ProcDifRoom)); // a serialized entry
-        room.world = ProcDifRoom.World.World1;
-        room.type = ProcDifRoom.Type.Fight;
-        room.difficultyMedium = room.difficultyHard = 1;
-        ld.procDifRooms = new List<ProcDifRoom> { room };
-        ld.defaultSkin = Prefab("DefaultSkin").AddComponent<Power>();
-        ld.defaultSkin.skinMaterial = new Material((Shader)null);
-        ld.mangoPrefab = Prefab("Mango").AddComponent<Power>();
+        level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
 
         // Board
         var board = Root("BoardManager").AddComponent<BoardManager>();
-        var bd = board.data = Asset<BoardManagerData>();
-        bd.floorDatas[TileBuilder.Floor.Ground] = Asset<TileFloorData>();
-        bd.floorDatas[TileBuilder.Floor.Ground].costToExit = 1;
-        bd.floorDatas[TileBuilder.Floor.Ground].moveSpeedMultiplier = 1f;
-        bd.coverDatas[TileBuilder.Cover.None] = Asset<TileCoverData>();
-        bd.coverDatas[TileBuilder.Cover.None].walkable = bd.coverDatas[TileBuilder.Cover.None].seeThrough = true;
-        bd.lineOfSightDistance = 8;
-        bd.fogGradientStrength = 40;
-        bd.deepWaterAltitude = -3f;
-        bd.tideSteps = 4;
-        bd.seeBehindDelay = 0.2f;
-        var world = board.world = Asset<WorldData>();
-        world.directional = Color.white;
-        world.intensity = 1f;
-        world.waterPrefab = Prefab("Water");
-        board.quest = Asset<QuestData>();
-        board.quest.progressCondition = Quest.ProgressCondition.KillEnemies;
+        board.data = GameData.boardData;
+        board.world = GameData.world;
+        board.quest = spec.quest ?? GameData.killEnemies;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -154,14 +109,14 @@ public static class CombatRoom
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
 
-        // A 7 x 7 floor of ground tiles, baked into the grid as the editor leaves it.
+        // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
         board.grid = new TileGrid();
-        for (int x = 0; x < 7; x++)
+        for (int x = 0; x < spec.width; x++)
         {
             var column = new TileGrid.Column(x);
             board.grid.columns.Add(column);
-            for (int y = 0; y < 7; y++) column.tiles.Add(BuildTile(x, y, tilesHolder));
+            for (int y = 0; y < spec.height; y++) column.tiles.Add(BuildTile(x, y, tilesHolder));
         }
 
         // Portals
@@ -177,31 +132,17 @@ public static class CombatRoom
 
         // Units
         var units = Root("UnitManager").AddComponent<UnitManager>();
-        var ud = units.data = Asset<UnitManagerData>();
-        ud.damageData = Asset<DamageTypeData>();
-        ud.damageData.damages = new List<DamageType> { new DamageType { damageID = "base", damageFeedbackColor = Color.white } };
-        ud.precisionLossPerTile = 3f;
-        ud.delayAfterMiss = 0.3f;
-        ud.precisionColors = ud.enemyPrecisionColors = ud.framerateColors =
-            new List<UnitManagerData.ColorRange> { new UnitManagerData.ColorRange { minValue = -1, maxValue = 100000 } };
-        ud.startTurnFX = Prefab("StartTurnFX");
-        ud.attackNextTurnTooltip = new Tooltip.Content { title = "Attacks next turn", description = "This enemy attacks on its next turn." };
-
-        var heroData = UnitDataOf(UnitData.Team.Ally, hp: 5, damage: 2, precision: 95, move: 3);
-        h.hero = units.hero = BuildUnit("Hero", heroData, new Vector2Int(1, 1), ai: false);
-        var gunnerData = UnitDataOf(UnitData.Team.Enemy, hp: 3, damage: 1, precision: 70, move: 2);
-        gunnerData.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
-        h.gunner = BuildUnit("Gunner", gunnerData, new Vector2Int(5, 5), ai: true);
-        var bruteData = UnitDataOf(UnitData.Team.Enemy, hp: 4, damage: 1, precision: 90, move: 2);
-        bruteData.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
-        h.brute = BuildUnit("Brute", bruteData, new Vector2Int(5, 1), ai: true);
+        units.data = GameData.unitData;
+        h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
+        foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
+        spec.extras?.Invoke(h);
 
         // Started after the units, whose tiles and positions they read.
         BuildCamera();
         BuildUI();
     }
 
-    static Tile BuildTile(int x, int y, Transform holder)
+    public static Tile BuildTile(int x, int y, Transform holder)
     {
         var go = Child($"Tile ({x},{y})", holder, new Vector3(x, 0, y)).gameObject;
         var tile = go.AddComponent<Tile>();
@@ -217,7 +158,7 @@ public static class CombatRoom
         return tile;
     }
 
-    static Portal BuildPortal(string name, Transform parent, Vector2Int pos)
+    public static Portal BuildPortal(string name, Transform parent, Vector2Int pos)
     {
         var root = Child(name + "Root", parent, new Vector3(pos.x, 0, pos.y));
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
@@ -232,27 +173,10 @@ public static class CombatRoom
         return portal;
     }
 
-    static void BuildCamera()
+    public static void BuildCamera()
     {
         var cam = Root("CameraManager").AddComponent<CameraManager>();
-        var d = cam.data = Asset<CameraManagerData>();
-        d.heroTargetBodyPart = Unit.BodyPart.FEET;
-        d.distanceToHero = -12;
-        d.angle = -55; // Start turns the holder by -angle about x: 55 degrees down
-        d.forwardOffset = 0.5f;
-        d.farSightForwardOffset = 2;
-        d.scrollSize = 10;
-        d.zoomOutMax = -3;
-        d.zoomInMax = 3;
-        d.orientationSpeed = 1f;
-        d.maxOrientation = 45f;
-        d.orientationDamping = 0.01f;
-        d.orientationResetTime = 1f;
-        d.orientationResetAngle = 5f;
-        d.shakeCurve = AnimationCurve.Linear(0, 0, 1, 1);
-        d.smallShake = new CameraManager.ShakeParams(0.1f, 0.2f);
-        d.mediumShake = new CameraManager.ShakeParams(0.2f, 0.3f);
-        d.bigShake = new CameraManager.ShakeParams(0.4f, 0.5f);
+        cam.data = GameData.cameraData;
         cam.camHolder = Child("CamHolder", cam.transform);
         cam.camHolder.rotation = Quaternion.Euler(55f, 225f, 0f); // orientation 0: the view of the iso grid
         cam.camTarget = Child("CamTarget", cam.transform);
@@ -266,16 +190,11 @@ public static class CombatRoom
         cam.directionalLight = Child("Directional Light", cam.transform).gameObject.AddComponent<Light>();
     }
 
-    static void BuildUI()
+    public static void BuildUI()
     {
         var ui = Root("UIManager").AddComponent<UIManager>();
         var t = ui.transform;
-        ui.data = Asset<FeedbackData>();
-        ui.data.white = Color.white;
-        ui.data.red = Color.red;
-        ui.data.green = Color.green;
-        ui.data.blue = Color.blue;
-        ui.data.yellow = Color.yellow;
+        ui.data = GameData.feedbackData;
         ui.transition = Child("Transition", t).gameObject.AddComponent<Transition>();
         ui.transition.image = ui.transition.gameObject.AddComponent<Image>();
         ui.savingText = Text("SavingText", t);
@@ -328,7 +247,7 @@ public static class CombatRoom
         ui.aiInfoBoxPrefab = BuildInfoBoxPrefab();
     }
 
-    static AIInfoBox BuildInfoBoxPrefab()
+    public static AIInfoBox BuildInfoBoxPrefab()
     {
         var box = Prefab("AIInfoBox").AddComponent<AIInfoBox>();
         var t = box.transform;
@@ -363,31 +282,7 @@ public static class CombatRoom
     }
 
     // ---------------------------------------------------------------- units
-    static UnitData UnitDataOf(UnitData.Team team, int hp, int damage, int precision, int move)
-    {
-        var d = Asset<UnitData>();
-        d.team = team;
-        d.delay = 2;
-        d.visualsSpeed = 4f;
-        d.healthBarWidth = 100;
-        d.baseStats = new UnitStats();
-        d.baseStats.maxHealth = new Stat(hp, "");
-        d.baseStats.damage = new Stat(damage, "");
-        d.baseStats.precision = new Stat(precision, "%");
-        d.baseStats.moveSpeed = new Stat(move, " tiles");
-        d.baseStats.crit = new Stat(0, "%");
-        return d;
-    }
-
-    static AIBehavior Behavior(AIPatternMaker.Pattern pattern, float range)
-    {
-        var b = new AIBehavior { pattern = pattern };
-        b.attacks = new List<AIAttackData> { new AIAttackData { attackMode = AIBehavior.AttackMode.Tile, range = range } };
-        b.movement = new TileChoice { selector = new TileChoice.Selector { option = TileChoice.Selector.Option.DistanceToHero } };
-        return b;
-    }
-
-    static Unit BuildUnit(string name, UnitData data, Vector2Int pos, bool ai)
+    public static Unit BuildUnit(string name, UnitData data, Vector2Int pos, bool ai)
     {
         var go = Root(name);
         go.transform.position = new Vector3(pos.x, 0, pos.y);
@@ -435,40 +330,5 @@ public static class CombatRoom
         c.events["DEATH"] = new List<AnimationEvent> { E("FinishDeath", 0.8f) };
         c.events["POWERUP_TO_IDLE"] = new List<AnimationEvent> { E("FinishPowerUp", 0.7f) };
         return c;
-    }
-
-    // ---------------------------------------------------------------- helpers
-    static GameObject Root(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false); // woken once filled, as a loaded scene is
-        roots.Add(go);
-        return go;
-    }
-
-    static GameObject Prefab(string name) => Child(name, prefabs).gameObject;
-
-    static Transform Child(string name, Transform parent, Vector3 localPos = default)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPos;
-        return go.transform;
-    }
-
-    static GameObject Hidden(string name, Transform parent)
-    {
-        var go = Child(name, parent).gameObject;
-        go.SetActive(false);
-        return go;
-    }
-
-    static LineRenderer Line(string name, Transform parent) => Child(name, parent).gameObject.AddComponent<LineRenderer>();
-
-    static TextMeshProUGUI Text(string name, Transform parent) => Child(name, parent).gameObject.AddComponent<TextMeshProUGUI>();
-
-    static T Asset<T>() where T : ScriptableObject
-    {
-        return ScriptableObject.CreateInstance<T>();
     }
 }

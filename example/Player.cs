@@ -1,9 +1,12 @@
-// Plays as a player would: points at what it sees through the main camera, clicks, presses Wait,
-// through the handlers that the Input System's PlayerInput calls on the InputManager.
+// Plays as a player would: points at what it sees through the main camera, clicks, presses keys,
+// through the handlers that the Input System's PlayerInput calls on the InputManager, and clicks UI
+// controls as the EventSystem would.
+using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
-public static class Player
+public static partial class Player
 {
     static InputAction.CallbackContext Ctx(InputActionPhase phase, object value = null) => new InputAction.CallbackContext(phase, value);
 
@@ -26,19 +29,51 @@ public static class Player
         EngineHost.Step();
     }
 
-    public static void Click()
+    public static void Click() => Press(Managers.INPUT.Click);
+
+    public static void PressWait() => Press(Managers.INPUT.Wait);
+
+    // Presses and releases a control bound to one of the InputManager's handlers, e.g.
+    // Press(Managers.INPUT.Submit), Press(Managers.INPUT.Cancel), Press(Managers.INPUT.Escape).
+    public static void Press(Action<InputAction.CallbackContext> handler, object value = null)
     {
-        Managers.INPUT.Click(Ctx(InputActionPhase.Performed));
+        handler(Ctx(InputActionPhase.Performed, value));
         EngineHost.Step();
-        Managers.INPUT.Click(Ctx(InputActionPhase.Canceled));
+        handler(Ctx(InputActionPhase.Canceled, value));
         EngineHost.Step();
     }
 
-    public static void PressWait()
+    // Holds a control down for a number of frames, then releases it.
+    public static void Hold(Action<InputAction.CallbackContext> handler, int frames)
     {
-        Managers.INPUT.Wait(Ctx(InputActionPhase.Performed));
-        EngineHost.Step();
-        Managers.INPUT.Wait(Ctx(InputActionPhase.Canceled));
+        handler(Ctx(InputActionPhase.Started));
+        handler(Ctx(InputActionPhase.Performed));
+        EngineHost.Step(frames);
+        handler(Ctx(InputActionPhase.Canceled));
         EngineHost.Step();
     }
+
+    // UI controls, clicked as the EventSystem would: only when they are shown and interactable.
+    public static bool ClickButton(Button button)
+    {
+        if (button == null || !button.gameObject.activeInHierarchy || !button.interactable) return false;
+        button.onClick.Invoke();
+        EngineHost.Step();
+        return true;
+    }
+
+    public static void SetToggle(Toggle toggle, bool on)
+    {
+        toggle.isOn = on;
+        EngineHost.Step();
+    }
+
+    public static void SetSlider(Slider slider, float value)
+    {
+        slider.value = value;
+        EngineHost.Step();
+    }
+
+    // Runs frames until the condition holds (a scene loaded, a menu opened).
+    public static bool WaitFor(Func<bool> condition, int maxFrames = 30 * 60) => EngineHost.RunUntil(condition, maxFrames);
 }

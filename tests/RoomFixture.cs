@@ -1,6 +1,5 @@
-// Starts the example's combat room afresh for a test: a clean engine, a fresh save folder, a seeded
-// random generator; the room is loaded and its first frame run.
-using System.IO;
+// Starts the example's first fight afresh for a test: the game's start with a fresh save folder and
+// a seeded random generator, straight into the room's scene, its first frame run.
 using UnityEngine;
 using Xunit;
 
@@ -10,13 +9,7 @@ public static class RoomFixture
 {
     public static CombatRoom.Handles Start(int seed = 1)
     {
-        EngineHost.Reset();
-        var dir = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
-        Directory.CreateDirectory(dir);
-        EngineHost.persistentDataPath = dir;
-        Random.InitState(seed);
-        var room = CombatRoom.Load();
-        EngineHost.Step();
-        return room;
+        Game.Boot(seed, CombatRoom.SceneName);
+        return CombatRoom.current;
     }
 }
