@@ -28,6 +28,10 @@ public static partial class Chapters
     static partial void AddRunEnd(List<(string, Func<bool>)> c);
     static partial void AddMeta(List<(string, Func<bool>)> c);
 
+    // How the player plays each room scene of a run, to its clear and its exit, by scene name: a
+    // run's rooms are chosen by data, so a run's chapter plays whichever room has loaded.
+    public static readonly Dictionary<string, Func<bool>> roomPlays = new Dictionary<string, Func<bool>>();
+
     static List<string> failures;
 
     // Plays one chapter; it reached its end when it returned true and no check failed.

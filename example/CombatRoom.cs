@@ -29,7 +29,7 @@ public class RoomSpec
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
-public static class CombatRoom
+public static partial class CombatRoom
 {
     public const string SceneName = "W1_Fight_01";
 
@@ -136,6 +136,11 @@ public static class CombatRoom
         h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
         foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
         spec.extras?.Invoke(h);
+        AddFirstRun(h);
+        AddHub(h);
+        AddCombat(h);
+        AddRunEnd(h);
+        AddMeta(h);
 
         // Started after the units, whose tiles and positions they read.
         BuildCamera();
@@ -245,7 +250,24 @@ public static class CombatRoom
         feedback.text = Text("Text", feedback.tweener);
         ui.textFeedbackPrefab = feedback;
         ui.aiInfoBoxPrefab = BuildInfoBoxPrefab();
+        AddFirstRunUI(ui);
+        AddHubUI(ui);
+        AddCombatUI(ui);
+        AddRunEndUI(ui);
+        AddMetaUI(ui);
     }
+
+    // What each area adds to every room and to its UI (its file: CombatRoom.<Area>.cs).
+    static partial void AddFirstRun(Handles h);
+    static partial void AddHub(Handles h);
+    static partial void AddCombat(Handles h);
+    static partial void AddRunEnd(Handles h);
+    static partial void AddMeta(Handles h);
+    static partial void AddFirstRunUI(UIManager ui);
+    static partial void AddHubUI(UIManager ui);
+    static partial void AddCombatUI(UIManager ui);
+    static partial void AddRunEndUI(UIManager ui);
+    static partial void AddMetaUI(UIManager ui);
 
     public static AIInfoBox BuildInfoBoxPrefab()
     {
