@@ -70,9 +70,17 @@ public static partial class GameData
         md.mainMenuPlaylist = md.creditsPlaylist = md.world1Playlist = md.world2Playlist = md.world3Playlist = playlist;
         md.world1BossPlaylist = md.world2BossPlaylist = md.world3BossPlaylist = md.hellPlaylist = md.altarPlaylist = md.hubPlaylist = playlist;
 
-        // Rooms: World1 fights; each area adds its rooms and the levels (scenes) that play them.
+        // The run's rooms, by position (currentRoom 1..9); each area fills its positions' fields and adds
+        // the levels (scenes) that play them.
         var ld = levelData = Asset<LevelManagerData>();
-        ld.procDifRooms = new List<ProcDifRoom> { Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
+        ProcDifRoom W1(ProcDifRoom.Type type) => Room(ProcDifRoom.World.World1, type);
+        ProcDifRoom W2(ProcDifRoom.Type type) => Room(ProcDifRoom.World.World2, type);
+        ld.procDifRooms = new List<ProcDifRoom>
+        {
+            W1(ProcDifRoom.Type.Fight), W1(ProcDifRoom.Type.PowerReward), W1(ProcDifRoom.Type.Fight),
+            W1(ProcDifRoom.Type.Fight), W1(ProcDifRoom.Type.Fight), W1(ProcDifRoom.Type.Merchant),
+            W1(ProcDifRoom.Type.Boss), W2(ProcDifRoom.Type.Fight), W2(ProcDifRoom.Type.Boss),
+        };
         ld.procDifLevels = new List<ProcDifLevel> { Level(CombatRoom.SceneName, ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
         ld.defaultSkin = AssetPrefab("DefaultSkin").AddComponent<Power>();
         ld.defaultSkin.skinMaterial = new Material((Shader)null);
