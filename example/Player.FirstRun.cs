@@ -1,0 +1,78 @@
+// The fight-play helpers that every room's play reuses: fight until the room is clear (or the hero
+// falls), and step on a tile (a pickup, a portal), as a player does with the mouse.
+using System.Linq;
+using UnityEngine;
+
+public static partial class Player
+{
+    public static bool HeroDead => Managers.HERO == null || Managers.HERO.isDead || Managers.HERO.currentHealth <= 0;
+    public static bool RoomClear => Managers.L.mainQuest?.completed == true || Managers.U.enemies.Count == 0;
+
+    // Each hero turn: points at an enemy it can hit and clicks; else moves toward the nearest one
+    // (or waits). Ends when the room's enemies are dead or the hero dies; true when it came to that end.
+    public static bool FightUntilClear(int maxTurns = 60)
+    {
+        for (int turn = 0; turn < maxTurns; turn++)
+        {
+            if (!WaitFor(() => HeroAwaitsInput || RoomClear || HeroDead, 30 * 120)) return false;
+            if (RoomClear || HeroDead) return true;
+            EngineHost.Step(15);
+            var hero = Managers.HERO;
+            var targets = Managers.U.visibleEnemies.Where(e => !e.isDead).OrderBy(e => hero.DistanceTo(e.tile)).ToList();
+            var target = targets.FirstOrDefault(CanHit);
+            if (target != null) Click();
+            else
+            {
+                var goal = targets.FirstOrDefault() ?? Managers.U.enemies.OrderBy(e => hero.DistanceTo(e.tile)).FirstOrDefault();
+                var step = goal == null ? null : StepToward(goal.tile.pos);
+                if (step == null) PressWait();
+                else
+                {
+                    PointAt(step.pos);
+                    Click();
+                }
+            }
+            if (HeroAwaitsInput && !RoomClear) PressWait(); // the click did not take: pass the turn
+        }
+        return RoomClear || HeroDead;
+    }
+
+    // Points at the enemy; true when the hero's aim there would hit it (not blocked, some precision).
+    static bool CanHit(Unit enemy)
+    {
+        if (Managers.CONTROLS.hoveredPos == enemy.tile.pos) PointAt(Managers.HERO.tile.pos); // hover again: aim anew
+        PointAt(enemy.tile.pos);
+        var attack = Managers.HERO.attack;
+        return attack != null && attack.displayedPrecision > 0
+            && attack.entityHits.Any(h => h.target == (IDamageableEntity)enemy && h.result != Attack.HitResult.Blocked);
+    }
+
+    // The free tile in the hero's walk range closest to the goal, if it is closer than the hero is.
+    static Tile StepToward(Vector2Int goal)
+    {
+        var hero = Managers.HERO;
+        var best = hero.tilesInWalkRange?.Where(t => t.IsInRange()).OrderBy(t => Vector2Int.Distance(t.pos, goal)).FirstOrDefault();
+        return best != null && Vector2Int.Distance(best.pos, goal) < Vector2Int.Distance(hero.tile.pos, goal) ? best : null;
+    }
+
+    static bool CanMove => !HeroDead && Managers.INPUT.TopLayer() == Managers.INPUT.combat && Managers.HERO.cachedPath.Count == 0
+        && (HeroAwaitsInput || Managers.B.freeMove);
+
+    // Walks the hero onto the tile (pointing and clicking, several moves if it is far); true once it stands there.
+    public static bool StepOn(Vector2Int tile, int maxMoves = 6)
+    {
+        for (int i = 0; i < maxMoves && Managers.HERO.tile.pos != tile; i++)
+        {
+            if (!WaitFor(() => CanMove)) return false;
+            EngineHost.Step(15);
+            var step = tile.ToTile().IsInRange() ? tile.ToTile() : StepToward(tile);
+            if (step == null) return false;
+            if (Managers.CONTROLS.hoveredPos == step.pos) PointAt(Managers.HERO.tile.pos);
+            PointAt(step.pos);
+            Click();
+            WaitFor(() => Managers.HERO.cachedPath.Count == 0);
+        }
+        EngineHost.Step(15);
+        return Managers.HERO.tile.pos == tile;
+    }
+}
