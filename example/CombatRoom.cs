@@ -38,6 +38,9 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public LevelManager level;
+        public BoardManager board;
+        public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
         public Unit gunner => units.GetValueOrDefault("Gunner");
         public Unit brute => units.GetValueOrDefault("Brute");
@@ -82,12 +85,12 @@ public static partial class CombatRoom
 
         var spec = h.spec;
         // Level
-        var level = Root("LevelManager").AddComponent<LevelManager>();
+        var level = h.level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
 
         // Board
-        var board = Root("BoardManager").AddComponent<BoardManager>();
+        var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
@@ -120,7 +123,7 @@ public static partial class CombatRoom
         }
 
         // Portals
-        var portals = Root("PortalManager").AddComponent<PortalManager>();
+        var portals = h.portals = Root("PortalManager").AddComponent<PortalManager>();
         portals.singlePortal = BuildPortal("SinglePortal", portals.transform, new Vector2Int(0, 6));
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
@@ -169,6 +172,8 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.triggerOnce = false; // a step before it opens does nothing; once open, a step enters
+        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;
@@ -333,6 +338,7 @@ public static partial class CombatRoom
         {
             var c = go.AddComponent<UnitControllerPlayer>();
             c.unit = unit;
+            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's
             c.weaponHolder = Child("WeaponHolder", unit.body);
             c.skinHolder = unit.renderers[0] as SkinnedMeshRenderer;
             c.heroSounds = go.AddComponent<HeroSounds>();

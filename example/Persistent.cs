@@ -31,8 +31,9 @@ public static class Persistent
         input.uiPrompt = go.AddComponent<InputsUIPrompt>();
         input.credits = go.AddComponent<InputsCredits>();
 
-        Root("SoundManager").AddComponent<SoundManager>();
+        var sound = Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
-        Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
+        // On the sound manager's object, which keeps itself across scenes (the music manager does not).
+        sound.gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
     }
 }

@@ -1,7 +1,9 @@
 // The fight-play helpers that every room's play reuses: fight until the room is clear (or the hero
 // falls), and step on a tile (a pickup, a portal), as a player does with the mouse.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public static partial class Player
 {
@@ -75,4 +77,18 @@ public static partial class Player
         EngineHost.Step(15);
         return Managers.HERO.tile.pos == tile;
     }
+
+    // The pointer moves onto a UI element: what the EventSystem tells it (pointer enter) and the
+    // mouse-enter message that Unity sends to what is under the mouse.
+    public static void PointAtUI(Component target)
+    {
+        foreach (var h in target.GetComponentsInChildren<IPointerEnterHandler>()) h.OnPointerEnter(new PointerEventData(EventSystem.current));
+        target.gameObject.SendMessage("OnMouseEnter", null, SendMessageOptions.DontRequireReceiver);
+        EngineHost.Step();
+    }
+
+    // Every pickup lying on the board or by the reward spawner, nearest first.
+    public static List<EventTrigger> Pickups() => Object.FindObjectsOfType<EventTrigger>()
+        .Where(t => t.active && (t.GetComponent<CoinReward>() || t.GetComponent<HealthPackReward>() || t.GetComponent<MoonShardReward>() || t.GetComponent<PowerReward>()))
+        .OrderBy(t => Managers.HERO.DistanceTo(t.tiles.FirstOrDefault())).ToList();
 }

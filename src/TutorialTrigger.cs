@@ -5,9 +5,10 @@ public class TutorialTrigger : MonoBehaviour
     public TutorialBoxData data;
 
     /// <summary>
-    /// Static, so the listener is added once for all triggers and persists across instances.
+    /// Static, so the listener is added once for all triggers; kept with the hero it was added to,
+    /// since each room's scene brings a new hero.
     /// </summary>
-    public static bool eventSet;
+    public static Unit eventSetOn;
     public static TutorialBoxData queuedData;
 
     public void Trigger()
@@ -20,11 +21,11 @@ public class TutorialTrigger : MonoBehaviour
 
     public void SetEvent()
     {
-        if (eventSet)
+        if (eventSetOn == Managers.HERO)
             return;
 
         Managers.HERO.OnTurnStart.AddListener(SendQueuedData);
-        eventSet = true;
+        eventSetOn = Managers.HERO;
     }
 
     public static void SendQueuedData()

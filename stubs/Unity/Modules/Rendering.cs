@@ -17,6 +17,8 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; }
 
+        Material() { } // Instantiate's copy fills the fields
+
         public Material(Material source)
         {
             shader = source.shader;

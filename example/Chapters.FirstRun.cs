@@ -1,0 +1,171 @@
+// The first run a new player plays: the intro cutscene (skipped), the tutorial rooms (the box, the
+// fight, the loot and rewards, the portal; the power; the death), the recap, the first-death
+// cutscene and the hub.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static partial class Chapters
+{
+    static partial void AddFirstRun(List<(string, Func<bool>)> c)
+    {
+        c.Add(("New game: the intro cutscene, held to skip", IntroCutscene));
+        c.Add(("Tutorial room 1: the tutorial box, the fight, loot and rewards, the portal", TutorialFight));
+        c.Add(("Tutorial room 2: choose a power, the next room", TutorialPower));
+        c.Add(("Tutorial room 3: the hero falls; the recap, the first-death cutscene, the hub", TutorialDeath));
+    }
+
+    static string Scene => SceneManager.GetActiveScene().name;
+
+    static bool LoadedScene(string name)
+    {
+        bool ok = Check(Player.WaitFor(() => Scene == name, 30 * 30), $"the scene {name} loaded");
+        Show($"scene loaded: {Scene}");
+        return ok;
+    }
+
+    public static bool IntroCutscene()
+    {
+        if (Scene != "Narration_Cutscene_Intro_1") Game.Boot(1, "Narration_Cutscene_Intro_1");
+        var cut = Cutscene.current;
+        Player.WaitFor(() => cut.cinematics.dialoguesParent.GetChild(0).gameObject.activeSelf, 60);
+        Show($"the cutscene shows: {string.Join(" / ", Enumerable.Range(0, cut.cinematics.dialoguesParent.childCount).Select(i => cut.cinematics.dialoguesParent.GetChild(i).GetComponent<TMPro.TMP_Text>().text))}");
+
+        Do("Press Click and let go early (a third of a second)");
+        Player.Hold(Managers.INPUT.Click, 10);
+        Show($"skip bar at release: {cut.manager.skipSlider.value:0.00}; '{cut.manager.skipText.text}' shown: {cut.manager.skipText.gameObject.activeSelf}");
+        Player.WaitFor(() => cut.manager.skipSlider.value <= 0, 30);
+        Show($"the bar drains back: {cut.manager.skipSlider.value:0.00}");
+        bool ok = Check(!cut.manager.skipped && Scene == "Narration_Cutscene_Intro_1", "a short press does not skip");
+
+        Do("Hold Click until the bar fills (2 s)");
+        Player.Hold(Managers.INPUT.Click, 62);
+        Show($"skip bar: {cut.manager.skipSlider.value:0.00}, skipped: {cut.manager.skipped}");
+        ok &= LoadedScene("Tuto_Fight_1");
+        var run = Managers.S.currentRun;
+        Show($"a tutorial run: isTutorialRun {run.isTutorialRun}, room {run.currentRoom}, room type {Managers.L.GetCurrentRoomType()}");
+        return ok && Check(run.isTutorialRun && run.currentRoom == 1, "the tutorial run starts in room 1");
+    }
+
+    public static bool TutorialFight()
+    {
+        var room = CombatRoom.current;
+        var ui = Managers.UI;
+        Player.WaitFor(() => Managers.U.enemies.Count > 0 && room.enemies.All(e => e.ai != null), 60);
+        EngineHost.Step(5);
+        Show($"enemy loot from the drop rates: {string.Join(", ", room.enemies.Select(e => $"{e.name} drops {e.ai.lootOnDeath}"))}");
+        bool ok = Check(Player.WaitFor(() => ui.tutorialBox.open), "the tutorial box opens at the hero's turn start");
+        Show($"tutorial box: '{ui.tutorialBox.description.text}'; the hero waits: {!Player.HeroAwaitsInput}");
+        Do("Click OK");
+        Player.ClickButton(ui.tutorialBox.okButton.GetComponent<UnityEngine.UI.Button>());
+        ok &= Check(!ui.tutorialBox.open && Player.WaitForHeroTurn(), "the box closes and the hero acts");
+
+        Do("Fight: shoot an enemy in reach, else walk toward one");
+        Player.FightUntilClear();
+        Report(room, "The room is clear");
+        ok &= Check(Managers.L.mainQuest.completed, "the quest (kill the enemies) is complete");
+        var spawner = room.portals.rewardSpawner;
+        Player.WaitFor(() => spawner.alreadySpawned && spawner.GetComponentsInChildren<EventTrigger>().Length == spawner.spawnedRewardCount, 60);
+        EngineHost.Step(5); // the pickups settle on their tiles
+        Show($"rewards spawned: {string.Join(", ", Player.Pickups().Select(p => $"{p.name.Replace("(Clone)", "")} at {p.tiles.FirstOrDefault()?.pos}"))}");
+        var portal = room.portals.singlePortal;
+        Show($"portal: unlocked {portal.unlocked}, open {portal.open}");
+
+        Do($"Step on the portal at {portal.tile.pos} before taking the rewards");
+        Player.StepOn(portal.tile.pos);
+        Show($"the hero stands at {Managers.HERO.tile.pos}; the portal stays closed, the room stays: {Scene}");
+        ok &= Check(Scene == "Tuto_Fight_1" && !portal.open, "a closed portal does not take the hero");
+
+        ok &= TakeAll();
+        ok &= Check(Player.WaitFor(() => portal.open, 60), "once every reward is taken, the portals open");
+        Show($"portal: unlocked {portal.unlocked}, open {portal.open}");
+        return ok & LeaveByPortal("Tuto_Power");
+    }
+
+    // Steps on every pickup, nearest first, showing what it changes on the HUD and in the run save.
+    static bool TakeAll()
+    {
+        bool ok = true;
+        for (var pickups = Player.Pickups(); ok && pickups.Count > 0; pickups = Player.Pickups())
+        {
+            var p = pickups[0];
+            var pos = p.tiles.First().pos;
+            string State() => $"coins {Managers.S.currentRun.coins} (HUD {Managers.UI.hUD.coins.text}), HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}, moon shards {Managers.S.save.moonShards}";
+            var before = State();
+            Do($"Step on {p.name.Replace("(Clone)", "")} at {pos}");
+            ok &= Check(Player.StepOn(pos), $"the hero reaches {pos}");
+            EngineHost.Step(45); // the counters roll up
+            Show($"before: {before}\n  after:  {State()}");
+            ok &= Check(!p.active, "the pickup is taken");
+        }
+        return ok;
+    }
+
+    static bool LeaveByPortal(string next)
+    {
+        var portal = CombatRoom.current.portals.singlePortal;
+        int room = Managers.S.currentRun.currentRoom;
+        Do($"Step on the open portal at {portal.tile.pos}");
+        Player.StepOn(portal.tile.pos);
+        bool ok = LoadedScene(next);
+        EngineHost.Step(5);
+        Show($"room counter: {room} -> {Managers.S.currentRun.currentRoom}; level picked: {Managers.S.currentRun.currentLevel}");
+        return ok && Check(Managers.S.currentRun.currentRoom == room + 1, "the room counter went up");
+    }
+
+    public static bool TutorialPower()
+    {
+        var ui = Managers.UI;
+        bool ok = Check(Player.WaitFor(() => Player.Pickups().Any(p => p.GetComponent<PowerReward>()), 120), "the power pickup spawns");
+        EngineHost.Step(5); // it settles on its tile
+        Show($"room type: {Managers.L.GetCurrentRoomType()}; pickup at {Player.Pickups()[0].tiles.First().pos}");
+        Do("Step on the power pickup");
+        Player.StepOn(Player.Pickups()[0].tiles.First().pos);
+        ok &= Check(Player.WaitFor(() => ui.powers.activeSelf && ui.powerCards.Any(c => c.interactible) && ui.powerCards.All(c => c.interactible || !c.gameObject.activeSelf), 90), "the powers menu opens");
+        var offered = ui.powerCards.Where(c => c.gameObject.activeSelf).ToList();
+        Show($"'{ui.powersSelectTitle.text}': {string.Join(" | ", offered.Select(c => $"{c.title.text}: {c.description.text} ({c.subtitle.text})"))}");
+
+        Do("Click Reroll");
+        bool rerolled = Player.ClickButton(ui.rerollButton.button);
+        Show(rerolled ? "rerolled" : $"no reroll left (free {ui.availableFreeRerolls}, bought {Managers.S.save.powerRerolls}): the button is hidden, nothing happens");
+        ok &= Check(!rerolled && offered.All(c => c.interactible), "a reroll with none left does nothing");
+
+        var card = offered[0];
+        var effect = card.power.GetComponent<PowerEffectChangeStat>();
+        float before = Managers.HERO.GetStat(effect.basicStat).value;
+        Do($"Point at the card '{card.title.text}' and click it");
+        Player.PointAtUI(card);
+        Player.ClickButton(card.button);
+        ok &= Check(Player.WaitFor(() => !ui.powers.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 120), "the menu closes");
+        float after = Managers.HERO.GetStat(effect.basicStat).value;
+        Show($"{effect.basicStat}: {before} -> {after}; RunSave.powers: {string.Join(", ", Managers.S.currentRun.powers.Where(p => p.Value.level > 0).Select(p => $"{p.Key} level {p.Value.level}"))}");
+        ok &= Check(after > before && Managers.S.currentRun.HasPower(card.power.name), "the power is active and kept in the run save");
+        ok &= Check(Player.WaitFor(() => CombatRoom.current.portals.singlePortal.open, 60), "the portal is open");
+        return ok & LeaveByPortal("Tuto_Fight_Death");
+    }
+
+    public static bool TutorialDeath()
+    {
+        var room = CombatRoom.current;
+        int played = AchievementUtils.Get(Managers.S.save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS);
+        Report(room, "Two crushers wait");
+        Do("Fight as before");
+        Player.FightUntilClear();
+        Report(room, "The fight's end");
+        bool ok = Check(Player.HeroDead, "the hero died");
+        var recap = Managers.UI.postRunRecap;
+        ok &= Check(Player.WaitFor(() => recap.canvasGroup.alpha > 0.9f && recap.runRecap.text.Any(char.IsDigit), 120), "the recap shows");
+        EngineHost.Step(30 * 3);
+        Show($"recap: {recap.outcomeText.text}; run: {recap.runRecap.text.Replace("\n", ", ")}; damage {recap.statDamage.text}, precision {recap.statPrecision.text}, max health {recap.statMaxHealth.text}, evasion {recap.statEvasion.text}");
+        var save = Managers.S.save;
+        Show($"PLAYED_RUNS {played} -> {AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");
+        ok &= Check(AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS) == played + 1 && save.currentRun.currentLevelIsLose, "the defeat is counted and the run flagged lost");
+        ok &= LoadedScene("Narration_Cutscene_FirstDeath");
+        Do("Watch the cutscene to its end");
+        ok &= LoadedScene("Hub");
+        Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; run save: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, moon shards {Managers.S.save.moonShards}");
+        return ok && Check(Managers.B.isHub, "the hub is loaded");
+    }
+}
