@@ -67,8 +67,7 @@ public static partial class Chapters
         Report(room, "The room is clear");
         ok &= Check(Managers.L.mainQuest.completed, "the quest (kill the enemies) is complete");
         var spawner = room.portals.rewardSpawner;
-        Player.WaitFor(() => spawner.alreadySpawned && spawner.GetComponentsInChildren<EventTrigger>().Length == spawner.spawnedRewardCount, 60);
-        EngineHost.Step(5); // the pickups settle on their tiles
+        Player.WaitFor(() => spawner.alreadySpawned && Player.Pickups().Count(p => p.transform.parent == spawner.transform) == spawner.spawnedRewardCount, 90);
         Show($"rewards spawned: {string.Join(", ", Player.Pickups().Select(p => $"{p.name.Replace("(Clone)", "")} at {p.tiles.FirstOrDefault()?.pos}"))}");
         var portal = room.portals.singlePortal;
         Show($"portal: unlocked {portal.unlocked}, open {portal.open}");
@@ -85,7 +84,7 @@ public static partial class Chapters
     }
 
     // Steps on every pickup, nearest first, showing what it changes on the HUD and in the run save.
-    static bool TakeAll()
+    public static bool TakeAll()
     {
         bool ok = true;
         for (var pickups = Player.Pickups(); ok && pickups.Count > 0; pickups = Player.Pickups())
@@ -119,7 +118,6 @@ public static partial class Chapters
     {
         var ui = Managers.UI;
         bool ok = Check(Player.WaitFor(() => Player.Pickups().Any(p => p.GetComponent<PowerReward>()), 120), "the power pickup spawns");
-        EngineHost.Step(5); // it settles on its tile
         Show($"room type: {Managers.L.GetCurrentRoomType()}; pickup at {Player.Pickups()[0].tiles.First().pos}");
         Do("Step on the power pickup");
         Player.StepOn(Player.Pickups()[0].tiles.First().pos);
@@ -157,7 +155,7 @@ public static partial class Chapters
         bool ok = Check(Player.HeroDead, "the hero died");
         var recap = Managers.UI.postRunRecap;
         ok &= Check(Player.WaitFor(() => recap.canvasGroup.alpha > 0.9f && recap.runRecap.text.Any(char.IsDigit), 120), "the recap shows");
-        EngineHost.Step(30 * 3);
+        EngineHost.Step(30 * 4);
         Show($"recap: {recap.outcomeText.text}; run: {recap.runRecap.text.Replace("\n", ", ")}; damage {recap.statDamage.text}, precision {recap.statPrecision.text}, max health {recap.statMaxHealth.text}, evasion {recap.statEvasion.text}");
         var save = Managers.S.save;
         Show($"PLAYED_RUNS {played} -> {AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");

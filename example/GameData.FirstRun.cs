@@ -41,8 +41,8 @@ public static partial class GameData
         unitData.dropRateMixedBagSize = 10;
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
         unitData.powerupMinorFXPrefab ??= AssetPrefab("PowerupMinorFX");
-        unitData.minStats = Stats(0, 1, 0, 0);
-        unitData.maxStats = Stats(10, 99, 100, 10);
+        unitData.minStats = Stats(0, 1, 0, 0, 0, 0);
+        unitData.maxStats = Stats(10, 99, 100, 10, 50, 100);
         crusher = UnitDataOf(UnitData.Team.Enemy, hp: 30, damage: 3, precision: 100, move: 3);
         crusher.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
 
@@ -73,22 +73,28 @@ public static partial class GameData
         ld.allSkins ??= new List<Power>();
         ld.allUpgrades ??= new List<Power>();
         ld.allWeaponUpgrades ??= new List<Power>();
+        var rarity = Asset<PowerRarity>();
+        rarity.type = Power.Type.MinorPower;
+        rarity.levelUpPrices = new List<int> { 50, 100, 150 };
         ld.allMinorPowers.AddRange(new[]
         {
-            MinorPower("Keen Eye", UnitStats.Name.Precision, 10, "+{0}% precision"),
-            MinorPower("Heavy Shot", UnitStats.Name.Damage, 1, "+{0} damage"),
-            MinorPower("Thick Shell", UnitStats.Name.MaxHealth, 2, "+{0} max health"),
-            MinorPower("Long Stride", UnitStats.Name.MoveSpeed, 1, "+{0} move"),
+            MinorPower("Keen Eye", UnitStats.Name.Precision, 5, "+{0}% precision", rarity),
+            MinorPower("Heavy Shot", UnitStats.Name.Damage, 1, "+{0} damage", rarity),
+            MinorPower("Thick Shell", UnitStats.Name.MaxHealth, 2, "+{0} max health", rarity),
+            MinorPower("Long Stride", UnitStats.Name.MoveSpeed, 1, "+{0} move", rarity),
+            MinorPower("Lucky Star", UnitStats.Name.Crit, 10, "+{0}% critical chance", rarity),
+            MinorPower("Slippery Shell", UnitStats.Name.Evasion, 10, "+{0}% evasion", rarity),
         });
 
         tutoMoveAndShoot = Asset<TutorialBoxData>();
         tutoMoveAndShoot.description = Loc("tuto_move_and_shoot");
     }
 
-    static UnitStats Stats(int move, int hp, int precision, int damage)
+    static UnitStats Stats(int move, int hp, int precision, int damage, int evasion, int crit)
     {
         var s = new UnitStats();
         (s.moveSpeed, s.maxHealth, s.precision, s.damage) = (new Stat(move, ""), new Stat(hp, ""), new Stat(precision, ""), new Stat(damage, ""));
+        (s.evasion, s.crit) = (new Stat(evasion, ""), new Stat(crit, ""));
         return s;
     }
 
@@ -105,11 +111,12 @@ public static partial class GameData
         return trigger;
     }
 
-    static Power MinorPower(string name, UnitStats.Name stat, int amount, string description)
+    static Power MinorPower(string name, UnitStats.Name stat, int amount, string description, PowerRarity rarity)
     {
         var go = AssetPrefab(name);
         var p = go.AddComponent<Power>();
         p.type = Power.Type.MinorPower;
+        p.rarity = rarity;
         p.powerNameLoc = Loc(name);
         p.descriptionLoc = Loc(description.Replace("{0}", amount.ToString()));
         p.canUpgrade = true;

@@ -11,12 +11,13 @@ public static partial class Player
     public static bool RoomClear => Managers.L.mainQuest?.completed == true || Managers.U.enemies.Count == 0;
 
     // Each hero turn: points at an enemy it can hit and clicks; else moves toward the nearest one
-    // (or waits). Ends when the room's enemies are dead or the hero dies; true when it came to that end.
+    // (or waits); a tutorial box that opens is read and closed with OK. Ends when the room's enemies are dead or the hero dies; true when it came to that end.
     public static bool FightUntilClear(int maxTurns = 60)
     {
         for (int turn = 0; turn < maxTurns; turn++)
         {
-            if (!WaitFor(() => HeroAwaitsInput || RoomClear || HeroDead, 30 * 120)) return false;
+            if (!WaitFor(() => HeroAwaitsInput || RoomClear || HeroDead || Managers.UI.tutorialBox?.open == true, 30 * 120)) return false;
+            if (Managers.UI.tutorialBox?.open == true) ClickButton(Managers.UI.tutorialBox.okButton.GetComponent<UnityEngine.UI.Button>()); // read, then OK
             if (RoomClear || HeroDead) return true;
             EngineHost.Step(15);
             var hero = Managers.HERO;
@@ -87,8 +88,9 @@ public static partial class Player
         EngineHost.Step();
     }
 
-    // Every pickup lying on the board or by the reward spawner, nearest first.
+    // Every pickup lying on the board (landed: its step trigger is on its tile), nearest first.
     public static List<EventTrigger> Pickups() => Object.FindObjectsOfType<EventTrigger>()
-        .Where(t => t.active && (t.GetComponent<CoinReward>() || t.GetComponent<HealthPackReward>() || t.GetComponent<MoonShardReward>() || t.GetComponent<PowerReward>()))
+        .Where(t => t.active && t.tiles.FirstOrDefault()?.triggers.Contains(t) == true
+            && (t.GetComponent<CoinReward>() || t.GetComponent<HealthPackReward>() || t.GetComponent<MoonShardReward>() || t.GetComponent<PowerReward>()))
         .OrderBy(t => Managers.HERO.DistanceTo(t.tiles.FirstOrDefault())).ToList();
 }

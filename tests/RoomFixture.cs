@@ -7,9 +7,9 @@ using Xunit;
 
 public static class RoomFixture
 {
-    public static CombatRoom.Handles Start(int seed = 1)
+    public static CombatRoom.Handles Start(int seed = 1, string scene = CombatRoom.SceneName)
     {
-        Game.Boot(seed, CombatRoom.SceneName);
+        Game.Boot(seed, scene);
         return CombatRoom.current;
     }
 }
