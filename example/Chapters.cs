@@ -70,8 +70,7 @@ public static partial class Chapters
     // ---------------------------------------------------------------- the example's first fight
     public static bool FirstFight()
     {
-        UnityEngine.SceneManagement.SceneManager.LoadScene(CombatRoom.SceneName);
-        EngineHost.Step();
+        Game.Boot(1, CombatRoom.SceneName); // a fresh start straight into the room, as the run's first room
         var room = CombatRoom.current;
         foreach (var u in room.enemies.Prepend(room.hero))
         {

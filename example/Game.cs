@@ -44,6 +44,7 @@ public static partial class Game
     static void Start(string firstScene)
     {
         EngineHost.Reset();
+        SettingsControls.settingsApplied = false; // a new process: the game's statics start over
         RegisterScenes();
         SceneManager.LoadScene(firstScene);
         EngineHost.Step(); // the scene loads and wakes in the first frame

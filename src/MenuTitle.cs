@@ -52,8 +52,8 @@ public class MenuTitle : MonoBehaviour
     // first load!
     if (!Managers.S.buildData.eraseSaveAtStart) Managers.S.Load();
     
-    // if you used a startup Language param, get it.
-    if (Managers.S.startupLanguage != null) {
+    // if you used a startup Language param, get it (a serialized string is empty, not null, when unset).
+    if (!string.IsNullOrEmpty(Managers.S.startupLanguage)) {
       Managers.S.settingSave.gameplay.locale = Managers.S.startupLanguage;
       Managers.S.SaveSettings();
     }

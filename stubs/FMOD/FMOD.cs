@@ -1,5 +1,6 @@
 // Stand-in for the FMOD for Unity integration (FMOD, FMOD.Studio, FMODUnity): the audio engine is not rebuilt.
-// No sound plays; event instances, buses, VCAs and global parameters only keep what is set on them.
+// No sound plays; event instances, buses, VCAs and global parameters only keep what is set on them, until the
+// engine is reset (a new start of the game).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -68,6 +69,7 @@ namespace FMOD.Studio
     {
         internal string path;
         internal static readonly Dictionary<string, (float volume, bool paused)> states = new Dictionary<string, (float, bool)>();
+        static Bus() => EngineHost.onReset += () => states.Clear();
 
         public bool isValid() => path != null;
 
@@ -84,12 +86,19 @@ namespace FMOD.Studio
     {
         internal string path;
         internal static readonly Dictionary<string, float> volumes = new Dictionary<string, float>();
+        static VCA() => EngineHost.onReset += () => volumes.Clear();
 
         public bool isValid() => path != null;
 
         public RESULT setVolume(float volume)
         {
             volumes[path] = volume;
+            return RESULT.OK;
+        }
+
+        public RESULT getVolume(out float volume)
+        {
+            volume = volumes.TryGetValue(path, out var v) ? v : 1f;
             return RESULT.OK;
         }
     }
@@ -101,6 +110,7 @@ namespace FMOD.Studio
     public struct System
     {
         internal static readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+        static System() => EngineHost.onReset += () => parameters.Clear();
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {

@@ -1,5 +1,6 @@
 // Stand-in for the studio's root Renrovio namespace (library not in the repo): its extensions, [NotNull], and the
-// namespaces src only imports (each holds one placeholder type so the `using` compiles).
+// namespaces src only imports (each holds one placeholder type so the `using` compiles); CoolTween's looping tween
+// components, a working replacement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,13 +43,29 @@ namespace Renrovio.CoolerTween.Helper { internal static class Placeholder { } }
 
 namespace Renrovio.CoolTween
 {
+    // A looping tween component: while enabled it plays one cycle per duration, over and over.
     public class Tween<T> : MonoBehaviour
     {
         public float duration = 1f;
+        public bool incremental; // each cycle goes on from where the last ended, else it goes back and forth
+        protected float cycles;
+
+        public void Update() => cycles += Time.deltaTime / Mathf.Max(duration, 0.0001f);
     }
 
+    // Moves the local position's y by `by` in each cycle.
     public class TweenPositionYBy : Tween<Vector3>
     {
+        public float by = 10f;
+        float moved;
+
+        public void LateUpdate()
+        {
+            float back = cycles % 2f;
+            float target = by * (incremental ? cycles : back > 1f ? 2f - back : back);
+            transform.localPosition += new Vector3(0f, target - moved, 0f);
+            moved = target;
+        }
     }
 }
 

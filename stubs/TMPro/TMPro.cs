@@ -1,4 +1,5 @@
-// Stand-in for TextMesh Pro (TMPro): plain text holders. Nothing is laid out or rendered.
+// Stand-in for TextMesh Pro (TMPro): plain text holders, and a dropdown that sends its changed value. Nothing is
+// laid out or rendered.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,14 +46,28 @@ namespace TMPro
             }
         }
 
+        [System.Serializable] public class DropdownEvent : UnityEngine.Events.UnityEvent<int> { }
+
         int m_Value;
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
+        // A changed value is sent to onValueChanged, as when the player picks an option.
         public int value
         {
             get => m_Value;
-            set => m_Value = System.Math.Max(0, System.Math.Min(value, options.Count - 1));
+            set => SetValue(value, true);
+        }
+
+        public void SetValueWithoutNotify(int input) => SetValue(input, false);
+
+        void SetValue(int input, bool notify)
+        {
+            int v = System.Math.Max(0, System.Math.Min(input, options.Count - 1));
+            if (v == m_Value) return;
+            m_Value = v;
+            if (notify) onValueChanged.Invoke(v);
         }
 
         public void Hide()

@@ -38,7 +38,8 @@ namespace UnityEngine
             SceneManager.ResetState();
             Time.ResetClock();
             Application.isPlaying = false;
-            Application.s_quit = false;
+            Application.ResetState();
+            Screen.SetResolution(1920, 1080, true); // a new start: the window is the engine's own again
             onReset?.Invoke();
         }
 
@@ -107,7 +108,19 @@ namespace UnityEngine
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
             : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        public static void Quit() => s_quit = true;
+        public static event Action quitting;
+        public static void Quit()
+        {
+            s_quit = true;
+            quitting?.Invoke();
+        }
+
+        internal static void ResetState()
+        {
+            s_quit = false;
+            quitting = null;
+            targetFrameRate = -1;
+        }
     }
 
     public class YieldInstruction { }

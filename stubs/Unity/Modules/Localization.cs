@@ -1,5 +1,6 @@
 // Stand-in for Unity's Localization package, UnityEngine.Localization, .Settings and .Tables (not
-// rebuilt). There are no string tables here: every string comes back as its table entry's key.
+// rebuilt). One string table per locale, which a host may fill (StringTable.AddEntry; table names are not told
+// apart); a key with no entry comes back as itself.
 // Locales: French "fr" and English "en" (index 1, as src expects), English selected.
 using System;
 using System.Collections.Generic;
@@ -69,19 +70,24 @@ namespace UnityEngine.Localization.Tables
         [SerializeField] long m_KeyId;
         public Type ReferenceType => !string.IsNullOrEmpty(m_Key) ? Type.Key : m_KeyId != 0 ? Type.Id : Type.Empty;
         internal string Text => ReferenceType == Type.Key ? m_Key : ReferenceType == Type.Id ? m_KeyId.ToString() : "";
+        public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
     }
 
     public class StringTableEntry
     {
-        internal StringTableEntry(string key) { Key = key; }
+        internal StringTableEntry(string key, string value) { Key = key; Value = value; }
         public string Key { get; }
-        public string GetLocalizedString(params object[] args) => LocalizedStringDatabase.Format(Key, args);
+        public string Value { get; }
+        public string GetLocalizedString(params object[] args) => LocalizedStringDatabase.Format(Value, args);
     }
 
     public class StringTable : ScriptableObject
     {
-        // No tables: every key has an entry whose text is the key.
-        public StringTableEntry GetEntry(string key) => new StringTableEntry(key);
+        readonly Dictionary<string, string> entries = new Dictionary<string, string>();
+
+        public StringTableEntry AddEntry(string key, string localized) { entries[key] = localized; return GetEntry(key); }
+        // A key with no entry has one whose text is the key.
+        public StringTableEntry GetEntry(string key) => new StringTableEntry(key, entries.TryGetValue(key, out var v) ? v : key);
     }
 }
 
@@ -105,13 +111,21 @@ namespace UnityEngine.Localization.Settings
     {
         internal static string Format(string text, object[] args) => args == null || args.Length == 0 ? text : string.Format(text, args);
 
+        readonly Dictionary<string, StringTable> tables = new Dictionary<string, StringTable>();
+
         public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) =>
-            Format(tableEntryReference.Text, arguments);
+            GetTable(tableReference, locale).GetEntry(tableEntryReference.Text).GetLocalizedString(arguments);
 
         public string GetLocalizedString(TableEntryReference tableEntryReference, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) =>
-            Format(tableEntryReference.Text, arguments);
+            GetLocalizedString(default, tableEntryReference, locale, fallbackBehavior, arguments);
 
-        public StringTable GetTable(TableReference tableReference, Locale locale = null) => new StringTable();
+        // The table of the locale given, else of the selected one.
+        public StringTable GetTable(TableReference tableReference, Locale locale = null)
+        {
+            string code = (locale ?? LocalizationSettings.SelectedLocale)?.Identifier.Code ?? "";
+            if (!tables.TryGetValue(code, out var table)) tables[code] = table = new StringTable();
+            return table;
+        }
     }
 
     public class LocalizationSettings : ScriptableObject
