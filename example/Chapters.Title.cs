@@ -35,7 +35,7 @@ public static partial class Chapters
         bool ok = Check(Player.WaitFor(() => SceneName == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
             "the splash goes on to the language picker");
         var buttons = picker.GetComponentsInChildren<ButtonMenuTitle>();
-        Show($"Splash, then {SceneName}; no locale saved yet, so one button per locale: {string.Join(", ", buttons.Select(b => b.text.text))}");
+        Show($"Splash, then {SceneName}; no locale saved (settings file: {Managers.S.HasSettingSave()}), so one button per locale: {string.Join(", ", buttons.Select(b => b.text.text))}");
         var french = buttons.First(b => b.text.text == "Français");
         Do($"Click \"{french.text.text}\"");
         Player.ClickMenu(french);
@@ -50,7 +50,7 @@ public static partial class Chapters
     // Without a save only New game shows; the links, the language, Quit; then New game starts anew.
     public static bool TitleScreen()
     {
-        Show($"Shown: {Shown()} | {menu.subtitle.text} | {FindBuildNumber()}");
+        Show($"Shown: {Shown()}; build number \"{FindBuildNumber()}\"");
         bool ok = Check(!menu.continueButton.activeSelf && menu.newGameButton.activeSelf, "with no save only New game shows");
         Do("Click Discord");
         Player.ClickMenu(discord);
@@ -82,7 +82,7 @@ public static partial class Chapters
         return ok;
     }
 
-    static string FindBuildNumber() => UnityEngine.Object.FindObjectOfType<BuildNumber>().text.text.Replace("\n", " ");
+    static string FindBuildNumber() => UnityEngine.Object.FindObjectOfType<BuildNumber>().text.text.Trim();
 
     // After a restart: the picker is skipped, Continue shows; New game over the save asks first.
     public static bool SaveKept()
@@ -147,7 +147,7 @@ public static partial class Chapters
     {
         var defaults = new SettingSave();
         OpenSettings();
-        Show($"Settings open on the {settings.visuals.currentTab.name} tab; applied now: {Applied()}");
+        Show($"Settings open on the {settings.visuals.currentTab.name} tab ({string.Join(", ", settingsButtons.Keys)}); applied now: {Applied()}");
         OpenTab("Audio");
         Do("Slide General volume to 0.4");
         Player.SetSlider(settings.generalVolume.slider, 0.4f);
@@ -174,6 +174,7 @@ public static partial class Chapters
         OpenSettings();
         Do("Click Reset all settings");
         Player.ClickButton(settingsButtons["Reset all settings"]);
+        Show($"The game asks first: popup open {settings.visuals.confirmPopup.gameObject.activeSelf}");
         Do("Confirm");
         Player.ClickButton(settingsConfirm);
         s = Managers.S.settingSave;

@@ -13,10 +13,10 @@ public static partial class GameData
         var en = Locale.CreateLocale("en");
         var fr = Locale.CreateLocale("fr");
         metaData.locales = new List<Locale> { en, fr };
-        metaData.discordServerUrl = "https://discord.gg/dayoftheshell";
+        metaData.discordServerUrl = "https://discord.gg/example-invite";
         buildData.storeData.context = StoreData.StoreContext.Steam;
         buildData.storeData.steam.appName = StoreData.SteamAppName.Main;
-        buildData.storeData.steam.wishlistPath = "steam://openurl/https://store.steampowered.com/app/0000000/";
+        buildData.storeData.steam.wishlistPath = "https://store.steampowered.com/app/0000000/";
         gameConfig.enableTutorial = true;
 
         foreach (var (locale, name, screen) in new[] { (en, "English", "Screen {0}"), (fr, "Français", "Écran {0}") })

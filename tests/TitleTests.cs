@@ -1,0 +1,60 @@
+// The start of the game through the program's own chapters: first boot and language (J01), the title
+// screen (J02), the save over a restart (J03), the settings over restarts (J04), the credits (J27).
+using UnityEngine;
+using UnityEngine.Localization.Settings;
+using Xunit;
+
+public class TitleTests
+{
+    // A first boot, the splash and the language picked: the title screen in French.
+    static void FirstBoot()
+    {
+        Game.Boot(3);
+        Assert.True(Chapters.Run("first boot", Chapters.FirstBoot));
+    }
+
+    [Fact]
+    public void J01_TheFirstBootAsksTheLanguageAndTheTitleKeepsIt()
+    {
+        FirstBoot();
+        Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
+        Assert.Equal("fr", Managers.S.settingSave.gameplay.locale);
+    }
+
+    [Fact]
+    public void J02_NewGameWithoutASaveStartsAtOnceAndMarksTheSaveStarted()
+    {
+        FirstBoot();
+        Assert.True(Chapters.Run("title screen", Chapters.TitleScreen));
+        Assert.Equal(1, Managers.S.save.lifetimeAchievements.initialized);
+        Assert.Contains("Narration_Cutscene_Intro_1", Managers.S.currentRun.seenLevels);
+    }
+
+    [Fact]
+    public void J03_AfterARestartTheSavedLocaleSkipsThePickerAndContinueShows()
+    {
+        FirstBoot();
+        Chapters.Run("title screen", Chapters.TitleScreen);
+        Assert.True(Chapters.Run("save kept", Chapters.SaveKept));
+        Assert.True(TitleScenes.continueGame.gameObject.activeInHierarchy);
+        Assert.False(TitleScenes.newGame.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void J04_SettingsLastOverARestartAndResetBringsTheDefaultsBack()
+    {
+        FirstBoot();
+        Assert.True(Chapters.Run("settings", Chapters.SettingsLast));
+        var defaults = new SettingSave().visuals;
+        Assert.Equal(defaults.maxFramerate, Application.targetFrameRate);
+        Assert.Equal(defaults.fullscreen, Screen.fullScreen);
+    }
+
+    [Fact]
+    public void J27_TheCreditsGoBackToTheTitleAtTheirEndOrOnCancel()
+    {
+        FirstBoot();
+        Assert.True(Chapters.Run("credits", Chapters.Credits));
+        Assert.Equal("MenuTitle", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+}
