@@ -86,7 +86,8 @@ public static class TitleScenes
     {
         var ui = BuildUI();
         Root("LevelManager").AddComponent<LevelManager>().data = GameData.levelData;
-        Root("BuildNumber").AddComponent<BuildNumber>().text = Text("Text", Root("BuildNumberCanvas").transform);
+        var build = Root("BuildNumber").AddComponent<BuildNumber>();
+        build.text = Text("Text", build.transform);
         var m = menu = Root("MenuTitle").AddComponent<MenuTitle>();
         var t = m.transform;
         m.transition = ui.transition;
