@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ChocDino.UIFX;
 using TMPro;
 using UnityEngine;
@@ -26,6 +27,7 @@ public class RoomSpec
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
+    public bool hub; // the Hub scene: BoardManager.isHub, no fight
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -85,12 +87,15 @@ public static partial class CombatRoom
         var level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
+        level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
 
         // Board
         var board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
+        board.isHub = spec.hub;
+        board.enableFight = !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -108,6 +113,7 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
@@ -133,6 +139,7 @@ public static partial class CombatRoom
         // Units
         var units = Root("UnitManager").AddComponent<UnitManager>();
         units.data = GameData.unitData;
+        units.powerData = GameData.powerData;
         h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
         foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
         spec.extras?.Invoke(h);
@@ -169,6 +176,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;

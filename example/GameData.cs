@@ -21,6 +21,7 @@ public static partial class GameData
     public static UnitManagerData unitData;
     public static CameraManagerData cameraData;
     public static FeedbackData feedbackData;
+    public static PowerData powerData;
     public static QuestData killEnemies;
     public static UnitData hero, gunner, brute;
 
@@ -131,6 +132,7 @@ public static partial class GameData
         d.mediumShake = new CameraManager.ShakeParams(0.2f, 0.3f);
         d.bigShake = new CameraManager.ShakeParams(0.4f, 0.5f);
 
+        powerData = Asset<PowerData>();
         feedbackData = Asset<FeedbackData>();
         feedbackData.white = Color.white;
         feedbackData.red = Color.red;

@@ -273,6 +273,7 @@ public class Save
         bugReportDatetimes = new List<string>();
         cheats = new CheatSave();
         skinsFound = new List<string>();
+        dropRates = new List<LootData>();
         weaponLevel = new Dictionary<Power.WeaponType, int>();
         lastRunWeapon = Power.WeaponType.None;
         lastRunUnlockedWeapon = Power.WeaponType.None;

@@ -1,0 +1,257 @@
+// The hub's part of the room builder: the Hub scene (the room's component set with BoardManager.isHub:
+// NPCs, the turtle, the shops' opener, the weapon altar's RewardSpawner, the hub portal), and what
+// every room's UI holds for the hub's jobs: the pause menu with its confirm popup, the dialogue
+// holder, the universal merchant, the NPC status boxes and the power choice cards.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using static Kit;
+
+public static partial class CombatRoom
+{
+    public const string HubScene = "Hub";
+
+    // What the hub's chapters and tests look at once the hub is loaded.
+    public class HubHandles
+    {
+        public NPC runemaster, blacksmith, tailor, warden;
+        public Turtle turtle;
+        public RewardSpawner weaponAltar;
+        public UniversalMerchantOpener opener;
+        public Portal portal => Managers.PORTALS.singlePortal;
+    }
+
+    public static HubHandles hub;
+
+    // The hub: no fight, the quest done at start, the hero in the middle.
+    public static RoomSpec Hub() => new RoomSpec
+    {
+        scene = HubScene,
+        hub = true,
+        heroPos = new Vector2Int(3, 1),
+        quest = GameData.hubQuest,
+        extras = BuildHub,
+    };
+
+    // Where each NPC stands and the tile in front of it, where the hero talks to it.
+    public static readonly Vector2Int RunemasterTalkTile = new Vector2Int(1, 4), BlacksmithTalkTile = new Vector2Int(1, 2),
+        WardenTalkTile = new Vector2Int(5, 4), TailorTalkTile = new Vector2Int(5, 2), TurtleTile = new Vector2Int(3, 4),
+        AltarTile = new Vector2Int(3, 3);
+
+    static void BuildHub(Handles h)
+    {
+        var hh = hub = new HubHandles();
+        var opener = hh.opener = Root("MerchantOpener").AddComponent<UniversalMerchantOpener>();
+        opener.upgradeData = GameData.upgradeShop;
+        opener.weaponData = GameData.weaponShop;
+        opener.skinData = GameData.skinShop;
+        opener.runemasterCamera = Child("RunemasterCamera", opener.transform, new Vector3(0, 3, 4)).gameObject.AddComponent<Camera>();
+        opener.weaponUpgradesCamera = Child("BlacksmithCamera", opener.transform, new Vector3(0, 3, 2)).gameObject.AddComponent<Camera>();
+        opener.skinsCamera = Child("TailorCamera", opener.transform, new Vector3(6, 3, 2)).gameObject.AddComponent<Camera>();
+
+        hh.runemaster = BuildNPC("Runemaster", RunemasterTalkTile + Vector2Int.left, RunemasterTalkTile, GameData.runemasterTalk, opener.OpenUpgrades);
+        hh.blacksmith = BuildNPC("Blacksmith", BlacksmithTalkTile + Vector2Int.left, BlacksmithTalkTile, GameData.blacksmithTalk, opener.OpenWeaponUpgrades);
+        hh.tailor = BuildNPC("Tailor", TailorTalkTile + Vector2Int.right, TailorTalkTile, GameData.tailorTalk, opener.OpenSkins);
+        hh.warden = BuildNPC("Warden", WardenTalkTile + Vector2Int.right, WardenTalkTile, GameData.wardenTalk, null);
+        hh.warden.isHubWarden = true;
+
+        // The turtle, petted from the tile in front of it; its celebration clip ends the celebration.
+        var turtleGo = Root("Turtle");
+        turtleGo.transform.position = new Vector3(TurtleTile.x, 0, TurtleTile.y + 1);
+        var turtle = hh.turtle = turtleGo.AddComponent<Turtle>();
+        turtle.turtleAnimator = turtleGo.AddComponent<Animator>();
+        var clips = new RuntimeAnimatorController();
+        clips.events["CELEBRATION"] = new List<AnimationEvent> { new AnimationEvent { functionName = nameof(Turtle.FinishCelebration), time = 0.4f } };
+        turtle.turtleAnimator.runtimeAnimatorController = clips;
+        turtle.celebrationFX = Prefab("CelebrationFX");
+        StepTrigger("PetTrigger", turtleGo.transform, TurtleTile, false).OnTrigger.AddListener(turtle.Pet);
+
+        // The weapon altar: the portal manager's reward spawner, which offers a weapon once the altar is unlocked.
+        var altar = hh.weaponAltar = Root("WeaponAltar").AddComponent<RewardSpawner>();
+        altar.transform.position = new Vector3(AltarTile.x, 0, AltarTile.y);
+        altar.overrideRewards = true;
+        altar.overriddenRewards = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Weapon };
+        altar.overriddenRewardCount = 1;
+        altar.lightBallFX = Prefab("LightBallFX");
+        Child("Ball", altar.lightBallFX.transform);
+        altar.rewardLandingFX = Prefab("RewardLandingFX");
+        var portals = Object.FindObjectOfType<PortalManager>(true);
+        portals.rewardSpawner = altar;
+        portals.teleportFx = Prefab("TeleportFX");
+    }
+
+    static NPC BuildNPC(string name, Vector2Int pos, Vector2Int talkTile, NPCDialogueData talk, UnityAction onInteract)
+    {
+        var go = Root(name);
+        go.transform.position = new Vector3(pos.x, 0, pos.y);
+        var npc = go.AddComponent<NPC>();
+        npc.id = name;
+        npc.dialogues = talk;
+        npc.dialogueDelay = 0.2f;
+        if (onInteract != null) npc.OnInteract.AddListener(onInteract);
+        StepTrigger("TalkTrigger", go.transform, talkTile, false).OnTrigger.AddListener(npc.UIInteract);
+        return npc;
+    }
+
+    // A trigger that fires each time the hero ends a move on its tile.
+    static EventTrigger StepTrigger(string name, Transform parent, Vector2Int tile, bool once)
+    {
+        var t = Child(name, parent).gameObject.AddComponent<EventTrigger>();
+        t.transform.position = new Vector3(tile.x, 0, tile.y);
+        t.triggerOnce = once;
+        return t;
+    }
+
+    // ---------------------------------------------------------------- every room's UI
+    static partial void AddHubUI(UIManager ui)
+    {
+        var t = ui.transform;
+        BuildPauseMenu(ui);
+
+        var dh = ui.dialogueHolder = Child("DialogueHolder", t).gameObject.AddComponent<DialogueHolder>();
+        dh.holder = Hidden("Box", dh.transform);
+        dh.canvasGroup = dh.holder.AddComponent<CanvasGroup>();
+        dh.text = Text("Line", dh.holder.transform);
+        dh.portrait = Child("Portrait", dh.holder.transform).gameObject.AddComponent<Image>();
+        dh.inputIcon = Child("InputIcon", dh.holder.transform).gameObject.AddComponent<Image>();
+
+        ui.NPCUIHolder = Child("NPCUI", t);
+        var box = ui.npcStatusBoxPrefab = Prefab("NPCStatusBox").AddComponent<NPCStatusBox>();
+        box.icon = Child("Icon", box.transform).gameObject.AddComponent<Image>();
+        box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
+
+        BuildMerchant(ui);
+        if (ui.powers == null) BuildPowerCards(ui);
+        ui.inRunMerchant ??= Child("InRunMerchant", t).gameObject.AddComponent<InRunMerchant>();
+
+        // The HUD's build: the weapon icon and the stat icons, selectable while paused.
+        var w = ui.hUD.weaponIcon;
+        w.isWeapon = true;
+        w.selectable = w.GetComponent<Button>();
+        w.image ??= Child("Image", w.transform).gameObject.AddComponent<Image>();
+        w.backgroundImage ??= Child("Background", w.transform).gameObject.AddComponent<Image>();
+        w.outline ??= Child("Outline", w.transform).gameObject.AddComponent<Image>();
+        w.text ??= Text("Text", w.transform);
+        var icon = ui.hUD.powerIconPrefab ??= Prefab("PowerIcon").AddComponent<PowerIcon>();
+        icon.selectable ??= icon.gameObject.AddComponent<Button>();
+        icon.image ??= Child("Image", icon.transform).gameObject.AddComponent<Image>();
+        icon.backgroundImage ??= Child("Background", icon.transform).gameObject.AddComponent<Image>();
+        icon.outline ??= Child("Outline", icon.transform).gameObject.AddComponent<Image>();
+        icon.text ??= Text("Text", icon.transform);
+    }
+
+    static void BuildPauseMenu(UIManager ui)
+    {
+        var pause = ui.pauseMenu = Child("PauseMenu", ui.transform).gameObject.AddComponent<PauseMenu>();
+        pause.holder = Hidden("Holder", pause.transform);
+        pause.canvasGroup = pause.holder.AddComponent<CanvasGroup>();
+        var ht = pause.holder.transform;
+        pause.firstSelected = Button("Resume", ht, pause.Resume).gameObject;
+        Button("Settings", ht, pause.OpenSettings);
+        Button("GiveUp", ht, pause.RestartRun);
+        Button("QuitToTitle", ht, pause.Quit);
+
+        var popup = pause.confirmPopup = Hidden("ConfirmPopup", pause.transform).AddComponent<ConfirmPopup>();
+        popup.canvasGroup = popup.gameObject.AddComponent<CanvasGroup>();
+        popup.settingsCanvasGroup = pause.canvasGroup;
+        popup.title = Child("Title", popup.transform).gameObject;
+        popup.titlePlusSubtitle = Hidden("TitleAndSubtitle", popup.transform);
+        Button("Confirm", popup.transform, popup.Interact);
+        popup.cancelButton = Button("Cancel", popup.transform, popup.Cancel);
+    }
+
+    static void BuildMerchant(UIManager ui)
+    {
+        var m = ui.universalMerchant = Child("UniversalMerchant", ui.transform).gameObject.AddComponent<UniversalMerchant>();
+        m.defaultData = GameData.defaultShop;
+        m.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
+        var panel = m.uiPanel = Hidden("Panel", m.transform).AddComponent<UIPanel>();
+        panel.inputLayer = InputManager.Layer.Merchant;
+        panel.canvasGroup = panel.gameObject.AddComponent<CanvasGroup>();
+        var pt = panel.transform;
+        m.title = Text("Title", pt);
+        m.categoryHolder = Child("Categories", pt);
+        m.closeUpPanel = Child("CloseUp", pt).gameObject;
+        m.closeUpIcon = Child("Icon", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
+        m.closeUpTitle = Text("Title", m.closeUpPanel.transform);
+        m.closeUpSubtitle = Text("Subtitle", m.closeUpPanel.transform);
+        m.closeUpSeparator = Child("Separator", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
+        m.closeUpDescription = Text("Description", m.closeUpPanel.transform);
+        var cat = m.categoryPrefab = Prefab("MerchantCategory").AddComponent<UniversalMerchantCategory>();
+        cat.titleText = Text("Title", cat.transform);
+        cat.itemHolder = Child("Items", cat.transform).gameObject.AddComponent<GridLayoutGroup>();
+    }
+
+    static UniversalMerchantItem merchantItem;
+
+    // The shops' item, an asset prefab: one button per state, wired to what that state does.
+    public static UniversalMerchantItem MerchantItemPrefab()
+    {
+        if (merchantItem != null && merchantItem.transform.parent == GameData.assetsRoot) return merchantItem;
+        var item = merchantItem = AssetPrefab("MerchantItem").AddComponent<UniversalMerchantItem>();
+        var t = item.transform;
+        GameObject Holder(string name, UnityAction onClick)
+        {
+            var b = Button(name, t, onClick);
+            b.gameObject.AddComponent<Image>();
+            return b.gameObject;
+        }
+        item.lockedHolder = Holder("Locked", item.UITryBuyLocked);
+        item.forSaleHolder = Holder("ForSale", item.UIBuy);
+        item.ownedHolder = Holder("Owned", item.UIEquip);
+        item.equippedHolder = Holder("Equipped", null);
+        item.forSaleBg = item.forSaleHolder.GetComponent<Image>();
+        item.ownedBg = item.ownedHolder.GetComponent<Image>();
+        item.priceText = Text("Price", t);
+        item.icon = Child("Icon", t).gameObject.AddComponent<Image>();
+        item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
+        item.buyFx = Child("BuyFX", t).gameObject.AddComponent<Coffee.UIExtensions.UIParticle>();
+        item.upgradeFx = Child("UpgradeFX", t).gameObject;
+        return item;
+    }
+
+    // The power choice: three cards in their slots, the reroll and skip buttons below.
+    static void BuildPowerCards(UIManager ui)
+    {
+        ui.powers = Hidden("Powers", ui.transform);
+        var pt = ui.powers.transform;
+        ui.powersCanvasGroup = ui.powers.AddComponent<CanvasGroup>();
+        ui.powersSelectTitle = Text("Title", pt);
+        ui.powerBottomButtons = Child("BottomButtons", pt).gameObject;
+        PowerMenuButton MenuButton(string name, UnityAction onClick)
+        {
+            var b = Child(name, ui.powerBottomButtons.transform).gameObject.AddComponent<PowerMenuButton>();
+            b.text = Text("Text", b.transform);
+            b.button = Button("Button", b.transform, onClick);
+            return b;
+        }
+        ui.rerollButton = MenuButton("Reroll", null);
+        ui.skipButton = MenuButton("Skip", ui.SkipPower);
+        ui.powerCards = new List<PowerCard>();
+        for (int i = 0; i < 3; i++)
+        {
+            var card = Child("Card", Child("Slot" + i, pt)).gameObject.AddComponent<PowerCard>();
+            var ct = card.transform;
+            card.fadeOutDuration = 0.3f;
+            card.button = card.gameObject.AddComponent<Button>();
+            card.button.targetGraphic = card.background = card.gameObject.AddComponent<Image>();
+            card.button.onClick.AddListener(card.Click);
+            card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
+            card.newText = Child("New", ct).gameObject;
+            card.fxBehindFrame = Child("FXBehind", ct).gameObject.AddComponent<Image>();
+            card.fxOverFrame = Child("FXOver", ct).gameObject;
+            card.title = Text("Title", ct);
+            card.subtitle = Text("Subtitle", ct);
+            card.separator = Child("Separator", ct).gameObject.AddComponent<Image>();
+            card.iconHolder = Child("IconHolder", ct).gameObject;
+            card.icon = card.iconHolder.AddComponent<Image>();
+            card.description = Text("Description", ct);
+            card.powerUpgradeFx = Child("UpgradeFX", ct).gameObject;
+            card.blessedWeaponHolder = Child("Blessed", ct).gameObject;
+            card.blessedWeaponText = Text("Text", card.blessedWeaponHolder.transform);
+            ui.powerCards.Add(card);
+        }
+    }
+}
