@@ -1,6 +1,6 @@
 // The objects that every scene holds: SaveManager, InputManager with its layers, SoundManager,
 // MusicManager, RumbleManager. The first scene that loads builds them; their own Awake keeps one of
-// each across scenes (DontDestroyOnLoad), except the MusicManager, which each scene holds anew.
+// each across scenes (DontDestroyOnLoad); the MusicManager, which has no such Awake, sits under the SoundManager.
 using UnityEngine.InputSystem;
 using static Kit;
 
@@ -31,9 +31,9 @@ public static class Persistent
         input.uiPrompt = go.AddComponent<InputsUIPrompt>();
         input.credits = go.AddComponent<InputsCredits>();
 
-        Root("SoundManager").AddComponent<SoundManager>();
+        var sound = Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
+        // Under the SoundManager, which keeps it across scenes (MusicManager has no DontDestroyOnLoad of its own).
+        Child("MusicManager", sound.transform).gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
     }
-
-    public static void BuildMusic() => Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
 }
