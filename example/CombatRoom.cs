@@ -38,6 +38,8 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public BoardManager board;
+        public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
         public Unit gunner => units.GetValueOrDefault("Gunner");
         public Unit brute => units.GetValueOrDefault("Brute");
@@ -87,7 +89,7 @@ public static partial class CombatRoom
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
 
         // Board
-        var board = Root("BoardManager").AddComponent<BoardManager>();
+        var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
@@ -120,7 +122,7 @@ public static partial class CombatRoom
         }
 
         // Portals
-        var portals = Root("PortalManager").AddComponent<PortalManager>();
+        var portals = h.portals = Root("PortalManager").AddComponent<PortalManager>();
         portals.singlePortal = BuildPortal("SinglePortal", portals.transform, new Vector2Int(0, 6));
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
@@ -311,6 +313,7 @@ public static partial class CombatRoom
         var unit = go.AddComponent<Unit>();
         unit.data = data;
         unit.tooltipTrigger = go.AddComponent<TooltipTrigger>();
+        unit.OnHoverExit.AddListener(unit.tooltipTrigger.HoverExit);
         unit.body = Child("Body", go.transform);
         unit.visuals = Child("Visuals", unit.body).gameObject;
         unit.renderers = new List<Renderer> { Child("Mesh", unit.visuals.transform).gameObject.AddComponent<SkinnedMeshRenderer>() };
@@ -350,6 +353,7 @@ public static partial class CombatRoom
         c.events["ATTACK"] = new List<AnimationEvent> { E("AttackImpact", 0.3f) };
         c.events["HURT"] = new List<AnimationEvent> { E("FinishHurt", 0.35f) };
         c.events["DEATH"] = new List<AnimationEvent> { E("FinishDeath", 0.8f) };
+        c.events["BOSS_INTRO"] = new List<AnimationEvent> { E("FinishIntro", 1f) };
         c.events["POWERUP_TO_IDLE"] = new List<AnimationEvent> { E("FinishPowerUp", 0.7f) };
         return c;
     }

@@ -29,6 +29,7 @@ public static class Kit
             GameData.Ensure();
             Persistent.builtInThisScene = null;
             if (SaveManager.instance == null) Persistent.Build();
+            Persistent.BuildMusic();
             build();
             var mine = roots.Where(r => r.transform != prefabs).ToList();
             roots.Clear();

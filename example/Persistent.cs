@@ -1,6 +1,6 @@
 // The objects that every scene holds: SaveManager, InputManager with its layers, SoundManager,
-// MusicManager, RumbleManager. The first scene that loads builds them; their own Awake keeps one of
-// each across scenes (DontDestroyOnLoad).
+// RumbleManager, built by the first scene that loads (their own Awake keeps one of each across
+// scenes, DontDestroyOnLoad); and the MusicManager, which each scene holds.
 using UnityEngine.InputSystem;
 using static Kit;
 
@@ -33,6 +33,8 @@ public static class Persistent
 
         Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
-        Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
     }
+
+    // The MusicManager keeps no copy across scenes: each scene holds its own.
+    public static void BuildMusic() => Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
 }

@@ -25,6 +25,12 @@ public static partial class Player
     {
         Vector2 screen = Managers.CAM.camRef.WorldToScreenPoint(new Vector3(tile.x, 0, tile.y));
         Mouse.current.position.value = screen;
+        // A pointer put to sleep by keys wakes once the mouse has moved for a moment.
+        for (int i = 0; i < 10 && !Managers.INPUT.pointerEnabled; i++)
+        {
+            Managers.INPUT.Point(Ctx(InputActionPhase.Performed, screen));
+            EngineHost.Step();
+        }
         Managers.INPUT.Point(Ctx(InputActionPhase.Performed, screen));
         EngineHost.Step();
     }
@@ -43,11 +49,11 @@ public static partial class Player
         EngineHost.Step();
     }
 
-    // Holds a control down for a number of frames, then releases it.
-    public static void Hold(Action<InputAction.CallbackContext> handler, int frames)
+    // Holds a control down for a number of frames (a stick or wheel at value), then releases it.
+    public static void Hold(Action<InputAction.CallbackContext> handler, int frames, object value = null)
     {
-        handler(Ctx(InputActionPhase.Started));
-        handler(Ctx(InputActionPhase.Performed));
+        handler(Ctx(InputActionPhase.Started, value));
+        handler(Ctx(InputActionPhase.Performed, value));
         EngineHost.Step(frames);
         handler(Ctx(InputActionPhase.Canceled));
         EngineHost.Step();

@@ -233,6 +233,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
         );
         
         if (d.amount == 0) return;
+        OnElementTouch.Invoke();
         
         EntityHit hit = new (null, entity, HitResult.Successful, false, ListUtils.ToSingletonList(d));
         
@@ -456,6 +457,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
     
     public void ElementTouch(IDamageableEntity target)
     {
+        OnElementTouch.Invoke();
         EntityHit.Damage d = new(
             GetDamageOnTarget(target),
             AttackUtils.DamageSource.Hazard,
@@ -491,6 +493,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
 
     public void ElementSuccess(EntityHit hit)
     {
+        OnElementDamage.Invoke();
         hit.target.TakeAttackDamage(hit);
         
         if ((hit.target as Unit) == Managers.HERO && createCoversWhereNoDamage)
@@ -501,6 +504,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
 
     public void ElementOnProtected(EntityHit hit, bool protectionWasIceShield = false)
     {
+        OnElementMiss.Invoke();
         if (protectionWasIceShield)
         {
             TextFeedback.NewBouncy().Init(hit.target, Utils.iconIceShield + Managers.U.data.blockedFeedbackText.GetLocalizedString(), TextFeedback.Color.BLUE);

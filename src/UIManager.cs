@@ -403,6 +403,8 @@ public class UIManager : MonoBehaviour {
     #region Tooltips
 
     public void SetCurrentToolTipTrigger(TooltipTrigger newTrigger) {
+        cursorHolder.currentTooltipTrigger = newTrigger;
+        if (HoveringTooltip()) CreateTooltip(); else DestroyTooltip();
     }
 
     public void CreateTooltip() {

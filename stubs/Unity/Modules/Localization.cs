@@ -39,6 +39,7 @@ namespace UnityEngine.Localization
         [SerializeField] TableEntryReference m_TableEntryReference;
 
         public LocalizedString() { }
+        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { m_TableReference = tableReference; m_TableEntryReference = entryReference; }
         public TableReference TableReference { get => m_TableReference; set => m_TableReference = value; }
         public TableEntryReference TableEntryReference { get => m_TableEntryReference; set => m_TableEntryReference = value; }
         public bool IsEmpty => TableReference.ReferenceType == TableReference.Type.Empty || TableEntryReference.ReferenceType == TableEntryReference.Type.Empty;
@@ -69,6 +70,7 @@ namespace UnityEngine.Localization.Tables
         [SerializeField] long m_KeyId;
         public Type ReferenceType => !string.IsNullOrEmpty(m_Key) ? Type.Key : m_KeyId != 0 ? Type.Id : Type.Empty;
         internal string Text => ReferenceType == Type.Key ? m_Key : ReferenceType == Type.Id ? m_KeyId.ToString() : "";
+        public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
     }
 
     public class StringTableEntry

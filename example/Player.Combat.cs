@@ -1,0 +1,55 @@
+// The player's moves in a run's combat rooms: aiming at and shooting an enemy, walking to a tile,
+// and fighting a room to its clear by shooting the nearest enemy it sees, or waiting.
+using System.Linq;
+using UnityEngine;
+
+public static partial class Player
+{
+    public static Unit NearestEnemy() => Managers.U.enemies.Where(e => e != null && !e.isDead && e.isVisible && !e.unTargetable && e.tile != null)
+        .OrderBy(e => e.GetDistanceToHero()).FirstOrDefault();
+
+    // Aims at an enemy: the hit that the hero would make, as the precision cursor previews it.
+    public static Attack.EntityHit AimAt(Unit enemy)
+    {
+        PointAt(enemy.tile.pos);
+        EngineHost.Step(2);
+        return Managers.HERO.attack?.entityHits.FirstOrDefault(h => h.target == (IDamageableEntity)enemy);
+    }
+
+    public static bool Shoot(Unit enemy)
+    {
+        var hit = AimAt(enemy);
+        int hp = enemy.currentHealth;
+        Chapters.Do($"Shoot {enemy.name} at {enemy.tile.pos}: {hit?.result} for {hit?.totalDamage} (precision {Managers.HERO.attack?.displayedPrecision}%)");
+        Click();
+        bool ok = WaitForHeroTurn();
+        Chapters.Show($"{enemy.name}: {hp} -> {(enemy == null || enemy.isDead ? "dead" : enemy.currentHealth + " HP")}");
+        return ok;
+    }
+
+    public static bool WalkTo(Vector2Int tile)
+    {
+        PointAt(tile);
+        Chapters.Do($"Walk to {tile}");
+        Click();
+        return WaitForHeroTurn();
+    }
+
+    public static bool WaitTurn()
+    {
+        Chapters.Do("Wait");
+        PressWait();
+        return WaitForHeroTurn();
+    }
+
+    // Shoots the nearest enemy in sight each turn, or waits, until the room's quest is done.
+    public static bool FightUntilClear(int maxTurns = 30)
+    {
+        for (int i = 0; i < maxTurns && !Managers.B.freeMove; i++)
+        {
+            var enemy = NearestEnemy();
+            if (!(enemy != null ? Shoot(enemy) : WaitTurn()) && !Managers.B.freeMove) return false;
+        }
+        return Managers.B.freeMove;
+    }
+}
