@@ -26,6 +26,7 @@ public class RoomSpec
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
+    public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -91,6 +92,7 @@ public static partial class CombatRoom
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
+        board.enableFight = spec.enableFight;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -125,6 +127,7 @@ public static partial class CombatRoom
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
+        portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
@@ -133,6 +136,7 @@ public static partial class CombatRoom
         // Units
         var units = Root("UnitManager").AddComponent<UnitManager>();
         units.data = GameData.unitData;
+        units.powerData = GameData.powerData;
         h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
         foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
         spec.extras?.Invoke(h);
@@ -169,6 +173,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.OnTrigger.AddListener(portal.Enter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;

@@ -22,6 +22,7 @@ public static partial class GameData
     public static CameraManagerData cameraData;
     public static FeedbackData feedbackData;
     public static QuestData killEnemies;
+    public static PowerData powerData;
     public static UnitData hero, gunner, brute;
 
     static bool built;
@@ -72,7 +73,14 @@ public static partial class GameData
 
         // Rooms: World1 fights; each area adds its rooms and the levels (scenes) that play them.
         var ld = levelData = Asset<LevelManagerData>();
-        ld.procDifRooms = new List<ProcDifRoom> { Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
+        ld.procDifRooms = new List<ProcDifRoom>
+        {
+            Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight), Room(ProcDifRoom.World.World1, ProcDifRoom.Type.PowerReward),
+            Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight), Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight),
+            Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight), Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Merchant),
+            Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Boss), Room(ProcDifRoom.World.World2, ProcDifRoom.Type.Fight),
+            Room(ProcDifRoom.World.World2, ProcDifRoom.Type.Boss),
+        };
         ld.procDifLevels = new List<ProcDifLevel> { Level(CombatRoom.SceneName, ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
         ld.defaultSkin = AssetPrefab("DefaultSkin").AddComponent<Power>();
         ld.defaultSkin.skinMaterial = new Material((Shader)null);
@@ -111,6 +119,9 @@ public static partial class GameData
         gunner.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         brute = UnitDataOf(UnitData.Team.Enemy, hp: 4, damage: 1, precision: 90, move: 2);
         brute.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
+
+        powerData = Asset<PowerData>();
+        powerData.RewardBuffGenericFX = AssetPrefab("RewardBuffGenericFX");
 
         var d = cameraData = Asset<CameraManagerData>();
         d.heroTargetBodyPart = Unit.BodyPart.FEET;

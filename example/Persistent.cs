@@ -31,8 +31,9 @@ public static class Persistent
         input.uiPrompt = go.AddComponent<InputsUIPrompt>();
         input.credits = go.AddComponent<InputsCredits>();
 
-        Root("SoundManager").AddComponent<SoundManager>();
+        var sound = Root("SoundManager");
+        sound.AddComponent<SoundManager>();
+        sound.AddComponent<MusicManager>().musicData = GameData.musicData; // kept across scenes with the SoundManager
         Root("RumbleManager").AddComponent<RumbleManager>();
-        Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
     }
 }

@@ -69,6 +69,7 @@ namespace UnityEngine.Localization.Tables
         [SerializeField] long m_KeyId;
         public Type ReferenceType => !string.IsNullOrEmpty(m_Key) ? Type.Key : m_KeyId != 0 ? Type.Id : Type.Empty;
         internal string Text => ReferenceType == Type.Key ? m_Key : ReferenceType == Type.Id ? m_KeyId.ToString() : "";
+        public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
     }
 
     public class StringTableEntry
