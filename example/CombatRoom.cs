@@ -28,6 +28,7 @@ public class RoomSpec
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
     public bool hub; // the Hub scene: BoardManager.isHub, no fight
+    public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -97,7 +98,7 @@ public static partial class CombatRoom
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
         board.isHub = spec.hub;
-        board.enableFight = !spec.hub;
+        board.enableFight = spec.enableFight && !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -133,6 +134,7 @@ public static partial class CombatRoom
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
+        portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
 
         Root("ControlsManager").AddComponent<ControlsManager>();

@@ -121,6 +121,9 @@ public static partial class GameData
         brute = UnitDataOf(UnitData.Team.Enemy, hp: 4, damage: 1, precision: 90, move: 2);
         brute.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
 
+        powerData = Asset<PowerData>();
+        powerData.RewardBuffGenericFX = AssetPrefab("RewardBuffGenericFX");
+
         var d = cameraData = Asset<CameraManagerData>();
         d.heroTargetBodyPart = Unit.BodyPart.FEET;
         d.distanceToHero = -12;
