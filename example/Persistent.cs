@@ -31,8 +31,9 @@ public static class Persistent
         input.uiPrompt = go.AddComponent<InputsUIPrompt>();
         input.credits = go.AddComponent<InputsCredits>();
 
-        Root("SoundManager").AddComponent<SoundManager>();
+        var sound = Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
-        Root("MusicManager").AddComponent<MusicManager>().musicData = GameData.musicData;
+        // Under the SoundManager, which keeps it across scenes (MusicManager has no DontDestroyOnLoad of its own).
+        Child("MusicManager", sound.transform).gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
     }
 }

@@ -78,6 +78,8 @@ namespace Steamworks
             return true;
         }
 
+        public static bool GetStat(string pchName, out int pData) => stats.TryGetValue(pchName, out pData);
+
         public static bool StoreStats() => true;
     }
 }

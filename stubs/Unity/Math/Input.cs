@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy UnityEngine.Input, KeyCode, Cursor, CursorLockMode and CursorMode (engine not rebuilt): headless, no key or button is ever down and the mouse stays at (0, 0, 0).
+// Stand-in for Unity's legacy UnityEngine.Input, KeyCode, Cursor, CursorLockMode and CursorMode (engine not rebuilt): headless, no button is ever down and the mouse stays at (0, 0, 0); a key is down for one frame when the host presses it (PressKey, not a Unity API).
 namespace UnityEngine
 {
     public static class Input
@@ -6,7 +6,17 @@ namespace UnityEngine
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
-        public static bool GetKeyDown(KeyCode key) => false;
+        static KeyCode s_key;
+        static int s_keyFrame = -1;
+
+        // Not a Unity API: the host presses a key; GetKeyDown reads it in the next frame.
+        public static void PressKey(KeyCode key)
+        {
+            s_key = key;
+            s_keyFrame = Time.frameCount + 1;
+        }
+
+        public static bool GetKeyDown(KeyCode key) => key == s_key && Time.frameCount == s_keyFrame;
         public static bool GetMouseButtonDown(int button) => false;
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest and UnityEngine.WWWForm (engine not
 // rebuilt): Post really sends the form's fields, url-encoded, with System.Net.Http in the background;
-// the operation that SendWebRequest returns is done on the first frame after the reply (or failure).
+// the operation that SendWebRequest returns is done on the first frame after the reply (or failure). A host may send
+// the requests for a host name to another address (hostAddresses, not a Unity API), e.g. a service's local replacement.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -28,12 +29,16 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient client = new HttpClient();
+
+        // Not a Unity API: host name -> address (scheme, host, port) that takes its requests; the path and query stay.
+        public static readonly Dictionary<string, string> hostAddresses = new Dictionary<string, string>();
         readonly string url;
         readonly WWWForm form;
 
         UnityWebRequest(string url, WWWForm form)
         {
-            this.url = url;
+            var uri = new Uri(url);
+            this.url = hostAddresses.TryGetValue(uri.Host, out var to) ? to.TrimEnd('/') + uri.PathAndQuery : url;
             this.form = form;
         }
 

@@ -1,0 +1,264 @@
+// The meta chapters, after the others': a bug report, the cheat menu in a room and the time-to-kill
+// test room, the achievements and lifetime stats, a defeat's forms and everything the forms service
+// received over the playthrough, and a demo build's last room with its end screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player;
+
+public static partial class Chapters
+{
+    static partial void AddMeta(List<(string, Func<bool>)> c)
+    {
+        c.Add(("Meta: report a bug", BugReport));
+        c.Add(("Meta: the cheat menu, and the time-to-kill test room", CheatsAndPlaytest));
+        c.Add(("Meta: achievements and lifetime stats; the cheat that erases them", AchievementsAndStats));
+        c.Add(("Meta: the hero dies (F6): the forms of a defeat, and all the forms received", DefeatForms));
+        c.Add(("Meta: a demo build's last room, the demo end screen, wishlist and Discord", DemoEnd));
+    }
+
+    // The meta jobs play in a room, with its UI: the one the playthrough is in, or (when the chain
+    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it.
+    static bool InARoom()
+    {
+        if (Managers.UI?.cheatMenu == null || Managers.B == null)
+        {
+            SceneManager.LoadScene(CombatRoom.SceneName);
+            EngineHost.Step();
+        }
+        return WaitForHeroTurn();
+    }
+
+    // ---------------------------------------------------------------- J31
+    public static bool BugReport()
+    {
+        bool ok = InARoom();
+        var bug = Managers.UI.bugReporter;
+        int before = GoogleForms.received.Count;
+        Do("Click the bug report button");
+        ok &= Check(ClickButton("ReportBug"), "the bug report button is shown");
+        ok &= Check(bug.open && Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt, "the form opens on the UI prompt layer");
+        Do("Pick \"Feedback\", write a description and a contact, leave the GDPR box unticked, click Send");
+        bug.feedbackType.value = 1;
+        Type(bug.description, "The turtle looks sad when I leave the hub.");
+        Type(bug.contactInfo, "player@example.com");
+        bool sent = ClickButton(bug.sendButton);
+        Show($"Send is {(bug.sendButton.interactable ? "on" : "off")} (label alpha {bug.sendButtonText.alpha}): {(sent ? "sent" : "nothing sent")}");
+        ok &= Check(!sent, "Send stays off until the GDPR box is ticked");
+        Do("Tick the GDPR box, click Send");
+        SetToggle(bug.GDPRCheckbox, true);
+        ok &= Check(ClickButton(bug.sendButton), "Send is on with a description and the GDPR box");
+        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the form reached the forms service");
+        var form = ShowForms(before).LastOrDefault();
+        ok &= Check(form?.formId == "FORM_ID_PLACEHOLDER" && form[bug.GetIssueFieldName()] == "Feedback"
+            && form[bug.GetLevelFieldName()] == SceneManager.GetActiveScene().name && form[bug.GetContactFieldName()] == "player@example.com",
+            "the bug form holds the issue type, scene and contact");
+        Show($"The form is closed ({!bug.open}), cleared (\"{bug.description.text}\"), the thank-you shows; reports this week in the save: {Managers.S.save.bugReportDatetimes.Count} (the button hides at 20)");
+        return ok & Check(!bug.open && Managers.S.save.bugReportDatetimes.Count >= 1, "the report's time is kept in the save");
+    }
+
+    // ---------------------------------------------------------------- J32, J30 (TTK test)
+    public static bool CheatsAndPlaytest()
+    {
+        bool ok = InARoom();
+        var menu = Managers.UI.cheatMenu;
+        Show($"The cheat toggle is shown: {menu.cheatToggle.gameObject.activeInHierarchy} (cheats on, not hidden)");
+        Do("Open the cheat menu, click \"Go to WIP level\"");
+        SetToggle(menu.cheatToggle, true);
+        ok &= Check(menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.cheats, "the panel opens on the cheats layer, above all");
+        ClickButton("Go to WIP level");
+        Show("Listed: " + string.Join(", ", menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
+        Do($"Click \"{CombatRoom.TTKScene}\"");
+        ok &= Check(ClickCheatListed(CombatRoom.TTKScene), "the work-in-progress room is listed");
+        ok &= Check(WaitFor(() => CombatRoom.current.spec.scene == CombatRoom.TTKScene && Managers.UI?.cheatMenu != menu), "the time-to-kill room loads");
+        Do("Cancel (the cheats layer is still on in the new room)");
+        Press(Managers.INPUT.Cancel);
+        ok &= WaitForHeroTurn();
+        menu = Managers.UI.cheatMenu;
+        var hero = CombatRoom.current.hero;
+
+        Do("Open the cheat menu, click \"Add coins\"");
+        SetToggle(menu.cheatToggle, true);
+        int coins = Managers.S.currentRun.coins;
+        ClickButton("Add coins");
+        Show($"Coins {coins} -> {Managers.S.currentRun.coins} (HUD \"{Managers.UI.hUD.coins.text}\")");
+        ok &= Check(Managers.S.currentRun.coins == coins + 100, "the run holds 100 more coins");
+        Do("Click \"Take 1 damage\", then \"Heal 1 HP\"");
+        ClickButton("Take 1 damage");
+        int hurt = hero.currentHealth;
+        ClickButton("Heal 1 HP");
+        Show($"HP {hurt} -> {hero.currentHealth} of {hero.GetMaxHealth()}");
+        ok &= Check(hero.currentHealth == hurt + 1, "healing gives one HP back");
+        Do("Click \"Give minor power\"");
+        ClickButton("Give minor power");
+        var powers = menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToList();
+        Show("Listed: " + (powers.Count == 0 ? "(no minor power in the data)" : string.Join(", ", powers)));
+        if (powers.Count > 0)
+        {
+            Do($"Click \"{powers[0]}\"");
+            ClickCheatListed(powers[0]);
+            Show("The run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
+            Do("Cancel (back to the default cheats)");
+            Press(Managers.INPUT.Cancel);
+        }
+        var speed = UI<UnityEngine.UI.Slider>("GameSpeed");
+        Do("Move the game speed slider to 3, then back to 0");
+        SetSlider(speed, 3);
+        Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
+        ok &= Check(Time.timeScale == 0.5f, "speed 3 slows the game to half");
+        SetSlider(speed, 0);
+        Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
+        Do("Tick \"Video controls\", Cancel (the panel closes), press F2 twice and F4");
+        SetToggle(UI<UnityEngine.UI.Toggle>("Video controls"), true);
+        Press(Managers.INPUT.Cancel);
+        ok &= Check(!menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, "Cancel closes the panel");
+        PressKey(KeyCode.F2);
+        bool hudHidden = !Managers.UI.hUD.gameObject.activeSelf;
+        PressKey(KeyCode.F2);
+        PressKey(KeyCode.F4);
+        Show($"F2: HUD hidden {hudHidden}, F2 again: shown {Managers.UI.hUD.gameObject.activeSelf}; F4: dev overlay shown {Managers.UI.dev.activeSelf}");
+        ok &= Check(hudHidden && Managers.UI.hUD.gameObject.activeSelf && Managers.UI.dev.activeSelf, "the F-keys act with video controls on");
+
+        // The time-to-kill test: its menu opens when the room is cleared.
+        var ttk = UnityEngine.Object.FindObjectOfType<TTKTest>();
+        Do("Open the cheat menu, click \"Kill all enemies\", Cancel");
+        SetToggle(menu.cheatToggle, true);
+        ClickButton("Kill all enemies");
+        Press(Managers.INPUT.Cancel);
+        ok &= Check(WaitFor(() => ttk.menu.activeSelf), "clearing the room opens the time-to-kill menu");
+        Show($"Quest complete: {Managers.L.mainQuest.completed}; the time-to-kill menu asks for a note (turns {ttk.turns}, combat turns {ttk.combatTurns}, enemies {ttk.enemies})");
+        int before = GoogleForms.received.Count;
+        Do("Click Send with no note");
+        ok &= Check(!ClickButton(ttk.sendButton), "Send stays off while the note is empty");
+        Show("Send is off: nothing sent");
+        Do("Write a note, click Send");
+        Type(ttk.description, "Cleared with the cheat");
+        ok &= Check(ClickButton(ttk.sendButton), "Send is on with a note");
+        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the time-to-kill form reached the forms service");
+        var form = ShowForms(before).LastOrDefault();
+        return ok & Check(form?.formId == "YOUR_TTK_FORM_ID" && form[ttk.GetLevelFieldName()] == CombatRoom.TTKScene && form[ttk.GetEnemiessFieldName()] == "2",
+            "the form holds the room and its two enemies");
+    }
+
+    // ---------------------------------------------------------------- J29
+    public static bool AchievementsAndStats()
+    {
+        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        var lifetime = Managers.S.save.lifetimeAchievements.achievements.Where(a => a.Value != 0).OrderBy(a => a.Key);
+        Show("Lifetime counters in the save: " + string.Join(", ", lifetime.Select(a => $"{a.Key} {a.Value.AsString(a.Key)}")));
+        var all = GameData.metaData.achievementData.achievements;
+        Show("Steam stats: " + string.Join(", ", all.Where(a => a.useStatistics).Select(a => $"{a.statisticsName} {(SteamUserStats.GetStat(a.statisticsName, out int v) ? v : 0)}")));
+        var unlocked = Unlocked();
+        Show("Steam achievements unlocked: " + string.Join(", ", unlocked) + "; locked: " + string.Join(", ", all.Select(a => a.id).Except(unlocked)));
+        ok &= Check(unlocked.Contains("ACH_FIRST_KILL") && !unlocked.Contains("ACH_HOARDER"), "kills unlock their achievement; 100000 coins is out of reach");
+        Do("Open the cheat menu, click \"Erase achievements\", Cancel");
+        SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+        ClickButton("Erase achievements");
+        Press(Managers.INPUT.Cancel);
+        Show("Steam achievements unlocked: " + (Unlocked().Count == 0 ? "none" : string.Join(", ", Unlocked())) + $"; the save's counters stay (kills {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.KILL_ENEMIES)})");
+        return ok & Check(Unlocked().Count == 0, "the cheat clears the unlocked achievements");
+    }
+
+    public static List<string> Unlocked() => GameData.metaData.achievementData.achievements
+        .Where(a => SteamUserStats.GetAchievement(a.id, out bool done) && done).Select(a => a.id).ToList();
+
+    // ---------------------------------------------------------------- J30
+    public static bool DefeatForms()
+    {
+        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        int before = GoogleForms.received.Count;
+        var at = CombatRoom.current.hero.tile.pos;
+        Do("Press F6 (video controls are on): the hero dies");
+        PressKey(KeyCode.F6);
+        ok &= Check(WaitFor(() => GoogleForms.received.Count >= before + 3), "the level, run and run-duration forms reached the forms service");
+        var forms = ShowForms(before);
+        var analytics = Managers.ANALYTICS;
+        var level = forms.FirstOrDefault(f => f.formId == "LEVEL_FORM_ID");
+        var run = forms.FirstOrDefault(f => f.formId == "RUN_FORM_ID");
+        ok &= Check(level?[analytics.GetDeathCoordsFieldName()] == at.ToString() && run?[analytics.GetTagsFieldName()].Contains("defeat") == true,
+            "the level form holds where the hero died, the run form the defeat");
+        ok &= Check(forms.Any(f => f.formId == "YOUR_RUN_DURATION_FORM_ID"), "the run-duration tool posts on defeat");
+        var all = GoogleForms.received;
+        Show($"Over the playthrough the forms service received {all.Count} forms: " + string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}")));
+        return ok;
+    }
+
+    // ---------------------------------------------------------------- J33
+    public static bool DemoEnd()
+    {
+        Do("Start the demo build (its build data: Demo), in its first room");
+        GameData.content = BuildData.ContentContext.Demo;
+        try
+        {
+            Game.Restart(GameData.DemoScene);
+            bool ok = WaitForHeroTurn();
+            var L = Managers.L;
+            Show($"Content {Managers.S.buildData.contentContext}, save key {Managers.S.GetSaveKey()}, rooms: {string.Join(", ", L.GetRooms().Select(r => r.DisplayName()))}; levels: {string.Join(", ", L.GetAllLevels().Select(l => l.level))}");
+            ok &= Check(Managers.S.GetSaveKey() == "DOTSDemoSave" && L.GetRooms() == GameData.levelData.procDifRoomsDemo, "the demo keeps its own save and its own content");
+
+            Do("Open the cheat menu, \"Go to room\", click the last room");
+            SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+            ClickButton("Go to room");
+            var last = L.GetRooms().Last().DisplayName();
+            ok &= Check(ClickCheatListed(last), "the demo's rooms are listed");
+            ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && !Managers.UI.cheatMenu.cheatsPanel.activeSelf && Managers.S.currentRun.currentRoom == 2 && Managers.B != null), "the last room loads");
+            Press(Managers.INPUT.Cancel);
+            ok &= WaitForHeroTurn();
+            Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: the run is over when it is left ({Managers.L.RunIsOver()})");
+
+            var portal = Managers.PORTALS.singlePortal;
+            Do($"Tick \"Move everywhere\", Cancel, walk onto the portal at {portal.tile.pos}");
+            SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+            SetToggle(UI<UnityEngine.UI.Toggle>("Move everywhere"), true);
+            Press(Managers.INPUT.Cancel);
+            PointAt(portal.tile.pos);
+            Click();
+            ok &= Check(WaitForHeroTurn() && Managers.HERO.tile == portal.tile, "the hero stands on the portal");
+            Do("Open the cheat menu, click \"Open portal\", Cancel");
+            SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+            ClickButton("Open portal");
+            Press(Managers.INPUT.Cancel);
+            var screen = Managers.UI.demoEndScreen;
+            ok &= Check(WaitFor(() => screen.open), "the demo end screen opens when the run is over");
+            Show($"Demo end screen open: paused {Managers.L.paused}, top input layer {Managers.INPUT.TopLayer()?.GetType().Name}");
+            ok &= Check(Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt, "the screen takes the UI prompt layer");
+            Do("Click Wishlist, then Discord");
+            ok &= Check(ClickButton("Wishlist") & ClickButton("Discord"), "the wishlist and Discord buttons are shown");
+            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS);
+            Do("Click Resume");
+            ClickButton("Resume");
+            Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS)}, runs won {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.WIN_RUNS)}");
+            return ok & Check(!screen.open && Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");
+        }
+        finally
+        {
+            Do("Back to the full game");
+            GameData.content = BuildData.ContentContext.Full;
+            Game.Restart(CombatRoom.SceneName);
+        }
+    }
+
+    // ---------------------------------------------------------------- the forms service
+    // Prints the forms received since an index: the form's id and its fields, named after the
+    // game's field getters (Get<Name>FieldName).
+    public static List<GoogleForms.Response> ShowForms(int from)
+    {
+        var forms = GoogleForms.received.Skip(from).ToList();
+        foreach (var f in forms)
+            Show($"forms service got {f.formId}: " + string.Join(", ", f.fields.Select(kv => $"{FieldNames.GetValueOrDefault(kv.Key, kv.Key)}={kv.Value}")));
+        return forms;
+    }
+
+    static Dictionary<string, string> fieldNames;
+
+    static Dictionary<string, string> FieldNames => fieldNames ??= new[] { typeof(AnalyticsManager), typeof(RunDurationTool), typeof(TTKTest), typeof(BugReporter) }
+        .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .Where(m => m.Name.StartsWith("Get") && m.Name.Contains("FieldName") && m.GetParameters().Length == 0)
+            .Select(m => (id: (string)m.Invoke(RuntimeHelpers.GetUninitializedObject(t), null), name: m.Name.Substring(3).Replace("FieldName", ""))))
+        .GroupBy(p => p.id).ToDictionary(g => g.Key, g => g.First().name);
+}
