@@ -17,8 +17,6 @@ public static partial class Chapters
         c.Add(("Tutorial room 3: the hero falls; the recap, the first-death cutscene, the hub", TutorialDeath));
     }
 
-    static string Scene => SceneManager.GetActiveScene().name;
-
     static bool LoadedScene(string name)
     {
         bool ok = Check(Player.WaitFor(() => Scene == name, 30 * 30), $"the scene {name} loaded");
@@ -28,7 +26,14 @@ public static partial class Chapters
 
     public static bool IntroCutscene()
     {
-        if (Scene != "Narration_Cutscene_Intro_1") Game.Boot(1, "Narration_Cutscene_Intro_1");
+        bool ok = true;
+        if (Scene == "MenuTitle")
+        {
+            Do("Click New game (and confirm over the save)");
+            ok &= Check(Player.StartNewGame(), "the title starts a new game");
+            ok &= LoadedScene("Narration_Cutscene_Intro_1");
+        }
+        else if (Scene != "Narration_Cutscene_Intro_1") Game.Boot(1, "Narration_Cutscene_Intro_1"); // started on its own (a test)
         var cut = Cutscene.current;
         Player.WaitFor(() => cut.cinematics.dialoguesParent.GetChild(0).gameObject.activeSelf, 60);
         Show($"the cutscene shows: {string.Join(" / ", Enumerable.Range(0, cut.cinematics.dialoguesParent.childCount).Select(i => cut.cinematics.dialoguesParent.GetChild(i).GetComponent<TMPro.TMP_Text>().text))}");
@@ -38,7 +43,7 @@ public static partial class Chapters
         Show($"skip bar at release: {cut.manager.skipSlider.value:0.00}; '{cut.manager.skipText.text}' shown: {cut.manager.skipText.gameObject.activeSelf}");
         Player.WaitFor(() => cut.manager.skipSlider.value <= 0, 30);
         Show($"the bar drains back: {cut.manager.skipSlider.value:0.00}");
-        bool ok = Check(!cut.manager.skipped && Scene == "Narration_Cutscene_Intro_1", "a short press does not skip");
+        ok &= Check(!cut.manager.skipped && Scene == "Narration_Cutscene_Intro_1", "a short press does not skip");
 
         Do("Hold Click until the bar fills (2 s)");
         Player.Hold(Managers.INPUT.Click, 62);

@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ChocDino.UIFX;
 using TMPro;
 using UnityEngine;
@@ -26,6 +27,8 @@ public class RoomSpec
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
+    public bool hub; // the Hub scene: BoardManager.isHub, no fight
+    public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -88,12 +91,15 @@ public static partial class CombatRoom
         var level = h.level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
+        level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
 
         // Board
         var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
+        board.isHub = spec.hub;
+        board.enableFight = spec.enableFight && !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -111,6 +117,7 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
@@ -128,6 +135,7 @@ public static partial class CombatRoom
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
+        portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
@@ -136,6 +144,7 @@ public static partial class CombatRoom
         // Units
         var units = Root("UnitManager").AddComponent<UnitManager>();
         units.data = GameData.unitData;
+        units.powerData = GameData.powerData;
         h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
         foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
         spec.extras?.Invoke(h);
@@ -316,6 +325,7 @@ public static partial class CombatRoom
         var unit = go.AddComponent<Unit>();
         unit.data = data;
         unit.tooltipTrigger = go.AddComponent<TooltipTrigger>();
+        unit.OnHoverExit.AddListener(unit.tooltipTrigger.HoverExit);
         unit.body = Child("Body", go.transform);
         unit.visuals = Child("Visuals", unit.body).gameObject;
         unit.renderers = new List<Renderer> { Child("Mesh", unit.visuals.transform).gameObject.AddComponent<SkinnedMeshRenderer>() };
@@ -348,7 +358,7 @@ public static partial class CombatRoom
     }
 
     // The events that a unit's clips send, per trigger or state name (see UnitAnimationEvents).
-    static RuntimeAnimatorController Controller()
+    public static RuntimeAnimatorController Controller()
     {
         AnimationEvent E(string f, float time, string s = "") => new AnimationEvent { functionName = f, time = time, stringParameter = s };
         var c = new RuntimeAnimatorController();
@@ -356,6 +366,7 @@ public static partial class CombatRoom
         c.events["ATTACK"] = new List<AnimationEvent> { E("AttackImpact", 0.3f) };
         c.events["HURT"] = new List<AnimationEvent> { E("FinishHurt", 0.35f) };
         c.events["DEATH"] = new List<AnimationEvent> { E("FinishDeath", 0.8f) };
+        c.events["BOSS_INTRO"] = new List<AnimationEvent> { E("FinishIntro", 1f) };
         c.events["POWERUP_TO_IDLE"] = new List<AnimationEvent> { E("FinishPowerUp", 0.7f) };
         return c;
     }

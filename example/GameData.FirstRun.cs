@@ -14,8 +14,7 @@ public static partial class GameData
     public static TutorialBoxData tutoMoveAndShoot;
     public static QuestData noFight; // rooms without enemies: complete as the board starts, rewards spawn
     public static UnitData crusher;  // the death room's enemy
-
-    public static LocalizedString Loc(string key) => new LocalizedString { TableReference = "Game", TableEntryReference = key };
+    public static PowerRarity minorPowerRarity; // every power offered at random is drawn by its rarity (Utils.PickOne)
 
     static partial void FillFirstRun()
     {
@@ -40,6 +39,7 @@ public static partial class GameData
         (unitData.baseDropRates ??= new List<LootData>()).AddRange(new[] { new LootData(RewardSpawner.Reward.Coins, 1f), new LootData(RewardSpawner.Reward.HealthPack, 1f) });
         unitData.dropRateMixedBagSize = 10;
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        unitData.defaultHeroAnimator ??= CombatRoom.Controller(); // what a weapon without its own override plays
         unitData.powerupMinorFXPrefab ??= AssetPrefab("PowerupMinorFX");
         unitData.minStats = Stats(0, 1, 0, 0, 0, 0);
         unitData.maxStats = Stats(10, 99, 100, 10, 50, 100);
@@ -73,7 +73,7 @@ public static partial class GameData
         ld.allSkins ??= new List<Power>();
         ld.allUpgrades ??= new List<Power>();
         ld.allWeaponUpgrades ??= new List<Power>();
-        var rarity = Asset<PowerRarity>();
+        var rarity = minorPowerRarity = Asset<PowerRarity>();
         rarity.type = Power.Type.MinorPower;
         rarity.levelUpPrices = new List<int> { 50, 100, 150 };
         ld.allMinorPowers.AddRange(new[]
@@ -117,6 +117,7 @@ public static partial class GameData
         var p = go.AddComponent<Power>();
         p.type = Power.Type.MinorPower;
         p.rarity = rarity;
+        p.shopPrice = new Price { amount = 100, currency = CurrencyType.Gold };
         p.powerNameLoc = Loc(name);
         p.descriptionLoc = Loc(description.Replace("{0}", amount.ToString()));
         p.canUpgrade = true;

@@ -21,6 +21,7 @@ public static partial class GameData
     public static UnitManagerData unitData;
     public static CameraManagerData cameraData;
     public static FeedbackData feedbackData;
+    public static PowerData powerData;
     public static QuestData killEnemies;
     public static UnitData hero, gunner, brute;
 
@@ -119,6 +120,9 @@ public static partial class GameData
         gunner.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         brute = UnitDataOf(UnitData.Team.Enemy, hp: 4, damage: 1, precision: 90, move: 2);
         brute.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
+
+        powerData = Asset<PowerData>();
+        powerData.RewardBuffGenericFX = AssetPrefab("RewardBuffGenericFX");
 
         var d = cameraData = Asset<CameraManagerData>();
         d.heroTargetBodyPart = Unit.BodyPart.FEET;

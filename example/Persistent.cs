@@ -1,6 +1,6 @@
 // The objects that every scene holds: SaveManager, InputManager with its layers, SoundManager,
 // MusicManager, RumbleManager. The first scene that loads builds them; their own Awake keeps one of
-// each across scenes (DontDestroyOnLoad).
+// each across scenes (DontDestroyOnLoad); the MusicManager, which has no such Awake, sits under the SoundManager.
 using UnityEngine.InputSystem;
 using static Kit;
 
@@ -33,7 +33,7 @@ public static class Persistent
 
         var sound = Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
-        // On the sound manager's object, which keeps itself across scenes (the music manager does not).
-        sound.gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
+        // Under the SoundManager, which keeps it across scenes (MusicManager has no DontDestroyOnLoad of its own).
+        Child("MusicManager", sound.transform).gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
     }
 }
