@@ -135,7 +135,7 @@ public static partial class Chapters
         Show(rerolled ? "rerolled" : $"no reroll left (free {ui.availableFreeRerolls}, bought {Managers.S.save.powerRerolls}): the button is hidden, nothing happens");
         ok &= Check(!rerolled && offered.All(c => c.interactible), "a reroll with none left does nothing");
 
-        var card = offered[0];
+        var card = offered.FirstOrDefault(c => c.power.GetComponent<PowerEffectChangeStat>()?.isBasicStat == true) ?? offered[0]; // one that raises a stat
         var effect = card.power.GetComponent<PowerEffectChangeStat>();
         float before = Managers.HERO.GetStat(effect.basicStat).value;
         Do($"Point at the card '{card.title.text}' and click it");

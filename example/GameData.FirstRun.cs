@@ -14,6 +14,7 @@ public static partial class GameData
     public static TutorialBoxData tutoMoveAndShoot;
     public static QuestData noFight; // rooms without enemies: complete as the board starts, rewards spawn
     public static UnitData crusher;  // the death room's enemy
+    public static UnitData shellback; // the first room's tough melee enemy, who gets its blows in
     public static PowerRarity minorPowerRarity; // every power offered at random is drawn by its rarity (Utils.PickOne)
 
     static partial void FillFirstRun()
@@ -43,6 +44,8 @@ public static partial class GameData
         unitData.powerupMinorFXPrefab ??= AssetPrefab("PowerupMinorFX");
         unitData.minStats = Stats(0, 1, 0, 0, 0, 0);
         unitData.maxStats = Stats(10, 99, 100, 10, 50, 100);
+        shellback = UnitDataOf(UnitData.Team.Enemy, hp: 8, damage: 1, precision: 100, move: 3);
+        shellback.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
         crusher = UnitDataOf(UnitData.Team.Enemy, hp: 30, damage: 3, precision: 100, move: 3);
         crusher.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
 

@@ -86,12 +86,12 @@ public static partial class Game
         RegisterMinimalHub();
     }
 
-    // Room 1 of the tutorial: a gunner and a brute, the reward spawner's own list (coins, health pack,
+    // Room 1 of the tutorial: a gunner and a tough melee shellback, the reward spawner's own list (coins, health pack,
     // moon shards), and the tutorial box queued as the room starts.
     static RoomSpec TutoFight() => new RoomSpec
     {
         scene = "Tuto_Fight_1",
-        enemies = { ("Gunner", GameData.gunner, new Vector2Int(4, 4)), ("Brute", GameData.brute, new Vector2Int(5, 1)) },
+        enemies = { ("Gunner", GameData.gunner, new Vector2Int(4, 4)), ("Shellback", GameData.shellback, new Vector2Int(5, 1)) },
         extras = h =>
         {
             var spawner = CombatRoom.Spawner(h);

@@ -100,7 +100,7 @@ public class FirstRunTests
         Assert.True(Player.WaitFor(() => !MenuReady(), 30) && Player.WaitFor(MenuReady, 90));
         Assert.Equal(0, ui.availableFreeRerolls);
         Assert.False(Player.ClickButton(ui.rerollButton.button));
-        var card = ui.powerCards[0];
+        var card = ui.powerCards.First(c => c.gameObject.activeInHierarchy && c.power.GetComponent<PowerEffectChangeStat>()?.isBasicStat == true);
         var stat = card.power.GetComponent<PowerEffectChangeStat>().basicStat;
         float before = Managers.HERO.GetStat(stat).value;
         Player.PointAtUI(card);
