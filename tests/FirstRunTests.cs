@@ -141,4 +141,22 @@ public class FirstRunTests
         Assert.True(Player.WaitFor(() => Scene == "Hub", 30 * 10));
         Assert.True(Managers.B.isHub);
     }
+
+    // The tutorial's first room, lost: it starts again (no run counted), and its box shows again to the
+    // new room's hero.
+    [Fact]
+    public void TutorialRoom1Lost_StartsAgainUncounted_TheBoxShowsAgain()
+    {
+        Game.Boot(1, "Narration_Cutscene_Intro_1");
+        Assert.True(Chapters.IntroCutscene());
+        var box = Managers.UI.tutorialBox;
+        Assert.True(Player.WaitFor(() => box.open));
+        Player.ClickButton(box.okButton.GetComponent<UnityEngine.UI.Button>());
+        while (Player.WaitFor(() => Player.HeroAwaitsInput || Player.HeroDead, 30 * 60) && !Player.HeroDead) Player.PressWait();
+        Assert.True(Player.HeroDead);
+        Assert.True(Player.WaitFor(() => Managers.UI != null && Managers.UI.tutorialBox != box && Managers.UI.tutorialBox.open, 30 * 20));
+        Assert.Equal("Tuto_Fight_1", Scene);
+        Assert.Equal(1, Managers.S.currentRun.currentRoom);
+        Assert.Equal(0, AchievementUtils.Get(Managers.S.save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS));
+    }
 }
