@@ -34,7 +34,7 @@ public static partial class Chapters
     public static bool LeaveByPortal()
     {
         var portal = Managers.PORTALS.singlePortal;
-        return Player.WalkTo(portal.tile.pos);
+        return TakeAll() & Player.WalkTo(portal.tile.pos); // the portal opens once the room's rewards are taken
     }
 
     public static string Camera()

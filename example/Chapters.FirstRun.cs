@@ -88,10 +88,14 @@ public static partial class Chapters
         return ok & LeaveByPortal("Tuto_Power");
     }
 
-    // Steps on every pickup, nearest first, showing what it changes on the HUD and in the run save.
+    // Takes the room's rewards and loot: once the reward spawner's pickups have landed (or the portals
+    // opened without rewards), steps on every pickup, nearest first, showing what it changes on the HUD
+    // and in the run save.
     public static bool TakeAll()
     {
-        bool ok = true;
+        var spawner = Managers.PORTALS.rewardSpawner;
+        bool ok = Check(Player.WaitFor(() => Managers.PORTALS.allPortals.Any(p => p.open)
+            || spawner.alreadySpawned && Player.Pickups().Count(p => p.transform.parent == spawner.transform) == spawner.spawnedRewardCount - spawner.takenRewardCount, 90), "the room's rewards have landed");
         for (var pickups = Player.Pickups(); ok && pickups.Count > 0; pickups = Player.Pickups())
         {
             var p = pickups[0];
@@ -168,7 +172,8 @@ public static partial class Chapters
         ok &= LoadedScene("Narration_Cutscene_FirstDeath");
         Do("Watch the cutscene to its end");
         ok &= LoadedScene("Hub");
-        Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; run save: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, moon shards {Managers.S.save.moonShards}");
+        ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.B.freeMove && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10), "the hub starts (a new run) and the hero may move");
+        Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; a new run: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}; kept: moon shards {Managers.S.save.moonShards}, played runs {AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS)}");
         return ok && Check(Managers.B.isHub, "the hub is loaded");
     }
 }

@@ -60,7 +60,7 @@ public static partial class Chapters
         Do("Fight the room to its clear");
         bool ok = Check(Player.FightToClear(), "the room's quest is done");
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
-        return ok & TakePortal(Managers.PORTALS.singlePortal);
+        return ok & TakeAll() & TakePortal(Managers.PORTALS.singlePortal); // the portal opens once the room's rewards are taken
     }
 
     static bool TakePortal(Portal portal)
