@@ -100,7 +100,7 @@ public static partial class Chapters
         {
             var p = pickups[0];
             var pos = p.tiles.First().pos;
-            string State() => $"coins {Managers.S.currentRun.coins} (HUD {Managers.UI.hUD.coins.text}), HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}, moon shards {Managers.S.save.moonShards}";
+            string State() => $"coins {Managers.S.currentRun.coins} (HUD {Managers.UI.hUD.coins.text}), HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} (HUD hearts full {Managers.UI.hUD.hpHolder.GetComponentsInChildren<HeartHPIcon>().Count(h => h.isFull)}, run save lostHp {Managers.S.currentRun.lostHp}), moon shards {Managers.S.save.moonShards}";
             var before = State();
             Do($"Step on {p.name.Replace("(Clone)", "")} at {pos}");
             ok &= Check(Player.StepOn(pos), $"the hero reaches {pos}");
