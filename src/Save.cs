@@ -190,7 +190,7 @@ public class Save
         
         // Base rates are stored as fractions, so they are multiplied by 100 here because the Add
         // methods divide by 100.
-        dropRates.Clear();
+        dropRates?.Clear(); // created lazily by the Add methods
         Managers.U.data.baseDropRates.ForEach(ld =>{
             if(ld.rewardType == RewardSpawner.Reward.PowerUp)
                 AddDropRatePercentPowerUp(ld.powerUp,ld.dropsPerLevel*100);
@@ -273,7 +273,6 @@ public class Save
         bugReportDatetimes = new List<string>();
         cheats = new CheatSave();
         skinsFound = new List<string>();
-        dropRates = new List<LootData>();
         weaponLevel = new Dictionary<Power.WeaponType, int>();
         lastRunWeapon = Power.WeaponType.None;
         lastRunUnlockedWeapon = Power.WeaponType.None;
