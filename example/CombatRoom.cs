@@ -41,6 +41,7 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public LevelManager level;
         public BoardManager board;
         public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
@@ -87,7 +88,7 @@ public static partial class CombatRoom
 
         var spec = h.spec;
         // Level
-        var level = Root("LevelManager").AddComponent<LevelManager>();
+        var level = h.level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
         level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
@@ -180,6 +181,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.triggerOnce = false; // a step before it opens does nothing; once open, a step enters
         portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
@@ -346,6 +348,7 @@ public static partial class CombatRoom
         {
             var c = go.AddComponent<UnitControllerPlayer>();
             c.unit = unit;
+            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's
             c.weaponHolder = Child("WeaponHolder", unit.body);
             c.skinHolder = unit.renderers[0] as SkinnedMeshRenderer;
             c.heroSounds = go.AddComponent<HeroSounds>();
@@ -355,7 +358,7 @@ public static partial class CombatRoom
     }
 
     // The events that a unit's clips send, per trigger or state name (see UnitAnimationEvents).
-    static RuntimeAnimatorController Controller()
+    public static RuntimeAnimatorController Controller()
     {
         AnimationEvent E(string f, float time, string s = "") => new AnimationEvent { functionName = f, time = time, stringParameter = s };
         var c = new RuntimeAnimatorController();
