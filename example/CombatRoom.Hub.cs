@@ -38,7 +38,7 @@ public static partial class CombatRoom
     // Where each NPC stands and the tile in front of it, where the hero talks to it.
     public static readonly Vector2Int RunemasterTalkTile = new Vector2Int(1, 4), BlacksmithTalkTile = new Vector2Int(1, 2),
         WardenTalkTile = new Vector2Int(5, 4), TailorTalkTile = new Vector2Int(5, 2), TurtleTile = new Vector2Int(3, 4),
-        AltarTile = new Vector2Int(3, 3);
+        AltarTile = new Vector2Int(3, 3), SkinTile = new Vector2Int(5, 5);
 
     static void BuildHub(Handles h)
     {
@@ -67,6 +67,16 @@ public static partial class CombatRoom
         turtle.turtleAnimator.runtimeAnimatorController = clips;
         turtle.celebrationFX = Prefab("CelebrationFX");
         StepTrigger("PetTrigger", turtleGo.transform, TurtleTile, false).OnTrigger.AddListener(turtle.Pet);
+
+        // A skin to find on the hub's board.
+        var skin = Root("SkinPickup");
+        skin.transform.position = new Vector3(SkinTile.x, 0, SkinTile.y);
+        var found = skin.AddComponent<SkinReward>();
+        found.unlockedSkin = GameData.levelData.allSkins[0];
+        Child("Mesh", skin.transform).gameObject.AddComponent<MeshRenderer>();
+        var pick = skin.AddComponent<EventTrigger>();
+        pick.destroyWhenDone = true;
+        pick.OnTrigger.AddListener(found.Interact);
 
         // The weapon altar: the portal manager's reward spawner, which offers a weapon once the altar is unlocked.
         var altar = hh.weaponAltar = Root("WeaponAltar").AddComponent<RewardSpawner>();
@@ -123,6 +133,7 @@ public static partial class CombatRoom
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
 
         BuildMerchant(ui);
+        if (ui.unlockPopup == null) BuildUnlockPopup(ui);
         if (ui.powers == null) BuildPowerCards(ui);
         ui.inRunMerchant ??= Child("InRunMerchant", t).gameObject.AddComponent<InRunMerchant>();
 
@@ -185,6 +196,25 @@ public static partial class CombatRoom
     }
 
     static UniversalMerchantItem merchantItem;
+
+    // The popup that shows a found skin or a newly unlocked weapon, closed with its OK button.
+    static void BuildUnlockPopup(UIManager ui)
+    {
+        var popup = ui.unlockPopup = Child("UnlockPopup", ui.transform).gameObject.AddComponent<UnlockPopup>();
+        var panel = popup.uiPanel = Hidden("Panel", popup.transform).AddComponent<UIPanel>();
+        panel.inputLayer = InputManager.Layer.UIPrompt;
+        panel.canvasGroup = panel.gameObject.AddComponent<CanvasGroup>();
+        popup.title = Text("Title", panel.transform);
+        popup.powerName = Text("PowerName", panel.transform);
+        popup.prompt = Text("Prompt", panel.transform);
+        popup.image = Child("Image", panel.transform).gameObject.AddComponent<Image>();
+        panel.firstSelected = Button("OK", panel.transform, panel.Close).gameObject;
+        popup.powerTypes = new Dictionary<Power.Type, UnlockPopup.PowerType>
+        {
+            [Power.Type.Skin] = new UnlockPopup.PowerType { title = GameData.Loc("UI", "SkinFound"), prompt = GameData.Loc("UI", "SkinFoundPrompt") },
+            [Power.Type.Weapon] = new UnlockPopup.PowerType { title = GameData.Loc("UI", "WeaponUnlocked"), prompt = GameData.Loc("UI", "WeaponUnlockedPrompt") },
+        };
+    }
 
     // The shops' item, an asset prefab: one button per state, wired to what that state does.
     public static UniversalMerchantItem MerchantItemPrefab()

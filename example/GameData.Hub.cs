@@ -35,6 +35,7 @@ public static partial class GameData
         ld.allWeaponUpgrades.Add(Upgrade("WeaponUpgrade_Revolver", 0, PowerEffectChangeStat.AdvancedStat.RevolverUpgrade, 1, Power.Type.WeaponUpgrade, CurrencyType.SoulOfChampion));
         ld.allWeaponUpgrades.Add(Upgrade("WeaponUpgrade_Rifle", 2, PowerEffectChangeStat.AdvancedStat.RifleUpgrade, 1, Power.Type.WeaponUpgrade, CurrencyType.SoulOfChampion));
 
+        ld.defaultSkin.type = Power.Type.Skin;
         ld.allSkins.Add(PowerOf("Skin_Sailor", Power.Type.Skin));
         ld.allSkins.Add(PowerOf("Skin_Moon", Power.Type.Skin));
         ld.allSkins.ForEach(s => s.skinMaterial = new Material((Shader)null));

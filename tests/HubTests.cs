@@ -1,36 +1,89 @@
-// One test per hub job (J05-J09): the hub is started as the first run leaves it and played through
-// the input handlers and UI controls, as a player would.
+// One test per hub job (J05-J09): the Hub (or the run's first room) started as the first run leaves
+// the save, then played by the hub's chapters, through the input handlers and UI controls.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 public class HubTests
 {
-    readonly ITestOutputHelper output;
-    public HubTests(ITestOutputHelper output) => this.output = output;
+    static Save SaveData => Managers.S.save;
+    static int Count(Achievements.Type type) => AchievementUtils.Get(SaveData.lifetimeAchievements, type);
 
-    // The Hub as the tutorial run leaves it: one played run, the moon shards it brought.
-    static CombatRoom.HubHandles StartHub(int shards = 12)
+    // The Hub as the tutorial run's death leaves the save: one played run, the moon shards it brought;
+    // with the weapon altar's upgrade already bought when asked.
+    static void StartHub(bool altarBought = false)
     {
         Game.Boot(1, CombatRoom.HubScene);
-        var save = Managers.S.save;
         AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PLAYED_RUNS);
-        save.moonShards = shards;
+        SaveData.moonShards = 12;
+        if (altarBought) GameData.levelData.allUpgrades.First(u => u.name == "Upgrade_WeaponAltar").save.level = 1;
         SceneManager.LoadScene(CombatRoom.HubScene);
         EngineHost.Step();
-        return CombatRoom.hub;
     }
 
     [Fact]
-    public void Smoke()
+    public void J09_NPCsTalkOnceThenOpenTheirShop_WardenSilent_TurtlePetCounted()
     {
-        var hub = StartHub();
+        StartHub();
+        Assert.True(Chapters.HubTalk());
+        Assert.Equal(new[] { "Runemaster_FirstEncounter", "Blacksmith_FirstEncounter" }, SaveData.playedDialogues);
+        Assert.DoesNotContain("Warden", SaveData.lifetimeAchievements.milestoneTags);
+        Assert.Equal(1, Count(Achievements.Type.TURTLE_PET));
+    }
+
+    [Fact]
+    public void J08_ShopsBuyWhatIsAffordable_EquipAFoundSkin()
+    {
+        StartHub();
+        Assert.True(Chapters.HubShops());
+        Assert.Equal(12 - 5, SaveData.moonShards);
+        Assert.Equal(1, SaveData.unlockWeapons);
+        Assert.Equal(1, SaveData.purchasedUpgrades);
+        Assert.Equal(new[] { "Upgrade_WeaponAltar" }, SaveData.powers.Where(p => p.Value.level > 0 && p.Key.StartsWith("Upgrade")).Select(p => p.Key));
+        Assert.Equal(1, SaveData.weaponLevel[Power.WeaponType.Revolver]);
+        Assert.Equal("Skin_Sailor", SaveData.currentSkin);
+    }
+
+    [Fact]
+    public void J07_TheAltarOffersThreeWeapons_ThePickIsTheRunsWeapon()
+    {
+        StartHub(altarBought: true);
+        Assert.Equal(1, SaveData.unlockWeapons); // recomputed from the owned upgrade at the hub's run start
+        Assert.True(Chapters.HubWeapon());
+        var offered = Managers.L.offeredPowers;
+        Assert.Equal(3, offered.Select(w => w.weaponType).Distinct().Count());
+        Assert.Subset(GameData.levelData.allWeapons.ToHashSet(), offered.ToHashSet());
+        var weapon = Managers.HERO.player.currentWeapon;
+        Assert.Same(Managers.UI.powerCards[0].power, weapon);
+        Assert.Equal(weapon.weaponAmmoCount, Managers.S.currentRun.currAmmoMax);
+        Assert.Equal(offered.Select(w => w.name).OrderBy(n => n), SaveData.cachedWeaponSelection.Keys.OrderBy(n => n));
+    }
+
+    [Fact]
+    public void J06_TheHubPortalStartsANormalRunInRoomOne()
+    {
+        StartHub(altarBought: true);
+        int started = Count(Achievements.Type.STARTED_RUNS);
+        Assert.True(Chapters.HubWeapon());
+        var weapon = Managers.HERO.player.currentWeapon;
+        Assert.True(Chapters.HubNewRun());
+        Assert.Equal(CombatRoom.SceneName, SceneManager.GetActiveScene().name);
+        Assert.Equal(started, Count(Achievements.Type.STARTED_RUNS)); // counted once, when the hub started the run
+        Assert.Same(weapon, Managers.HERO.player.currentWeapon);
+        Assert.NotNull(Managers.HERO.player.weaponVisuals);
+    }
+
+    [Fact]
+    public void J05_PauseViewBuildCancel_GiveUpOnlyOnConfirm()
+    {
+        var room = RoomFixture.Start();
         Assert.True(Player.WaitForHeroTurn());
-        Assert.True(Player.WalkTo(CombatRoom.RunemasterTalkTile));
-        var lines = Player.ReadDialogue();
-        output.WriteLine(string.Join(" | ", lines));
-        Assert.True(Player.WaitFor(() => Managers.UI.universalMerchant.uiPanel.state == UIPanel.State.Open));
+        int played = Count(Achievements.Type.PLAYED_RUNS);
+        Assert.True(Chapters.PauseAndViewBuild());
+        Assert.False(Managers.L.paused);
+        Assert.True(Chapters.GiveUp());
+        Assert.Equal(CombatRoom.HubScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(played + 1, Count(Achievements.Type.PLAYED_RUNS));
     }
 }

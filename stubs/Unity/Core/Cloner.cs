@@ -102,7 +102,8 @@ namespace UnityEngine
 
         static Object CloneObject(Object o, Dictionary<object, object> map)
         {
-            var copy = (Object)Activator.CreateInstance(o.GetType(), true);
+            var type = o.GetType(); // an asset without a parameterless constructor (Material) is made from its source, as its copy constructor does
+            var copy = (Object)(type.GetConstructor(Declared, null, Type.EmptyTypes, null) == null ? Activator.CreateInstance(type, new object[] { o }) : Activator.CreateInstance(type, true));
             map[o] = copy;
             for (var t = o.GetType(); t != typeof(Object); t = t.BaseType) CopyFields(o, copy, t.GetFields(Declared), map);
             copy.name = o.name + "(Clone)";

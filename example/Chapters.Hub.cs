@@ -1,0 +1,250 @@
+// The hub's chapters (J09 J08 J07 J06 J05): they start in the Hub as the first (tutorial) run's death
+// leaves it, and end back in the Hub with a weapon picked and two played runs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static partial class Chapters
+{
+    static partial void AddHub(List<(string, Func<bool>)> c)
+    {
+        c.Add(("The hub: talk to the NPCs, pet the turtle", HubTalk));
+        c.Add(("The hub's shops: an upgrade, a weapon upgrade, a skin", HubShops));
+        c.Add(("The weapon altar: pick the starting weapon", HubWeapon));
+        c.Add(("A new run from the hub portal", HubNewRun));
+        c.Add(("Pause and view the build", PauseAndViewBuild));
+        c.Add(("Quit to title and continue the run", QuitAndContinue));
+        c.Add(("Give up the run", GiveUp));
+        c.Add(("Back in the hub: the weapon for the next run", HubWeapon));
+    }
+
+    static CombatRoom.HubHandles Hub => CombatRoom.hub;
+    static Save SaveData => Managers.S.save;
+    static int Count(Achievements.Type type) => AchievementUtils.Get(SaveData.lifetimeAchievements, type);
+    static string Scene => SceneManager.GetActiveScene().name;
+
+    // The hub's currencies as its HUD shows them, once their counters have run.
+    static string Currencies()
+    {
+        EngineHost.Step(40);
+        var hud = Managers.UI.hUD;
+        return $"moon shards {SaveData.moonShards} (HUD {hud.moonShards.text}), boss souls {SaveData.bossSouls} (HUD {hud.bossSouls.text})";
+    }
+
+    // Walks to the NPC's tile, reads its dialogue if one plays, and says what opened.
+    static List<string> TalkTo(string who, Vector2Int tile)
+    {
+        Do($"Walk to the {who} and talk");
+        Player.WalkTo(tile);
+        var lines = Player.ReadDialogue();
+        Show(lines.Count == 0 ? $"{who}: no dialogue" : $"{who} says: {string.Join(" / ", lines)}");
+        return lines;
+    }
+
+    static UniversalMerchant Shop => Managers.UI.universalMerchant;
+
+    static bool WaitShopOpen() => Player.WaitFor(() => Shop.uiPanel.state == UIPanel.State.Open && Managers.INPUT.TopLayer() == Managers.INPUT.merchant, 30 * 5);
+
+    static void ShowShop()
+    {
+        Show($"Shop \"{Shop.title.text}\": " + string.Join(", ", Shop.items.Select(i => $"{i.power.name} [{i.state}{(i.state == UniversalMerchantItem.State.ForSale ? " " + i.priceText.text : "")}]")));
+    }
+
+    static bool CloseShop()
+    {
+        Do("Cancel: close the shop");
+        Player.Press(Managers.INPUT.Cancel);
+        return Check(Player.WaitFor(() => Shop.uiPanel.state == UIPanel.State.Closed) && Player.WaitForHeroTurn(), "the shop closed and the hero steps back to play");
+    }
+
+    // ---------------------------------------------------------------- J09
+    public static bool HubTalk()
+    {
+        if (Scene != CombatRoom.HubScene) Game.Boot(1, CombatRoom.HubScene); // the first run's chapters are not there yet
+        Player.WaitForHeroTurn();
+        Show($"The hub, after the first run: PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, {Currencies()}");
+
+        bool ok = TalkTo("warden", CombatRoom.WardenTalkTile).Count == 0;
+        ok &= Check(!Managers.UI.dialogueHolder.inDialogue && Shop.uiPanel.state == UIPanel.State.Closed,
+            $"the hub warden stays silent while PLAYED_RUNS ({Count(Achievements.Type.PLAYED_RUNS)}) is 1 or less");
+
+        var lines = TalkTo("runemaster", CombatRoom.RunemasterTalkTile);
+        ok &= Check(lines.Count == GameData.runemasterTalk.firstEncounterDialogue.dialogueLines.Count, "the runemaster's first-encounter dialogue played line by line");
+        ok &= Check(SaveData.playedDialogues.Contains(GameData.runemasterTalk.firstEncounterDialogue.name), "the dialogue is kept as played");
+        ok &= Check(WaitShopOpen(), "the dialogue's end opens the runemaster's shop");
+        ShowShop();
+        ok &= CloseShop();
+
+        lines = TalkTo("blacksmith", CombatRoom.BlacksmithTalkTile);
+        ok &= Check(lines.Count == 2 && WaitShopOpen(), "the blacksmith talks, then opens the weapon upgrades");
+        ok &= CloseShop();
+
+        Do("Step off and talk to the runemaster again");
+        Player.WalkTo(CombatRoom.RunemasterTalkTile + new Vector2Int(0, 1));
+        lines = TalkTo("runemaster", CombatRoom.RunemasterTalkTile);
+        ok &= Check(lines.Count == 0 && WaitShopOpen(), "talking again plays no dialogue: the shop opens at once");
+        ok &= CloseShop();
+
+        int pets = Count(Achievements.Type.TURTLE_PET);
+        Do("Walk to the turtle and pet it");
+        Player.WalkTo(CombatRoom.TurtleTile);
+        ok &= Check(Player.WaitFor(() => Count(Achievements.Type.TURTLE_PET) == pets + 1) && Player.WaitForHeroTurn(), "the celebration ends and the hero plays again");
+        Show($"TURTLE_PET {pets} -> {Count(Achievements.Type.TURTLE_PET)}, hero on {Managers.HERO.tile.pos}");
+        return ok;
+    }
+
+    // ---------------------------------------------------------------- J08
+    static UniversalMerchantItem Item(string power) => Shop.items.First(i => i.power.name == power);
+
+    public static bool HubShops()
+    {
+        TalkTo("runemaster", CombatRoom.RunemasterTalkTile);
+        bool ok = Check(WaitShopOpen(), "the runemaster's shop opened");
+        ShowShop();
+
+        var altar = Item("Upgrade_WeaponAltar");
+        Show($"Before: {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
+        Do($"Buy {altar.power.name} for {altar.priceText.text}");
+        Player.ClickButton(altar.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        Show($"After:  {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
+        ok &= Check(SaveData.unlockWeapons == 1 && altar.state == UniversalMerchantItem.State.Owned, "the upgrade's effect set save.unlockWeapons and the item is owned");
+        ok &= Check(Managers.S.HasSave(), "the save is written");
+
+        var dear = Shop.items.Where(i => i.state == UniversalMerchantItem.State.ForSale).OrderBy(i => i.power.shopPrice.amount).Last();
+        int shards = SaveData.moonShards;
+        Do($"Try to buy {dear.power.name} for {dear.priceText.text} with {shards} moon shards left");
+        Player.ClickButton(dear.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        ok &= Check(SaveData.moonShards == shards && dear.state == UniversalMerchantItem.State.ForSale && dear.power.GetCurrentLevel() == 0,
+            "too dear: CanAfford refuses it, nothing is paid or bought");
+        ok &= CloseShop();
+
+        TalkTo("blacksmith", CombatRoom.BlacksmithTalkTile);
+        ok &= Check(WaitShopOpen(), "the blacksmith's shop opened");
+        ShowShop();
+        var upgrade = Item("WeaponUpgrade_Revolver");
+        Show($"Before: boss souls {SaveData.bossSouls}, revolver level {SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver)}");
+        Do($"Buy {upgrade.power.name} for {upgrade.priceText.text}");
+        Player.ClickButton(upgrade.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        Show($"After:  boss souls {SaveData.bossSouls}, revolver level {SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver)}");
+        ok &= Check(SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver) == 1, "the weapon upgrade raised the revolver's level");
+        ok &= CloseShop();
+
+        Do("Walk over the skin lying on the hub's board");
+        Player.WalkTo(CombatRoom.SkinTile);
+        var popup = Managers.UI.unlockPopup;
+        ok &= Check(Player.WaitFor(() => popup.uiPanel.state == UIPanel.State.Open), "a found skin shows its popup");
+        Show($"Popup: {popup.title.text}: {popup.powerName.text}; save.skinsFound {string.Join(", ", SaveData.skinsFound)}");
+        Do("OK");
+        Player.ClickButton(popup.uiPanel.firstSelected.GetComponent<UnityEngine.UI.Button>());
+        Player.WaitFor(() => popup.uiPanel.state == UIPanel.State.Closed);
+
+        TalkTo("tailor", CombatRoom.TailorTalkTile);
+        ok &= Check(WaitShopOpen(), "the tailor's shop opened");
+        ShowShop();
+        var skin = Shop.items.First(i => i.state == UniversalMerchantItem.State.Owned);
+        Do($"Equip {skin.power.name} (save.currentSkin {SaveData.currentSkin})");
+        Player.ClickButton(skin.ownedHolder.GetComponent<UnityEngine.UI.Button>());
+        Show($"save.currentSkin {SaveData.currentSkin}, the hero's skin {Managers.HERO.player.currentSkin.name}");
+        ok &= Check(SaveData.currentSkin == skin.power.name && skin.state == UniversalMerchantItem.State.Equipped, "the skin is equipped and kept in the save");
+        ok &= CloseShop();
+        return ok;
+    }
+
+    // ---------------------------------------------------------------- J07
+    public static bool HubWeapon()
+    {
+        bool ok = Check(Player.WaitFor(() => UnityEngine.Object.FindObjectOfType<PowerReward>() != null), "the weapon altar placed its pickup (save.unlockWeapons > 0)");
+        Do("Step on the weapon pickup");
+        Player.WalkTo(CombatRoom.AltarTile);
+        ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && Managers.UI.powerCards[0].lifted), "the weapons menu opened");
+        if (!ok) return false;
+        var offered = Managers.L.offeredPowers;
+        Show($"Weapons offered: {string.Join(", ", offered.Select(w => $"{w.name} ({w.weaponType})"))}");
+        var card = Managers.UI.powerCards[0];
+        Do($"Pick {card.power.name}");
+        Player.ClickButton(card.button);
+        var weapon = Managers.HERO.player.currentWeapon;
+        ok &= Check(weapon == card.power && Managers.S.currentRun.powers[weapon.name].level == 1, "the picked weapon is the run's weapon");
+        Show($"Run weapon {weapon?.name}, ammo {Managers.S.currentRun.currAmmoMax} (uses ammo: {Managers.S.currentRun.currWeaponUsesAmmo}), weapon choice kept: {string.Join(", ", SaveData.cachedWeaponSelection.Keys)}");
+        ok &= Check(Player.WaitForHeroTurn(), "the menu closed and the hero plays again");
+        return ok;
+    }
+
+    // ---------------------------------------------------------------- J06
+    public static bool HubNewRun()
+    {
+        Show($"This hub's run start: STARTED_RUNS {Count(Achievements.Type.STARTED_RUNS)}, PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, hub upgrades recomputed (save.unlockWeapons {SaveData.unlockWeapons})");
+        bool ok = Check(Hub.portal.open, "the hub portal opened once the altar's reward was taken");
+        Do($"Step on the hub portal at {Hub.portal.tile.pos}");
+        Player.WalkTo(Hub.portal.tile.pos);
+        ok &= Check(Player.WaitFor(() => Scene != CombatRoom.HubScene, 30 * 10) && Player.WaitForHeroTurn(), "the portal took the hero to the new run's first room");
+        var run = Managers.S.currentRun;
+        Show($"Room loaded: {Scene}, room {run.currentRoom}, tutorial run {run.isTutorialRun}, weapon {Managers.HERO.player.currentWeapon?.name}, coins {run.coins}");
+        ok &= Check(run.currentRoom == 1 && !run.isTutorialRun && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Fight, "room 1 of a normal run: a World1 fight");
+        return ok;
+    }
+
+    // ---------------------------------------------------------------- J05
+    static PauseMenu Pause => Managers.UI.pauseMenu;
+
+    static string PauseState() => $"pause menu {(Pause.open ? "open" : "closed")}, pause requests {Managers.L.pauseRequested}, top layer {Managers.INPUT.TopLayer()?.GetType().Name}";
+
+    public static bool PauseAndViewBuild()
+    {
+        Do("Escape");
+        Player.Press(Managers.INPUT.Escape);
+        bool ok = Check(Pause.open && Managers.INPUT.TopLayer() == Managers.INPUT.pause, "Escape opens the pause menu");
+        Show(PauseState() + $"; build: weapon {Managers.UI.hUD.weaponIcon.power?.name}, {Managers.UI.hUD.powerIconHolder.childCount} power icon(s)");
+        Do("View build");
+        Player.Press(Managers.INPUT.ViewBuild);
+        ok &= Check(Managers.INPUT.selected == Managers.UI.hUD.weaponIcon.gameObject, "view build selects the weapon icon");
+        EngineHost.Step(20);
+        Do("Cancel");
+        Player.Press(Managers.INPUT.Cancel);
+        ok &= Check(!Pause.open && Player.WaitForHeroTurn(), "Cancel closes the menu and the turn loop goes on");
+        Show(PauseState());
+        return ok;
+    }
+
+    public static bool QuitAndContinue()
+    {
+        string room = Scene;
+        Do("Escape, then Quit to title, and confirm");
+        Player.Press(Managers.INPUT.Escape);
+        Player.WaitFor(() => !Pause.inAnim);
+        Player.ClickButton(ButtonOf(Pause.holder, "QuitToTitle"));
+        Player.ClickButton(ButtonOf(Pause.confirmPopup.gameObject, "Confirm"));
+        bool ok = Check(Player.WaitFor(() => Scene == "MenuTitle", 30 * 10), "the title screen loads");
+        Do("Continue");
+        Player.WaitFor(() => Managers.TITLE != null && Managers.TITLE.continueButton.activeInHierarchy, 30 * 10);
+        Player.ClickButton(Managers.TITLE?.continueButton.GetComponent<UnityEngine.UI.Button>());
+        ok &= Check(Player.WaitFor(() => Scene == room, 30 * 10) && Player.WaitForHeroTurn(), $"Continue loads the same room ({room}) through the save");
+        return ok;
+    }
+
+    public static bool GiveUp()
+    {
+        string room = Scene;
+        int played = Count(Achievements.Type.PLAYED_RUNS);
+        Do("Escape, Give up, then cancel the confirmation");
+        Player.Press(Managers.INPUT.Escape);
+        Player.WaitFor(() => !Pause.inAnim);
+        Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
+        Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
+        EngineHost.Step(30);
+        bool ok = Check(Scene == room && Count(Achievements.Type.PLAYED_RUNS) == played && Pause.open, "cancelling keeps the run");
+        Do("Give up again, and confirm");
+        Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
+        Player.ClickButton(ButtonOf(Pause.confirmPopup.gameObject, "Confirm"));
+        ok &= Check(Managers.ANALYTICS.level.isGiveUp, "the give-up is recorded for analytics");
+        ok &= Check(Player.WaitFor(() => Scene == CombatRoom.HubScene, 30 * 10) && Player.WaitForHeroTurn(), "the hub loads");
+        Show($"PLAYED_RUNS {played} -> {Count(Achievements.Type.PLAYED_RUNS)}, STARTED_RUNS {Count(Achievements.Type.STARTED_RUNS)}");
+        ok &= Check(Count(Achievements.Type.PLAYED_RUNS) == played + 1, "the abandoned run counts as played");
+        return ok;
+    }
+
+    static UnityEngine.UI.Button ButtonOf(GameObject holder, string name) =>
+        holder.GetComponentsInChildren<UnityEngine.UI.Button>(true).First(b => b.name == name);
+}
