@@ -60,6 +60,9 @@ public static partial class Chapters
     }
 
     // ---------------------------------------------------------------- J09
+    static string StatusBoxes() => string.Join(", ", new[] { Hub.runemaster, Hub.blacksmith, Hub.tailor }
+        .Select(n => $"{n.id} {(n.npcStatusBox.icon.gameObject.activeSelf ? "!" : "-")}"));
+
     public static bool HubTalk()
     {
         if (Scene != CombatRoom.HubScene) Game.Boot(1, CombatRoom.HubScene); // the first run's chapters are not there yet
@@ -70,6 +73,7 @@ public static partial class Chapters
         ok &= Check(!Managers.UI.dialogueHolder.inDialogue && Shop.uiPanel.state == UIPanel.State.Closed,
             $"the hub warden stays silent while PLAYED_RUNS ({Count(Achievements.Type.PLAYED_RUNS)}) is 1 or less");
 
+        Show($"Status boxes: {StatusBoxes()}");
         var lines = TalkTo("runemaster", CombatRoom.RunemasterTalkTile);
         ok &= Check(lines.Count == GameData.runemasterTalk.firstEncounterDialogue.dialogueLines.Count, "the runemaster's first-encounter dialogue played line by line");
         ok &= Check(SaveData.playedDialogues.Contains(GameData.runemasterTalk.firstEncounterDialogue.name), "the dialogue is kept as played");
@@ -87,6 +91,7 @@ public static partial class Chapters
         ok &= Check(lines.Count == 0 && WaitShopOpen(), "talking again plays no dialogue: the shop opens at once");
         ok &= CloseShop();
 
+        Show($"Status boxes now: {StatusBoxes()} (hidden once met)");
         int pets = Count(Achievements.Type.TURTLE_PET);
         Do("Walk to the turtle and pet it");
         Player.WalkTo(CombatRoom.TurtleTile);
@@ -110,6 +115,8 @@ public static partial class Chapters
         Player.ClickButton(altar.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
         Show($"After:  {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
         ok &= Check(SaveData.unlockWeapons == 1 && altar.state == UniversalMerchantItem.State.Owned, "the upgrade's effect set save.unlockWeapons and the item is owned");
+        EngineHost.Step(10);
+        ShowShop();
         ok &= Check(Managers.S.HasSave(), "the save is written");
 
         var dear = Shop.items.Where(i => i.state == UniversalMerchantItem.State.ForSale).OrderBy(i => i.power.shopPrice.amount).Last();
@@ -153,6 +160,8 @@ public static partial class Chapters
     }
 
     // ---------------------------------------------------------------- J07
+    static List<string> firstOffer;
+
     public static bool HubWeapon()
     {
         bool ok = Check(Player.WaitFor(() => UnityEngine.Object.FindObjectOfType<PowerReward>() != null), "the weapon altar placed its pickup (save.unlockWeapons > 0)");
@@ -162,6 +171,8 @@ public static partial class Chapters
         if (!ok) return false;
         var offered = Managers.L.offeredPowers;
         Show($"Weapons offered: {string.Join(", ", offered.Select(w => $"{w.name} ({w.weaponType})"))}");
+        if (firstOffer != null) ok &= Check(firstOffer.SequenceEqual(offered.Select(w => w.name)), "the run was given up in room 1: the kept weapon choice is offered again");
+        firstOffer = offered.Select(w => w.name).ToList();
         var card = Managers.UI.powerCards[0];
         Do($"Pick {card.power.name}");
         Player.ClickButton(card.button);
@@ -176,12 +187,13 @@ public static partial class Chapters
     public static bool HubNewRun()
     {
         Show($"This hub's run start: STARTED_RUNS {Count(Achievements.Type.STARTED_RUNS)}, PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, hub upgrades recomputed (save.unlockWeapons {SaveData.unlockWeapons})");
+        Show($"WIN_RUNS {Count(Achievements.Type.WIN_RUNS)}: the calamity menu is {(Portal.NeedOpenCalamityMenu() ? "offered" : "not offered, the portal enters")}");
         bool ok = Check(Hub.portal.open, "the hub portal opened once the altar's reward was taken");
         Do($"Step on the hub portal at {Hub.portal.tile.pos}");
         Player.WalkTo(Hub.portal.tile.pos);
         ok &= Check(Player.WaitFor(() => Scene != CombatRoom.HubScene, 30 * 10) && Player.WaitForHeroTurn(), "the portal took the hero to the new run's first room");
         var run = Managers.S.currentRun;
-        Show($"Room loaded: {Scene}, room {run.currentRoom}, tutorial run {run.isTutorialRun}, weapon {Managers.HERO.player.currentWeapon?.name}, coins {run.coins}");
+        Show($"Room loaded: {Scene}, room {run.currentRoom}, tutorial run {run.isTutorialRun}, weapon {Managers.HERO.player.currentWeapon?.name} (visuals {Managers.HERO.player.weaponVisuals?.name}), coins {run.coins}");
         ok &= Check(run.currentRoom == 1 && !run.isTutorialRun && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Fight, "room 1 of a normal run: a World1 fight");
         return ok;
     }

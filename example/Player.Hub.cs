@@ -14,7 +14,8 @@ public static partial class Player
         return WaitFor(() => Managers.HERO.tile.pos == tile && Managers.HERO.turnState != Unit.TurnState.PLAYING, 30 * 20);
     }
 
-    // Passes each line once its input icon shows, until the dialogue box closes; returns the lines read.
+    // Passes each line once its input icon shows (clicking, then pressing Submit, in turn), until the
+    // dialogue box closes; returns the lines read.
     public static List<string> ReadDialogue()
     {
         var holder = Managers.UI.dialogueHolder;
@@ -23,7 +24,7 @@ public static partial class Player
         while (holder.inDialogue && WaitFor(() => holder.canPass || !holder.inDialogue, 30 * 5) && holder.inDialogue)
         {
             lines.Add(holder.text.text);
-            Press(Managers.INPUT.Submit);
+            Press(lines.Count % 2 == 1 ? Managers.INPUT.Click : Managers.INPUT.Submit);
         }
         return lines;
     }

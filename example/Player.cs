@@ -5,6 +5,7 @@ using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using EventSystem = UnityEngine.EventSystems.EventSystem;
 
 public static partial class Player
 {
@@ -57,6 +58,7 @@ public static partial class Player
     public static bool ClickButton(Button button)
     {
         if (button == null || !button.gameObject.activeInHierarchy || !button.interactable) return false;
+        if (button.navigation.mode != Navigation.Mode.None) EventSystem.current?.SetSelectedGameObject(button.gameObject); // pressed: selected, as Selectable.OnPointerDown does
         button.onClick.Invoke();
         EngineHost.Step();
         return true;
