@@ -23,7 +23,6 @@ public static partial class Chapters
     static CombatRoom.HubHandles Hub => CombatRoom.hub;
     static Save SaveData => Managers.S.save;
     static int Count(Achievements.Type type) => AchievementUtils.Get(SaveData.lifetimeAchievements, type);
-    static string Scene => SceneManager.GetActiveScene().name;
 
     // The hub's currencies as its HUD shows them, once their counters have run.
     static string Currencies()
@@ -112,7 +111,7 @@ public static partial class Chapters
         var altar = Item("Upgrade_WeaponAltar");
         Show($"Before: {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
         Do($"Buy {altar.power.name} for {altar.priceText.text}");
-        Player.ClickButton(altar.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        Player.ClickButton(altar.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
         Show($"After:  {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
         ok &= Check(SaveData.unlockWeapons == 1 && altar.state == UniversalMerchantItem.State.Owned, "the upgrade's effect set save.unlockWeapons and the item is owned");
         EngineHost.Step(10);
@@ -122,7 +121,7 @@ public static partial class Chapters
         var dear = Shop.items.Where(i => i.state == UniversalMerchantItem.State.ForSale).OrderBy(i => i.power.shopPrice.amount).Last();
         int shards = SaveData.moonShards;
         Do($"Try to buy {dear.power.name} for {dear.priceText.text} with {shards} moon shards left");
-        Player.ClickButton(dear.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        Player.ClickButton(dear.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
         ok &= Check(SaveData.moonShards == shards && dear.state == UniversalMerchantItem.State.ForSale && dear.power.GetCurrentLevel() == 0,
             "too dear: CanAfford refuses it, nothing is paid or bought");
         ok &= CloseShop();
@@ -133,7 +132,7 @@ public static partial class Chapters
         var upgrade = Item("WeaponUpgrade_Revolver");
         Show($"Before: boss souls {SaveData.bossSouls}, revolver level {SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver)}");
         Do($"Buy {upgrade.power.name} for {upgrade.priceText.text}");
-        Player.ClickButton(upgrade.forSaleHolder.GetComponent<UnityEngine.UI.Button>());
+        Player.ClickButton(upgrade.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
         Show($"After:  boss souls {SaveData.bossSouls}, revolver level {SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver)}");
         ok &= Check(SaveData.weaponLevel.GetValueOrDefault(Power.WeaponType.Revolver) == 1, "the weapon upgrade raised the revolver's level");
         ok &= CloseShop();
@@ -152,7 +151,7 @@ public static partial class Chapters
         ShowShop();
         var skin = Shop.items.First(i => i.state == UniversalMerchantItem.State.Owned);
         Do($"Equip {skin.power.name} (save.currentSkin {SaveData.currentSkin})");
-        Player.ClickButton(skin.ownedHolder.GetComponent<UnityEngine.UI.Button>());
+        Player.ClickButton(skin.ownedHolder.GetComponentInChildren<UnityEngine.UI.Button>());
         Show($"save.currentSkin {SaveData.currentSkin}, the hero's skin {Managers.HERO.player.currentSkin.name}");
         ok &= Check(SaveData.currentSkin == skin.power.name && skin.state == UniversalMerchantItem.State.Equipped, "the skin is equipped and kept in the save");
         ok &= CloseShop();
@@ -191,7 +190,9 @@ public static partial class Chapters
         bool ok = Check(Hub.portal.open, "the hub portal opened once the altar's reward was taken");
         Do($"Step on the hub portal at {Hub.portal.tile.pos}");
         Player.WalkTo(Hub.portal.tile.pos);
-        ok &= Check(Player.WaitFor(() => Scene != CombatRoom.HubScene, 30 * 10) && Player.WaitForHeroTurn(), "the portal took the hero to the new run's first room");
+        ok &= Check(Player.WaitFor(() => Scene != CombatRoom.HubScene, 30 * 10), "the portal took the hero to the new run's first room");
+        EngineHost.Step(2);
+        ok &= Check(Player.WaitFor(() => !Managers.L.paused) && Player.WaitForHeroTurn(), "the room's intro is over and the hero plays");
         var run = Managers.S.currentRun;
         Show($"Room loaded: {Scene}, room {run.currentRoom}, tutorial run {run.isTutorialRun}, weapon {Managers.HERO.player.currentWeapon?.name} (visuals {Managers.HERO.player.weaponVisuals?.name}), coins {run.coins}");
         ok &= Check(run.currentRoom == 1 && !run.isTutorialRun && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Fight, "room 1 of a normal run: a World1 fight");

@@ -1,7 +1,8 @@
 // The hub's part of the room builder: the Hub scene (the room's component set with BoardManager.isHub:
 // NPCs, the turtle, the shops' opener, the weapon altar's RewardSpawner, the hub portal), and what
 // every room's UI holds for the hub's jobs: the pause menu with its confirm popup, the dialogue
-// holder, the universal merchant, the NPC status boxes and the power choice cards.
+// holder, the NPC status boxes, the unlock popup and the power choice cards; the hub's own universal
+// merchant, whose closing turns the camera back.
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -132,25 +133,22 @@ public static partial class CombatRoom
         box.icon = Child("Icon", box.transform).gameObject.AddComponent<Image>();
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
 
-        BuildMerchant(ui);
         if (ui.unlockPopup == null) BuildUnlockPopup(ui);
         if (ui.powers == null) BuildPowerCards(ui);
-        ui.inRunMerchant ??= Child("InRunMerchant", t).gameObject.AddComponent<InRunMerchant>();
+        if (current?.spec.hub == true) // the hub's shops turn the camera to their stall, and back as they close
+        {
+            ui.universalMerchant = BuildUniversalMerchant(t);
+            ui.universalMerchant.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
+        }
 
         // The HUD's build: the weapon icon and the stat icons, selectable while paused.
         var w = ui.hUD.weaponIcon;
         w.isWeapon = true;
         w.selectable = w.GetComponent<Button>();
-        w.image ??= Child("Image", w.transform).gameObject.AddComponent<Image>();
-        w.backgroundImage ??= Child("Background", w.transform).gameObject.AddComponent<Image>();
-        w.outline ??= Child("Outline", w.transform).gameObject.AddComponent<Image>();
-        w.text ??= Text("Text", w.transform);
-        var icon = ui.hUD.powerIconPrefab ??= Prefab("PowerIcon").AddComponent<PowerIcon>();
-        icon.selectable ??= icon.gameObject.AddComponent<Button>();
-        icon.image ??= Child("Image", icon.transform).gameObject.AddComponent<Image>();
-        icon.backgroundImage ??= Child("Background", icon.transform).gameObject.AddComponent<Image>();
-        icon.outline ??= Child("Outline", icon.transform).gameObject.AddComponent<Image>();
-        icon.text ??= Text("Text", icon.transform);
+        w.image = w.gameObject.AddComponent<Image>();
+        w.backgroundImage = Child("Background", w.transform).gameObject.AddComponent<Image>();
+        w.outline = Child("Outline", w.transform).gameObject.AddComponent<Image>();
+        w.text = Text("Text", w.transform);
     }
 
     static void BuildPauseMenu(UIManager ui)
@@ -173,30 +171,6 @@ public static partial class CombatRoom
         popup.cancelButton = Button("Cancel", popup.transform, popup.Cancel);
     }
 
-    static void BuildMerchant(UIManager ui)
-    {
-        var m = ui.universalMerchant = Child("UniversalMerchant", ui.transform).gameObject.AddComponent<UniversalMerchant>();
-        m.defaultData = GameData.defaultShop;
-        m.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
-        var panel = m.uiPanel = Hidden("Panel", m.transform).AddComponent<UIPanel>();
-        panel.inputLayer = InputManager.Layer.Merchant;
-        panel.canvasGroup = panel.gameObject.AddComponent<CanvasGroup>();
-        var pt = panel.transform;
-        m.title = Text("Title", pt);
-        m.categoryHolder = Child("Categories", pt);
-        m.closeUpPanel = Child("CloseUp", pt).gameObject;
-        m.closeUpIcon = Child("Icon", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
-        m.closeUpTitle = Text("Title", m.closeUpPanel.transform);
-        m.closeUpSubtitle = Text("Subtitle", m.closeUpPanel.transform);
-        m.closeUpSeparator = Child("Separator", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
-        m.closeUpDescription = Text("Description", m.closeUpPanel.transform);
-        var cat = m.categoryPrefab = Prefab("MerchantCategory").AddComponent<UniversalMerchantCategory>();
-        cat.titleText = Text("Title", cat.transform);
-        cat.itemHolder = Child("Items", cat.transform).gameObject.AddComponent<GridLayoutGroup>();
-    }
-
-    static UniversalMerchantItem merchantItem;
-
     // The popup that shows a found skin or a newly unlocked weapon, closed with its OK button.
     static void BuildUnlockPopup(UIManager ui)
     {
@@ -211,35 +185,9 @@ public static partial class CombatRoom
         panel.firstSelected = Button("OK", panel.transform, panel.Close).gameObject;
         popup.powerTypes = new Dictionary<Power.Type, UnlockPopup.PowerType>
         {
-            [Power.Type.Skin] = new UnlockPopup.PowerType { title = GameData.Loc("UI", "SkinFound"), prompt = GameData.Loc("UI", "SkinFoundPrompt") },
-            [Power.Type.Weapon] = new UnlockPopup.PowerType { title = GameData.Loc("UI", "WeaponUnlocked"), prompt = GameData.Loc("UI", "WeaponUnlockedPrompt") },
+            [Power.Type.Skin] = new UnlockPopup.PowerType { title = GameData.Loc("Skin found"), prompt = GameData.Loc("Wear it at the tailor's") },
+            [Power.Type.Weapon] = new UnlockPopup.PowerType { title = GameData.Loc("Weapon unlocked"), prompt = GameData.Loc("Find it at the weapon altar") },
         };
-    }
-
-    // The shops' item, an asset prefab: one button per state, wired to what that state does.
-    public static UniversalMerchantItem MerchantItemPrefab()
-    {
-        if (merchantItem != null && merchantItem.transform.parent == GameData.assetsRoot) return merchantItem;
-        var item = merchantItem = AssetPrefab("MerchantItem").AddComponent<UniversalMerchantItem>();
-        var t = item.transform;
-        GameObject Holder(string name, UnityAction onClick)
-        {
-            var b = Button(name, t, onClick);
-            b.gameObject.AddComponent<Image>();
-            return b.gameObject;
-        }
-        item.lockedHolder = Holder("Locked", item.UITryBuyLocked);
-        item.forSaleHolder = Holder("ForSale", item.UIBuy);
-        item.ownedHolder = Holder("Owned", item.UIEquip);
-        item.equippedHolder = Holder("Equipped", null);
-        item.forSaleBg = item.forSaleHolder.GetComponent<Image>();
-        item.ownedBg = item.ownedHolder.GetComponent<Image>();
-        item.priceText = Text("Price", t);
-        item.icon = Child("Icon", t).gameObject.AddComponent<Image>();
-        item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
-        item.buyFx = Child("BuyFX", t).gameObject.AddComponent<Coffee.UIExtensions.UIParticle>();
-        item.upgradeFx = Child("UpgradeFX", t).gameObject;
-        return item;
     }
 
     // The power choice: three cards in their slots, the reroll and skip buttons below.

@@ -28,6 +28,7 @@ public class RoomSpec
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
     public bool hub; // the Hub scene: BoardManager.isHub, no fight
+    public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -40,6 +41,8 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public BoardManager board;
+        public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
         public Unit gunner => units.GetValueOrDefault("Gunner");
         public Unit brute => units.GetValueOrDefault("Brute");
@@ -90,12 +93,12 @@ public static partial class CombatRoom
         level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
 
         // Board
-        var board = Root("BoardManager").AddComponent<BoardManager>();
+        var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
         board.isHub = spec.hub;
-        board.enableFight = !spec.hub;
+        board.enableFight = spec.enableFight && !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -126,11 +129,12 @@ public static partial class CombatRoom
         }
 
         // Portals
-        var portals = Root("PortalManager").AddComponent<PortalManager>();
+        var portals = h.portals = Root("PortalManager").AddComponent<PortalManager>();
         portals.singlePortal = BuildPortal("SinglePortal", portals.transform, new Vector2Int(0, 6));
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
+        portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
@@ -319,6 +323,7 @@ public static partial class CombatRoom
         var unit = go.AddComponent<Unit>();
         unit.data = data;
         unit.tooltipTrigger = go.AddComponent<TooltipTrigger>();
+        unit.OnHoverExit.AddListener(unit.tooltipTrigger.HoverExit);
         unit.body = Child("Body", go.transform);
         unit.visuals = Child("Visuals", unit.body).gameObject;
         unit.renderers = new List<Renderer> { Child("Mesh", unit.visuals.transform).gameObject.AddComponent<SkinnedMeshRenderer>() };
@@ -358,6 +363,7 @@ public static partial class CombatRoom
         c.events["ATTACK"] = new List<AnimationEvent> { E("AttackImpact", 0.3f) };
         c.events["HURT"] = new List<AnimationEvent> { E("FinishHurt", 0.35f) };
         c.events["DEATH"] = new List<AnimationEvent> { E("FinishDeath", 0.8f) };
+        c.events["BOSS_INTRO"] = new List<AnimationEvent> { E("FinishIntro", 1f) };
         c.events["POWERUP_TO_IDLE"] = new List<AnimationEvent> { E("FinishPowerUp", 0.7f) };
         return c;
     }

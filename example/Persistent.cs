@@ -1,6 +1,6 @@
 // The objects that every scene holds: SaveManager, InputManager with its layers, SoundManager,
 // MusicManager, RumbleManager. The first scene that loads builds them; their own Awake keeps one of
-// each across scenes (DontDestroyOnLoad).
+// each across scenes (DontDestroyOnLoad); the MusicManager, which has no such Awake, sits under the SoundManager.
 using UnityEngine.InputSystem;
 using static Kit;
 

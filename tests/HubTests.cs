@@ -68,7 +68,7 @@ public class HubTests
         Assert.True(Chapters.HubWeapon());
         var weapon = Managers.HERO.player.currentWeapon;
         Assert.True(Chapters.HubNewRun());
-        Assert.Equal(CombatRoom.SceneName, SceneManager.GetActiveScene().name);
+        Assert.Contains(GameData.levelData.procDifLevels, l => l.level == SceneManager.GetActiveScene().name && l.type == ProcDifRoom.Type.Fight && l.world == ProcDifRoom.World.World1);
         Assert.Equal(started, Count(Achievements.Type.STARTED_RUNS)); // counted once, when the hub started the run
         Assert.Same(weapon, Managers.HERO.player.currentWeapon);
         Assert.NotNull(Managers.HERO.player.weaponVisuals);
