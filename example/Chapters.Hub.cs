@@ -229,11 +229,11 @@ public static partial class Chapters
         Player.WaitFor(() => !Pause.inAnim);
         Player.ClickButton(ButtonOf(Pause.holder, "QuitToTitle"));
         Player.ClickButton(ButtonOf(Pause.confirmPopup.gameObject, "Confirm"));
-        bool ok = Check(Player.WaitFor(() => Scene == "MenuTitle", 30 * 10), "the title screen loads");
+        bool ok = Check(OnTitle() && TitleScenes.menu.continueButton.activeSelf, "the title screen loads, with Continue");
         Do("Continue");
-        Player.WaitFor(() => Managers.TITLE != null && Managers.TITLE.continueButton.activeInHierarchy, 30 * 10);
-        Player.ClickButton(Managers.TITLE?.continueButton.GetComponent<UnityEngine.UI.Button>());
+        Player.ClickMenu(TitleScenes.continueGame);
         ok &= Check(Player.WaitFor(() => Scene == room, 30 * 10) && Player.WaitForHeroTurn(), $"Continue loads the same room ({room}) through the save");
+        Show($"Back in {Scene}: room {Managers.S.currentRun.currentRoom}, weapon {Managers.HERO.player.currentWeapon?.name}; {PauseState()}");
         return ok;
     }
 

@@ -75,13 +75,17 @@ public class HubTests
     }
 
     [Fact]
-    public void J05_PauseViewBuildCancel_GiveUpOnlyOnConfirm()
+    public void J05_PauseViewBuildCancel_QuitAndContinue_GiveUpOnlyOnConfirm()
     {
-        var room = RoomFixture.Start();
+        RoomFixture.Start();
+        SaveData.lifetimeAchievements.initialized = 1; // a game started from New game
         Assert.True(Player.WaitForHeroTurn());
         int played = Count(Achievements.Type.PLAYED_RUNS);
         Assert.True(Chapters.PauseAndViewBuild());
         Assert.False(Managers.L.paused);
+        Assert.True(Chapters.QuitAndContinue());
+        Assert.Equal(CombatRoom.SceneName, SceneManager.GetActiveScene().name);
+        Assert.Equal(1, Managers.S.currentRun.currentRoom);
         Assert.True(Chapters.GiveUp());
         Assert.Equal(CombatRoom.HubScene, SceneManager.GetActiveScene().name);
         Assert.Equal(played + 1, Count(Achievements.Type.PLAYED_RUNS));
