@@ -128,7 +128,7 @@ public static partial class CombatRoom
         dh.portrait = Child("Portrait", dh.holder.transform).gameObject.AddComponent<Image>();
         dh.inputIcon = Child("InputIcon", dh.holder.transform).gameObject.AddComponent<Image>();
 
-        ui.NPCUIHolder = Child("NPCUI", t);
+        if (ui.NPCUIHolder == null) ui.NPCUIHolder = Child("NPCUI", t);
         var box = ui.npcStatusBoxPrefab = Prefab("NPCStatusBox").AddComponent<NPCStatusBox>();
         box.icon = Child("Icon", box.transform).gameObject.AddComponent<Image>();
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();

@@ -16,7 +16,7 @@ public class HubTests
     {
         Game.Boot(1, CombatRoom.HubScene);
         AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PLAYED_RUNS);
-        SaveData.moonShards = 12;
+        SaveData.moonShards = 3; // the tutorial's shard pile
         if (altarBought) GameData.levelData.allUpgrades.First(u => u.name == "Upgrade_WeaponAltar").save.level = 1;
         SceneManager.LoadScene(CombatRoom.HubScene);
         EngineHost.Step();
@@ -37,7 +37,7 @@ public class HubTests
     {
         StartHub();
         Assert.True(Chapters.HubShops());
-        Assert.Equal(12 - 5, SaveData.moonShards);
+        Assert.Equal(0, SaveData.moonShards);
         Assert.Equal(1, SaveData.unlockWeapons);
         Assert.Equal(1, SaveData.purchasedUpgrades);
         Assert.Equal(new[] { "Upgrade_WeaponAltar" }, SaveData.powers.Where(p => p.Value.level > 0 && p.Key.StartsWith("Upgrade")).Select(p => p.Key));
