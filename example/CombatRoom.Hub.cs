@@ -88,9 +88,8 @@ public static partial class CombatRoom
         altar.lightBallFX = Prefab("LightBallFX");
         Child("Ball", altar.lightBallFX.transform);
         altar.rewardLandingFX = Prefab("RewardLandingFX");
-        var portals = Object.FindObjectOfType<PortalManager>(true);
-        portals.rewardSpawner = altar;
-        portals.teleportFx = Prefab("TeleportFX");
+        h.portals.rewardSpawner = altar;
+        h.portals.teleportFx = Prefab("TeleportFX");
     }
 
     static NPC BuildNPC(string name, Vector2Int pos, Vector2Int talkTile, NPCDialogueData talk, UnityAction onInteract)
