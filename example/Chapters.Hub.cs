@@ -38,7 +38,8 @@ public static partial class Chapters
         Do($"Walk to the {who} and talk");
         Player.WalkTo(tile);
         var lines = Player.ReadDialogue();
-        Show(lines.Count == 0 ? $"{who}: no dialogue" : $"{who} says: {string.Join(" / ", lines)}");
+        var keys = Managers.UI.dialogueHolder.currentDialogueData?.dialogueLines.Select(l => l.text.GetLocalizedString());
+        Show(lines.Count == 0 ? $"{who}: no dialogue" : $"{who} says: {string.Join(" / ", lines)} (keys {string.Join(", ", keys)})");
         return lines;
     }
 
