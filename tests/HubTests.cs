@@ -12,10 +12,10 @@ public class HubTests
 
     // The Hub as the tutorial run's death leaves the save: one played run, the moon shards it brought;
     // with the weapon altar's upgrade already bought when asked.
-    static void StartHub(bool altarBought = false)
+    static void StartHub(bool altarBought = false, int playedRuns = 1)
     {
         Game.Boot(1, CombatRoom.HubScene);
-        AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PLAYED_RUNS);
+        AchievementUtils.AddToAchievement(Managers.S, Achievements.Type.PLAYED_RUNS, playedRuns);
         SaveData.moonShards = 3; // the tutorial's shard pile
         if (altarBought) GameData.levelData.allUpgrades.First(u => u.name == "Upgrade_WeaponAltar").save.level = 1;
         SceneManager.LoadScene(CombatRoom.HubScene);
@@ -30,6 +30,15 @@ public class HubTests
         Assert.Equal(new[] { "Runemaster_FirstEncounter", "Blacksmith_FirstEncounter" }, SaveData.playedDialogues);
         Assert.DoesNotContain("Warden", SaveData.lifetimeAchievements.milestoneTags);
         Assert.Equal(1, Count(Achievements.Type.TURTLE_PET));
+    }
+
+    [Fact]
+    public void TheWardenTalksOnceMoreThanOneRunIsPlayed()
+    {
+        StartHub(playedRuns: 2);
+        Assert.True(Player.WalkTo(CombatRoom.WardenTalkTile));
+        Assert.Equal(2, Player.ReadDialogue().Count);
+        Assert.Contains("Warden_FirstEncounter", SaveData.playedDialogues);
     }
 
     [Fact]
