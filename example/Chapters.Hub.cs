@@ -191,6 +191,7 @@ public static partial class Chapters
         bool ok = Check(Hub.portal.open, "the hub portal opened once the altar's reward was taken");
         Do($"Step on the hub portal at {Hub.portal.tile.pos}");
         Player.WalkTo(Hub.portal.tile.pos);
+        Show($"Entered {Managers.PORTALS.enteredPortal?.name}: the hero teleports (input on standby: {Managers.INPUT.activeLayers.Contains(InputManager.Layer.Standby)})");
         ok &= Check(Player.WaitFor(() => Scene != CombatRoom.HubScene, 30 * 10), "the portal took the hero to the new run's first room");
         EngineHost.Step(2);
         ok &= Check(Player.WaitFor(() => !Managers.L.paused) && Player.WaitForHeroTurn(), "the room's intro is over and the hero plays");
