@@ -14,7 +14,10 @@ public static partial class Chapters
     static partial void AddCombat(List<(string, Func<bool>)> c)
     {
         c.Add(("A run's fight: camera, target cycling, tooltips", CameraAndTargets));
+        c.Add(("A run's fight: waves, spawners, bones that rise", Waves));
         c.Add(("A run's fight: hazards, a door, darkness", Hazards));
+        c.Add(("A run's fight: the tide rises", TheTide));
+        c.Add(("The World1 boss: its intro, then the fight", BossFight));
         foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene, CombatRoom.BossScene })
             roomPlays[scene] = () => Player.FightUntilClear() && LeaveByPortal();
     }
@@ -90,8 +93,8 @@ public static partial class Chapters
         Do("Turn the camera a quarter turn");
         Player.Hold(Managers.INPUT.OrientCamera, 2, 1f);
         EngineHost.Step(30);
-        Show(Camera());
-        Check(Mathf.Abs(Mathf.RoundToInt(Mathf.DeltaAngle(0, Managers.CAM.GetOrientation()))) == 90, "the camera turned a quarter");
+        Show($"{Camera()}, turning to {Managers.CAM.targetOrientation}°");
+        Check(Managers.CAM.targetOrientation == 90 && Math.Abs(Mathf.DeltaAngle(Managers.CAM.GetOrientation(), 90)) < 2, "the camera turned a quarter");
         return Check(ok, "the hero got its turn back after each action");
     }
 
@@ -161,5 +164,96 @@ public static partial class Chapters
         }
         ok &= Player.FightUntilClear() && LeaveByPortal();
         return Check(ok, "the room was cleared and left");
+    }
+
+    static string Board() => string.Join(" | ", Managers.U.enemies.Where(e => e != null).Select(e => $"{e.name.Replace("(Clone)", "")} {e.tile?.pos} {Hp(e)}")
+        .Concat(Managers.U.otherTurnEntities.OfType<SkeletonBones>().Select(b => $"bones {b.tile.pos} rise in {b.currentRespawnDelay}"))
+        .Concat(Managers.U.spawners.Where(s => s.spotFX != null).Select(s => $"spawn rune {s.tile.pos}")));
+
+    // J16: three waves; each spawner shows its rune and brings its enemy the turn after the wave
+    // before it died; the skeleton's bones rise again after their turns; the quest counts waves.
+    public static bool Waves()
+    {
+        var room = Enter(CombatRoom.SpawnsScene);
+        var log = new List<string>();
+        Managers.U.OnEnemySpawned.AddListener(() => { log.Add("spawn"); Show($"[phase {Managers.U.currentPhase}] an enemy arrives"); });
+        Managers.L.OnWaveFinished.AddListener(() => { log.Add("wave"); Show($"[phase {Managers.U.currentPhase}] wave {Managers.L.currentWave} of {Managers.L.waveCount} is over"); });
+        bool ok = Player.WaitForHeroTurn();
+        Show($"quest: {Managers.L.mainQuest.progressCondition}, {Managers.L.mainQuest.remainingProgress} waves to go; {Board()}");
+        Check(Managers.L.waveCount == 3, "the room counts three waves");
+
+        Do("Shoot at the empty tile where the next wave will come");
+        Player.PointAt(new Vector2Int(4, 4));
+        Player.Click();
+        EngineHost.Step(10);
+        Show($"nothing to shoot there: the hero {(room.hero.tile.pos == new Vector2Int(4, 4) ? "walked" : "stays at " + room.hero.tile.pos)}");
+
+        bool rose = false;
+        for (int turn = 0; turn < 30 && !Managers.B.freeMove; turn++)
+        {
+            var enemy = Player.NearestEnemy();
+            ok &= enemy != null ? Player.Shoot(enemy) : Player.WaitTurn();
+            rose |= Managers.U.enemies.Any(e => e != null && e.revived);
+            Show($"[phase {Managers.U.currentPhase}] {Board()}; {Managers.L.mainQuest.remainingProgress} waves to go");
+        }
+        Check(log.Count(l => l == "wave") >= 3 && log.Count(l => l == "spawn") >= 2, "each wave ended, and each spawner brought its enemy");
+        Check(rose, "the skeleton rose again from its bones");
+        ok &= Managers.B.freeMove && LeaveByPortal();
+        return Check(ok, "the room was cleared and left");
+    }
+
+    // J16: the boss waits for its intro: its dialogue (the player passes each line), its name and
+    // title, then the fight.
+    public static bool BossFight()
+    {
+        var room = Enter(CombatRoom.BossScene);
+        var boss = room.units["Boss"];
+        var intro = UnityEngine.Object.FindObjectOfType<BossIntro>();
+        intro.OnIntroStart.AddListener(() => Show($"the intro starts: {boss.name} waits (untargetable: {boss.unTargetable})"));
+        intro.OnTitleEnters.AddListener(() => Show($"title: {intro.nameText.text}, {intro.titleText.text}; portrait shown"));
+        intro.OnIntroEnd.AddListener(() => Show("the intro ends"));
+        bool talked = Player.WaitFor(() => Managers.UI.dialogueHolder.inDialogue && Managers.UI.dialogueHolder.canPass);
+        Check(talked, "the boss speaks");
+        while (Managers.UI.dialogueHolder.inDialogue && talked)
+        {
+            Show($"{boss.name}: \"{Managers.UI.dialogueHolder.text.text}\"");
+            Do("Next line");
+            Player.Press(Managers.INPUT.Submit);
+            talked = Player.WaitFor(() => !Managers.UI.dialogueHolder.inDialogue || Managers.UI.dialogueHolder.canPass);
+        }
+        bool ok = Player.WaitForHeroTurn();
+            Show($"{boss.name}: \"{Managers.UI.dialogueHolder.text.text}\"");
+        Check(!boss.unTargetable && !Managers.U.waitingForBossIntro, "after its intro the boss fights");
+        return Check(ok && Player.FightUntilClear(), "the boss was beaten");
+    }
+
+    static int Drowned() => Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA);
+
+    // J18: the portal opens at once and the tide rises toward it each phase end: tiles sink, a
+    // sentry coming ashore on a sinking tile drowns, and the hero who lingers on one is washed up
+    // in front of the reward spawner, counted as a fall into the sea.
+    public static bool TheTide()
+    {
+        var room = Enter(CombatRoom.TideScene);
+        var hero = room.hero;
+        Managers.B.OnTideTurnStart.AddListener(() => Show($"[phase {Managers.U.currentPhase}] the tide rises: radius {Tide.currentRadius:0.0} around the portal at {Tide.boardCenter}"));
+        Managers.U.OnEnemyDeath.AddListener(() => Show($"[phase {Managers.U.currentPhase}] an enemy dies: {Board()}"));
+        hero.OnDrown.AddListener(() => Show($"[phase {Managers.U.currentPhase}] the hero's tile sinks: washed up at {hero.tile.pos}, {Hp(hero)}"));
+        bool ok = Player.WaitForHeroTurn();
+        int tiles = Managers.B.grid.GetAsList().Count, drowned = Drowned();
+        Show($"the portal is open: {Managers.PORTALS.singlePortal.open}; {tiles} tiles; the hero at {hero.tile.pos}");
+        void Look() => Show($"[phase {Managers.U.currentPhase}] {Managers.B.grid.GetAsList().Count} tiles left; hero at {hero.tile.pos}; {Board()}");
+        bool landed = false;
+        Managers.U.OnEnemySpawned.AddListener(() => landed = true);
+        for (int turn = 0; turn < 10 && Drowned() == drowned; turn++)
+        {
+            ok &= Player.WaitTurn();
+            Look();
+        }
+        Check(landed && Managers.U.enemies.Count == 0, "the sentry that came ashore drowned");
+        Show($"falls into the sea: {Drowned()}");
+        Check(Managers.B.grid.GetAsList().Count < tiles, "tiles sank");
+        Check(Drowned() == drowned + 1, "the hero on a sinking tile was washed up and counted");
+        return Check(ok && LeaveByPortal(), "the hero left by the portal");
     }
 }

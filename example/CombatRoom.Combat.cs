@@ -113,20 +113,21 @@ public static partial class CombatRoom
         return hazard;
     }
 
-    // The portal is open from the start and the tide rises toward it each phase end; a raider comes
-    // ashore on the far corner in the second phase.
+    // The portal is open from the start and the tide rises toward it each phase end; a sentry comes
+    // ashore in the fourth phase, on a tile that sinks soon after.
     public static RoomSpec TideRoom() => new RoomSpec
     {
         scene = TideScene,
-        heroPos = new Vector2Int(5, 1),
+        heroPos = new Vector2Int(2, 4),
         quest = GameData.tideQuest,
         extras = h =>
         {
             h.board.survivalDuration = 5;
-            var spawner = Spawner("Raider", GameData.raider, new Vector2Int(6, 0));
+            var spawner = Spawner("Sentry", GameData.sentry, new Vector2Int(4, 3));
             var landing = Root("Landing").AddComponent<EventTrigger>();
+            landing.transform.position = landing.tileArea.oldPosition = new Vector3(0, 0, 6); // on the portal's tile, which stays
             landing.triggerType = EventTrigger.TriggerType.Turn;
-            landing.startDelay = 2;
+            landing.startDelay = 3;
             landing.OnTrigger.AddListener(spawner.SpawnEnemyNextTurn);
             if (h.portals.rewardSpawner == null)
             {

@@ -194,6 +194,7 @@ public static partial class CombatRoom
         cam.dangerZoneCamera = Child("DangerZoneCamera", cam.camRef.transform).gameObject.AddComponent<Camera>();
         cam.standardVolume = Child("StandardVolume", cam.transform).gameObject.AddComponent<Volume>();
         cam.dangerPostProcess = Child("DangerVolume", cam.transform).gameObject.AddComponent<Volume>();
+        cam.cinematicVolume = Child("CinematicVolume", cam.transform).gameObject.AddComponent<Volume>();
         cam.directionalLight = Child("Directional Light", cam.transform).gameObject.AddComponent<Light>();
     }
 

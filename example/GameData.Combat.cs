@@ -23,11 +23,11 @@ public static partial class GameData
         sentry = UnitDataOf(UnitData.Team.Enemy, hp: 3, damage: 1, precision: 50, move: 0);
         sentry.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
 
-        // A skeleton leaves bones that rise again two of their turns later, at half its health.
+        // A skeleton leaves bones that rise again on their next turn, at half its health.
         skeleton = UnitDataOf(UnitData.Team.Enemy, hp: 2, damage: 1, precision: 60, move: 2);
         skeleton.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
         skeleton.spawnBonesOnDeath = true;
-        skeleton.bonesRespawnDelay = 2;
+        skeleton.bonesRespawnDelay = 1;
         skeleton.bonesHP = 1;
         skeleton.respawnHPMultiplier = 0.5f;
         var bones = AssetPrefab("SkeletonBones").AddComponent<SkeletonBones>();
@@ -62,7 +62,7 @@ public static partial class GameData
         tideQuest.startTideEarly = true;
         killBoss = Asset<QuestData>();
         killBoss.progressCondition = Quest.ProgressCondition.KillBoss;
-        boardData.finalRadius = 1;
+        boardData.finalRadius = 2; // the portal's tile and the shore in front of the reward spawner stay
         boardData.tideSpeed = 1;
 
     }
