@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ChocDino.UIFX;
 using TMPro;
 using UnityEngine;
@@ -26,6 +27,8 @@ public class RoomSpec
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
+    public bool hub; // the Hub scene: BoardManager.isHub, no fight
+    public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
 
@@ -87,12 +90,15 @@ public static partial class CombatRoom
         var level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
+        level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
 
         // Board
         var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
+        board.isHub = spec.hub;
+        board.enableFight = spec.enableFight && !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -110,6 +116,7 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
@@ -127,6 +134,7 @@ public static partial class CombatRoom
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
+        portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
@@ -135,6 +143,7 @@ public static partial class CombatRoom
         // Units
         var units = Root("UnitManager").AddComponent<UnitManager>();
         units.data = GameData.unitData;
+        units.powerData = GameData.powerData;
         h.hero = units.hero = BuildUnit("Hero", GameData.hero, spec.heroPos, ai: false);
         foreach (var (name, data, pos) in spec.enemies) h.units[name] = BuildUnit(name, data, pos, ai: true);
         spec.extras?.Invoke(h);
@@ -171,6 +180,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;
