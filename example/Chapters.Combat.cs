@@ -18,26 +18,30 @@ public static partial class Chapters
         c.Add(("A run's fight: hazards, a door, darkness", Hazards));
         c.Add(("A run's fight: the tide rises", TheTide));
         c.Add(("The World1 boss: its intro, then the fight", BossFight));
-        foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene, CombatRoom.BossScene })
-            roomPlays[scene] = () => Player.FightUntilClear() && LeaveByPortal();
+        foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene })
+            roomPlays[scene] = ClearAndLeave;
+        roomPlays[CombatRoom.BossScene] = () => BossIntroLines().Count > 0 & ClearAndLeave();
     }
 
-    // Enters a room scene unless the run already stands in it (the shortcut until the hub's run
-    // leads there).
+    // Enters a room scene unless the run already stands in it: until the hub's run leads there, the
+    // game is started again straight in that room (the save folder kept).
     public static CombatRoom.Handles Enter(string scene)
     {
-        if (SceneManager.GetActiveScene().name != scene)
-        {
-            SceneManager.LoadScene(scene);
-            EngineHost.Step();
-        }
+        if (SceneManager.GetActiveScene().name != scene) Game.Restart(scene);
         return CombatRoom.current;
     }
 
     public static bool LeaveByPortal()
     {
-        var portal = Managers.PORTALS.singlePortal;
-        return Player.WalkTo(portal.tile.pos);
+        Do("Step on the portal");
+        return Player.StepOn(Managers.PORTALS.singlePortal.tile.pos);
+    }
+
+    // One move: the hero walks to the tile, then the others play until the hero's next turn.
+    static bool Walk(Vector2Int tile)
+    {
+        Do($"Walk to {tile}");
+        return Player.WalkTo(tile) && Player.WaitForHeroTurn();
     }
 
     public static string Camera()
@@ -141,16 +145,16 @@ public static partial class Chapters
         int darkPrecision = hero.attack.displayedPrecision;
         Show($"aiming at {sentry.name} in the darkness at {sentry.tile.pos}: {dark?.result}, precision {darkPrecision}%");
 
-        ok &= Player.WalkTo(CombatRoom.platePos);
+        ok &= Walk(CombatRoom.platePos);
         Show($"the door is {(door.door.open ? "open" : "closed")}, free to walk: {door.IsFree()}");
         Check(door.door.open && door.IsFree(), "the pressure plate opened the door");
 
-        ok &= Player.WalkTo(CombatRoom.embersPos);
+        ok &= Walk(CombatRoom.embersPos);
         Report(room, "The hero's next turn, on the embers");
         Check(events.Contains("Embers: touches") && events.Contains("Embers: damages"), "the embers burn the hero who starts a turn on them");
 
         int sentryHp = sentry.currentHealth;
-        ok &= Player.WalkTo(CombatRoom.doorPos);
+        ok &= Walk(CombatRoom.doorPos);
         Show($"through the door: the hero stands at {hero.tile.pos}; {sentry.name}: {sentryHp} -> {Hp(sentry)}");
         Check(hero.tile.pos == CombatRoom.doorPos, "the open door lets the hero through");
         Check(events.IndexOf("Rockfall: turns dangerous") < events.IndexOf("Rockfall: strikes") && events.Contains("Rockfall: damages"), "the rockfall turns dangerous a turn before it strikes the sentry");
@@ -212,18 +216,12 @@ public static partial class Chapters
         intro.OnIntroStart.AddListener(() => Show($"the intro starts: {boss.name} waits (untargetable: {boss.unTargetable})"));
         intro.OnTitleEnters.AddListener(() => Show($"title: {intro.nameText.text}, {intro.titleText.text}; portrait shown"));
         intro.OnIntroEnd.AddListener(() => Show("the intro ends"));
-        bool talked = Player.WaitFor(() => Managers.UI.dialogueHolder.inDialogue && Managers.UI.dialogueHolder.canPass);
-        Check(talked, "the boss speaks");
-        while (Managers.UI.dialogueHolder.inDialogue && talked)
-        {
-            Show($"{boss.name}: \"{Managers.UI.dialogueHolder.text.text}\"");
-            Do("Next line");
-            Player.Press(Managers.INPUT.Submit);
-            talked = Player.WaitFor(() => !Managers.UI.dialogueHolder.inDialogue || Managers.UI.dialogueHolder.canPass);
-        }
+        Check(BossIntroLines().Count == 2, "the boss speaks its two lines");
         bool ok = Player.WaitForHeroTurn();
-            Show($"{boss.name}: \"{Managers.UI.dialogueHolder.text.text}\"");
+        Show($"{boss.name}: {Hp(boss)}, targetable: {!boss.unTargetable}");
         Check(!boss.unTargetable && !Managers.U.waitingForBossIntro, "after its intro the boss fights");
+        ok &= Player.FightUntilClear();
+        Show($"{boss.name}: {Hp(boss)}");
         return Check(ok && Player.FightUntilClear(), "the boss was beaten");
     }
 
@@ -255,5 +253,13 @@ public static partial class Chapters
         Check(Managers.B.grid.GetAsList().Count < tiles, "tiles sank");
         Check(Drowned() == drowned + 1, "the hero on a sinking tile was washed up and counted");
         return Check(ok && LeaveByPortal(), "the hero left by the portal");
+    }
+
+    // The boss's lines as the player passes each one.
+    static List<string> BossIntroLines()
+    {
+        var lines = Player.ReadDialogue();
+        lines.ForEach(l => { Show($"the boss: \"{l}\""); Do("Next line"); });
+        return lines;
     }
 }

@@ -143,7 +143,6 @@ public static partial class GameData
         d.mediumShake = new CameraManager.ShakeParams(0.2f, 0.3f);
         d.bigShake = new CameraManager.ShakeParams(0.4f, 0.5f);
 
-        powerData = Asset<PowerData>();
         feedbackData = Asset<FeedbackData>();
         feedbackData.white = Color.white;
         feedbackData.red = Color.red;

@@ -27,29 +27,10 @@ public static partial class Player
         return ok;
     }
 
-    public static bool WalkTo(Vector2Int tile)
-    {
-        PointAt(tile);
-        Chapters.Do($"Walk to {tile}");
-        Click();
-        return WaitForHeroTurn();
-    }
-
     public static bool WaitTurn()
     {
         Chapters.Do("Wait");
         PressWait();
         return WaitForHeroTurn();
-    }
-
-    // Shoots the nearest enemy in sight each turn, or waits, until the room's quest is done.
-    public static bool FightUntilClear(int maxTurns = 30)
-    {
-        for (int i = 0; i < maxTurns && !Managers.B.freeMove; i++)
-        {
-            var enemy = NearestEnemy();
-            if (!(enemy != null ? Shoot(enemy) : WaitTurn()) && !Managers.B.freeMove) return false;
-        }
-        return Managers.B.freeMove;
     }
 }

@@ -6,15 +6,6 @@ using Object = UnityEngine.Object;
 
 public static partial class Player
 {
-    // Points at a tile and clicks: the hero walks there (free moves once the room is clear).
-    public static bool WalkTo(Vector2Int pos)
-    {
-        if (!WaitForHeroTurn() || !WaitFor(() => Managers.L.mainQuest != null)) return false; // once the room's objective is set
-        PointAt(pos);
-        Click();
-        return WaitFor(() => Managers.HERO == null || Managers.HERO.tile?.pos == pos && Managers.HERO.turnState != Unit.TurnState.PLAYING, 30 * 20);
-    }
-
     // Shoots the nearest enemy when the hero's attack reaches it, else walks toward it; until the room's quest is done.
     public static bool FightToClear(int maxTurns = 30)
     {
