@@ -18,16 +18,17 @@ public static partial class Chapters
         c.Add(("A run's fight: hazards, a door, darkness", Hazards));
         c.Add(("A run's fight: the tide rises", TheTide));
         c.Add(("The World1 boss: its intro, then the fight", BossFight));
+        c.Add(("A run's fight with its powers: explosion on a kill, a bonus on full-health enemies, fire rounds", Powers));
         foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene })
             roomPlays[scene] = ClearAndLeave;
         roomPlays[CombatRoom.BossScene] = () => BossIntroLines().Count > 0 & ClearAndLeave();
     }
 
-    // Enters a room scene unless the run already stands in it: until the hub's run leads there, the
-    // game is started again straight in that room (the save folder kept).
+    // Enters a room scene: until the hub's run leads there, the game is started again straight in
+    // that room (the save folder kept).
     public static CombatRoom.Handles Enter(string scene)
     {
-        if (SceneManager.GetActiveScene().name != scene) Game.Restart(scene);
+        Game.Restart(scene);
         return CombatRoom.current;
     }
 
@@ -261,5 +262,41 @@ public static partial class Chapters
         var lines = Player.ReadDialogue();
         lines.ForEach(l => { Show($"the boss: \"{l}\""); Do("Next line"); });
         return lines;
+    }
+
+    // The powers that the run picked at its power reward, in its save (until the reward room leads
+    // here, the run is given them as that pick would).
+    public static void GivePowers(params Power[] powers)
+    {
+        foreach (var p in powers) p.Activate();
+        Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Keys));
+    }
+
+    // J19: the powers act through the hero's hooks when their condition is met: the bonus damage on
+    // an enemy at full health and the fire rounds show in the previewed hit; a kill sets off the
+    // explosion, which hurts the raider beside it.
+    public static bool Powers()
+    {
+        var room = Enter(CombatRoom.SpawnsScene);
+        bool ok = Player.WaitForHeroTurn();
+        GivePowers(GameData.powderKeg, GameData.duelist, GameData.fireRounds);
+        var keg = GameData.powderKeg.GetComponent<PowerEffectConditionalTrigger>().conditionalTrigger;
+        var fired = new List<string>();
+        (keg.OnTrigger ??= new UnityEngine.Events.UnityEvent2()).AddListener(() => { fired.Add(keg.powerName); Show($"{keg.powerName} fires on {keg.triggerCondition}: {keg.trigger}"); });
+        var (first, second) = (room.units["Raider"], room.units["Raider B"]);
+
+        var hit = Player.AimAt(first);
+        Show($"previewed hit on {first.name} ({Hp(first)}): {string.Join(" + ", hit.damages.Select(d => $"{d.amount} {d.damageType} ({d.source})"))} = {hit.totalDamage}");
+        Check(hit.totalDamage == 3 && hit.damages.Any(d => d.source == AttackUtils.DamageSource.Power && d.amount == 1)
+            && hit.damages.Single(d => d.source == AttackUtils.DamageSource.BaseAttack).damageType == "fire", "the full-health bonus adds 1 to the 2 of the shot, which is fire");
+        int secondHp = second.currentHealth;
+        ok &= Player.Shoot(first);
+        Show($"{second.name}, next to it: {secondHp} -> {Hp(second)}");
+        if (first.isDead) Check(fired.Contains(keg.powerName) && (second.isDead || second.currentHealth < secondHp), "the kill set off the explosion, which hurt the raider beside it");
+
+        var wounded = Player.AimAt(second);
+        Show($"previewed hit on the wounded {second.name} ({Hp(second)}): {wounded?.totalDamage}");
+        Check(second.isDead || second.currentHealth == second.GetMaxHealth() || wounded.totalDamage == 2, "no full-health bonus on a wounded enemy");
+        return Check(ok, "the hero got its turn back after each action");
     }
 }

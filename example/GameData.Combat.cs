@@ -11,6 +11,7 @@ public static partial class GameData
     public static UnitData raider, skeleton, sentry, boss;
     public static QuestData waves, tideQuest, killBoss;
     public static BossData bossData;
+    public static Power powderKeg, duelist, fireRounds;
 
     static partial void FillCombat()
     {
@@ -44,16 +45,20 @@ public static partial class GameData
         boss.healthBarWidth = 200;
         boss.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         bossData = Asset<BossData>();
-        bossData.bossName = Localized("Gravelord Oskar");
-        bossData.bossTitle = Localized("Keeper of the First Shore");
+        bossData.bossName = Loc("Combat", "Gravelord Oskar");
+        bossData.bossTitle = Loc("Combat", "Keeper of the First Shore");
         bossData.bossDialogue = Asset<NPCDialogueData>();
         bossData.bossDialogue.firstEncounterDialogue = Asset<DialogueData>();
         bossData.bossDialogue.firstEncounterDialogue.name = "BossW1Intro";
         bossData.bossDialogue.firstEncounterDialogue.dialogueLines = new List<DialogueLine>
         {
-            new DialogueLine { text = Localized("So the shell walks again.") },
-            new DialogueLine { text = Localized("This shore is mine. Turn back, or sink.") },
+            new DialogueLine { text = Loc("Combat", "So the shell walks again.") },
+            new DialogueLine { text = Loc("Combat", "This shore is mine. Turn back, or sink.") },
         };
+
+        unitData.protectedFX ??= AssetPrefab("ProtectedFX"); // a protected unit's shield, which a hazard's blow breaks
+        unitData.protectedBurstFX ??= AssetPrefab("ProtectedBurstFX");
+        unitData.protectedBrokenFX ??= AssetPrefab("ProtectedBrokenFX");
 
         waves = Asset<QuestData>();
         waves.progressCondition = Quest.ProgressCondition.Waves;
@@ -65,7 +70,42 @@ public static partial class GameData
         boardData.finalRadius = 2; // the portal's tile and the shore in front of the reward spawner stay
         boardData.tideSpeed = 1;
 
+        // Powers that act in combat, given to the run by its save (not in the pools that rewards and
+        // merchants draw from, whose offers other areas' plays rely on).
+        unitData.damageData.damages.Add(new DamageType { damageID = "fire", damageFeedbackColor = Color.red });
+        powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
+        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes: 1 damage around the enemy
+        var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();
+        keg.conditionalTrigger = new ConditionalTriggerPower
+        {
+            triggerCondition = ConditionalTriggerPower.TriggerCondition.OnKillEnemy,
+            trigger = ConditionalTriggerPower.TriggerResult.Explosion,
+            targetParameters = new TargetParameters { effectTarget = EffectTarget.TargetTile },
+            conditionThreshold = new PowerEffect.Variable(), chanceTriggeringVariable = new PowerEffect.Variable(),
+            amountVariable = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType(), dealDamageTypeVariable = new PowerEffect.VariableType(),
+        };
+        Stat(powderKeg, PowerEffectChangeStat.AdvancedStat.ExplosionDamage, 1);
+        Stat(powderKeg, PowerEffectChangeStat.AdvancedStat.ExplosionRadius, 2);
+        duelist = PowerOf("Duelist", Power.Type.MinorPower); // +1 damage on an enemy at full health
+        duelist.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
+        {
+            condition = ConditionalEffectPower.EffectCondition.AttackingFullHealthEnemy,
+            bonusType = ConditionalEffectPower.EffectBonus.Damage,
+            amountVariable = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = 1 },
+            conditionThreshold = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "base" },
+        };
+        fireRounds = PowerOf("FireRounds", Power.Type.MinorPower); // the hero's shots deal fire
+        var fire = fireRounds.gameObject.AddComponent<PowerEffectDamageType>();
+        fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
+        fire.value = new PowerEffect.Variable();
+        foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
     }
 
-    public static LocalizedString Localized(string text) => new LocalizedString("Combat", text);
+    static void Stat(Power power, PowerEffectChangeStat.AdvancedStat stat, int value)
+    {
+        var e = power.gameObject.AddComponent<PowerEffectChangeStat>();
+        e.advancedStat = stat;
+        e.value = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = value };
+    }
+
 }

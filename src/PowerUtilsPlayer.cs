@@ -310,6 +310,7 @@ public static class PowerUtilsPlayer
         TryAttackFromCover(hit.target);
         TryDealBossBonusDamage(hit.target);
         TryHitExposed(hit.target);
+        TryApplyLinkMark(hit.target as Unit);
         
         // Conditional Trigger is triggered through elements impacts, not the actual hit object
         TriggerConditionalTriggersWithTarget(ConditionalTriggerPower.TriggerCondition.OnElementDamage, hit.target, cachedDamageList);
@@ -535,6 +536,7 @@ public static class PowerUtilsPlayer
     /// </summary>
     public static void OnTurnEnd()
     {
+        Managers.HERO.player.TryInterruptChainBuff();
         // Movement stats persist only while the last action was a move. Any other action wipes
         // them at turn end.
         if (Managers.HERO.player.lastAction != UnitControllerPlayer.PlayerAction.Move)

@@ -40,7 +40,6 @@ namespace UnityEngine.Localization
         [SerializeField] TableEntryReference m_TableEntryReference;
 
         public LocalizedString() { }
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { m_TableReference = tableReference; m_TableEntryReference = entryReference; }
         public TableReference TableReference { get => m_TableReference; set => m_TableReference = value; }
         public TableEntryReference TableEntryReference { get => m_TableEntryReference; set => m_TableEntryReference = value; }
         public bool IsEmpty => TableReference.ReferenceType == TableReference.Type.Empty || TableEntryReference.ReferenceType == TableEntryReference.Type.Empty;

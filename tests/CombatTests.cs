@@ -1,0 +1,98 @@
+// One test per job of a run's combat rooms (J14 J16 J17 J18 J19), through the same room builders
+// and the player's controls (or the chapter that plays the room).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CombatTests
+{
+    static string Tooltips() => string.Join("/", Managers.UI.tooltipsHolder.GetComponentsInChildren<Tooltip>().Select(t => t.title.text));
+
+    [Fact]
+    public void J14_TargetsCycleWithTheirTooltipAndTheCameraZoomsToItsLimit()
+    {
+        var room = RoomFixture.Start();
+        Assert.True(Player.WaitForHeroTurn());
+        Player.PressWait(); // the enemies show their next move
+        Assert.True(Player.WaitForHeroTurn());
+        var seen = new List<Unit>();
+        for (int i = 0; i < 3; i++)
+        {
+            Player.Press(Managers.INPUT.NextEnemy);
+            var hovered = (Unit)Managers.CONTROLS.hoveredEntity;
+            Assert.Equal(hovered.tooltipTrigger.content.Select(c => c.title), Tooltips().Split('/').Where(t => t != ""));
+            seen.Add(hovered);
+        }
+        Assert.Equal(room.enemies.OrderBy(e => e.name), seen.Take(2).OrderBy(e => e.name));
+        Assert.Same(seen[0], seen[2]);
+        Player.Press(Managers.INPUT.ResetToHero);
+        Assert.Equal(room.hero.tile.pos, Managers.CONTROLS.hoveredPos);
+        Assert.Equal("", Tooltips());
+
+        Player.Hold(Managers.INPUT.ZoomCamera, 10, new Vector2(0, 1));
+        Assert.Equal(Managers.CAM.data.zoomInMax, Managers.CAM.targetScroll);
+    }
+
+    [Fact]
+    public void J16_WavesComeBySpawnersAndBonesRise()
+    {
+        Game.Boot(1, CombatRoom.SpawnsScene);
+        Assert.True(Chapters.Run("J16", Chapters.Waves));
+        Assert.True(Managers.L.currentWave >= Managers.L.waveCount);
+        Assert.True(Managers.L.mainQuest.completed);
+    }
+
+    [Fact]
+    public void J17_HazardsStrikeOnTheirTurnAndRaiseTheirElementEvents()
+    {
+        Game.Boot(1, CombatRoom.HazardsScene);
+        var room = CombatRoom.current;
+        var (hero, sentry) = (room.hero, room.units["Sentry"]);
+        var events = new List<string>();
+        int heroHpAtDamage = 0;
+        foreach (var h in Managers.B.hazards)
+        {
+            h.OnHazardBecomesDangerous.AddListener(() => events.Add(h.name + " dangerous"));
+            h.OnHazardStart.AddListener(() => events.Add(h.name + " start"));
+            h.OnElementTouch.AddListener(() => events.Add(h.name + " touch"));
+            h.OnElementDamage.AddListener(() => { events.Add(h.name + " damage"); heroHpAtDamage = hero.currentHealth; });
+            h.OnElementMiss.AddListener(() => events.Add(h.name + " miss"));
+        }
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.False(CombatRoom.doorPos.ToTile().IsFree());
+        Assert.True(Player.WalkTo(CombatRoom.embersPos) && Player.WaitForHeroTurn()); // the hero's turn starts on the embers
+        Assert.Equal(new[] { "Embers touch", "Embers damage" }, events);
+        Assert.Equal(heroHpAtDamage - 1, hero.currentHealth);
+
+        events.Clear();
+        Assert.True(Player.WalkTo(CombatRoom.platePos) && Player.WaitForHeroTurn()); // off the embers, onto the door's plate
+        Assert.Equal(new[] { "Rockfall dangerous" }, events);
+        Assert.True(CombatRoom.doorPos.ToTile().IsFree());
+
+        sentry.SetProtection(true); // a protected sentry: the rocks are blocked
+        events.Clear();
+        Player.PressWait();
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.Equal(new[] { "Rockfall start", "Rockfall touch", "Rockfall miss" }, events);
+        Assert.Equal(sentry.GetMaxHealth(), sentry.currentHealth);
+        Assert.False(sentry.GetProtected());
+    }
+
+    [Fact]
+    public void J18_TheTideSinksTilesDrownsTheEnemyAndWashesTheHeroUp()
+    {
+        Game.Boot(1, CombatRoom.TideScene);
+        Assert.True(Chapters.Run("J18", Chapters.TheTide));
+        Assert.Equal(1, Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA));
+        Assert.True(Managers.B.grid.GetAsList().Count < 49);
+    }
+
+    [Fact]
+    public void J19_PowersActWhenTheirConditionIsMet()
+    {
+        Game.Boot(1, CombatRoom.SpawnsScene);
+        Assert.True(Chapters.Run("J19", Chapters.Powers));
+        Assert.Equal(3, Managers.S.currentRun.conditionalTriggers.Count + Managers.S.currentRun.conditionalBonus.Count + (Managers.S.currentRun.attackBaseDamageType == "fire" ? 1 : 0));
+    }
+}
