@@ -217,6 +217,13 @@ public static partial class Chapters
         intro.OnIntroStart.AddListener(() => Show($"the intro starts: {boss.name} waits (untargetable: {boss.unTargetable})"));
         intro.OnTitleEnters.AddListener(() => Show($"title: {intro.nameText.text}, {intro.titleText.text}; portrait shown"));
         intro.OnIntroEnd.AddListener(() => Show("the intro ends"));
+        Check(Player.WaitFor(() => Managers.UI.dialogueHolder.inDialogue && Managers.HERO.turnState == Unit.TurnState.AWAITING_INPUTS), "the boss speaks as the hero's turn comes");
+        int turns = Managers.HERO.turnsPlayed;
+        Do("Press Wait while the boss speaks");
+        Player.PressWait();
+        EngineHost.Step(30);
+        Check(Managers.UI.dialogueHolder.inDialogue && Managers.HERO.turnsPlayed == turns && Managers.HERO.turnState == Unit.TurnState.AWAITING_INPUTS,
+            "the intro holds the turn: Wait does nothing while the boss speaks");
         Check(BossIntroLines().Count == 2, "the boss speaks its two lines");
         bool ok = Player.WaitForHeroTurn();
         Show($"{boss.name}: {Hp(boss)}, targetable: {!boss.unTargetable}");
@@ -251,6 +258,11 @@ public static partial class Chapters
         }
         Check(landed && Managers.U.enemies.Count == 0, "the sentry that came ashore drowned");
         Show($"falls into the sea: {Drowned()}");
+        Do("Click the sunken tile at (3, 3)");
+        Player.PointAt(new Vector2Int(3, 3));
+        Player.Click();
+        EngineHost.Step(15);
+        Check(hero.tile.pos == new Vector2Int(1, 5) && !Managers.B.grid.GetAsList().Any(t => t.pos == new Vector2Int(3, 3)), "a sunken tile is no ground: the hero stays");
         Check(Managers.B.grid.GetAsList().Count < tiles, "tiles sank");
         Check(Drowned() == drowned + 1, "the hero on a sinking tile was washed up and counted");
         return Check(ok && LeaveByPortal(), "the hero left by the portal");
@@ -274,7 +286,7 @@ public static partial class Chapters
 
     // J19: the powers act through the hero's hooks when their condition is met: the bonus damage on
     // an enemy at full health and the fire rounds show in the previewed hit; a kill sets off the
-    // explosion, which hurts the raider beside it.
+    // explosion, which hurts the sentry beside it.
     public static bool Powers()
     {
         var room = Enter(CombatRoom.SpawnsScene);
@@ -283,20 +295,24 @@ public static partial class Chapters
         var keg = GameData.powderKeg.GetComponent<PowerEffectConditionalTrigger>().conditionalTrigger;
         var fired = new List<string>();
         (keg.OnTrigger ??= new UnityEngine.Events.UnityEvent2()).AddListener(() => { fired.Add(keg.powerName); Show($"{keg.powerName} fires on {keg.triggerCondition}: {keg.trigger}"); });
-        var (first, second) = (room.units["Raider"], room.units["Raider B"]);
+        var (first, second) = (room.units["Raider"], room.units["Sentry"]);
 
+        string Damages(Attack.EntityHit h) => string.Join(" + ", h.damages.Select(d => $"{d.amount} {d.damageType} ({d.source})")) + $" = {h.totalDamage}";
         var hit = Player.AimAt(first);
-        Show($"previewed hit on {first.name} ({Hp(first)}): {string.Join(" + ", hit.damages.Select(d => $"{d.amount} {d.damageType} ({d.source})"))} = {hit.totalDamage}");
+        Show($"previewed hit on {first.name} ({Hp(first)}): {Damages(hit)}");
         Check(hit.totalDamage == 3 && hit.damages.Any(d => d.source == AttackUtils.DamageSource.Power && d.amount == 1)
             && hit.damages.Single(d => d.source == AttackUtils.DamageSource.BaseAttack).damageType == "fire", "the full-health bonus adds 1 to the 2 of the shot, which is fire");
+        ok &= Player.Shoot(second);
+        var wounded = Player.AimAt(second);
+        Show($"previewed hit on the wounded {second.name} ({Hp(second)}): {Damages(wounded)}");
+        Check(second.isDead || wounded.totalDamage == 2, "no full-health bonus on a wounded enemy");
+
         int secondHp = second.currentHealth;
+        Show($"the run's explosion: {Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.ExplosionDamage)} damage, radius {Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.ExplosionRadius)}");
+        second.OnTakeDamageImpact.AddListener(d => Show($"{second.name} takes {d}"));
         ok &= Player.Shoot(first);
         Show($"{second.name}, next to it: {secondHp} -> {Hp(second)}");
-        if (first.isDead) Check(fired.Contains(keg.powerName) && (second.isDead || second.currentHealth < secondHp), "the kill set off the explosion, which hurt the raider beside it");
-
-        var wounded = Player.AimAt(second);
-        Show($"previewed hit on the wounded {second.name} ({Hp(second)}): {wounded?.totalDamage}");
-        Check(second.isDead || second.currentHealth == second.GetMaxHealth() || wounded.totalDamage == 2, "no full-health bonus on a wounded enemy");
+        if (first.isDead) Check(fired.Contains(keg.powerName) && (second.isDead || second.currentHealth < secondHp), "the kill set off the explosion, which hurt the sentry beside it");
         return Check(ok, "the hero got its turn back after each action");
     }
 }

@@ -15,18 +15,18 @@ public static partial class CombatRoom
 
     public static Tile TileAt(Handles h, Vector2Int p) => h.board.grid.columns[p.x].tiles[p.y];
 
-    // Three waves: two raiders side by side on the board, then a skeleton, then a raider, each
-    // brought by a spawner the turn after the wave before it is dead.
+    // Three waves: a raider and a sentry side by side on the board, then a skeleton, then a raider,
+    // each brought by a spawner the turn after the wave before it is dead.
     public static RoomSpec SpawnsRoom() => new RoomSpec
     {
         scene = SpawnsScene,
         quest = GameData.waves,
-        enemies = { ("Raider", GameData.raider, new Vector2Int(4, 3)), ("Raider B", GameData.raider, new Vector2Int(5, 3)) },
+        enemies = { ("Raider", GameData.raider, new Vector2Int(4, 3)), ("Sentry", GameData.sentry, new Vector2Int(5, 3)) },
         extras = h =>
         {
             var first = Squad("Wave 1");
             h.units["Raider"].transform.SetParent(first.transform, true);
-            h.units["Raider B"].transform.SetParent(first.transform, true);
+            h.units["Sentry"].transform.SetParent(first.transform, true);
             var second = Squad("Wave 2", Spawner("Skeleton", GameData.skeleton, new Vector2Int(4, 4)));
             var third = Squad("Wave 3", Spawner("Raider 2", GameData.raider, new Vector2Int(5, 2)));
             first.OnLastEnemyDeath.AddListener(second.SpawnAllNextTurn);

@@ -21,7 +21,7 @@ public static partial class GameData
 
         raider = UnitDataOf(UnitData.Team.Enemy, hp: 2, damage: 1, precision: 60, move: 2);
         raider.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
-        sentry = UnitDataOf(UnitData.Team.Enemy, hp: 3, damage: 1, precision: 50, move: 0);
+        sentry = UnitDataOf(UnitData.Team.Enemy, hp: 5, damage: 1, precision: 50, move: 0);
         sentry.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
 
         // A skeleton leaves bones that rise again on their next turn, at half its health.
@@ -74,7 +74,7 @@ public static partial class GameData
         // merchants draw from, whose offers other areas' plays rely on).
         unitData.damageData.damages.Add(new DamageType { damageID = "fire", damageFeedbackColor = Color.red });
         powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
-        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes: 1 damage around the enemy
+        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
         var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();
         keg.conditionalTrigger = new ConditionalTriggerPower
         {
@@ -84,8 +84,6 @@ public static partial class GameData
             conditionThreshold = new PowerEffect.Variable(), chanceTriggeringVariable = new PowerEffect.Variable(),
             amountVariable = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType(), dealDamageTypeVariable = new PowerEffect.VariableType(),
         };
-        Stat(powderKeg, PowerEffectChangeStat.AdvancedStat.ExplosionDamage, 1);
-        Stat(powderKeg, PowerEffectChangeStat.AdvancedStat.ExplosionRadius, 2);
         duelist = PowerOf("Duelist", Power.Type.MinorPower); // +1 damage on an enemy at full health
         duelist.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
         {
@@ -99,13 +97,6 @@ public static partial class GameData
         fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
         fire.value = new PowerEffect.Variable();
         foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
-    }
-
-    static void Stat(Power power, PowerEffectChangeStat.AdvancedStat stat, int value)
-    {
-        var e = power.gameObject.AddComponent<PowerEffectChangeStat>();
-        e.advancedStat = stat;
-        e.value = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = value };
     }
 
 }
