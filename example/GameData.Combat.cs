@@ -73,6 +73,12 @@ public static partial class GameData
         // Powers that act in combat, given to the run by its save (not in the pools that rewards and
         // merchants draw from, whose offers other areas' plays rely on).
         unitData.damageData.damages.Add(new DamageType { damageID = "fire", damageFeedbackColor = Color.red });
+        unitData.damageData.damages.Add(new DamageType { damageID = "thunder", damageFeedbackColor = Color.yellow });
+        powerData.getMarkedFX = AssetPrefab("GetMarkedFX");
+        powerData.isMarkedFX = AssetPrefab("IsMarkedFX");
+        powerData.markingConnectionLineFX = AssetPrefab("MarkingLineFX");
+        powerData.markingConnectionLineFX.AddComponent<LineRenderer>();
+        unitData.markFeedbackText = Loc("Combat", "Marked");
         powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
         powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
         var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();

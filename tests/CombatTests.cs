@@ -95,4 +95,19 @@ public class CombatTests
         Assert.True(Chapters.Run("J19", Chapters.Powers));
         Assert.Equal(3, Managers.S.currentRun.conditionalTriggers.Count + Managers.S.currentRun.conditionalBonus.Count + (Managers.S.currentRun.attackBaseDamageType == "fire" ? 1 : 0));
     }
+
+    [Fact]
+    public void J19_AHitWithTheLinkMarkPowerMarksTheEnemy()
+    {
+        var room = RoomFixture.Start(); // seed 1: the shot hits
+        Assert.True(Player.WaitForHeroTurn());
+        Managers.S.currentRun.AddAdvancedStat(PowerEffectChangeStat.AdvancedStat.LinkMark, 1); // the run's save holds the power
+        var gunner = room.gunner;
+        Player.AimAt(gunner);
+        Player.Click();
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.True(gunner.currentHealth < gunner.GetMaxHealth());
+        Assert.True(gunner.ai.isLinkMarked);
+        Assert.Equal(new[] { gunner }, room.hero.player.linkMarkedEnemies);
+    }
 }
