@@ -14,27 +14,35 @@ public static partial class Chapters
     static partial void AddCombat(List<(string, Func<bool>)> c)
     {
         c.Add(("A run's fight: camera, target cycling, tooltips", CameraAndTargets));
+        c.Add(("A run's fight: waves, spawners, bones that rise", Waves));
         c.Add(("A run's fight: hazards, a door, darkness", Hazards));
-        foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene, CombatRoom.BossScene })
-            roomPlays[scene] = () => Player.FightUntilClear() && LeaveByPortal();
+        c.Add(("A run's fight: the tide rises", TheTide));
+        c.Add(("The World1 boss: its intro, then the fight", BossFight));
+        c.Add(("A run's fight with its powers: explosion on a kill, a bonus on full-health enemies, fire rounds", Powers));
+        foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene })
+            roomPlays[scene] = ClearAndLeave;
+        roomPlays[CombatRoom.BossScene] = () => BossIntroLines().Count > 0 & ClearAndLeave();
     }
 
-    // Enters a room scene unless the run already stands in it (the shortcut until the hub's run
-    // leads there).
+    // Enters a room scene: until the hub's run leads there, the game is started again straight in
+    // that room (the save folder kept).
     public static CombatRoom.Handles Enter(string scene)
     {
-        if (SceneManager.GetActiveScene().name != scene)
-        {
-            SceneManager.LoadScene(scene);
-            EngineHost.Step();
-        }
+        Game.Restart(scene);
         return CombatRoom.current;
     }
 
     public static bool LeaveByPortal()
     {
-        var portal = Managers.PORTALS.singlePortal;
-        return Player.WalkTo(portal.tile.pos);
+        Do("Step on the portal");
+        return Player.StepOn(Managers.PORTALS.singlePortal.tile.pos);
+    }
+
+    // One move: the hero walks to the tile, then the others play until the hero's next turn.
+    static bool Walk(Vector2Int tile)
+    {
+        Do($"Walk to {tile}");
+        return Player.WalkTo(tile) && Player.WaitForHeroTurn();
     }
 
     public static string Camera()
@@ -90,8 +98,8 @@ public static partial class Chapters
         Do("Turn the camera a quarter turn");
         Player.Hold(Managers.INPUT.OrientCamera, 2, 1f);
         EngineHost.Step(30);
-        Show(Camera());
-        Check(Mathf.Abs(Mathf.RoundToInt(Mathf.DeltaAngle(0, Managers.CAM.GetOrientation()))) == 90, "the camera turned a quarter");
+        Show($"{Camera()}, turning to {Managers.CAM.targetOrientation}°");
+        Check(Managers.CAM.targetOrientation == 90 && Math.Abs(Mathf.DeltaAngle(Managers.CAM.GetOrientation(), 90)) < 2, "the camera turned a quarter");
         return Check(ok, "the hero got its turn back after each action");
     }
 
@@ -138,16 +146,16 @@ public static partial class Chapters
         int darkPrecision = hero.attack.displayedPrecision;
         Show($"aiming at {sentry.name} in the darkness at {sentry.tile.pos}: {dark?.result}, precision {darkPrecision}%");
 
-        ok &= Player.WalkTo(CombatRoom.platePos);
+        ok &= Walk(CombatRoom.platePos);
         Show($"the door is {(door.door.open ? "open" : "closed")}, free to walk: {door.IsFree()}");
         Check(door.door.open && door.IsFree(), "the pressure plate opened the door");
 
-        ok &= Player.WalkTo(CombatRoom.embersPos);
+        ok &= Walk(CombatRoom.embersPos);
         Report(room, "The hero's next turn, on the embers");
         Check(events.Contains("Embers: touches") && events.Contains("Embers: damages"), "the embers burn the hero who starts a turn on them");
 
         int sentryHp = sentry.currentHealth;
-        ok &= Player.WalkTo(CombatRoom.doorPos);
+        ok &= Walk(CombatRoom.doorPos);
         Show($"through the door: the hero stands at {hero.tile.pos}; {sentry.name}: {sentryHp} -> {Hp(sentry)}");
         Check(hero.tile.pos == CombatRoom.doorPos, "the open door lets the hero through");
         Check(events.IndexOf("Rockfall: turns dangerous") < events.IndexOf("Rockfall: strikes") && events.Contains("Rockfall: damages"), "the rockfall turns dangerous a turn before it strikes the sentry");
@@ -161,5 +169,150 @@ public static partial class Chapters
         }
         ok &= Player.FightUntilClear() && LeaveByPortal();
         return Check(ok, "the room was cleared and left");
+    }
+
+    static string Board() => string.Join(" | ", Managers.U.enemies.Where(e => e != null).Select(e => $"{e.name.Replace("(Clone)", "")} {e.tile?.pos} {Hp(e)}")
+        .Concat(Managers.U.otherTurnEntities.OfType<SkeletonBones>().Select(b => $"bones {b.tile.pos} rise in {b.currentRespawnDelay}"))
+        .Concat(Managers.U.spawners.Where(s => s.spotFX != null).Select(s => $"spawn rune {s.tile.pos}")));
+
+    // J16: three waves; each spawner shows its rune and brings its enemy the turn after the wave
+    // before it died; the skeleton's bones rise again after their turns; the quest counts waves.
+    public static bool Waves()
+    {
+        var room = Enter(CombatRoom.SpawnsScene);
+        var log = new List<string>();
+        Managers.U.OnEnemySpawned.AddListener(() => { log.Add("spawn"); Show($"[phase {Managers.U.currentPhase}] an enemy arrives"); });
+        Managers.L.OnWaveFinished.AddListener(() => { log.Add("wave"); Show($"[phase {Managers.U.currentPhase}] wave {Managers.L.currentWave} of {Managers.L.waveCount} is over"); });
+        bool ok = Player.WaitForHeroTurn();
+        Show($"quest: {Managers.L.mainQuest.progressCondition}, {Managers.L.mainQuest.remainingProgress} waves to go; {Board()}");
+        Check(Managers.L.waveCount == 3, "the room counts three waves");
+
+        Do("Shoot at the empty tile where the next wave will come");
+        Player.PointAt(new Vector2Int(4, 4));
+        Player.Click();
+        EngineHost.Step(10);
+        Show($"nothing to shoot there: the hero {(room.hero.tile.pos == new Vector2Int(4, 4) ? "walked" : "stays at " + room.hero.tile.pos)}");
+
+        bool rose = false;
+        for (int turn = 0; turn < 30 && !Managers.B.freeMove; turn++)
+        {
+            var enemy = Player.NearestEnemy();
+            ok &= enemy != null ? Player.Shoot(enemy) : Player.WaitTurn();
+            rose |= Managers.U.enemies.Any(e => e != null && e.revived);
+            Show($"[phase {Managers.U.currentPhase}] {Board()}; {Managers.L.mainQuest.remainingProgress} waves to go");
+        }
+        Check(log.Count(l => l == "wave") >= 3 && log.Count(l => l == "spawn") >= 2, "each wave ended, and each spawner brought its enemy");
+        Check(rose, "the skeleton rose again from its bones");
+        ok &= Managers.B.freeMove && LeaveByPortal();
+        return Check(ok, "the room was cleared and left");
+    }
+
+    // J16: the boss waits for its intro: its dialogue (the player passes each line), its name and
+    // title, then the fight.
+    public static bool BossFight()
+    {
+        var room = Enter(CombatRoom.BossScene);
+        var boss = room.units["Boss"];
+        var intro = UnityEngine.Object.FindObjectOfType<BossIntro>();
+        intro.OnIntroStart.AddListener(() => Show($"the intro starts: {boss.name} waits (untargetable: {boss.unTargetable})"));
+        intro.OnTitleEnters.AddListener(() => Show($"title: {intro.nameText.text}, {intro.titleText.text}; portrait shown"));
+        intro.OnIntroEnd.AddListener(() => Show("the intro ends"));
+        Check(Player.WaitFor(() => Managers.UI.dialogueHolder.inDialogue && Managers.HERO.turnState == Unit.TurnState.AWAITING_INPUTS), "the boss speaks as the hero's turn comes");
+        int turns = Managers.HERO.turnsPlayed;
+        Do("Press Wait while the boss speaks");
+        Player.PressWait();
+        EngineHost.Step(30);
+        Check(Managers.UI.dialogueHolder.inDialogue && Managers.HERO.turnsPlayed == turns && Managers.HERO.turnState == Unit.TurnState.AWAITING_INPUTS,
+            "the intro holds the turn: Wait does nothing while the boss speaks");
+        Check(BossIntroLines().Count == 2, "the boss speaks its two lines");
+        bool ok = Player.WaitForHeroTurn();
+        Show($"{boss.name}: {Hp(boss)}, targetable: {!boss.unTargetable}");
+        Check(!boss.unTargetable && !Managers.U.waitingForBossIntro, "after its intro the boss fights");
+        ok &= Player.FightUntilClear();
+        Show($"{boss.name}: {Hp(boss)}");
+        return Check(ok && Player.FightUntilClear(), "the boss was beaten");
+    }
+
+    static int Drowned() => Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA);
+
+    // J18: the portal opens at once and the tide rises toward it each phase end: tiles sink, a
+    // sentry coming ashore on a sinking tile drowns, and the hero who lingers on one is washed up
+    // in front of the reward spawner, counted as a fall into the sea.
+    public static bool TheTide()
+    {
+        var room = Enter(CombatRoom.TideScene);
+        var hero = room.hero;
+        Managers.B.OnTideTurnStart.AddListener(() => Show($"[phase {Managers.U.currentPhase}] the tide rises: radius {Tide.currentRadius:0.0} around the portal at {Tide.boardCenter}"));
+        Managers.U.OnEnemyDeath.AddListener(() => Show($"[phase {Managers.U.currentPhase}] an enemy dies: {Board()}"));
+        hero.OnDrown.AddListener(() => Show($"[phase {Managers.U.currentPhase}] the hero's tile sinks: washed up at {hero.tile.pos}, {Hp(hero)}"));
+        bool ok = Player.WaitForHeroTurn();
+        int tiles = Managers.B.grid.GetAsList().Count, drowned = Drowned();
+        Show($"the portal is open: {Managers.PORTALS.singlePortal.open}; {tiles} tiles; the hero at {hero.tile.pos}");
+        void Look() => Show($"[phase {Managers.U.currentPhase}] {Managers.B.grid.GetAsList().Count} tiles left; hero at {hero.tile.pos}; {Board()}");
+        bool landed = false;
+        Managers.U.OnEnemySpawned.AddListener(() => landed = true);
+        for (int turn = 0; turn < 10 && Drowned() == drowned; turn++)
+        {
+            ok &= Player.WaitTurn();
+            Look();
+        }
+        Check(landed && Managers.U.enemies.Count == 0, "the sentry that came ashore drowned");
+        Show($"falls into the sea: {Drowned()}");
+        Do("Click the sunken tile at (3, 3)");
+        Player.PointAt(new Vector2Int(3, 3));
+        Player.Click();
+        EngineHost.Step(15);
+        Check(hero.tile.pos == new Vector2Int(1, 5) && !Managers.B.grid.GetAsList().Any(t => t.pos == new Vector2Int(3, 3)), "a sunken tile is no ground: the hero stays");
+        Check(Managers.B.grid.GetAsList().Count < tiles, "tiles sank");
+        Check(Drowned() == drowned + 1, "the hero on a sinking tile was washed up and counted");
+        return Check(ok && LeaveByPortal(), "the hero left by the portal");
+    }
+
+    // The boss's lines as the player passes each one.
+    static List<string> BossIntroLines()
+    {
+        var lines = Player.ReadDialogue();
+        lines.ForEach(l => { Show($"the boss: \"{l}\""); Do("Next line"); });
+        return lines;
+    }
+
+    // The powers that the run picked at its power reward, in its save (until the reward room leads
+    // here, the run is given them as that pick would).
+    public static void GivePowers(params Power[] powers)
+    {
+        foreach (var p in powers) p.Activate();
+        Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Keys));
+    }
+
+    // J19: the powers act through the hero's hooks when their condition is met: the bonus damage on
+    // an enemy at full health and the fire rounds show in the previewed hit; a kill sets off the
+    // explosion, which hurts the sentry beside it.
+    public static bool Powers()
+    {
+        var room = Enter(CombatRoom.SpawnsScene);
+        bool ok = Player.WaitForHeroTurn();
+        GivePowers(GameData.powderKeg, GameData.duelist, GameData.fireRounds);
+        var keg = GameData.powderKeg.GetComponent<PowerEffectConditionalTrigger>().conditionalTrigger;
+        var fired = new List<string>();
+        (keg.OnTrigger ??= new UnityEngine.Events.UnityEvent2()).AddListener(() => { fired.Add(keg.powerName); Show($"{keg.powerName} fires on {keg.triggerCondition}: {keg.trigger}"); });
+        var (first, second) = (room.units["Raider"], room.units["Sentry"]);
+
+        string Damages(Attack.EntityHit h) => string.Join(" + ", h.damages.Select(d => $"{d.amount} {d.damageType} ({d.source})")) + $" = {h.totalDamage}";
+        var hit = Player.AimAt(first);
+        Show($"previewed hit on {first.name} ({Hp(first)}): {Damages(hit)}");
+        Check(hit.totalDamage == 3 && hit.damages.Any(d => d.source == AttackUtils.DamageSource.Power && d.amount == 1)
+            && hit.damages.Single(d => d.source == AttackUtils.DamageSource.BaseAttack).damageType == "fire", "the full-health bonus adds 1 to the 2 of the shot, which is fire");
+        ok &= Player.Shoot(second);
+        var wounded = Player.AimAt(second);
+        Show($"previewed hit on the wounded {second.name} ({Hp(second)}): {Damages(wounded)}");
+        Check(second.isDead || wounded.totalDamage == 2, "no full-health bonus on a wounded enemy");
+
+        int secondHp = second.currentHealth;
+        Show($"the run's explosion: {Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.ExplosionDamage)} damage, radius {Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.ExplosionRadius)}");
+        second.OnTakeDamageImpact.AddListener(d => Show($"{second.name} takes {d}"));
+        ok &= Player.Shoot(first);
+        Show($"{second.name}, next to it: {secondHp} -> {Hp(second)}");
+        if (first.isDead) Check(fired.Contains(keg.powerName) && (second.isDead || second.currentHealth < secondHp), "the kill set off the explosion, which hurt the sentry beside it");
+        return Check(ok, "the hero got its turn back after each action");
     }
 }
