@@ -45,15 +45,15 @@ public static partial class GameData
         boss.healthBarWidth = 200;
         boss.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         bossData = Asset<BossData>();
-        bossData.bossName = Loc("Combat", "Gravelord Oskar");
-        bossData.bossTitle = Loc("Combat", "Keeper of the First Shore");
+        bossData.bossName = Loc("Gravelord Oskar");
+        bossData.bossTitle = Loc("Keeper of the First Shore");
         bossData.bossDialogue = Asset<NPCDialogueData>();
         bossData.bossDialogue.firstEncounterDialogue = Asset<DialogueData>();
         bossData.bossDialogue.firstEncounterDialogue.name = "BossW1Intro";
         bossData.bossDialogue.firstEncounterDialogue.dialogueLines = new List<DialogueLine>
         {
-            new DialogueLine { text = Loc("Combat", "So the shell walks again.") },
-            new DialogueLine { text = Loc("Combat", "This shore is mine. Turn back, or sink.") },
+            new DialogueLine { text = Loc("So the shell walks again.") },
+            new DialogueLine { text = Loc("This shore is mine. Turn back, or sink.") },
         };
 
         unitData.protectedFX ??= AssetPrefab("ProtectedFX"); // a protected unit's shield, which a hazard's blow breaks
@@ -78,7 +78,7 @@ public static partial class GameData
         powerData.isMarkedFX = AssetPrefab("IsMarkedFX");
         powerData.markingConnectionLineFX = AssetPrefab("MarkingLineFX");
         powerData.markingConnectionLineFX.AddComponent<LineRenderer>();
-        unitData.markFeedbackText = Loc("Combat", "Marked");
+        unitData.markFeedbackText = Loc("Marked");
         powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
         powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
         var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();

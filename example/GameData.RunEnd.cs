@@ -97,15 +97,22 @@ public static partial class GameData
         itemBackgroundForSale = new BoardManagerData.QualityData.ItemBackground(), itemBackgroundOwned = new BoardManagerData.QualityData.ItemBackground(),
     };
 
-    // A power prefab with its one effect, baked as the editor leaves it.
-    static Power PowerOf(string name, Power.Type type, int price, CurrencyType currency, PowerEffectChangeStat.AdvancedStat stat, int amount)
+    // A power prefab kept as an asset; its effects are added, then baked as the editor leaves it.
+    public static Power PowerOf(string name, Power.Type type)
     {
         var p = AssetPrefab(name).AddComponent<Power>();
         p.type = type;
         p.powerNameLoc = p.descriptionLoc = Loc(name);
-        p.shopPrice = new Price { amount = price, currency = currency };
         p.rarity = minorPowerRarity;
         p.unlockCondition = new LifetimeQuest();
+        return p;
+    }
+
+    // A power prefab with its one stat effect and its price.
+    static Power PowerOf(string name, Power.Type type, int price, CurrencyType currency, PowerEffectChangeStat.AdvancedStat stat, int amount)
+    {
+        var p = PowerOf(name, type);
+        p.shopPrice = new Price { amount = price, currency = currency };
         var e = p.gameObject.AddComponent<PowerEffectChangeStat>();
         e.advancedStat = stat;
         e.value = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = amount };
