@@ -1,7 +1,8 @@
 // The hub's part of the room builder: the Hub scene (the room's component set with BoardManager.isHub:
 // NPCs, the turtle, the shops' opener, the weapon altar's RewardSpawner, the hub portal), and what
 // every room's UI holds for the hub's jobs: the pause menu with its confirm popup, the dialogue
-// holder, the universal merchant, the NPC status boxes and the power choice cards.
+// holder, the NPC status boxes, the unlock popup and the power choice cards; the hub's own universal
+// merchant, whose closing turns the camera back.
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -38,7 +39,7 @@ public static partial class CombatRoom
     // Where each NPC stands and the tile in front of it, where the hero talks to it.
     public static readonly Vector2Int RunemasterTalkTile = new Vector2Int(1, 4), BlacksmithTalkTile = new Vector2Int(1, 2),
         WardenTalkTile = new Vector2Int(5, 4), TailorTalkTile = new Vector2Int(5, 2), TurtleTile = new Vector2Int(3, 4),
-        AltarTile = new Vector2Int(3, 3);
+        AltarTile = new Vector2Int(3, 3), SkinTile = new Vector2Int(5, 5);
 
     static void BuildHub(Handles h)
     {
@@ -68,6 +69,16 @@ public static partial class CombatRoom
         turtle.celebrationFX = Prefab("CelebrationFX");
         StepTrigger("PetTrigger", turtleGo.transform, TurtleTile, false).OnTrigger.AddListener(turtle.Pet);
 
+        // A skin to find on the hub's board.
+        var skin = Root("SkinPickup");
+        skin.transform.position = new Vector3(SkinTile.x, 0, SkinTile.y);
+        var found = skin.AddComponent<SkinReward>();
+        found.unlockedSkin = GameData.levelData.allSkins[0];
+        Child("Mesh", skin.transform).gameObject.AddComponent<MeshRenderer>();
+        var pick = skin.AddComponent<EventTrigger>();
+        pick.destroyWhenDone = true;
+        pick.OnTrigger.AddListener(found.Interact);
+
         // The weapon altar: the portal manager's reward spawner, which offers a weapon once the altar is unlocked.
         var altar = hh.weaponAltar = Root("WeaponAltar").AddComponent<RewardSpawner>();
         altar.transform.position = new Vector3(AltarTile.x, 0, AltarTile.y);
@@ -77,9 +88,8 @@ public static partial class CombatRoom
         altar.lightBallFX = Prefab("LightBallFX");
         Child("Ball", altar.lightBallFX.transform);
         altar.rewardLandingFX = Prefab("RewardLandingFX");
-        var portals = Object.FindObjectOfType<PortalManager>(true);
-        portals.rewardSpawner = altar;
-        portals.teleportFx = Prefab("TeleportFX");
+        h.portals.rewardSpawner = altar;
+        h.portals.teleportFx = Prefab("TeleportFX");
     }
 
     static NPC BuildNPC(string name, Vector2Int pos, Vector2Int talkTile, NPCDialogueData talk, UnityAction onInteract)
@@ -117,29 +127,27 @@ public static partial class CombatRoom
         dh.portrait = Child("Portrait", dh.holder.transform).gameObject.AddComponent<Image>();
         dh.inputIcon = Child("InputIcon", dh.holder.transform).gameObject.AddComponent<Image>();
 
-        ui.NPCUIHolder = Child("NPCUI", t);
+        if (ui.NPCUIHolder == null) ui.NPCUIHolder = Child("NPCUI", t);
         var box = ui.npcStatusBoxPrefab = Prefab("NPCStatusBox").AddComponent<NPCStatusBox>();
         box.icon = Child("Icon", box.transform).gameObject.AddComponent<Image>();
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
 
-        BuildMerchant(ui);
+        if (ui.unlockPopup == null) BuildUnlockPopup(ui);
         if (ui.powers == null) BuildPowerCards(ui);
-        ui.inRunMerchant ??= Child("InRunMerchant", t).gameObject.AddComponent<InRunMerchant>();
+        if (current?.spec.hub == true) // the hub's shops turn the camera to their stall, and back as they close
+        {
+            ui.universalMerchant = BuildUniversalMerchant(t);
+            ui.universalMerchant.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
+        }
 
         // The HUD's build: the weapon icon and the stat icons, selectable while paused.
         var w = ui.hUD.weaponIcon;
         w.isWeapon = true;
         w.selectable = w.GetComponent<Button>();
-        w.image ??= Child("Image", w.transform).gameObject.AddComponent<Image>();
-        w.backgroundImage ??= Child("Background", w.transform).gameObject.AddComponent<Image>();
-        w.outline ??= Child("Outline", w.transform).gameObject.AddComponent<Image>();
-        w.text ??= Text("Text", w.transform);
-        var icon = ui.hUD.powerIconPrefab ??= Prefab("PowerIcon").AddComponent<PowerIcon>();
-        icon.selectable ??= icon.gameObject.AddComponent<Button>();
-        icon.image ??= Child("Image", icon.transform).gameObject.AddComponent<Image>();
-        icon.backgroundImage ??= Child("Background", icon.transform).gameObject.AddComponent<Image>();
-        icon.outline ??= Child("Outline", icon.transform).gameObject.AddComponent<Image>();
-        icon.text ??= Text("Text", icon.transform);
+        w.image = w.gameObject.AddComponent<Image>();
+        w.backgroundImage = Child("Background", w.transform).gameObject.AddComponent<Image>();
+        w.outline = Child("Outline", w.transform).gameObject.AddComponent<Image>();
+        w.text = Text("Text", w.transform);
     }
 
     static void BuildPauseMenu(UIManager ui)
@@ -162,54 +170,23 @@ public static partial class CombatRoom
         popup.cancelButton = Button("Cancel", popup.transform, popup.Cancel);
     }
 
-    static void BuildMerchant(UIManager ui)
+    // The popup that shows a found skin or a newly unlocked weapon, closed with its OK button.
+    static void BuildUnlockPopup(UIManager ui)
     {
-        var m = ui.universalMerchant = Child("UniversalMerchant", ui.transform).gameObject.AddComponent<UniversalMerchant>();
-        m.defaultData = GameData.defaultShop;
-        m.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
-        var panel = m.uiPanel = Hidden("Panel", m.transform).AddComponent<UIPanel>();
-        panel.inputLayer = InputManager.Layer.Merchant;
+        var popup = ui.unlockPopup = Child("UnlockPopup", ui.transform).gameObject.AddComponent<UnlockPopup>();
+        var panel = popup.uiPanel = Hidden("Panel", popup.transform).AddComponent<UIPanel>();
+        panel.inputLayer = InputManager.Layer.UIPrompt;
         panel.canvasGroup = panel.gameObject.AddComponent<CanvasGroup>();
-        var pt = panel.transform;
-        m.title = Text("Title", pt);
-        m.categoryHolder = Child("Categories", pt);
-        m.closeUpPanel = Child("CloseUp", pt).gameObject;
-        m.closeUpIcon = Child("Icon", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
-        m.closeUpTitle = Text("Title", m.closeUpPanel.transform);
-        m.closeUpSubtitle = Text("Subtitle", m.closeUpPanel.transform);
-        m.closeUpSeparator = Child("Separator", m.closeUpPanel.transform).gameObject.AddComponent<Image>();
-        m.closeUpDescription = Text("Description", m.closeUpPanel.transform);
-        var cat = m.categoryPrefab = Prefab("MerchantCategory").AddComponent<UniversalMerchantCategory>();
-        cat.titleText = Text("Title", cat.transform);
-        cat.itemHolder = Child("Items", cat.transform).gameObject.AddComponent<GridLayoutGroup>();
-    }
-
-    static UniversalMerchantItem merchantItem;
-
-    // The shops' item, an asset prefab: one button per state, wired to what that state does.
-    public static UniversalMerchantItem MerchantItemPrefab()
-    {
-        if (merchantItem != null && merchantItem.transform.parent == GameData.assetsRoot) return merchantItem;
-        var item = merchantItem = AssetPrefab("MerchantItem").AddComponent<UniversalMerchantItem>();
-        var t = item.transform;
-        GameObject Holder(string name, UnityAction onClick)
+        popup.title = Text("Title", panel.transform);
+        popup.powerName = Text("PowerName", panel.transform);
+        popup.prompt = Text("Prompt", panel.transform);
+        popup.image = Child("Image", panel.transform).gameObject.AddComponent<Image>();
+        panel.firstSelected = Button("OK", panel.transform, panel.Close).gameObject;
+        popup.powerTypes = new Dictionary<Power.Type, UnlockPopup.PowerType>
         {
-            var b = Button(name, t, onClick);
-            b.gameObject.AddComponent<Image>();
-            return b.gameObject;
-        }
-        item.lockedHolder = Holder("Locked", item.UITryBuyLocked);
-        item.forSaleHolder = Holder("ForSale", item.UIBuy);
-        item.ownedHolder = Holder("Owned", item.UIEquip);
-        item.equippedHolder = Holder("Equipped", null);
-        item.forSaleBg = item.forSaleHolder.GetComponent<Image>();
-        item.ownedBg = item.ownedHolder.GetComponent<Image>();
-        item.priceText = Text("Price", t);
-        item.icon = Child("Icon", t).gameObject.AddComponent<Image>();
-        item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
-        item.buyFx = Child("BuyFX", t).gameObject.AddComponent<Coffee.UIExtensions.UIParticle>();
-        item.upgradeFx = Child("UpgradeFX", t).gameObject;
-        return item;
+            [Power.Type.Skin] = new UnlockPopup.PowerType { title = GameData.Loc("Skin found"), prompt = GameData.Loc("Wear it at the tailor's") },
+            [Power.Type.Weapon] = new UnlockPopup.PowerType { title = GameData.Loc("Weapon unlocked"), prompt = GameData.Loc("Find it at the weapon altar") },
+        };
     }
 
     // The power choice: three cards in their slots, the reroll and skip buttons below.

@@ -11,6 +11,7 @@ public static partial class GameData
     public static UnitData raider, skeleton, sentry, boss;
     public static QuestData waves, tideQuest, killBoss;
     public static BossData bossData;
+    public static Power powderKeg, duelist, fireRounds;
 
     static partial void FillCombat()
     {
@@ -20,14 +21,14 @@ public static partial class GameData
 
         raider = UnitDataOf(UnitData.Team.Enemy, hp: 2, damage: 1, precision: 60, move: 2);
         raider.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
-        sentry = UnitDataOf(UnitData.Team.Enemy, hp: 3, damage: 1, precision: 50, move: 0);
+        sentry = UnitDataOf(UnitData.Team.Enemy, hp: 5, damage: 1, precision: 50, move: 0);
         sentry.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
 
-        // A skeleton leaves bones that rise again two of their turns later, at half its health.
+        // A skeleton leaves bones that rise again on their next turn, at half its health.
         skeleton = UnitDataOf(UnitData.Team.Enemy, hp: 2, damage: 1, precision: 60, move: 2);
         skeleton.behavior = Behavior(AIPatternMaker.Pattern.Melee, range: 1.5f);
         skeleton.spawnBonesOnDeath = true;
-        skeleton.bonesRespawnDelay = 2;
+        skeleton.bonesRespawnDelay = 1;
         skeleton.bonesHP = 1;
         skeleton.respawnHPMultiplier = 0.5f;
         var bones = AssetPrefab("SkeletonBones").AddComponent<SkeletonBones>();
@@ -44,16 +45,20 @@ public static partial class GameData
         boss.healthBarWidth = 200;
         boss.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         bossData = Asset<BossData>();
-        bossData.bossName = Localized("Gravelord Oskar");
-        bossData.bossTitle = Localized("Keeper of the First Shore");
+        bossData.bossName = Loc("Gravelord Oskar");
+        bossData.bossTitle = Loc("Keeper of the First Shore");
         bossData.bossDialogue = Asset<NPCDialogueData>();
         bossData.bossDialogue.firstEncounterDialogue = Asset<DialogueData>();
         bossData.bossDialogue.firstEncounterDialogue.name = "BossW1Intro";
         bossData.bossDialogue.firstEncounterDialogue.dialogueLines = new List<DialogueLine>
         {
-            new DialogueLine { text = Localized("So the shell walks again.") },
-            new DialogueLine { text = Localized("This shore is mine. Turn back, or sink.") },
+            new DialogueLine { text = Loc("So the shell walks again.") },
+            new DialogueLine { text = Loc("This shore is mine. Turn back, or sink.") },
         };
+
+        unitData.protectedFX ??= AssetPrefab("ProtectedFX"); // a protected unit's shield, which a hazard's blow breaks
+        unitData.protectedBurstFX ??= AssetPrefab("ProtectedBurstFX");
+        unitData.protectedBrokenFX ??= AssetPrefab("ProtectedBrokenFX");
 
         waves = Asset<QuestData>();
         waves.progressCondition = Quest.ProgressCondition.Waves;
@@ -62,10 +67,42 @@ public static partial class GameData
         tideQuest.startTideEarly = true;
         killBoss = Asset<QuestData>();
         killBoss.progressCondition = Quest.ProgressCondition.KillBoss;
-        boardData.finalRadius = 1;
+        boardData.finalRadius = 2; // the portal's tile and the shore in front of the reward spawner stay
         boardData.tideSpeed = 1;
 
+        // Powers that act in combat, given to the run by its save (not in the pools that rewards and
+        // merchants draw from, whose offers other areas' plays rely on).
+        unitData.damageData.damages.Add(new DamageType { damageID = "fire", damageFeedbackColor = Color.red });
+        unitData.damageData.damages.Add(new DamageType { damageID = "thunder", damageFeedbackColor = Color.yellow });
+        powerData.getMarkedFX = AssetPrefab("GetMarkedFX");
+        powerData.isMarkedFX = AssetPrefab("IsMarkedFX");
+        powerData.markingConnectionLineFX = AssetPrefab("MarkingLineFX");
+        powerData.markingConnectionLineFX.AddComponent<LineRenderer>();
+        unitData.markFeedbackText = Loc("Marked");
+        powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
+        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
+        var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();
+        keg.conditionalTrigger = new ConditionalTriggerPower
+        {
+            triggerCondition = ConditionalTriggerPower.TriggerCondition.OnKillEnemy,
+            trigger = ConditionalTriggerPower.TriggerResult.Explosion,
+            targetParameters = new TargetParameters { effectTarget = EffectTarget.TargetTile },
+            conditionThreshold = new PowerEffect.Variable(), chanceTriggeringVariable = new PowerEffect.Variable(),
+            amountVariable = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType(), dealDamageTypeVariable = new PowerEffect.VariableType(),
+        };
+        duelist = PowerOf("Duelist", Power.Type.MinorPower); // +1 damage on an enemy at full health
+        duelist.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
+        {
+            condition = ConditionalEffectPower.EffectCondition.AttackingFullHealthEnemy,
+            bonusType = ConditionalEffectPower.EffectBonus.Damage,
+            amountVariable = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = 1 },
+            conditionThreshold = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "base" },
+        };
+        fireRounds = PowerOf("FireRounds", Power.Type.MinorPower); // the hero's shots deal fire
+        var fire = fireRounds.gameObject.AddComponent<PowerEffectDamageType>();
+        fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
+        fire.value = new PowerEffect.Variable();
+        foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
     }
 
-    public static LocalizedString Localized(string text) => new LocalizedString("Combat", text);
 }
