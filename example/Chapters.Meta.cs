@@ -86,8 +86,9 @@ public static partial class Chapters
         SetToggle(menu.cheatToggle, true);
         int coins = Managers.S.currentRun.coins;
         ClickButton("Add coins");
-        Show($"Coins {coins} -> {Managers.S.currentRun.coins} (HUD \"{Managers.UI.hUD.coins.text}\")");
-        ok &= Check(Managers.S.currentRun.coins == coins + 100, "the run holds 100 more coins");
+        bool counted = WaitFor(() => Managers.UI.hUD.coins.text == $"{coins + 100}", 90);
+        Show($"Coins {coins} -> {Managers.S.currentRun.coins} (the HUD counts up to \"{Managers.UI.hUD.coins.text}\")");
+        ok &= Check(Managers.S.currentRun.coins == coins + 100 && counted, "the run and the HUD hold 100 more coins");
         Do("Click \"Take 1 damage\", then \"Heal 1 HP\"");
         ClickButton("Take 1 damage");
         int hurt = hero.currentHealth;
@@ -103,9 +104,9 @@ public static partial class Chapters
             Do($"Click \"{powers[0]}\"");
             ClickCheatListed(powers[0]);
             Show("The run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
-            Do("Cancel (back to the default cheats)");
-            Press(Managers.INPUT.Cancel);
         }
+        Do("Cancel (back to the default cheats)");
+        Press(Managers.INPUT.Cancel);
         var speed = UI<UnityEngine.UI.Slider>("GameSpeed");
         Do("Move the game speed slider to 3, then back to 0");
         SetSlider(speed, 3);
@@ -212,10 +213,12 @@ public static partial class Chapters
             Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: the run is over when it is left ({Managers.L.RunIsOver()})");
 
             var portal = Managers.PORTALS.singlePortal;
-            Do($"Tick \"Move everywhere\", Cancel, walk onto the portal at {portal.tile.pos}");
+            Do($"Tick \"Move everywhere\", Cancel, wait a turn, walk onto the portal at {portal.tile.pos}");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
             SetToggle(UI<UnityEngine.UI.Toggle>("Move everywhere"), true);
             Press(Managers.INPUT.Cancel);
+            PressWait();
+            ok &= WaitForHeroTurn();
             PointAt(portal.tile.pos);
             Click();
             ok &= Check(WaitForHeroTurn() && Managers.HERO.tile == portal.tile, "the hero stands on the portal");
@@ -229,9 +232,11 @@ public static partial class Chapters
             ok &= Check(Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt, "the screen takes the UI prompt layer");
             Do("Click Wishlist, then Discord");
             ok &= Check(ClickButton("Wishlist") & ClickButton("Discord"), "the wishlist and Discord buttons are shown");
-            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS);
+            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS), before = GoogleForms.received.Count;
             Do("Click Resume");
             ClickButton("Resume");
+            ok &= Check(WaitFor(() => GoogleForms.received.Count >= before + 2), "leaving the room posts the level and run forms");
+            ok &= Check(ShowForms(before).Any(f => f.formId == "RUN_FORM_ID" && f[Managers.ANALYTICS.GetTagsFieldName()] == "victory"), "the demo's run ends in victory");
             Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS)}, runs won {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.WIN_RUNS)}");
             return ok & Check(!screen.open && Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");
         }

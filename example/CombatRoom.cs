@@ -108,6 +108,7 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        board.coinsLostPrefab = Prefab("CoinsLost"); // dropped when the hero dies with coins
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
@@ -126,6 +127,8 @@ public static partial class CombatRoom
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
         portals.openFx = Prefab("PortalOpenFX");
+        portals.teleportFx = Prefab("TeleportFX");
+        portals.teleportFxEvil = Prefab("TeleportFXEvil");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
         Root("AnalyticsManager").AddComponent<AnalyticsManager>();
@@ -333,6 +336,7 @@ public static partial class CombatRoom
         {
             var c = go.AddComponent<UnitControllerPlayer>();
             c.unit = unit;
+            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's unit
             c.weaponHolder = Child("WeaponHolder", unit.body);
             c.skinHolder = unit.renderers[0] as SkinnedMeshRenderer;
             c.heroSounds = go.AddComponent<HeroSounds>();

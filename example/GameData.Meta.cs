@@ -18,9 +18,9 @@ public static partial class GameData
         gameConfig.enableBugReporter = gameConfig.enableBugReporterBackend = true;
         gameConfig.enableCheats = true;
         unitData.healFXPrefab ??= Kit.AssetPrefab("HealFX"); // the heal cheat's feedback
-        metaData.discordServerUrl ??= "https://discord.gg/day-of-the-shell";
+        metaData.discordServerUrl = "https://discord.gg/day-of-the-shell";
         var steam = buildData.storeData.steam ??= new StoreData.Steam();
-        steam.wishlistPath ??= "steam://openurl/https://store.steampowered.com/app/480/";
+        steam.wishlistPath = "steam://openurl/https://store.steampowered.com/app/480/";
 
         metaData.achievementData.achievements = new List<PlatformAchievement>
         {
