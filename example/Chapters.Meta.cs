@@ -31,7 +31,7 @@ public static partial class Chapters
             SceneManager.LoadScene(CombatRoom.SceneName);
             EngineHost.Step();
         }
-        return WaitForHeroTurn();
+        return Managers.B.enableFight ? WaitForHeroTurn() : WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat);
     }
 
     // ---------------------------------------------------------------- J31
@@ -127,7 +127,9 @@ public static partial class Chapters
 
         // The time-to-kill test: its menu opens when the room is cleared.
         var ttk = UnityEngine.Object.FindObjectOfType<TTKTest>();
-        Do("Open the cheat menu, click \"Kill all enemies\", Cancel");
+        Do("Wait a turn, then open the cheat menu, click \"Kill all enemies\", Cancel");
+        PressWait();
+        ok &= WaitForHeroTurn();
         SetToggle(menu.cheatToggle, true);
         ClickButton("Kill all enemies");
         Press(Managers.INPUT.Cancel);
@@ -184,6 +186,7 @@ public static partial class Chapters
         ok &= Check(level?[analytics.GetDeathCoordsFieldName()] == at.ToString() && run?[analytics.GetTagsFieldName()].Contains("defeat") == true,
             "the level form holds where the hero died, the run form the defeat");
         ok &= Check(forms.Any(f => f.formId == "YOUR_RUN_DURATION_FORM_ID"), "the run-duration tool posts on defeat");
+        Show($"The save after the defeat: runs played {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.PLAYED_RUNS)}, died with {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.DIE_WITH_COINS)} coins");
         var all = GoogleForms.received;
         Show($"Over the playthrough the forms service received {all.Count} forms: " + string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}")));
         return ok;

@@ -2,6 +2,7 @@
 // cheat menu with its controls (buttons, toggles and the speed slider wired as the scene wires them),
 // the dev overlay, the bug reporter and the demo end screen. The time-to-kill test (a playtest tool
 // with its own menu) is held by a work-in-progress room of its own.
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -65,8 +66,15 @@ public static partial class CombatRoom
             toggle.onValueChanged.AddListener(onChange);
             return toggle;
         }
+        menu.enemiesDontPlay = Toggle("Enemies don't play", controls.ToggleEnemiesDontPlay);
+        menu.heroCantDrown = Toggle("Hero can't drown", controls.ToggleHeroCantDrown);
         menu.videoControls = Toggle("Video controls", controls.ToggleVideoControls);
+        menu.dealOneDamage = Toggle("Deal one damage", controls.ToggleDealOneDamage);
+        menu.dodgeEverything = Toggle("Dodge everything", controls.ToggleDodgeEverything);
         menu.moveEverywhere = Toggle("Move everywhere", controls.ToggleMoveEverywhere);
+        menu.oneShotEveryone = Toggle("One-shot everyone", controls.ToggleOneShotEveryone);
+        var flags = new List<Toggle2> { menu.dealOneDamage, menu.dodgeEverything, menu.moveEverywhere, menu.oneShotEveryone };
+        menu.allOfTheAbove = Toggle("All of the above", on => controls.ToggleAllOfTheAbove(on, flags));
         var button = Prefab("CheatButton").AddComponent<Button2>();
         Text("Text", button.transform);
         Child("Icon", button.transform).gameObject.AddComponent<Image>();

@@ -40,6 +40,16 @@ public class CheatMenu : MonoBehaviour
     }
     public void InitButtons()
     {
+        // The toggles show the cheat flags kept in the save, and the label its game speed.
+        CheatSave cheats = Managers.S.cheats;
+        enemiesDontPlay.isOn = cheats.enemiesDontPlay;
+        heroCantDrown.isOn = cheats.heroCantDrown;
+        videoControls.isOn = cheats.videoControlsEnabled;
+        dealOneDamage.isOn = cheats.dealOneDamage;
+        dodgeEverything.isOn = cheats.dodgeEverything;
+        moveEverywhere.isOn = cheats.moveEverywhere;
+        oneShotEveryone.isOn = cheats.oneShotEveryone;
+        UpdateSpeedSlider();
     }
     public void UpdateSpeedSlider()
     {
