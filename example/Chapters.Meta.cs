@@ -23,21 +23,24 @@ public static partial class Chapters
     }
 
     // The meta jobs play in a room, with its UI: the one the playthrough is in, or (when the chain
-    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it.
-    static bool InARoom()
+    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it; once
+    // its input has settled.
+    static void InARoom()
     {
         if (Managers.UI?.cheatMenu == null || Managers.B == null)
         {
             SceneManager.LoadScene(CombatRoom.SceneName);
             EngineHost.Step();
         }
-        return Managers.B.enableFight ? WaitForHeroTurn() : WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat);
+        if (Managers.B.enableFight) WaitForHeroTurn(30 * 10);
+        else WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10);
     }
 
     // ---------------------------------------------------------------- J31
     public static bool BugReport()
     {
-        bool ok = InARoom();
+        InARoom();
+        bool ok = true;
         var bug = Managers.UI.bugReporter;
         int before = GoogleForms.received.Count;
         Do("Click the bug report button");
@@ -53,7 +56,7 @@ public static partial class Chapters
         Do("Tick the GDPR box, click Send");
         SetToggle(bug.GDPRCheckbox, true);
         ok &= Check(ClickButton(bug.sendButton), "Send is on with a description and the GDPR box");
-        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the form reached the forms service");
+        ok &= Check(FormsReceived(before + 1), "the form reached the forms service");
         var form = ShowForms(before).LastOrDefault();
         ok &= Check(form?.formId == "FORM_ID_PLACEHOLDER" && form[bug.GetIssueFieldName()] == "Feedback"
             && form[bug.GetLevelFieldName()] == SceneManager.GetActiveScene().name && form[bug.GetContactFieldName()] == "player@example.com",
@@ -65,13 +68,14 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J32, J30 (TTK test)
     public static bool CheatsAndPlaytest()
     {
-        bool ok = InARoom();
+        InARoom();
+        bool ok = true;
         var menu = Managers.UI.cheatMenu;
         Show($"The cheat toggle is shown: {menu.cheatToggle.gameObject.activeInHierarchy} (cheats on, not hidden)");
         Do("Open the cheat menu, click \"Go to WIP level\"");
         SetToggle(menu.cheatToggle, true);
         ok &= Check(menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.cheats, "the panel opens on the cheats layer, above all");
-        ClickButton("Go to WIP level");
+        Cheat("Go to WIP level");
         Show("Listed: " + string.Join(", ", menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
         Do($"Click \"{CombatRoom.TTKScene}\"");
         ok &= Check(ClickCheatListed(CombatRoom.TTKScene), "the work-in-progress room is listed");
@@ -85,18 +89,18 @@ public static partial class Chapters
         Do("Open the cheat menu, click \"Add coins\"");
         SetToggle(menu.cheatToggle, true);
         int coins = Managers.S.currentRun.coins;
-        ClickButton("Add coins");
+        Cheat("Add coins");
         bool counted = WaitFor(() => Managers.UI.hUD.coins.text == $"{coins + 100}", 90);
         Show($"Coins {coins} -> {Managers.S.currentRun.coins} (the HUD counts up to \"{Managers.UI.hUD.coins.text}\")");
         ok &= Check(Managers.S.currentRun.coins == coins + 100 && counted, "the run and the HUD hold 100 more coins");
         Do("Click \"Take 1 damage\", then \"Heal 1 HP\"");
-        ClickButton("Take 1 damage");
+        Cheat("Take 1 damage");
         int hurt = hero.currentHealth;
-        ClickButton("Heal 1 HP");
+        Cheat("Heal 1 HP");
         Show($"HP {hurt} -> {hero.currentHealth} of {hero.GetMaxHealth()}");
         ok &= Check(hero.currentHealth == hurt + 1, "healing gives one HP back");
         Do("Click \"Give minor power\"");
-        ClickButton("Give minor power");
+        Cheat("Give minor power");
         var powers = menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToList();
         Show("Listed: " + (powers.Count == 0 ? "(no minor power in the data)" : string.Join(", ", powers)));
         if (powers.Count > 0)
@@ -107,7 +111,7 @@ public static partial class Chapters
         }
         Do("Cancel (back to the default cheats)");
         Press(Managers.INPUT.Cancel);
-        var speed = UI<UnityEngine.UI.Slider>("GameSpeed");
+        var speed = UI<UnityEngine.UI.Slider>("GameSpeed", menu);
         Do("Move the game speed slider to 3, then back to 0");
         SetSlider(speed, 3);
         Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
@@ -115,7 +119,7 @@ public static partial class Chapters
         SetSlider(speed, 0);
         Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
         Do("Tick \"Video controls\", Cancel (the panel closes), press F2 twice and F4");
-        SetToggle(UI<UnityEngine.UI.Toggle>("Video controls"), true);
+        SetToggle(CheatToggle("Video controls"), true);
         Press(Managers.INPUT.Cancel);
         ok &= Check(!menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, "Cancel closes the panel");
         PressKey(KeyCode.F2);
@@ -131,7 +135,7 @@ public static partial class Chapters
         PressWait();
         ok &= WaitForHeroTurn();
         SetToggle(menu.cheatToggle, true);
-        ClickButton("Kill all enemies");
+        Cheat("Kill all enemies");
         Press(Managers.INPUT.Cancel);
         ok &= Check(WaitFor(() => ttk.menu.activeSelf), "clearing the room opens the time-to-kill menu");
         Show($"Quest complete: {Managers.L.mainQuest.completed}; the time-to-kill menu asks for a note (turns {ttk.turns}, combat turns {ttk.combatTurns}, enemies {ttk.enemies})");
@@ -142,7 +146,7 @@ public static partial class Chapters
         Do("Write a note, click Send");
         Type(ttk.description, "Cleared with the cheat");
         ok &= Check(ClickButton(ttk.sendButton), "Send is on with a note");
-        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the time-to-kill form reached the forms service");
+        ok &= Check(FormsReceived(before + 1), "the time-to-kill form reached the forms service");
         var form = ShowForms(before).LastOrDefault();
         return ok & Check(form?.formId == "YOUR_TTK_FORM_ID" && form[ttk.GetLevelFieldName()] == CombatRoom.TTKScene && form[ttk.GetEnemiessFieldName()] == "2",
             "the form holds the room and its two enemies");
@@ -151,7 +155,8 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J29
     public static bool AchievementsAndStats()
     {
-        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        InARoom();
+        bool ok = true;
         var lifetime = Managers.S.save.lifetimeAchievements.achievements.Where(a => a.Value != 0).OrderBy(a => a.Key);
         Show("Lifetime counters in the save: " + string.Join(", ", lifetime.Select(a => $"{a.Key} {a.Value.AsString(a.Key)}")));
         var all = GameData.metaData.achievementData.achievements;
@@ -161,7 +166,7 @@ public static partial class Chapters
         ok &= Check(unlocked.Contains("ACH_FIRST_KILL") && !unlocked.Contains("ACH_HOARDER"), "kills unlock their achievement; 100000 coins is out of reach");
         Do("Open the cheat menu, click \"Erase achievements\", Cancel");
         SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-        ClickButton("Erase achievements");
+        Cheat("Erase achievements");
         Press(Managers.INPUT.Cancel);
         Show("Steam achievements unlocked: " + (Unlocked().Count == 0 ? "none" : string.Join(", ", Unlocked())) + $"; the save's counters stay (kills {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.KILL_ENEMIES)})");
         return ok & Check(Unlocked().Count == 0, "the cheat clears the unlocked achievements");
@@ -173,12 +178,13 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J30
     public static bool DefeatForms()
     {
-        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        InARoom();
+        bool ok = true;
         int before = GoogleForms.received.Count;
         var at = CombatRoom.current.hero.tile.pos;
         Do("Press F6 (video controls are on): the hero dies");
         PressKey(KeyCode.F6);
-        ok &= Check(WaitFor(() => GoogleForms.received.Count >= before + 3), "the level, run and run-duration forms reached the forms service");
+        ok &= Check(FormsReceived(before + 3), "the level, run and run-duration forms reached the forms service");
         var forms = ShowForms(before);
         var analytics = Managers.ANALYTICS;
         var level = forms.FirstOrDefault(f => f.formId == "LEVEL_FORM_ID");
@@ -207,7 +213,7 @@ public static partial class Chapters
 
             Do("Open the cheat menu, \"Go to room\", click the last room");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            ClickButton("Go to room");
+            Cheat("Go to room");
             var last = L.GetRooms().Last().DisplayName();
             ok &= Check(ClickCheatListed(last), "the demo's rooms are listed");
             ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && !Managers.UI.cheatMenu.cheatsPanel.activeSelf && Managers.S.currentRun.currentRoom == 2 && Managers.B != null), "the last room loads");
@@ -218,7 +224,7 @@ public static partial class Chapters
             var portal = Managers.PORTALS.singlePortal;
             Do($"Tick \"Move everywhere\", Cancel, wait a turn, walk onto the portal at {portal.tile.pos}");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            SetToggle(UI<UnityEngine.UI.Toggle>("Move everywhere"), true);
+            SetToggle(CheatToggle("Move everywhere"), true);
             Press(Managers.INPUT.Cancel);
             PressWait();
             ok &= WaitForHeroTurn();
@@ -227,18 +233,18 @@ public static partial class Chapters
             ok &= Check(WaitForHeroTurn() && Managers.HERO.tile == portal.tile, "the hero stands on the portal");
             Do("Open the cheat menu, click \"Open portal\", Cancel");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            ClickButton("Open portal");
+            Cheat("Open portal");
             Press(Managers.INPUT.Cancel);
             var screen = Managers.UI.demoEndScreen;
             ok &= Check(WaitFor(() => screen.open), "the demo end screen opens when the run is over");
             Show($"Demo end screen open: paused {Managers.L.paused}, top input layer {Managers.INPUT.TopLayer()?.GetType().Name}");
             ok &= Check(Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt, "the screen takes the UI prompt layer");
             Do("Click Wishlist, then Discord");
-            ok &= Check(ClickButton("Wishlist") & ClickButton("Discord"), "the wishlist and Discord buttons are shown");
+            ok &= Check(ClickButton("Wishlist", screen) & ClickButton("Discord", screen), "the wishlist and Discord buttons are shown");
             int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS), before = GoogleForms.received.Count;
             Do("Click Resume");
-            ClickButton("Resume");
-            ok &= Check(WaitFor(() => GoogleForms.received.Count >= before + 2), "leaving the room posts the level and run forms");
+            ClickButton("Resume", screen);
+            ok &= Check(FormsReceived(before + 3), "leaving the room posts the level, run and run-duration forms");
             ok &= Check(ShowForms(before).Any(f => f.formId == "RUN_FORM_ID" && f[Managers.ANALYTICS.GetTagsFieldName()] == "victory"), "the demo's run ends in victory");
             Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS)}, runs won {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.WIN_RUNS)}");
             return ok & Check(!screen.open && Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");

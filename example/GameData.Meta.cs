@@ -1,6 +1,6 @@
 // The meta part of the data: the platform achievements (their lifetime quests), the config flags of a
-// build with analytics, the bug reporter and cheats on, the store's and community's links, and the
-// demo's content (its own room and level lists, read when the build data says Demo).
+// build with analytics, the bug reporter and cheats on, and the demo's content (its own room and
+// level lists, read when the build data says Demo).
 using System.Collections.Generic;
 
 public static partial class GameData
@@ -17,10 +17,6 @@ public static partial class GameData
         gameConfig.enableAnalytics = true;
         gameConfig.enableBugReporter = gameConfig.enableBugReporterBackend = true;
         gameConfig.enableCheats = true;
-        unitData.healFXPrefab ??= Kit.AssetPrefab("HealFX"); // the heal cheat's feedback
-        metaData.discordServerUrl = "https://discord.gg/day-of-the-shell";
-        var steam = buildData.storeData.steam ??= new StoreData.Steam();
-        steam.wishlistPath = "steam://openurl/https://store.steampowered.com/app/480/";
 
         metaData.achievementData.achievements = new List<PlatformAchievement>
         {

@@ -19,9 +19,9 @@ public class MetaTests
         RoomFixture.Start();
         Assert.True(WaitForHeroTurn());
         OpenCheats();
-        ClickButton("Erase achievements"); // the Steam client keeps them across starts
+        Cheat("Erase achievements"); // the Steam client keeps them across starts
         Assert.Empty(Chapters.Unlocked());
-        ClickButton("Kill all enemies");
+        Cheat("Kill all enemies");
         Assert.Equal(2, Managers.S.save.lifetimeAchievements.Get(Achievements.Type.KILL_ENEMIES));
         Assert.True(SteamUserStats.GetStat("stat_kills", out int kills));
         Assert.Equal(2, kills);
@@ -36,10 +36,10 @@ public class MetaTests
         int before = GoogleForms.received.Count;
         var runDuration = UnityEngine.Object.FindObjectOfType<RunDurationTool>();
         OpenCheats();
-        SetToggle(UI<UnityEngine.UI.Toggle>("Video controls"), true);
+        SetToggle(CheatToggle("Video controls"), true);
         Press(Managers.INPUT.Cancel);
         PressKey(KeyCode.F6);
-        Assert.True(WaitFor(() => GoogleForms.received.Count >= before + 3));
+        Assert.True(FormsReceived(before + 3));
         var forms = GoogleForms.received.Skip(before).ToList();
         var a = Managers.ANALYTICS;
         var level = forms.Single(f => f.formId == "LEVEL_FORM_ID");
