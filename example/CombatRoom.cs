@@ -116,7 +116,13 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
-        board.coinsLostPrefab = Prefab("CoinsLost"); // dropped when the hero dies with coins
+        // What the hero drops when it dies: its coins and its powers.
+        board.coinsLostPrefab = Prefab("CoinsLost");
+        board.weaponLostPrefab = Prefab("WeaponLost");
+        board.cardLostPrefab = Prefab("CardLost");
+        board.minorPowerLostPrefab = Prefab("MinorPowerLost");
+        board.scrollLostPrefab = Prefab("ScrollLost");
+        board.relicLostPrefab = Prefab("RelicLost");
         board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
@@ -255,6 +261,7 @@ public static partial class CombatRoom
         hud.moonShardsCG = hud.moonShards.gameObject.AddComponent<CanvasGroup>();
         hud.bossSoulsCG = hud.bossSouls.gameObject.AddComponent<CanvasGroup>();
         hud.runProgression = Text("RunProgression", ht);
+        hud.calamityProgression = Text("CalamityProgression", ht);
         var heart = Prefab("Heart").AddComponent<HeartHPIcon>();
         heart.heartImage = heart.gameObject.AddComponent<Image>();
         hud.hpHeartPrefab = heart.gameObject;
