@@ -194,7 +194,8 @@ public static partial class Chapters
         ok &= Check(forms.Any(f => f.formId == "YOUR_RUN_DURATION_FORM_ID"), "the run-duration tool posts on defeat");
         Show($"The save after the defeat: runs played {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.PLAYED_RUNS)}, died with {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.DIE_WITH_COINS)} coins");
         var all = GoogleForms.received;
-        Show($"Over the playthrough the forms service received {all.Count} forms: " + string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}")));
+        Show($"Over the playthrough the forms service received {all.Count} forms ({string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}"))}):");
+        ShowForms(0, brief: true);
         return ok;
     }
 
@@ -259,14 +260,20 @@ public static partial class Chapters
 
     // ---------------------------------------------------------------- the forms service
     // Prints the forms received since an index: the form's id and its fields, named after the
-    // game's field getters (Get<Name>FieldName).
-    public static List<GoogleForms.Response> ShowForms(int from)
+    // game's field getters (Get<Name>FieldName); in brief, the analytics forms' main fields only.
+    public static List<GoogleForms.Response> ShowForms(int from, bool brief = false)
     {
         var forms = GoogleForms.received.Skip(from).ToList();
         foreach (var f in forms)
-            Show($"forms service got {f.formId}: " + string.Join(", ", f.fields.Select(kv => $"{FieldNames.GetValueOrDefault(kv.Key, kv.Key)}={kv.Value}")));
+        {
+            var fields = f.fields.Select(kv => (name: FieldNames.GetValueOrDefault(kv.Key, kv.Key), kv.Value));
+            if (brief && f.formId is "LEVEL_FORM_ID" or "RUN_FORM_ID") fields = fields.Where(p => briefFields.Contains(p.name));
+            Show($"forms service got {f.formId}: " + string.Join(", ", fields.Select(p => $"{p.name}={p.Value}")));
+        }
         return forms;
     }
+
+    static readonly string[] briefFields = { "RoomIndex", "RoomType", "SceneName", "AmountOfTurns", "StartingHp", "LostHp", "DeathCoords", "Calamity_Run", "LevelNames", "Tags", "Powers" };
 
     static Dictionary<string, string> fieldNames;
 
