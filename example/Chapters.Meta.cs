@@ -211,6 +211,9 @@ public static partial class Chapters
             var L = Managers.L;
             Show($"Content {Managers.S.buildData.contentContext}, save key {Managers.S.GetSaveKey()}, rooms: {string.Join(", ", L.GetRooms().Select(r => r.DisplayName()))}; levels: {string.Join(", ", L.GetAllLevels().Select(l => l.level))}");
             ok &= Check(Managers.S.GetSaveKey() == "DOTSDemoSave" && L.GetRooms() == GameData.levelData.procDifRoomsDemo, "the demo keeps its own save and its own content");
+            var hidden = L.data.allMinorPowers.Where(p => p.hideInDemo).ToList();
+            Show($"Minor powers the demo may give: {string.Join(", ", L.data.allMinorPowers.Where(p => p.CanActivate()).Select(p => p.name))}; hidden in the demo: {string.Join(", ", hidden.Select(p => p.name))}");
+            ok &= Check(hidden.All(p => !p.CanActivate()), "powers hidden in the demo are never given");
 
             Do("Open the cheat menu, \"Go to room\", click the last room");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);

@@ -2,6 +2,7 @@
 // build with analytics, the bug reporter and cheats on, and the demo's content (its own room and
 // level lists, read when the build data says Demo).
 using System.Collections.Generic;
+using System.Linq;
 
 public static partial class GameData
 {
@@ -37,6 +38,7 @@ public static partial class GameData
         last.difficultyMedium = last.difficultyHard = 2;
         levelData.procDifRoomsDemo = new List<ProcDifRoom> { Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight), last };
         levelData.procDifLevelsDemo = new List<ProcDifLevel> { Level(DemoScene, ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
+        foreach (var power in levelData.allMinorPowers.Skip(1)) power.hideInDemo = true; // the demo offers its first minor power only
     }
 
     static LifetimeQuest Goal(Achievements.Type type, int target) => new LifetimeQuest { progressCondition = type, targetProgress = target };
