@@ -107,7 +107,9 @@ public static partial class Chapters
         {
             Do($"Click \"{powers[0]}\"");
             ClickCheatListed(powers[0]);
-            Show("The run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
+            var given = Managers.L.data.allMinorPowers.First(p => p.displayName == powers[0]);
+            Show($"{given.name} is at level {given.GetCurrentLevel()}; the run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
+            ok &= Check(given.GetCurrentLevel() > 0, "the listed power is given");
         }
         Do("Cancel (back to the default cheats)");
         Press(Managers.INPUT.Cancel);
