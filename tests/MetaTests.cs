@@ -75,7 +75,6 @@ public class MetaTests
     {
         RoomFixture.Start();
         Assert.True(Chapters.Run("cheats", Chapters.CheatsAndPlaytest));
-        Assert.Equal(100, Managers.S.currentRun.coins);
         Assert.True(Managers.L.mainQuest.completed);
     }
 

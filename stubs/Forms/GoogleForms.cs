@@ -51,7 +51,12 @@ public static class GoogleForms
         listener.Start();
         Task.Run(async () =>
         {
-            while (listener.IsListening) Answer(await listener.GetContextAsync());
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                try { Answer(context); }
+                catch (HttpListenerException) { } // the client went away: the next request is served all the same
+            }
         });
         return address;
     }
