@@ -117,6 +117,13 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        // What the hero drops when it dies: its coins and its powers.
+        board.coinsLostPrefab = Prefab("CoinsLost");
+        board.weaponLostPrefab = Prefab("WeaponLost");
+        board.cardLostPrefab = Prefab("CardLost");
+        board.minorPowerLostPrefab = Prefab("MinorPowerLost");
+        board.scrollLostPrefab = Prefab("ScrollLost");
+        board.relicLostPrefab = Prefab("RelicLost");
         board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
@@ -137,6 +144,8 @@ public static partial class CombatRoom
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
         portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
+        portals.teleportFx = Prefab("TeleportFX");
+        portals.teleportFxEvil = Prefab("TeleportFXEvil");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
         Root("AnalyticsManager").AddComponent<AnalyticsManager>();
@@ -255,6 +264,7 @@ public static partial class CombatRoom
         hud.moonShardsCG = hud.moonShards.gameObject.AddComponent<CanvasGroup>();
         hud.bossSoulsCG = hud.bossSouls.gameObject.AddComponent<CanvasGroup>();
         hud.runProgression = Text("RunProgression", ht);
+        hud.calamityProgression = Text("CalamityProgression", ht);
         var heart = Prefab("Heart").AddComponent<HeartHPIcon>();
         heart.heartImage = heart.gameObject.AddComponent<Image>();
         hud.hpHeartPrefab = heart.gameObject;
@@ -349,7 +359,7 @@ public static partial class CombatRoom
         {
             var c = go.AddComponent<UnitControllerPlayer>();
             c.unit = unit;
-            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's
+            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's unit
             c.weaponHolder = Child("WeaponHolder", unit.body);
             c.skinHolder = unit.renderers[0] as SkinnedMeshRenderer;
             c.heroSounds = go.AddComponent<HeroSounds>();
