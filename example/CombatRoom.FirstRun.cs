@@ -41,8 +41,8 @@ public static partial class CombatRoom
         var t = ui.transform;
         ui.NPCUIHolder = Child("NPCUI", t);
 
-        // The powers menu: its cards hide themselves as they wake, until the menu fills them.
-        ui.powers = Child("Powers", t).gameObject;
+        // The powers menu, closed: as it first opens, its cards wake and hide until it fills them.
+        ui.powers = Hidden("Powers", t);
         ui.powersCanvasGroup = ui.powers.AddComponent<CanvasGroup>();
         ui.powersSelectTitle = Text("Title", ui.powers.transform);
         ui.powerCards = new List<PowerCard>();
@@ -81,9 +81,10 @@ public static partial class CombatRoom
         var t = card.transform;
         card.fadeOutDuration = 0.3f;
         card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
-        card.background = card.gameObject.AddComponent<Image>();
-        card.button = Button("Button", t, card.Click);
-        card.button.targetGraphic = card.button.gameObject.AddComponent<Image>();
+        // The card is its own button (the powers menu's first selected is the first card's button).
+        card.button = card.gameObject.AddComponent<Button>();
+        card.button.targetGraphic = card.background = card.gameObject.AddComponent<Image>();
+        card.button.onClick.AddListener(card.Click);
         card.newText = Child("New", t).gameObject;
         card.fxBehindFrame = Child("FxBehindFrame", t).gameObject.AddComponent<Image>();
         card.fxOverFrame = Child("FxOverFrame", t).gameObject;
