@@ -65,7 +65,6 @@ public static partial class Chapters
 
     public static bool HubTalk()
     {
-        if (Scene != CombatRoom.HubScene) Game.Boot(1, CombatRoom.HubScene); // the first run's chapters are not there yet
         Player.WaitForHeroTurn();
         Show($"The hub, after the first run: PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, {Currencies()}");
 
@@ -167,14 +166,15 @@ public static partial class Chapters
         bool ok = Check(Player.WaitFor(() => UnityEngine.Object.FindObjectOfType<PowerReward>() != null), "the weapon altar placed its pickup (save.unlockWeapons > 0)");
         Do("Step on the weapon pickup");
         Player.WalkTo(CombatRoom.AltarTile);
-        ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && Managers.UI.powerCards[0].lifted), "the weapons menu opened");
+        ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && Managers.UI.powerCards[0].interactible), "the weapons menu opened");
         if (!ok) return false;
         var offered = Managers.L.offeredPowers;
         Show($"Weapons offered: {string.Join(", ", offered.Select(w => $"{w.name} ({w.weaponType})"))}");
         if (firstOffer != null) ok &= Check(firstOffer.SequenceEqual(offered.Select(w => w.name)), "the run was given up in room 1: the kept weapon choice is offered again");
         firstOffer = offered.Select(w => w.name).ToList();
         var card = Managers.UI.powerCards[0];
-        Do($"Pick {card.power.name}");
+        Do($"Point at {card.power.name} and click it");
+        Player.PointAtUI(card);
         Player.ClickButton(card.button);
         var weapon = Managers.HERO.player.currentWeapon;
         ok &= Check(weapon == card.power && Managers.S.currentRun.powers[weapon.name].level == 1, "the picked weapon is the run's weapon");

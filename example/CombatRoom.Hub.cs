@@ -1,7 +1,7 @@
 // The hub's part of the room builder: the Hub scene (the room's component set with BoardManager.isHub:
 // NPCs, the turtle, the shops' opener, the weapon altar's RewardSpawner, the hub portal), and what
 // every room's UI holds for the hub's jobs: the pause menu with its confirm popup, the dialogue
-// holder, the NPC status boxes, the unlock popup and the power choice cards; the hub's own universal
+// holder, the NPC status boxes and the unlock popup; the hub's own universal
 // merchant, whose closing turns the camera back.
 using System.Collections.Generic;
 using TMPro;
@@ -133,7 +133,6 @@ public static partial class CombatRoom
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
 
         if (ui.unlockPopup == null) BuildUnlockPopup(ui);
-        if (ui.powers == null) BuildPowerCards(ui);
         if (current?.spec.hub == true) // the hub's shops turn the camera to their stall, and back as they close
         {
             ui.universalMerchant = BuildUniversalMerchant(t);
@@ -187,48 +186,5 @@ public static partial class CombatRoom
             [Power.Type.Skin] = new UnlockPopup.PowerType { title = GameData.Loc("Skin found"), prompt = GameData.Loc("Wear it at the tailor's") },
             [Power.Type.Weapon] = new UnlockPopup.PowerType { title = GameData.Loc("Weapon unlocked"), prompt = GameData.Loc("Find it at the weapon altar") },
         };
-    }
-
-    // The power choice: three cards in their slots, the reroll and skip buttons below.
-    static void BuildPowerCards(UIManager ui)
-    {
-        ui.powers = Hidden("Powers", ui.transform);
-        var pt = ui.powers.transform;
-        ui.powersCanvasGroup = ui.powers.AddComponent<CanvasGroup>();
-        ui.powersSelectTitle = Text("Title", pt);
-        ui.powerBottomButtons = Child("BottomButtons", pt).gameObject;
-        PowerMenuButton MenuButton(string name, UnityAction onClick)
-        {
-            var b = Child(name, ui.powerBottomButtons.transform).gameObject.AddComponent<PowerMenuButton>();
-            b.text = Text("Text", b.transform);
-            b.button = Button("Button", b.transform, onClick);
-            return b;
-        }
-        ui.rerollButton = MenuButton("Reroll", null);
-        ui.skipButton = MenuButton("Skip", ui.SkipPower);
-        ui.powerCards = new List<PowerCard>();
-        for (int i = 0; i < 3; i++)
-        {
-            var card = Child("Card", Child("Slot" + i, pt)).gameObject.AddComponent<PowerCard>();
-            var ct = card.transform;
-            card.fadeOutDuration = 0.3f;
-            card.button = card.gameObject.AddComponent<Button>();
-            card.button.targetGraphic = card.background = card.gameObject.AddComponent<Image>();
-            card.button.onClick.AddListener(card.Click);
-            card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
-            card.newText = Child("New", ct).gameObject;
-            card.fxBehindFrame = Child("FXBehind", ct).gameObject.AddComponent<Image>();
-            card.fxOverFrame = Child("FXOver", ct).gameObject;
-            card.title = Text("Title", ct);
-            card.subtitle = Text("Subtitle", ct);
-            card.separator = Child("Separator", ct).gameObject.AddComponent<Image>();
-            card.iconHolder = Child("IconHolder", ct).gameObject;
-            card.icon = card.iconHolder.AddComponent<Image>();
-            card.description = Text("Description", ct);
-            card.powerUpgradeFx = Child("UpgradeFX", ct).gameObject;
-            card.blessedWeaponHolder = Child("Blessed", ct).gameObject;
-            card.blessedWeaponText = Text("Text", card.blessedWeaponHolder.transform);
-            ui.powerCards.Add(card);
-        }
     }
 }

@@ -3,6 +3,7 @@
 // NPCs' dialogues, the hub's quest, and the weapon pickup that the hub's RewardSpawner places.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Localization;
 using static Kit;
 
 public static partial class GameData
@@ -40,9 +41,7 @@ public static partial class GameData
         ld.defaultSkin.type = Power.Type.Skin;
         foreach (var name in new[] { "Skin_Sailor", "Skin_Moon" })
         {
-            var skin = AssetPrefab(name).AddComponent<Power>();
-            skin.type = Power.Type.Skin;
-            skin.powerNameLoc = Loc(name);
+            var skin = PowerOf(name, Power.Type.Skin);
             skin.skinMaterial = new Material((Shader)null);
             ld.allSkins.Add(skin);
         }
@@ -64,12 +63,7 @@ public static partial class GameData
         hubQuest.giveReward = true;
 
         var bd = boardData;
-        var pickup = AssetPrefab("WeaponPickup");
-        var trigger = bd.weaponPrefab = pickup.AddComponent<EventTrigger>();
-        trigger.destroyWhenDone = true;
-        var reward = pickup.AddComponent<PowerReward>();
-        reward.type = PowerReward.Type.Weapon;
-        trigger.OnTrigger.AddListener(reward.Interact);
+        bd.weaponPrefab = Pickup<PowerReward>("WeaponPickup", p => p.type = PowerReward.Type.Weapon, p => p.Interact);
         bd.weaponChoiceData.powerSelectMenuTitle = Loc("Pick your weapon");
         bd.weaponChoiceData.name = Loc("Weapon");
         foreach (var q in new[] { bd.commonData, bd.rareData, bd.epicData, bd.favoriteWeaponData })
@@ -83,14 +77,25 @@ public static partial class GameData
         cameraData.transitionToMerchant = cameraData.transitionFromMerchant = new CameraManager.Transition(curve, curve, curve, 0.5f);
     }
 
-    static Power Weapon(string name, Power.WeaponType type, int ammo)
+    public static LocalizedString Loc(string table, string key) => new LocalizedString { TableReference = table, TableEntryReference = key };
+
+    // A Power prefab, kept as an asset, with its name and description keys.
+    public static Power PowerOf(string name, Power.Type type)
     {
         var p = AssetPrefab(name).AddComponent<Power>();
-        p.type = Power.Type.Weapon;
+        p.type = type;
+        p.weaponType = Power.WeaponType.None;
+        p.powerNameLoc = Loc("Powers", name);
+        p.descriptionLoc = Loc("Powers", name + "_Desc");
+        return p;
+    }
+
+    static Power Weapon(string name, Power.WeaponType type, int ammo)
+    {
+        var p = PowerOf(name, Power.Type.Weapon);
         p.weaponType = type;
         p.weaponUsesAmmo = ammo > 0;
         p.weaponAmmoCount = ammo;
-        p.descriptionLoc = Loc(name + " description");
         var visuals = AssetPrefab(name + "Visuals").AddComponent<WeaponVisuals>();
         visuals.localizedName = Loc(name);
         visuals.pickupFXPrefab = AssetPrefab(name + "PickupFX");
