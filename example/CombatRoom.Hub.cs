@@ -80,16 +80,11 @@ public static partial class CombatRoom
         pick.OnTrigger.AddListener(found.Interact);
 
         // The weapon altar: the portal manager's reward spawner, which offers a weapon once the altar is unlocked.
-        var altar = hh.weaponAltar = Root("WeaponAltar").AddComponent<RewardSpawner>();
+        var altar = hh.weaponAltar = Spawner(h);
         altar.transform.position = new Vector3(AltarTile.x, 0, AltarTile.y);
         altar.overrideRewards = true;
         altar.overriddenRewards = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Weapon };
         altar.overriddenRewardCount = 1;
-        altar.lightBallFX = Prefab("LightBallFX");
-        Child("Ball", altar.lightBallFX.transform);
-        altar.rewardLandingFX = Prefab("RewardLandingFX");
-        h.portals.rewardSpawner = altar;
-        h.portals.teleportFx = Prefab("TeleportFX");
     }
 
     static NPC BuildNPC(string name, Vector2Int pos, Vector2Int talkTile, NPCDialogueData talk, UnityAction onInteract)
