@@ -23,21 +23,24 @@ public static partial class Chapters
     }
 
     // The meta jobs play in a room, with its UI: the one the playthrough is in, or (when the chain
-    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it.
-    static bool InARoom()
+    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it; once
+    // its input has settled.
+    static void InARoom()
     {
         if (Managers.UI?.cheatMenu == null || Managers.B == null)
         {
             SceneManager.LoadScene(CombatRoom.SceneName);
             EngineHost.Step();
         }
-        return WaitForHeroTurn();
+        if (Managers.B.enableFight) WaitForHeroTurn(30 * 10);
+        else WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10);
     }
 
     // ---------------------------------------------------------------- J31
     public static bool BugReport()
     {
-        bool ok = InARoom();
+        InARoom();
+        bool ok = true;
         var bug = Managers.UI.bugReporter;
         int before = GoogleForms.received.Count;
         Do("Click the bug report button");
@@ -53,7 +56,7 @@ public static partial class Chapters
         Do("Tick the GDPR box, click Send");
         SetToggle(bug.GDPRCheckbox, true);
         ok &= Check(ClickButton(bug.sendButton), "Send is on with a description and the GDPR box");
-        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the form reached the forms service");
+        ok &= Check(FormsReceived(before + 1), "the form reached the forms service");
         var form = ShowForms(before).LastOrDefault();
         ok &= Check(form?.formId == "FORM_ID_PLACEHOLDER" && form[bug.GetIssueFieldName()] == "Feedback"
             && form[bug.GetLevelFieldName()] == SceneManager.GetActiveScene().name && form[bug.GetContactFieldName()] == "player@example.com",
@@ -65,13 +68,14 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J32, J30 (TTK test)
     public static bool CheatsAndPlaytest()
     {
-        bool ok = InARoom();
+        InARoom();
+        bool ok = true;
         var menu = Managers.UI.cheatMenu;
         Show($"The cheat toggle is shown: {menu.cheatToggle.gameObject.activeInHierarchy} (cheats on, not hidden)");
         Do("Open the cheat menu, click \"Go to WIP level\"");
         SetToggle(menu.cheatToggle, true);
         ok &= Check(menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.cheats, "the panel opens on the cheats layer, above all");
-        ClickButton("Go to WIP level");
+        Cheat("Go to WIP level");
         Show("Listed: " + string.Join(", ", menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
         Do($"Click \"{CombatRoom.TTKScene}\"");
         ok &= Check(ClickCheatListed(CombatRoom.TTKScene), "the work-in-progress room is listed");
@@ -85,36 +89,45 @@ public static partial class Chapters
         Do("Open the cheat menu, click \"Add coins\"");
         SetToggle(menu.cheatToggle, true);
         int coins = Managers.S.currentRun.coins;
-        ClickButton("Add coins");
-        Show($"Coins {coins} -> {Managers.S.currentRun.coins} (HUD \"{Managers.UI.hUD.coins.text}\")");
-        ok &= Check(Managers.S.currentRun.coins == coins + 100, "the run holds 100 more coins");
+        Cheat("Add coins");
+        bool counted = WaitFor(() => Managers.UI.hUD.coins.text == $"{coins + 100}", 90);
+        Show($"Coins {coins} -> {Managers.S.currentRun.coins} (the HUD counts up to \"{Managers.UI.hUD.coins.text}\")");
+        ok &= Check(Managers.S.currentRun.coins == coins + 100 && counted, "the run and the HUD hold 100 more coins");
         Do("Click \"Take 1 damage\", then \"Heal 1 HP\"");
-        ClickButton("Take 1 damage");
+        Cheat("Take 1 damage");
         int hurt = hero.currentHealth;
-        ClickButton("Heal 1 HP");
+        Cheat("Heal 1 HP");
         Show($"HP {hurt} -> {hero.currentHealth} of {hero.GetMaxHealth()}");
         ok &= Check(hero.currentHealth == hurt + 1, "healing gives one HP back");
         Do("Click \"Give minor power\"");
-        ClickButton("Give minor power");
+        Cheat("Give minor power");
         var powers = menu.customCheatsPanel.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToList();
         Show("Listed: " + (powers.Count == 0 ? "(no minor power in the data)" : string.Join(", ", powers)));
         if (powers.Count > 0)
         {
             Do($"Click \"{powers[0]}\"");
             ClickCheatListed(powers[0]);
-            Show("The run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
-            Do("Cancel (back to the default cheats)");
-            Press(Managers.INPUT.Cancel);
+            var given = Managers.L.data.allMinorPowers.First(p => p.displayName == powers[0]);
+            Show($"{given.name} is at level {given.GetCurrentLevel()}; the run's powers: " + string.Join(", ", Managers.S.currentRun.analytics.powers));
+            ok &= Check(given.GetCurrentLevel() > 0, "the listed power is given");
         }
-        var speed = UI<UnityEngine.UI.Slider>("GameSpeed");
+        Do("Cancel (back to the default cheats)");
+        Press(Managers.INPUT.Cancel);
+        var speed = UI<UnityEngine.UI.Slider>("GameSpeed", menu);
         Do("Move the game speed slider to 3, then back to 0");
         SetSlider(speed, 3);
         Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
         ok &= Check(Time.timeScale == 0.5f, "speed 3 slows the game to half");
         SetSlider(speed, 0);
         Show($"\"{menu.speedSlider.text}\", time scale {Time.timeScale}");
-        Do("Tick \"Video controls\", Cancel (the panel closes), press F2 twice and F4");
-        SetToggle(UI<UnityEngine.UI.Toggle>("Video controls"), true);
+        Do("Cancel (the panel closes), press F2");
+        Press(Managers.INPUT.Cancel);
+        PressKey(KeyCode.F2);
+        Show($"HUD shown {Managers.UI.hUD.gameObject.activeSelf}: the F-keys do nothing while video controls are off");
+        ok &= Check(Managers.UI.hUD.gameObject.activeSelf, "F2 does nothing without video controls");
+        Do("Open the cheat menu, tick \"Video controls\", Cancel, press F2 twice and F4");
+        SetToggle(menu.cheatToggle, true);
+        SetToggle(CheatToggle("Video controls"), true);
         Press(Managers.INPUT.Cancel);
         ok &= Check(!menu.cheatsPanel.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, "Cancel closes the panel");
         PressKey(KeyCode.F2);
@@ -126,9 +139,11 @@ public static partial class Chapters
 
         // The time-to-kill test: its menu opens when the room is cleared.
         var ttk = UnityEngine.Object.FindObjectOfType<TTKTest>();
-        Do("Open the cheat menu, click \"Kill all enemies\", Cancel");
+        Do("Wait a turn, then open the cheat menu, click \"Kill all enemies\", Cancel");
+        PressWait();
+        ok &= WaitForHeroTurn();
         SetToggle(menu.cheatToggle, true);
-        ClickButton("Kill all enemies");
+        Cheat("Kill all enemies");
         Press(Managers.INPUT.Cancel);
         ok &= Check(WaitFor(() => ttk.menu.activeSelf), "clearing the room opens the time-to-kill menu");
         Show($"Quest complete: {Managers.L.mainQuest.completed}; the time-to-kill menu asks for a note (turns {ttk.turns}, combat turns {ttk.combatTurns}, enemies {ttk.enemies})");
@@ -139,7 +154,7 @@ public static partial class Chapters
         Do("Write a note, click Send");
         Type(ttk.description, "Cleared with the cheat");
         ok &= Check(ClickButton(ttk.sendButton), "Send is on with a note");
-        ok &= Check(WaitFor(() => GoogleForms.received.Count > before), "the time-to-kill form reached the forms service");
+        ok &= Check(FormsReceived(before + 1), "the time-to-kill form reached the forms service");
         var form = ShowForms(before).LastOrDefault();
         return ok & Check(form?.formId == "YOUR_TTK_FORM_ID" && form[ttk.GetLevelFieldName()] == CombatRoom.TTKScene && form[ttk.GetEnemiessFieldName()] == "2",
             "the form holds the room and its two enemies");
@@ -148,7 +163,8 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J29
     public static bool AchievementsAndStats()
     {
-        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        InARoom();
+        bool ok = true;
         var lifetime = Managers.S.save.lifetimeAchievements.achievements.Where(a => a.Value != 0).OrderBy(a => a.Key);
         Show("Lifetime counters in the save: " + string.Join(", ", lifetime.Select(a => $"{a.Key} {a.Value.AsString(a.Key)}")));
         var all = GameData.metaData.achievementData.achievements;
@@ -156,9 +172,13 @@ public static partial class Chapters
         var unlocked = Unlocked();
         Show("Steam achievements unlocked: " + string.Join(", ", unlocked) + "; locked: " + string.Join(", ", all.Select(a => a.id).Except(unlocked)));
         ok &= Check(unlocked.Contains("ACH_FIRST_KILL") && !unlocked.Contains("ACH_HOARDER"), "kills unlock their achievement; 100000 coins is out of reach");
-        Do("Open the cheat menu, click \"Erase achievements\", Cancel");
+        Do("Open the cheat menu, press Menu");
         SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-        ClickButton("Erase achievements");
+        Press(Managers.INPUT.Menu);
+        Show($"Pause menu open: {Managers.UI.pauseMenu?.open == true}; top input layer {Managers.INPUT.TopLayer()?.GetType().Name}");
+        ok &= Check(Managers.UI.pauseMenu?.open != true, "the cheat menu blocks the pause menu");
+        Do("Click \"Erase achievements\", Cancel");
+        Cheat("Erase achievements");
         Press(Managers.INPUT.Cancel);
         Show("Steam achievements unlocked: " + (Unlocked().Count == 0 ? "none" : string.Join(", ", Unlocked())) + $"; the save's counters stay (kills {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.KILL_ENEMIES)})");
         return ok & Check(Unlocked().Count == 0, "the cheat clears the unlocked achievements");
@@ -170,12 +190,13 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J30
     public static bool DefeatForms()
     {
-        bool ok = InARoom() || Managers.L.mainQuest.completed;
+        InARoom();
+        bool ok = true;
         int before = GoogleForms.received.Count;
         var at = CombatRoom.current.hero.tile.pos;
         Do("Press F6 (video controls are on): the hero dies");
         PressKey(KeyCode.F6);
-        ok &= Check(WaitFor(() => GoogleForms.received.Count >= before + 3), "the level, run and run-duration forms reached the forms service");
+        ok &= Check(FormsReceived(before + 3), "the level, run and run-duration forms reached the forms service");
         var forms = ShowForms(before);
         var analytics = Managers.ANALYTICS;
         var level = forms.FirstOrDefault(f => f.formId == "LEVEL_FORM_ID");
@@ -183,8 +204,10 @@ public static partial class Chapters
         ok &= Check(level?[analytics.GetDeathCoordsFieldName()] == at.ToString() && run?[analytics.GetTagsFieldName()].Contains("defeat") == true,
             "the level form holds where the hero died, the run form the defeat");
         ok &= Check(forms.Any(f => f.formId == "YOUR_RUN_DURATION_FORM_ID"), "the run-duration tool posts on defeat");
+        Show($"The save after the defeat: runs played {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.PLAYED_RUNS)}, died with {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.DIE_WITH_COINS)} coins");
         var all = GoogleForms.received;
-        Show($"Over the playthrough the forms service received {all.Count} forms: " + string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}")));
+        Show($"Over the playthrough the forms service received {all.Count} forms ({string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}"))}):");
+        ShowForms(0, brief: true);
         return ok;
     }
 
@@ -200,10 +223,13 @@ public static partial class Chapters
             var L = Managers.L;
             Show($"Content {Managers.S.buildData.contentContext}, save key {Managers.S.GetSaveKey()}, rooms: {string.Join(", ", L.GetRooms().Select(r => r.DisplayName()))}; levels: {string.Join(", ", L.GetAllLevels().Select(l => l.level))}");
             ok &= Check(Managers.S.GetSaveKey() == "DOTSDemoSave" && L.GetRooms() == GameData.levelData.procDifRoomsDemo, "the demo keeps its own save and its own content");
+            var hidden = L.data.allMinorPowers.Where(p => p.hideInDemo).ToList();
+            Show($"Minor powers the demo may give: {string.Join(", ", L.data.allMinorPowers.Where(p => p.CanActivate()).Select(p => p.name))}; hidden in the demo: {string.Join(", ", hidden.Select(p => p.name))}");
+            ok &= Check(hidden.All(p => !p.CanActivate()), "powers hidden in the demo are never given");
 
             Do("Open the cheat menu, \"Go to room\", click the last room");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            ClickButton("Go to room");
+            Cheat("Go to room");
             var last = L.GetRooms().Last().DisplayName();
             ok &= Check(ClickCheatListed(last), "the demo's rooms are listed");
             ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && !Managers.UI.cheatMenu.cheatsPanel.activeSelf && Managers.S.currentRun.currentRoom == 2 && Managers.B != null), "the last room loads");
@@ -212,26 +238,34 @@ public static partial class Chapters
             Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: the run is over when it is left ({Managers.L.RunIsOver()})");
 
             var portal = Managers.PORTALS.singlePortal;
-            Do($"Tick \"Move everywhere\", Cancel, walk onto the portal at {portal.tile.pos}");
+            Do($"Tick \"Move everywhere\", Cancel, wait a turn, walk onto the portal at {portal.tile.pos}");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            SetToggle(UI<UnityEngine.UI.Toggle>("Move everywhere"), true);
+            SetToggle(CheatToggle("Move everywhere"), true);
             Press(Managers.INPUT.Cancel);
+            PressWait();
+            ok &= WaitForHeroTurn();
             PointAt(portal.tile.pos);
             Click();
             ok &= Check(WaitForHeroTurn() && Managers.HERO.tile == portal.tile, "the hero stands on the portal");
             Do("Open the cheat menu, click \"Open portal\", Cancel");
             SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            ClickButton("Open portal");
+            Cheat("Open portal");
             Press(Managers.INPUT.Cancel);
             var screen = Managers.UI.demoEndScreen;
             ok &= Check(WaitFor(() => screen.open), "the demo end screen opens when the run is over");
             Show($"Demo end screen open: paused {Managers.L.paused}, top input layer {Managers.INPUT.TopLayer()?.GetType().Name}");
             ok &= Check(Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt, "the screen takes the UI prompt layer");
+            Do("Press Escape");
+            Press(Managers.INPUT.Escape);
+            ok &= Check(screen.open, "Escape leaves the demo end screen open: only its buttons close it");
+            Show("The demo end screen stays open");
             Do("Click Wishlist, then Discord");
-            ok &= Check(ClickButton("Wishlist") & ClickButton("Discord"), "the wishlist and Discord buttons are shown");
-            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS);
+            ok &= Check(ClickButton("Wishlist", screen) & ClickButton("Discord", screen), "the wishlist and Discord buttons are shown");
+            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS), before = GoogleForms.received.Count;
             Do("Click Resume");
-            ClickButton("Resume");
+            ClickButton("Resume", screen);
+            ok &= Check(FormsReceived(before + 3), "leaving the room posts the level, run and run-duration forms");
+            ok &= Check(ShowForms(before).Any(f => f.formId == "RUN_FORM_ID" && f[Managers.ANALYTICS.GetTagsFieldName()] == "victory"), "the demo's run ends in victory");
             Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS)}, runs won {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.WIN_RUNS)}");
             return ok & Check(!screen.open && Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");
         }
@@ -245,14 +279,20 @@ public static partial class Chapters
 
     // ---------------------------------------------------------------- the forms service
     // Prints the forms received since an index: the form's id and its fields, named after the
-    // game's field getters (Get<Name>FieldName).
-    public static List<GoogleForms.Response> ShowForms(int from)
+    // game's field getters (Get<Name>FieldName); in brief, the analytics forms' main fields only.
+    public static List<GoogleForms.Response> ShowForms(int from, bool brief = false)
     {
         var forms = GoogleForms.received.Skip(from).ToList();
         foreach (var f in forms)
-            Show($"forms service got {f.formId}: " + string.Join(", ", f.fields.Select(kv => $"{FieldNames.GetValueOrDefault(kv.Key, kv.Key)}={kv.Value}")));
+        {
+            var fields = f.fields.Select(kv => (name: FieldNames.GetValueOrDefault(kv.Key, kv.Key), kv.Value));
+            if (brief && f.formId is "LEVEL_FORM_ID" or "RUN_FORM_ID") fields = fields.Where(p => briefFields.Contains(p.name));
+            Show($"forms service got {f.formId}: " + string.Join(", ", fields.Select(p => $"{p.name}={p.Value}")));
+        }
         return forms;
     }
+
+    static readonly string[] briefFields = { "RoomIndex", "RoomType", "SceneName", "AmountOfTurns", "StartingHp", "LostHp", "DeathCoords", "Calamity_Run", "LevelNames", "Tags", "Powers" };
 
     static Dictionary<string, string> fieldNames;
 

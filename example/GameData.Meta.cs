@@ -1,7 +1,8 @@
 // The meta part of the data: the platform achievements (their lifetime quests), the config flags of a
-// build with analytics, the bug reporter and cheats on, the store's and community's links, and the
-// demo's content (its own room and level lists, read when the build data says Demo).
+// build with analytics, the bug reporter and cheats on, and the demo's content (its own room and
+// level lists, read when the build data says Demo).
 using System.Collections.Generic;
+using System.Linq;
 
 public static partial class GameData
 {
@@ -17,10 +18,6 @@ public static partial class GameData
         gameConfig.enableAnalytics = true;
         gameConfig.enableBugReporter = gameConfig.enableBugReporterBackend = true;
         gameConfig.enableCheats = true;
-        unitData.healFXPrefab ??= Kit.AssetPrefab("HealFX"); // the heal cheat's feedback
-        metaData.discordServerUrl ??= "https://discord.gg/day-of-the-shell";
-        var steam = buildData.storeData.steam ??= new StoreData.Steam();
-        steam.wishlistPath ??= "steam://openurl/https://store.steampowered.com/app/480/";
 
         metaData.achievementData.achievements = new List<PlatformAchievement>
         {
@@ -41,6 +38,7 @@ public static partial class GameData
         last.difficultyMedium = last.difficultyHard = 2;
         levelData.procDifRoomsDemo = new List<ProcDifRoom> { Room(ProcDifRoom.World.World1, ProcDifRoom.Type.Fight), last };
         levelData.procDifLevelsDemo = new List<ProcDifLevel> { Level(DemoScene, ProcDifRoom.World.World1, ProcDifRoom.Type.Fight) };
+        foreach (var power in levelData.allMinorPowers.Skip(1)) power.hideInDemo = true; // the demo offers its first minor power only
     }
 
     static LifetimeQuest Goal(Achievements.Type type, int target) => new LifetimeQuest { progressCondition = type, targetProgress = target };
