@@ -3,7 +3,6 @@
 // NPCs' dialogues, the hub's quest, and the weapon pickup that the hub's RewardSpawner places.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Localization;
 using static Kit;
 
 public static partial class GameData
@@ -75,19 +74,6 @@ public static partial class GameData
         unitData.weaponFXPrefab ??= AssetPrefab("WeaponPickupFX");
         var curve = AnimationCurve.Linear(0, 0, 1, 1);
         cameraData.transitionToMerchant = cameraData.transitionFromMerchant = new CameraManager.Transition(curve, curve, curve, 0.5f);
-    }
-
-    public static LocalizedString Loc(string table, string key) => new LocalizedString { TableReference = table, TableEntryReference = key };
-
-    // A Power prefab, kept as an asset, with its name and description keys.
-    public static Power PowerOf(string name, Power.Type type)
-    {
-        var p = AssetPrefab(name).AddComponent<Power>();
-        p.type = type;
-        p.weaponType = Power.WeaponType.None;
-        p.powerNameLoc = Loc("Powers", name);
-        p.descriptionLoc = Loc("Powers", name + "_Desc");
-        return p;
     }
 
     static Power Weapon(string name, Power.WeaponType type, int ammo)
