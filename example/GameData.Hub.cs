@@ -40,9 +40,7 @@ public static partial class GameData
         ld.defaultSkin.type = Power.Type.Skin;
         foreach (var name in new[] { "Skin_Sailor", "Skin_Moon" })
         {
-            var skin = AssetPrefab(name).AddComponent<Power>();
-            skin.type = Power.Type.Skin;
-            skin.powerNameLoc = Loc(name);
+            var skin = PowerOf(name, Power.Type.Skin);
             skin.skinMaterial = new Material((Shader)null);
             ld.allSkins.Add(skin);
         }
@@ -64,12 +62,7 @@ public static partial class GameData
         hubQuest.giveReward = true;
 
         var bd = boardData;
-        var pickup = AssetPrefab("WeaponPickup");
-        var trigger = bd.weaponPrefab = pickup.AddComponent<EventTrigger>();
-        trigger.destroyWhenDone = true;
-        var reward = pickup.AddComponent<PowerReward>();
-        reward.type = PowerReward.Type.Weapon;
-        trigger.OnTrigger.AddListener(reward.Interact);
+        bd.weaponPrefab = Pickup<PowerReward>("WeaponPickup", p => p.type = PowerReward.Type.Weapon, p => p.Interact);
         bd.weaponChoiceData.powerSelectMenuTitle = Loc("Pick your weapon");
         bd.weaponChoiceData.name = Loc("Weapon");
         foreach (var q in new[] { bd.commonData, bd.rareData, bd.epicData, bd.favoriteWeaponData })
@@ -85,12 +78,10 @@ public static partial class GameData
 
     static Power Weapon(string name, Power.WeaponType type, int ammo)
     {
-        var p = AssetPrefab(name).AddComponent<Power>();
-        p.type = Power.Type.Weapon;
+        var p = PowerOf(name, Power.Type.Weapon);
         p.weaponType = type;
         p.weaponUsesAmmo = ammo > 0;
         p.weaponAmmoCount = ammo;
-        p.descriptionLoc = Loc(name + " description");
         var visuals = AssetPrefab(name + "Visuals").AddComponent<WeaponVisuals>();
         visuals.localizedName = Loc(name);
         visuals.pickupFXPrefab = AssetPrefab(name + "PickupFX");
