@@ -129,6 +129,8 @@ public static partial class CombatRoom
         portals.evilPortal = BuildPortal("EvilPortal", portals.transform, new Vector2Int(6, 6));
         portals.evilPortal.gameObject.SetActive(false); // until the room's evil portal activates it
         portals.openFx = Prefab("PortalOpenFX");
+        portals.teleportFx = Prefab("TeleportFX");
+        portals.teleportFxEvil = Prefab("TeleportFXEvil");
 
         Root("ControlsManager").AddComponent<ControlsManager>();
         Root("AnalyticsManager").AddComponent<AnalyticsManager>();

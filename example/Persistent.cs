@@ -31,9 +31,9 @@ public static class Persistent
         input.uiPrompt = go.AddComponent<InputsUIPrompt>();
         input.credits = go.AddComponent<InputsCredits>();
 
-        var sound = Root("SoundManager");
-        sound.AddComponent<SoundManager>();
-        sound.AddComponent<MusicManager>().musicData = GameData.musicData; // kept across scenes with the SoundManager
+        var sound = Root("SoundManager").AddComponent<SoundManager>();
         Root("RumbleManager").AddComponent<RumbleManager>();
+        // Under the SoundManager, which keeps it across scenes (MusicManager has no DontDestroyOnLoad of its own).
+        Child("MusicManager", sound.transform).gameObject.AddComponent<MusicManager>().musicData = GameData.musicData;
     }
 }

@@ -35,3 +35,18 @@ public class RunEndTests
         Assert.Same(Managers.PORTALS.singlePortal, Managers.PORTALS.enteredPortal);
     }
 }
+public class RunEndScratch
+{
+    [Fact]
+    public void Scratch()
+    {
+        Game.Boot(1, CombatRoom.SceneName);
+        var save = Managers.S.save;
+        save.currentRun.currentRoom = 5; save.currentRun.coins = 150; save.challengePortalUnlocked = 1;
+        AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PLAYED_RUNS);
+        Managers.S.Save();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(CombatRoom.SceneName);
+        UnityEngine.EngineHost.Step();
+        Assert.True(Chapters.Run("scratch", Chapters.RunToItsEnd));
+    }
+}
