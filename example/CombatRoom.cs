@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ChocDino.UIFX;
 using TMPro;
 using UnityEngine;
@@ -26,6 +27,7 @@ public class RoomSpec
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
+    public bool hub; // the Hub scene: BoardManager.isHub, no fight
     public bool enableFight = true;
     public Action<CombatRoom.Handles> extras; // the room's own objects, built after the units
 }
@@ -39,6 +41,8 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public BoardManager board;
+        public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
         public Unit gunner => units.GetValueOrDefault("Gunner");
         public Unit brute => units.GetValueOrDefault("Brute");
@@ -86,13 +90,15 @@ public static partial class CombatRoom
         var level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
+        level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
 
         // Board
-        var board = Root("BoardManager").AddComponent<BoardManager>();
+        var board = h.board = Root("BoardManager").AddComponent<BoardManager>();
         board.data = GameData.boardData;
         board.world = GameData.world;
         board.quest = spec.quest ?? GameData.killEnemies;
-        board.enableFight = spec.enableFight;
+        board.isHub = spec.hub;
+        board.enableFight = spec.enableFight && !spec.hub;
         var bt = board.transform;
         board.boardEssentialsHolder = Child("BoardEssentials", bt);
         board.VFXHolder = Child("VFX", bt);
@@ -110,6 +116,7 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
@@ -122,7 +129,7 @@ public static partial class CombatRoom
         }
 
         // Portals
-        var portals = Root("PortalManager").AddComponent<PortalManager>();
+        var portals = h.portals = Root("PortalManager").AddComponent<PortalManager>();
         portals.singlePortal = BuildPortal("SinglePortal", portals.transform, new Vector2Int(0, 6));
         portals.leftPortal = BuildPortal("LeftPortal", portals.transform, new Vector2Int(2, 6));
         portals.rightPortal = BuildPortal("RightPortal", portals.transform, new Vector2Int(4, 6));
@@ -175,7 +182,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
-        portal.trigger.OnTrigger.AddListener(portal.Enter);
+        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;
@@ -318,6 +325,7 @@ public static partial class CombatRoom
         var unit = go.AddComponent<Unit>();
         unit.data = data;
         unit.tooltipTrigger = go.AddComponent<TooltipTrigger>();
+        unit.OnHoverExit.AddListener(unit.tooltipTrigger.HoverExit);
         unit.body = Child("Body", go.transform);
         unit.visuals = Child("Visuals", unit.body).gameObject;
         unit.renderers = new List<Renderer> { Child("Mesh", unit.visuals.transform).gameObject.AddComponent<SkinnedMeshRenderer>() };
@@ -357,6 +365,7 @@ public static partial class CombatRoom
         c.events["ATTACK"] = new List<AnimationEvent> { E("AttackImpact", 0.3f) };
         c.events["HURT"] = new List<AnimationEvent> { E("FinishHurt", 0.35f) };
         c.events["DEATH"] = new List<AnimationEvent> { E("FinishDeath", 0.8f) };
+        c.events["BOSS_INTRO"] = new List<AnimationEvent> { E("FinishIntro", 1f) };
         c.events["POWERUP_TO_IDLE"] = new List<AnimationEvent> { E("FinishPowerUp", 0.7f) };
         return c;
     }
