@@ -26,6 +26,7 @@ public static partial class Chapters
     public static bool RunToItsEnd()
     {
         bool ok = true;
+        int finishedHell = Lifetime(A.FINISHED_HELL);
         for (int scenes = 0; ok && Scene != "Hub" && scenes < 12; scenes++)
         {
             var level = Object.FindObjectOfType<LevelManager>();
@@ -36,13 +37,17 @@ public static partial class Chapters
                 ok &= Player.WaitForHeroTurn();
                 var room = Managers.L.currentRoom;
                 Show($"Room {run.currentRoom} of {Managers.L.GetRooms().Count}: {Scene} ({Managers.L.GetCurrentRoomType()}, {room.world}){(run.currentlyInChallengeArea ? ", in the challenge area" : "")}");
+                if (finishedHell != Lifetime(A.FINISHED_HELL))
+                    Show($"Back from the challenge area: FINISHED_HELL {finishedHell} -> {Lifetime(A.FINISHED_HELL)}");
+                finishedHell = Lifetime(A.FINISHED_HELL);
                 if (Managers.PORTALS.evilPortal.isActiveAndEnabled) ok &= TakeEvilPortal();
                 else if (roomPlays.TryGetValue(Scene, out var play)) ok &= play();
                 else return Check(false, "a play for the room " + Scene);
             }
             ok &= Check(Player.WaitForNextScene(level), "the next scene loaded");
         }
-        Show("Lifetime: " + Lifetimes(A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL));
+        var wonWith = Enum.GetValues<A>().Where(a => a.ToString().StartsWith("WON_WITH_") && Lifetime(a) > 0);
+        Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
         Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}");
         return Check(ok && Scene == "Hub", "the won run ends in the hub");
     }
@@ -50,6 +55,7 @@ public static partial class Chapters
     static bool SkipCutscene()
     {
         Show($"Cutscene {Scene}");
+        Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.cutscene);
         Do("Hold Submit to skip it");
         Player.Hold(Managers.INPUT.Submit, 45);
         return Check(Managers.CUTSCENE.skipped, "the cutscene was skipped: its end goes on with the run");
@@ -58,7 +64,7 @@ public static partial class Chapters
     public static bool ClearAndLeave()
     {
         Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = Check(Player.FightUntilClear(), "the room's quest is done");
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
         return ok & TakePortal(Managers.PORTALS.singlePortal);
     }
@@ -77,7 +83,7 @@ public static partial class Chapters
         var run = Managers.S.currentRun;
         Show($"The evil portal opened: chance {room.evilPortalSpawnRate}%, condition {room.evilPortalCondition.progressCondition} >= {room.evilPortalCondition.targetProgress}, challenge portal unlocked {Managers.S.save.challengePortalUnlocked}");
         Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = Check(Player.FightUntilClear(), "the room's quest is done");
         int reached = Lifetime(A.REACHED_HELL), roomBefore = run.currentRoom;
         ok &= TakePortal(Managers.PORTALS.evilPortal);
         ok &= Check(Player.WaitFor(() => run.currentlyInChallengeArea), "the run is in the challenge area");
@@ -113,7 +119,8 @@ public static partial class Chapters
         var power = forSale.Where(i => i.power != mango && i.power.CanAfford()).OrderBy(i => i.price.GetAmount()).FirstOrDefault();
         if (power != null && (ok &= Buy(power)))
         {
-            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, run stats {string.Join(", ", run.advancedStats.Select(s => $"{s.Key} {s.Value}"))}");
+            var stat = power.power.GetComponent<PowerEffectChangeStat>().advancedStat;
+            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's {stat} {run.GetAdvancedStat(stat)}");
             ok &= Check(power.power.GetCurrentLevel() == 1, $"{power.power.name} is active");
         }
         var mangoItem = forSale.First(i => i.power == mango);
@@ -149,6 +156,16 @@ public static partial class Chapters
         var portal = Managers.PORTALS.singlePortal;
         Show($"Won runs {Lifetime(A.WIN_RUNS)}, enableAscension {Managers.L.data.enableAscension}: the Calamity menu is needed: {Portal.NeedOpenCalamityMenu()}");
         var ui = Managers.UI;
+        if (Player.WaitFor(() => portal.open || Object.FindObjectOfType<PowerReward>() != null) && !portal.open)
+        {
+            Do("Step on the weapon altar's pickup (the hub portal opens once it is taken)");
+            Player.WalkTo(CombatRoom.AltarTile);
+            ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && ui.powerCards[0].lifted), "the weapons menu opened");
+            Do($"Pick {ui.powerCards[0].power.name}");
+            Player.ClickButton(ui.powerCards[0].button);
+            ok &= Player.WaitForHeroTurn();
+        }
+        ok &= Check(Player.WaitFor(() => portal.open && portal.unlocked), "the hub portal is open");
         bool StepOnPortal()
         {
             Do($"Step on the hub portal at {portal.tile.pos}");
@@ -156,24 +173,33 @@ public static partial class Chapters
             return Check(Player.WaitFor(() => ui.ascensionMenu.activeInHierarchy && Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt), "the Calamity menu opened (UIPrompt layer)");
         }
         ok &= StepOnPortal();
-        Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue}: {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
+        Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue} (after a won run the next level is preselected): {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
         Do("Cancel");
         Player.Press(Managers.INPUT.Cancel);
         ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == "Hub", "the menu closed and the hero stays in the hub");
         Show($"Hero at {Managers.HERO.tile.pos}");
+        if (Managers.HERO.tile == portal.tile)
+        {
+            Do("Step off the portal");
+            Player.WalkTo(portal.tile.pos + Vector2Int.right);
+        }
 
         ok &= StepOnPortal();
         var level = Object.FindObjectOfType<LevelManager>();
-        Do($"Raise the slider one step: {ui.ascensionSlider.value} -> {ui.ascensionSlider.value + 1}");
-        Player.SetSlider(ui.ascensionSlider, ui.ascensionSlider.value + 1);
         var run = Managers.S.currentRun;
-        Show($"{ui.ascensionNumber.text}: {ui.ascensionDescription.text}; run ascension {run.ascensionLevel}, previous calamity {Managers.S.save.previousCalamity}");
+        foreach (var step in new[] { -1, +1 })
+        {
+            Do($"{(step < 0 ? "Lower" : "Raise")} the slider one step: {ui.ascensionSlider.value} -> {ui.ascensionSlider.value + step}");
+            Player.SetSlider(ui.ascensionSlider, ui.ascensionSlider.value + step);
+            Show($"{ui.ascensionNumber.text}: {ui.ascensionDescription.text}; run ascension {run.ascensionLevel}, previous calamity {Managers.S.save.previousCalamity}");
+        }
         int calamity = run.ascensionLevel;
         Do("Submit: validate");
         Player.Press(Managers.INPUT.Submit);
         ok &= Check(Player.WaitForNextScene(level) && Player.WaitForHeroTurn(), "the new run's first room loaded");
         run = Managers.S.currentRun;
-        Show($"Room {run.currentRoom}: {Scene}, calamity {run.ascensionLevel}, enemy health +{Managers.U.data.AscensionEnemyHealthBonus()}%");
+        Show($"Room {run.currentRoom}: {Scene}, calamity {run.ascensionLevel} (HUD: {Managers.UI.hUD.calamityProgression.text}), enemy health +{Managers.U.data.AscensionEnemyHealthBonus()}%");
+        for (int i = 0; i < 4 && !Managers.U.enemies.Any(); i++) ok &= Player.WaitTurn(); // until the room's first enemies are there
         foreach (var e in Managers.U.enemies)
             Show($"{e.name}: {e.GetMaxHealth()} HP (base {e.data.baseStats.maxHealth.value})");
         return ok & Check(run.ascensionLevel == calamity && calamity > 0 && Managers.U.enemies.Any(e => e.GetMaxHealth() > e.data.baseStats.maxHealth.value), "the run is at the chosen calamity and its enemies have more health");

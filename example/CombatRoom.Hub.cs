@@ -166,7 +166,7 @@ public static partial class CombatRoom
     {
         var m = ui.universalMerchant = Child("UniversalMerchant", ui.transform).gameObject.AddComponent<UniversalMerchant>();
         m.defaultData = GameData.defaultShop;
-        m.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack);
+        if (current.spec.hub) m.OnClose.AddListener(Object.FindObjectOfType<CameraManager>(true).TransitionBack); // the hub's shops turn the camera to their keeper
         var panel = m.uiPanel = Hidden("Panel", m.transform).AddComponent<UIPanel>();
         panel.inputLayer = InputManager.Layer.Merchant;
         panel.canvasGroup = panel.gameObject.AddComponent<CanvasGroup>();

@@ -8,9 +8,9 @@ using A = Achievements.Type;
 public class RunEndTests
 {
     // Boots into the scene, sets the run as the rooms before it leave it, and enters the scene again.
-    static void Resume(string scene, int room, Action<Save> prepare = null)
+    static void Resume(string scene, int room, Action<Save> prepare = null, int seed = 1)
     {
-        Game.Boot(1, scene);
+        Game.Boot(seed, scene);
         var save = Managers.S.save;
         save.currentRun.currentRoom = room;
         prepare?.Invoke(save);
@@ -24,7 +24,12 @@ public class RunEndTests
     [Fact]
     public void J23_MerchantSellsAPowerAndTheMangoForRunCoins()
     {
-        Resume(GameData.MerchantLevel, 6, s => { s.currentRun.coins = 150; s.currentRun.lostHp = 3; });
+        Resume(GameData.MerchantLevel, 6, s =>
+        {
+            s.currentRun.coins = 150;
+            s.currentRun.lostHp = 3;
+            s.currentRun.powers[GameData.defaultWeapon.name] = new Save.PowerData(false, false, false, 1); // the run's weapon
+        });
         var run = Managers.S.currentRun;
         Assert.Equal(3, run.cachedMerchantItems.Count);
         Assert.True(Chapters.roomPlays[GameData.MerchantLevel]());
@@ -34,19 +39,59 @@ public class RunEndTests
         Assert.Equal(5, Managers.HERO.currentHealth); // 2 + the mango's 2 + 1 (MangoLover)
         Assert.Same(Managers.PORTALS.singlePortal, Managers.PORTALS.enteredPortal);
     }
-}
-public class RunEndScratch
-{
+
     [Fact]
-    public void Scratch()
+    public void J24_EvilPortalLeadsToTheChallengeRoomThenBackToTheRoomsAfter()
     {
-        Game.Boot(1, CombatRoom.SceneName);
-        var save = Managers.S.save;
-        save.currentRun.currentRoom = 5; save.currentRun.coins = 150; save.challengePortalUnlocked = 1;
-        AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PLAYED_RUNS);
-        Managers.S.Save();
-        UnityEngine.SceneManagement.SceneManager.LoadScene(CombatRoom.SceneName);
-        UnityEngine.EngineHost.Step();
-        Assert.True(Chapters.Run("scratch", Chapters.RunToItsEnd));
+        Resume(CombatRoom.SceneName, GameData.EvilPortalPosition, s =>
+        {
+            s.challengePortalUnlocked = 1; // the hub's upgrade, replayed at the run's start
+            s.lifetimeAchievements.achievements[A.PLAYED_RUNS] = 1;
+        });
+        var run = Managers.S.currentRun;
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.True(Managers.PORTALS.evilPortal.isActiveAndEnabled);
+        Assert.True(Player.FightUntilClear());
+        var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        Assert.True(Player.WalkTo(Managers.PORTALS.evilPortal.tile.pos));
+        Assert.True(Player.WaitForNextScene(level));
+        Assert.Equal((GameData.ChallengeLevel, 5, true, 1), (SceneManager.GetActiveScene().name, run.currentRoom, run.currentlyInChallengeArea, Lifetime(A.REACHED_HELL)));
+
+        level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        Assert.True(Player.WaitForHeroTurn() && Chapters.roomPlays[GameData.ChallengeLevel]());
+        Assert.True(Player.WaitForNextScene(level));
+        Assert.Equal((GameData.MerchantLevel, 6, false, 1), (SceneManager.GetActiveScene().name, run.currentRoom, run.currentlyInChallengeArea, Lifetime(A.FINISHED_HELL)));
+    }
+
+    [Fact]
+    public void J24_LastRoomsOfTheWorldsEndInTheirCutscenesThenVictoryAndTheHub()
+    {
+        Resume(CombatRoom.SceneName, 7, s => // the last World1 room
+        {
+            s.lifetimeAchievements.achievements[A.PLAYED_RUNS] = 1;
+            s.currentRun.powers[GameData.defaultWeapon.name] = new Save.PowerData(false, false, false, 1);
+        });
+        Chapters.All(); // the rooms' plays
+        Assert.True(Chapters.RunToItsEnd());
+        Assert.Equal("Hub", SceneManager.GetActiveScene().name);
+        foreach (var a in new[] { A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.WIN_RUNS, A.WON_WITH_REVOLVER })
+            Assert.Equal(1, Lifetime(a));
+        Assert.Equal(2, Lifetime(A.PLAYED_RUNS)); // the second run: the hub, not the credits
+        Assert.True(Managers.S.save.lastRunWasVictory);
+    }
+
+    [Fact]
+    public void J06_AfterAWonRunTheHubPortalOffersTheCalamityLevel()
+    {
+        Resume("Hub", 0, s =>
+        {
+            s.lifetimeAchievements.achievements[A.WIN_RUNS] = 1;
+            s.lifetimeAchievements.achievements[A.PLAYED_RUNS] = 2;
+            s.lastRunWasVictory = true;
+            s.powers["Upgrade_WeaponAltar"] = new Save.PowerData(false, false, false, 1);
+        });
+        Assert.True(Chapters.CalamityChoice());
+        Assert.Equal((1, 1), (Managers.S.currentRun.ascensionLevel, Managers.S.save.previousCalamity));
+        Assert.All(Managers.U.enemies, e => Assert.Equal(MathF.Round(e.data.baseStats.maxHealth.value * 1.25f, MidpointRounding.AwayFromZero), e.GetMaxHealth()));
     }
 }

@@ -1,9 +1,9 @@
-// Stand-in for Unity's legacy UnityEngine.Input, KeyCode, Cursor, CursorLockMode and CursorMode (engine not rebuilt): headless, no button is ever down and the mouse stays at (0, 0, 0); a key is down for one frame when the host presses it (PressKey, not a Unity API).
+// Stand-in for Unity's legacy UnityEngine.Input, KeyCode, Cursor, CursorLockMode and CursorMode (engine not rebuilt): headless, no button is ever down and the mouse is where the Input System's mouse is; a key is down for one frame when the host presses it (PressKey, not a Unity API).
 namespace UnityEngine
 {
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => InputSystem.Mouse.current.position.value;
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
         static KeyCode s_key;
