@@ -27,10 +27,11 @@ public static partial class Chapters
     {
         bool ok = true;
         int finishedHell = Lifetime(A.FINISHED_HELL);
-        for (int scenes = 0; ok && Scene != "Hub" && scenes < 12; scenes++)
+        for (int scenes = 0; ok && Scene != "Hub" && scenes < 16; scenes++)
         {
             var level = Object.FindObjectOfType<LevelManager>();
             var run = Managers.S.currentRun;
+            if (level == null || level.isMenuTitle) return Check(false, "a run's room or cutscene is loaded");
             if (level.isCutscene) ok &= SkipCutscene();
             else
             {
@@ -152,6 +153,7 @@ public static partial class Chapters
     // J06: at the hub portal after a won run, the Calamity menu: Cancel keeps the hero in the hub; one level up and Submit starts the run.
     public static bool CalamityChoice()
     {
+        if (!Check(Scene == "Hub", "the won run left the hero in the hub")) return false;
         bool ok = Player.WaitForHeroTurn();
         var portal = Managers.PORTALS.singlePortal;
         Show($"Won runs {Lifetime(A.WIN_RUNS)}, enableAscension {Managers.L.data.enableAscension}: the Calamity menu is needed: {Portal.NeedOpenCalamityMenu()}");

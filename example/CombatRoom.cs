@@ -182,7 +182,7 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
-        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
+        portal.trigger.OnTrigger.AddListener(current.spec.hub ? portal.CheckAscensionOrEnter : portal.Enter); // the hub portal first offers the Calamity level
         portal.trigger.triggerOnce = false; // stepped on again after a cancelled Calamity menu
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
