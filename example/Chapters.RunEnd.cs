@@ -55,10 +55,10 @@ public static partial class Chapters
 
     static bool SkipCutscene()
     {
-        Show($"Cutscene {Scene}");
+        Show($"Cutscene {Scene}" + (Managers.L.RunIsOver() ? $"; the run is won, PLAYED_RUNS {Lifetime(A.PLAYED_RUNS)}: next {(Lifetime(A.PLAYED_RUNS) == 1 ? "the credits (a first run's win)" : "the hub")}" : ""));
         Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.cutscene);
         Do("Hold Submit to skip it");
-        Player.Hold(Managers.INPUT.Submit, 45);
+        Player.Hold(Managers.INPUT.Submit, (int)(Managers.CUTSCENE.skipDuration / EngineHost.frameStep) + 10);
         return Check(Managers.CUTSCENE.skipped, "the cutscene was skipped: its end goes on with the run");
     }
 
