@@ -27,7 +27,7 @@ public static partial class Chapters
     {
         bool ok = true;
         int finishedHell = Lifetime(A.FINISHED_HELL);
-        for (int scenes = 0; ok && Scene != "Hub" && scenes < 16; scenes++)
+        for (int scenes = 0; ok && Scene != CombatRoom.HubScene && scenes < 16; scenes++)
         {
             var level = Object.FindObjectOfType<LevelManager>();
             var run = Managers.S.currentRun;
@@ -50,7 +50,7 @@ public static partial class Chapters
         var wonWith = Enum.GetValues<A>().Where(a => a.ToString().StartsWith("WON_WITH_") && Lifetime(a) > 0);
         Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
         Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}");
-        return Check(ok && Scene == "Hub", "the won run ends in the hub");
+        return Check(ok && Scene == CombatRoom.HubScene, "the won run ends in the hub");
     }
 
     static bool SkipCutscene()
@@ -153,7 +153,7 @@ public static partial class Chapters
     // J06: at the hub portal after a won run, the Calamity menu: Cancel keeps the hero in the hub; one level up and Submit starts the run.
     public static bool CalamityChoice()
     {
-        if (!Check(Scene == "Hub", "the won run left the hero in the hub")) return false;
+        if (!Check(Scene == CombatRoom.HubScene, "the won run left the hero in the hub")) return false;
         bool ok = Player.WaitForHeroTurn();
         var portal = Managers.PORTALS.singlePortal;
         Show($"Won runs {Lifetime(A.WIN_RUNS)}, enableAscension {Managers.L.data.enableAscension}: the Calamity menu is needed: {Portal.NeedOpenCalamityMenu()}");
@@ -178,7 +178,7 @@ public static partial class Chapters
         Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue} (after a won run the next level is preselected): {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
         Do("Cancel");
         Player.Press(Managers.INPUT.Cancel);
-        ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == "Hub", "the menu closed and the hero stays in the hub");
+        ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == CombatRoom.HubScene, "the menu closed and the hero stays in the hub");
         Show($"Hero at {Managers.HERO.tile.pos}");
         if (Managers.HERO.tile == portal.tile)
         {

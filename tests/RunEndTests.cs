@@ -73,7 +73,7 @@ public class RunEndTests
         });
         Chapters.All(); // the rooms' plays
         Assert.True(Chapters.RunToItsEnd());
-        Assert.Equal("Hub", SceneManager.GetActiveScene().name);
+        Assert.Equal(CombatRoom.HubScene, SceneManager.GetActiveScene().name);
         foreach (var a in new[] { A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.WIN_RUNS, A.WON_WITH_REVOLVER })
             Assert.Equal(1, Lifetime(a));
         Assert.Equal(2, Lifetime(A.PLAYED_RUNS)); // the second run: the hub, not the credits
@@ -83,7 +83,7 @@ public class RunEndTests
     [Fact]
     public void J06_AfterAWonRunTheHubPortalOffersTheCalamityLevel()
     {
-        Resume("Hub", 0, s =>
+        Resume(CombatRoom.HubScene, 0, s =>
         {
             s.lifetimeAchievements.achievements[A.WIN_RUNS] = 1;
             s.lifetimeAchievements.achievements[A.PLAYED_RUNS] = 2;
