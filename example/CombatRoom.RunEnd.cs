@@ -1,6 +1,6 @@
 // The run's end (RunEnd): its rooms (the merchant, the evil portal's challenge room, World2's fight
-// and boss), the smuggler who stands in the merchant room (her shop is the universal merchant of
-// every room's UI), and the Calamity menu's widgets in every room's UI.
+// and boss), the merchant that stands in the merchant room, and what the UI holds for it: the
+// universal merchant's panel and the Calamity menu's widgets.
 using UnityEngine;
 using UnityEngine.UI;
 using static Kit;
@@ -52,8 +52,41 @@ public static partial class CombatRoom
 
     static partial void AddRunEndUI(UIManager ui)
     {
+        ui.universalMerchant ??= BuildUniversalMerchant(ui.transform);
+        ui.inRunMerchant = Hidden("InRunMerchant", ui.transform).AddComponent<InRunMerchant>(); // the legacy shop, closed; stat powers reload its prices
         BuildCalamityMenu(ui);
         ui.hUD.calamityProgression = Text("CalamityProgression", ui.hUD.transform); // the run's Calamity level on the HUD
+        if (ui.hUD.powerIconPrefab != null) return;
+        var icon = ui.hUD.powerIconPrefab = Prefab("PowerIcon").AddComponent<PowerIcon>(); // the HUD's icon of a power the run holds
+        icon.image = icon.gameObject.AddComponent<Image>();
+        icon.selectable = icon.gameObject.AddComponent<Button>();
+        icon.backgroundImage = Child("Background", icon.transform).gameObject.AddComponent<Image>();
+        icon.outline = Child("Outline", icon.transform).gameObject.AddComponent<Image>();
+        icon.text = Text("Text", icon.transform);
+    }
+
+    public static UniversalMerchant BuildUniversalMerchant(Transform parent)
+    {
+        var m = Child("UniversalMerchant", parent).gameObject.AddComponent<UniversalMerchant>();
+        m.defaultData = GameData.merchantDefaults;
+        var panel = Hidden("Panel", m.transform);
+        m.uiPanel = panel.AddComponent<UIPanel>();
+        m.uiPanel.inputLayer = InputManager.Layer.Merchant;
+        m.uiPanel.canvasGroup = panel.AddComponent<CanvasGroup>();
+        m.title = Text("Title", panel.transform);
+        m.categoryHolder = Child("Categories", panel.transform);
+        m.closeUpPanel = Child("CloseUp", panel.transform).gameObject;
+        var c = m.closeUpPanel.transform;
+        m.closeUpIcon = Child("Icon", c).gameObject.AddComponent<Image>();
+        m.closeUpTitle = Text("Title", c);
+        m.closeUpSubtitle = Text("Subtitle", c);
+        m.closeUpSeparator = Child("Separator", c).gameObject.AddComponent<Image>();
+        m.closeUpDescription = Text("Description", c);
+        var category = Prefab("MerchantCategory").AddComponent<UniversalMerchantCategory>();
+        category.titleText = Text("Title", category.transform);
+        category.itemHolder = Child("Items", category.transform).gameObject.AddComponent<GridLayoutGroup>();
+        m.categoryPrefab = category;
+        return m;
     }
 
     // The Calamity menu (UIPrompt layer): the slider sets the level, Play validates it.

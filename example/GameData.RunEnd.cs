@@ -2,6 +2,8 @@
 // the World2 levels, the challenge-portal hub upgrade and the Calamity (ascension) data.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.UI;
 using static Kit;
 using W = ProcDifRoom.World;
 using T = ProcDifRoom.Type;
@@ -11,7 +13,7 @@ public static partial class GameData
     public const string MerchantLevel = "W1_Merchant_01", ChallengeLevel = "W1_Challenge_01", W2FightLevel = "W2_Fight_01", W2BossLevel = "W2_Boss_01";
     public const int EvilPortalPosition = 5; // the last World1 Fight before the merchant
 
-    public static MerchantData inrunMerchant;
+    public static MerchantData inrunMerchant, merchantDefaults;
     public static Power challengePortalUpgrade;
     public static UnitData warden;
     public static QuestData nothingToClear;
@@ -30,19 +32,23 @@ public static partial class GameData
         evil.evilPortal = true;
         evil.evilPortalSpawnRate = 100;
         evil.evilPortalCondition = new LifetimeQuest { progressCondition = Achievements.Type.PLAYED_RUNS, targetProgress = 1 };
-        ld.allUpgrades.Add(challengePortalUpgrade = Upgrade("Upgrade_ChallengePortal", 20, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1));
+        challengePortalUpgrade = PowerOf("ChallengePortal", Power.Type.Upgrade, 20, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1);
+        (ld.allUpgrades ??= new List<Power>()).Add(challengePortalUpgrade);
 
         // The in-run merchant: two powers and the mango; powers from the run's pool.
         ld.inRunMerchantItems = new List<InRunItem.Type> { InRunItem.Type.MinorPower, InRunItem.Type.MinorPower, InRunItem.Type.Mango };
         ld.baseMerchantSlots = 3;
         if (ld.powerRarityMixedBag == 0) ld.powerRarityMixedBag = 10;
         ld.rewardPoolDropRates ??= new Dictionary<PowerReward.PowerPool, int> { [PowerReward.PowerPool.NewPower] = 1 };
-        ld.allMinorPowers.Add(Upgrade("MangoLover", 100, PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance, 100, Power.Type.MinorPower, CurrencyType.Gold));
-        ld.allMinorPowers.Add(Upgrade("Haggler", 100, PowerEffectChangeStat.AdvancedStat.SmugglerDiscountFlat, 10, Power.Type.MinorPower, CurrencyType.Gold));
+        (ld.allMinorPowers ??= new List<Power>()).AddRange(new[]
+        {
+            PowerOf("MangoLover", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance, 100),
+            PowerOf("Haggler", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.SmugglerDiscountFlat, 10),
+        });
         ld.mangoPrefab.shopPrice = new Price { amount = 50, currency = CurrencyType.Gold };
         ld.mangoPrefab.gameObject.AddComponent<PowerEffectHeal>();
         ld.mangoPrefab.Bake();
-        ld.lockedPrefab = PowerOf("LockedSlot", Power.Type.None);
+        ld.lockedPrefab = AssetPrefab("LockedSlot").AddComponent<Power>();
         var bd = boardData;
         if (bd.mangoPrefab == null)
         {
@@ -50,9 +56,22 @@ public static partial class GameData
             bd.mangoPrefab.gameObject.AddComponent<HealthPackReward>().healAmount = 2;
         }
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        bd.commonData ??= Quality(Color.white);
+        bd.rareData ??= Quality(Color.blue);
+        bd.epicData ??= Quality(Color.red);
+        if (bd.freeMoveMaxMovement == 0) bd.freeMoveMaxMovement = 20;
 
-        inrunMerchant = Shop("Smuggler", Vector2Int.down);
-        inrunMerchant.categories = new List<MerchantData.Category> { Category(UniversalMerchantItem.State.ForSale, false) };
+        var item = MerchantItemPrefab();
+        merchantDefaults = Asset<MerchantData>();
+        merchantDefaults.categories = new List<MerchantData.Category>
+        {
+            Category(UniversalMerchantItem.State.Locked, item), Category(UniversalMerchantItem.State.ForSale, item), Category(UniversalMerchantItem.State.Owned, item),
+        };
+        inrunMerchant = Asset<MerchantData>();
+        inrunMerchant.title = Loc("Smuggler");
+        inrunMerchant.heroMovementOnClose = Vector2Int.down;
+        inrunMerchant.categories = new List<MerchantData.Category> { Category(UniversalMerchantItem.State.ForSale, item) };
 
         nothingToClear = Asset<QuestData>();
         nothingToClear.progressCondition = Quest.ProgressCondition.TideActivated; // done as the board starts
@@ -69,9 +88,60 @@ public static partial class GameData
         bd.hubVictoryLighting.directional = Color.yellow;
         bd.hubVictoryLighting.intensity = 1.2f;
         bd.hubVictoryLighting.waterPrefab = world.waterPrefab;
-        bd.calamityTitle = Loc("UI", "Calamity");
-        bd.calamityNumber = Loc("UI", "Calamity [X]");
-        bd.calamityDescriptionNormal = Loc("UI", "The world as it is.");
-        bd.calamityDescription = Loc("UI", "Enemies have [X]% more health; fragments drop [Y]% more.");
+        bd.calamityTitle = Loc("Calamity");
+        bd.calamityNumber = Loc("Calamity [X]");
+        bd.calamityDescriptionNormal = Loc("The world as it is.");
+        bd.calamityDescription = Loc("Enemies have [X]% more health; fragments drop [Y]% more.");
+    }
+
+    public static LocalizedString Loc(string key) => new LocalizedString { TableEntryReference = key };
+
+    static BoardManagerData.QualityData Quality(Color color) => new BoardManagerData.QualityData
+    {
+        name = Loc(""), color = color,
+        itemBackgroundForSale = new BoardManagerData.QualityData.ItemBackground(), itemBackgroundOwned = new BoardManagerData.QualityData.ItemBackground(),
+    };
+
+    // A power prefab with its one effect, baked as the editor leaves it.
+    static Power PowerOf(string name, Power.Type type, int price, CurrencyType currency, PowerEffectChangeStat.AdvancedStat stat, int amount)
+    {
+        var p = AssetPrefab(name).AddComponent<Power>();
+        p.type = type;
+        p.powerNameLoc = p.descriptionLoc = Loc(name);
+        p.shopPrice = new Price { amount = price, currency = currency };
+        p.unlockCondition = new LifetimeQuest();
+        var e = p.gameObject.AddComponent<PowerEffectChangeStat>();
+        e.advancedStat = stat;
+        e.value = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = amount };
+        p.Bake();
+        return p;
+    }
+
+    static MerchantData.Category Category(UniversalMerchantItem.State type, UniversalMerchantItem prefab)
+        => new MerchantData.Category { type = type, categoryTitle = Loc(type.ToString()), itemPrefab = prefab, itemsPerLine = 3 };
+
+    // One shop slot: a holder per state, each with its button wired to the item's handler.
+    static UniversalMerchantItem MerchantItemPrefab()
+    {
+        var item = AssetPrefab("MerchantItem").AddComponent<UniversalMerchantItem>();
+        var t = item.transform;
+        GameObject Holder(string name, UnityEngine.Events.UnityAction click)
+        {
+            var go = Child(name, t).gameObject;
+            Button(name + "Button", go.transform, click);
+            return go;
+        }
+        item.lockedHolder = Holder("Locked", item.UITryBuyLocked);
+        item.forSaleHolder = Holder("ForSale", item.UIBuy);
+        item.ownedHolder = Holder("Owned", item.UIEquip);
+        item.equippedHolder = Holder("Equipped", item.UIEquip);
+        item.forSaleBg = item.forSaleHolder.AddComponent<Image>();
+        item.ownedBg = item.ownedHolder.AddComponent<Image>();
+        item.priceText = Text("Price", t);
+        item.icon = Child("Icon", t).gameObject.AddComponent<Image>();
+        item.canvasGroup = item.gameObject.AddComponent<CanvasGroup>();
+        item.buyFx = Child("BuyFX", t).gameObject.AddComponent<Coffee.UIExtensions.UIParticle>();
+        item.upgradeFx = Child("UpgradeFX", t).gameObject;
+        return item;
     }
 }
