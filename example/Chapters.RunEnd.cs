@@ -62,12 +62,18 @@ public static partial class Chapters
         return Check(Managers.CUTSCENE.skipped, "the cutscene was skipped: its end goes on with the run");
     }
 
-    public static bool ClearAndLeave()
+    public static bool ClearAndLeave() => ClearAndTakeRewards() & TakePortal(Managers.PORTALS.singlePortal);
+
+    // Fights the room to its clear and takes its rewards, after which its portals open.
+    public static bool ClearAndTakeRewards()
     {
         Do("Fight the room to its clear");
         bool ok = Check(Player.FightUntilClear(), "the room's quest is done");
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
-        return ok & TakePortal(Managers.PORTALS.singlePortal);
+        var portal = Managers.PORTALS.singlePortal;
+        for (int i = 0; i < 3 && !portal.open; i++) // the rewards land one after another; the portals open once all are taken
+            if (Player.WaitFor(() => portal.open || Player.Pickups().Any(), 30 * 5)) ok &= TakeAll();
+        return ok & Check(portal.open, "the portals are open");
     }
 
     static bool TakePortal(Portal portal)
@@ -83,8 +89,7 @@ public static partial class Chapters
         var room = Managers.L.currentRoom;
         var run = Managers.S.currentRun;
         Show($"The evil portal opened: chance {room.evilPortalSpawnRate}%, condition {room.evilPortalCondition.progressCondition} >= {room.evilPortalCondition.targetProgress}, challenge portal unlocked {Managers.S.save.challengePortalUnlocked}");
-        Do("Fight the room to its clear");
-        bool ok = Check(Player.FightUntilClear(), "the room's quest is done");
+        bool ok = ClearAndTakeRewards();
         int reached = Lifetime(A.REACHED_HELL), roomBefore = run.currentRoom;
         ok &= TakePortal(Managers.PORTALS.evilPortal);
         ok &= Check(Player.WaitFor(() => run.currentlyInChallengeArea), "the run is in the challenge area");
@@ -120,8 +125,7 @@ public static partial class Chapters
         var power = forSale.Where(i => i.power != mango && i.power.CanAfford()).OrderBy(i => i.price.GetAmount()).FirstOrDefault();
         if (power != null && (ok &= Buy(power)))
         {
-            var stat = power.power.GetComponent<PowerEffectChangeStat>().advancedStat;
-            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's {stat} {run.GetAdvancedStat(stat)}");
+            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's powers: {string.Join(", ", run.powers.Where(p => p.Value.level > 0).Select(p => p.Key))}");
             ok &= Check(power.power.GetCurrentLevel() == 1, $"{power.power.name} is active");
         }
         var mangoItem = forSale.First(i => i.power == mango);

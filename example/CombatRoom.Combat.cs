@@ -15,17 +15,18 @@ public static partial class CombatRoom
 
     public static Tile TileAt(Handles h, Vector2Int p) => h.board.grid.columns[p.x].tiles[p.y];
 
-    // Three waves: a raider on the board, then a skeleton, then a raider, each brought by a spawner
-    // the turn after the wave before it is dead.
+    // Three waves: a raider and a sentry side by side on the board, then a skeleton, then a raider,
+    // each brought by a spawner the turn after the wave before it is dead.
     public static RoomSpec SpawnsRoom() => new RoomSpec
     {
         scene = SpawnsScene,
         quest = GameData.waves,
-        enemies = { ("Raider", GameData.raider, new Vector2Int(4, 3)) },
+        enemies = { ("Raider", GameData.raider, new Vector2Int(4, 3)), ("Sentry", GameData.sentry, new Vector2Int(5, 3)) },
         extras = h =>
         {
             var first = Squad("Wave 1");
             h.units["Raider"].transform.SetParent(first.transform, true);
+            h.units["Sentry"].transform.SetParent(first.transform, true);
             var second = Squad("Wave 2", Spawner("Skeleton", GameData.skeleton, new Vector2Int(4, 4)));
             var third = Squad("Wave 3", Spawner("Raider 2", GameData.raider, new Vector2Int(5, 2)));
             first.OnLastEnemyDeath.AddListener(second.SpawnAllNextTurn);
@@ -113,20 +114,21 @@ public static partial class CombatRoom
         return hazard;
     }
 
-    // The portal is open from the start and the tide rises toward it each phase end; a raider comes
-    // ashore on the far corner in the second phase.
+    // The portal is open from the start and the tide rises toward it each phase end; a sentry comes
+    // ashore in the fourth phase, on a tile that sinks soon after.
     public static RoomSpec TideRoom() => new RoomSpec
     {
         scene = TideScene,
-        heroPos = new Vector2Int(5, 1),
+        heroPos = new Vector2Int(2, 4),
         quest = GameData.tideQuest,
         extras = h =>
         {
             h.board.survivalDuration = 5;
-            var spawner = Spawner("Raider", GameData.raider, new Vector2Int(6, 0));
+            var spawner = Spawner("Sentry", GameData.sentry, new Vector2Int(4, 3));
             var landing = Root("Landing").AddComponent<EventTrigger>();
+            landing.transform.position = landing.tileArea.oldPosition = new Vector3(0, 0, 6); // on the portal's tile, which stays
             landing.triggerType = EventTrigger.TriggerType.Turn;
-            landing.startDelay = 2;
+            landing.startDelay = 3;
             landing.OnTrigger.AddListener(spawner.SpawnEnemyNextTurn);
             if (h.portals.rewardSpawner == null)
             {

@@ -41,6 +41,7 @@ public static partial class CombatRoom
     {
         public RoomSpec spec;
         public Unit hero;
+        public LevelManager level;
         public BoardManager board;
         public PortalManager portals;
         public Dictionary<string, Unit> units = new Dictionary<string, Unit>();
@@ -87,7 +88,7 @@ public static partial class CombatRoom
 
         var spec = h.spec;
         // Level
-        var level = Root("LevelManager").AddComponent<LevelManager>();
+        var level = h.level = Root("LevelManager").AddComponent<LevelManager>();
         level.data = GameData.levelData;
         level.questCompletedFXPrefab = Prefab("QuestCompletedFX");
         level.mainQuest = (Quest)RuntimeHelpers.GetUninitializedObject(typeof(Quest)); // a serialized default, as Unity leaves it
@@ -116,6 +117,13 @@ public static partial class CombatRoom
         board.enemyShootHighlight = Prefab("EnemyShootHighlight").AddComponent<LineRenderer>();
         board.enemyShootHighlightBlocked = Prefab("EnemyShootHighlightBlocked").AddComponent<LineRenderer>();
         board.moveClickFXPrefab = Prefab("MoveClickFX");
+        // What the hero drops when it dies: its coins and its powers.
+        board.coinsLostPrefab = Prefab("CoinsLost");
+        board.weaponLostPrefab = Prefab("WeaponLost");
+        board.cardLostPrefab = Prefab("CardLost");
+        board.minorPowerLostPrefab = Prefab("MinorPowerLost");
+        board.scrollLostPrefab = Prefab("ScrollLost");
+        board.relicLostPrefab = Prefab("RelicLost");
         board.defaultWeapon = GameData.defaultWeapon;
 
         // A floor of ground tiles, baked into the grid as the editor leaves it.
@@ -182,8 +190,8 @@ public static partial class CombatRoom
         var portal = Child(name, root).gameObject.AddComponent<Portal>();
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
+        portal.trigger.triggerOnce = false; // a step before it opens does nothing; once open, a step enters
         portal.trigger.OnTrigger.AddListener(current.spec.hub ? portal.CheckAscensionOrEnter : portal.Enter); // the hub portal first offers the Calamity level
-        portal.trigger.triggerOnce = false; // stepped on again after a cancelled Calamity menu
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;
@@ -207,6 +215,7 @@ public static partial class CombatRoom
         cam.dangerZoneCamera = Child("DangerZoneCamera", cam.camRef.transform).gameObject.AddComponent<Camera>();
         cam.standardVolume = Child("StandardVolume", cam.transform).gameObject.AddComponent<Volume>();
         cam.dangerPostProcess = Child("DangerVolume", cam.transform).gameObject.AddComponent<Volume>();
+        cam.cinematicVolume = Child("CinematicVolume", cam.transform).gameObject.AddComponent<Volume>();
         cam.directionalLight = Child("Directional Light", cam.transform).gameObject.AddComponent<Light>();
     }
 
@@ -255,6 +264,7 @@ public static partial class CombatRoom
         hud.moonShardsCG = hud.moonShards.gameObject.AddComponent<CanvasGroup>();
         hud.bossSoulsCG = hud.bossSouls.gameObject.AddComponent<CanvasGroup>();
         hud.runProgression = Text("RunProgression", ht);
+        hud.calamityProgression = Text("CalamityProgression", ht);
         var heart = Prefab("Heart").AddComponent<HeartHPIcon>();
         heart.heartImage = heart.gameObject.AddComponent<Image>();
         hud.hpHeartPrefab = heart.gameObject;
@@ -349,6 +359,7 @@ public static partial class CombatRoom
         {
             var c = go.AddComponent<UnitControllerPlayer>();
             c.unit = unit;
+            unit.isVisible = true; // as the hero's prefab holds it: SetVisible never changes a player's unit
             c.weaponHolder = Child("WeaponHolder", unit.body);
             c.skinHolder = unit.renderers[0] as SkinnedMeshRenderer;
             c.heroSounds = go.AddComponent<HeroSounds>();
@@ -358,7 +369,7 @@ public static partial class CombatRoom
     }
 
     // The events that a unit's clips send, per trigger or state name (see UnitAnimationEvents).
-    static RuntimeAnimatorController Controller()
+    public static RuntimeAnimatorController Controller()
     {
         AnimationEvent E(string f, float time, string s = "") => new AnimationEvent { functionName = f, time = time, stringParameter = s };
         var c = new RuntimeAnimatorController();

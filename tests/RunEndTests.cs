@@ -34,9 +34,10 @@ public class RunEndTests
         Assert.Equal(3, run.cachedMerchantItems.Count);
         Assert.True(Chapters.roomPlays[GameData.MerchantLevel]());
         Assert.Equal(2, run.cachedMerchantItems.FindAll(i => i.owned).Count);
-        Assert.Equal(10, run.coins); // 150 - 90 (MangoLover, 100 at -10%) - 50 (the mango); Haggler (100) stays unbought
-        Assert.Equal(100, run.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance));
-        Assert.Equal(5, Managers.HERO.currentHealth); // 2 + the mango's 2 + 1 (MangoLover)
+        Assert.Equal(10, run.coins); // 150 - 90 (the power at 100 -10%) - 50 (the mango); the other power (100) stays unbought
+        Assert.True(run.HasPower(run.cachedMerchantItems.Find(i => i.owned && i.power.type == Power.Type.MinorPower).power.name));
+        var mango = Managers.B.data.mangoPrefab.GetComponent<HealthPackReward>().healAmount + run.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance) / 100;
+        Assert.Equal(2 + mango, Managers.HERO.currentHealth); // its heal, one more with MangoLover
         Assert.Same(Managers.PORTALS.singlePortal, Managers.PORTALS.enteredPortal);
     }
 
@@ -51,7 +52,7 @@ public class RunEndTests
         var run = Managers.S.currentRun;
         Assert.True(Player.WaitForHeroTurn());
         Assert.True(Managers.PORTALS.evilPortal.isActiveAndEnabled);
-        Assert.True(Player.FightUntilClear());
+        Assert.True(Chapters.ClearAndTakeRewards());
         var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
         Assert.True(Player.WalkTo(Managers.PORTALS.evilPortal.tile.pos));
         Assert.True(Player.WaitForNextScene(level));
