@@ -181,7 +181,7 @@ public static partial class Chapters
             Player.WalkTo(portal.tile.pos);
             return Check(Player.WaitFor(() => ui.ascensionMenu.activeInHierarchy && Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt), "the Calamity menu opened (UIPrompt layer)");
         }
-        ok &= StepOnPortal();
+        if (!StepOnPortal()) return false;
         Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue} (after a won run the next level is preselected): {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
         Do("Cancel");
         Player.Press(Managers.INPUT.Cancel);
@@ -193,7 +193,7 @@ public static partial class Chapters
             Player.WalkTo(portal.tile.pos + Vector2Int.right);
         }
 
-        ok &= StepOnPortal();
+        if (!StepOnPortal()) return false;
         var level = Object.FindObjectOfType<LevelManager>();
         var run = Managers.S.currentRun;
         foreach (var step in new[] { -1, +1 })
