@@ -19,6 +19,7 @@ public static partial class Chapters
     }
 
     static string Scene => SceneManager.GetActiveScene().name;
+    const string CreditsScene = "Credit_Scene";
     static int Lifetime(A a) => AchievementUtils.Get(Managers.S.save.lifetimeAchievements, a);
     static string Lifetimes(params A[] a) => string.Join(", ", a.Select(x => $"{x} {Lifetime(x)}"));
 
@@ -27,7 +28,7 @@ public static partial class Chapters
     {
         bool ok = true;
         int finishedHell = Lifetime(A.FINISHED_HELL);
-        for (int scenes = 0; ok && Scene != CombatRoom.HubScene && scenes < 16; scenes++)
+        for (int scenes = 0; ok && Scene != CombatRoom.HubScene && Scene != CreditsScene && scenes < 16; scenes++)
         {
             var level = Object.FindObjectOfType<LevelManager>();
             var run = Managers.S.currentRun;
@@ -50,7 +51,7 @@ public static partial class Chapters
         var wonWith = Enum.GetValues<A>().Where(a => a.ToString().StartsWith("WON_WITH_") && Lifetime(a) > 0);
         Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
         Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}");
-        return Check(ok && Scene == CombatRoom.HubScene, "the won run ends in the hub");
+        return Check(ok && (Scene == CombatRoom.HubScene || Scene == CreditsScene && Lifetime(A.PLAYED_RUNS) == 1), "the won run ends in the hub (in the credits after a first run's win)");
     }
 
     static bool SkipCutscene()

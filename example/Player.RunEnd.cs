@@ -6,5 +6,5 @@ public static partial class Player
 {
     // Runs frames until the scene that was active has gone and the next one has woken.
     public static bool WaitForNextScene(LevelManager left, int maxFrames = 30 * 30)
-        => WaitFor(() => left == null && Object.FindObjectOfType<LevelManager>() != null, maxFrames);
+        => WaitFor(() => left == null && Object.FindObjectOfType<UIManager>() != null, maxFrames);
 }

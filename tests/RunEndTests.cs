@@ -95,4 +95,23 @@ public class RunEndTests
         Assert.Equal((1, 1), (Managers.S.currentRun.ascensionLevel, Managers.S.save.previousCalamity));
         Assert.All(Managers.U.enemies, e => Assert.Equal(MathF.Round(e.data.baseStats.maxHealth.value * 1.25f, MidpointRounding.AwayFromZero), e.GetMaxHealth()));
     }
+
+    [Fact]
+    public void J23_TheStockKeptInTheRunSaveIsOfferedAgainWhenTheRoomIsEnteredAgain()
+    {
+        Resume(GameData.MerchantLevel, 6);
+        var stock = Managers.S.currentRun.cachedMerchantItems.ConvertAll(i => (i.powerName, i.priceRandom, i.quality));
+        SceneManager.LoadScene(GameData.MerchantLevel);
+        EngineHost.Step(3);
+        Assert.Equal(stock, Managers.S.currentRun.cachedMerchantItems.ConvertAll(i => (i.powerName, i.priceRandom, i.quality)));
+    }
+
+    [Fact]
+    public void J24_AFirstRunWonGoesToTheCreditsAfterItsEndingCutscene()
+    {
+        Resume(GameData.W2BossLevel, 9);
+        Chapters.All();
+        Assert.True(Chapters.RunToItsEnd());
+        Assert.Equal(("Credit_Scene", 1), (SceneManager.GetActiveScene().name, Lifetime(A.PLAYED_RUNS)));
+    }
 }
