@@ -19,6 +19,7 @@ public static partial class Chapters
     }
 
     static string Scene => SceneManager.GetActiveScene().name;
+    const string CreditsScene = "Credit_Scene";
     static int Lifetime(A a) => AchievementUtils.Get(Managers.S.save.lifetimeAchievements, a);
     static string Lifetimes(params A[] a) => string.Join(", ", a.Select(x => $"{x} {Lifetime(x)}"));
 
@@ -26,41 +27,57 @@ public static partial class Chapters
     public static bool RunToItsEnd()
     {
         bool ok = true;
-        for (int scenes = 0; ok && Scene != "Hub" && scenes < 12; scenes++)
+        int finishedHell = Lifetime(A.FINISHED_HELL);
+        for (int scenes = 0; ok && Scene != CombatRoom.HubScene && Scene != CreditsScene && scenes < 16; scenes++)
         {
             var level = Object.FindObjectOfType<LevelManager>();
             var run = Managers.S.currentRun;
+            if (level == null || level.isMenuTitle) return Check(false, "a run's room or cutscene is loaded");
             if (level.isCutscene) ok &= SkipCutscene();
             else
             {
                 ok &= Player.WaitForHeroTurn();
                 var room = Managers.L.currentRoom;
                 Show($"Room {run.currentRoom} of {Managers.L.GetRooms().Count}: {Scene} ({Managers.L.GetCurrentRoomType()}, {room.world}){(run.currentlyInChallengeArea ? ", in the challenge area" : "")}");
+                if (finishedHell != Lifetime(A.FINISHED_HELL))
+                    Show($"Back from the challenge area: FINISHED_HELL {finishedHell} -> {Lifetime(A.FINISHED_HELL)}");
+                finishedHell = Lifetime(A.FINISHED_HELL);
                 if (Managers.PORTALS.evilPortal.isActiveAndEnabled) ok &= TakeEvilPortal();
                 else if (roomPlays.TryGetValue(Scene, out var play)) ok &= play();
                 else return Check(false, "a play for the room " + Scene);
             }
             ok &= Check(Player.WaitForNextScene(level), "the next scene loaded");
         }
-        Show("Lifetime: " + Lifetimes(A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL));
+        var wonWith = Enum.GetValues<A>().Where(a => a.ToString().StartsWith("WON_WITH_") && Lifetime(a) > 0);
+        Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
         Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}");
-        return Check(ok && Scene == "Hub", "the won run ends in the hub");
+        return Check(ok && (Scene == CombatRoom.HubScene || Scene == CreditsScene && Lifetime(A.PLAYED_RUNS) == 1), "the won run ends in the hub (in the credits after a first run's win)");
     }
 
     static bool SkipCutscene()
     {
-        Show($"Cutscene {Scene}");
+        Show($"Cutscene {Scene}" + (Managers.L.RunIsOver() ? $"; the run is won, PLAYED_RUNS {Lifetime(A.PLAYED_RUNS)}: next {(Lifetime(A.PLAYED_RUNS) == 1 ? "the credits (a first run's win)" : "the hub")}" : ""));
+        Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.cutscene);
         Do("Hold Submit to skip it");
-        Player.Hold(Managers.INPUT.Submit, 45);
+        Player.Hold(Managers.INPUT.Submit, (int)(Managers.CUTSCENE.skipDuration / EngineHost.frameStep) + 10);
         return Check(Managers.CUTSCENE.skipped, "the cutscene was skipped: its end goes on with the run");
     }
 
-    public static bool ClearAndLeave()
+    public static bool ClearAndLeave() => ClearAndTakeRewards() & TakePortal(Managers.PORTALS.singlePortal);
+
+    // Fights the room to its clear and takes its rewards, after which its portals open.
+    public static bool ClearAndTakeRewards()
     {
         Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = true;
+        for (int i = 0; i < 4 && ok && Managers.L.mainQuest?.completed != true; i++) // a room in waves is clear between them
+            ok = Player.FightUntilClear() && (Managers.L.mainQuest?.completed == true || Player.WaitTurn());
+        ok = Check(ok && Managers.L.mainQuest?.completed == true, "the room's quest is done");
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
-        return ok & TakeAll() & TakePortal(Managers.PORTALS.singlePortal); // the portal opens once the room's rewards are taken
+        var portal = Managers.PORTALS.singlePortal;
+        for (int i = 0; i < 3 && !portal.open; i++) // the rewards land one after another; the portals open once all are taken
+            if (Player.WaitFor(() => portal.open || Player.Pickups().Any(), 30 * 5)) ok &= TakeAll();
+        return ok & Check(portal.open, "the portals are open");
     }
 
     static bool TakePortal(Portal portal)
@@ -76,8 +93,7 @@ public static partial class Chapters
         var room = Managers.L.currentRoom;
         var run = Managers.S.currentRun;
         Show($"The evil portal opened: chance {room.evilPortalSpawnRate}%, condition {room.evilPortalCondition.progressCondition} >= {room.evilPortalCondition.targetProgress}, challenge portal unlocked {Managers.S.save.challengePortalUnlocked}");
-        Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = ClearAndTakeRewards();
         int reached = Lifetime(A.REACHED_HELL), roomBefore = run.currentRoom;
         ok &= TakePortal(Managers.PORTALS.evilPortal);
         ok &= Check(Player.WaitFor(() => run.currentlyInChallengeArea), "the run is in the challenge area");
@@ -113,7 +129,7 @@ public static partial class Chapters
         var power = forSale.Where(i => i.power != mango && i.power.CanAfford()).OrderBy(i => i.price.GetAmount()).FirstOrDefault();
         if (power != null && (ok &= Buy(power)))
         {
-            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, run stats {string.Join(", ", run.advancedStats.Select(s => $"{s.Key} {s.Value}"))}");
+            Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's powers: {string.Join(", ", run.powers.Where(p => p.Value.level > 0).Select(p => p.Key))}");
             ok &= Check(power.power.GetCurrentLevel() == 1, $"{power.power.name} is active");
         }
         var mangoItem = forSale.First(i => i.power == mango);
@@ -145,35 +161,55 @@ public static partial class Chapters
     // J06: at the hub portal after a won run, the Calamity menu: Cancel keeps the hero in the hub; one level up and Submit starts the run.
     public static bool CalamityChoice()
     {
+        if (!Check(Scene == CombatRoom.HubScene, "the won run left the hero in the hub")) return false;
         bool ok = Player.WaitForHeroTurn();
         var portal = Managers.PORTALS.singlePortal;
         Show($"Won runs {Lifetime(A.WIN_RUNS)}, enableAscension {Managers.L.data.enableAscension}: the Calamity menu is needed: {Portal.NeedOpenCalamityMenu()}");
         var ui = Managers.UI;
+        if (Player.WaitFor(() => portal.open || Object.FindObjectOfType<PowerReward>() != null) && !portal.open)
+        {
+            Do("Step on the weapon altar's pickup (the hub portal opens once it is taken)");
+            Player.WalkTo(CombatRoom.AltarTile);
+            ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && ui.powerCards[0].lifted), "the weapons menu opened");
+            Do($"Pick {ui.powerCards[0].power.name}");
+            Player.ClickButton(ui.powerCards[0].button);
+            ok &= Player.WaitForHeroTurn();
+        }
+        ok &= Check(Player.WaitFor(() => portal.open && portal.unlocked), "the hub portal is open");
         bool StepOnPortal()
         {
             Do($"Step on the hub portal at {portal.tile.pos}");
             Player.WalkTo(portal.tile.pos);
             return Check(Player.WaitFor(() => ui.ascensionMenu.activeInHierarchy && Managers.INPUT.TopLayer() == Managers.INPUT.uiPrompt), "the Calamity menu opened (UIPrompt layer)");
         }
-        ok &= StepOnPortal();
-        Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue}: {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
+        if (!StepOnPortal()) return false;
+        Show($"{ui.ascensionTitle.text}: slider {ui.ascensionSlider.value} of {ui.ascensionSlider.maxValue} (after a won run the next level is preselected): {ui.ascensionNumber.text}, {ui.ascensionDescription.text}");
         Do("Cancel");
         Player.Press(Managers.INPUT.Cancel);
-        ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == "Hub", "the menu closed and the hero stays in the hub");
+        ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == CombatRoom.HubScene, "the menu closed and the hero stays in the hub");
         Show($"Hero at {Managers.HERO.tile.pos}");
+        if (Managers.HERO.tile == portal.tile)
+        {
+            Do("Step off the portal");
+            Player.WalkTo(portal.tile.pos + Vector2Int.right);
+        }
 
-        ok &= StepOnPortal();
+        if (!StepOnPortal()) return false;
         var level = Object.FindObjectOfType<LevelManager>();
-        Do($"Raise the slider one step: {ui.ascensionSlider.value} -> {ui.ascensionSlider.value + 1}");
-        Player.SetSlider(ui.ascensionSlider, ui.ascensionSlider.value + 1);
         var run = Managers.S.currentRun;
-        Show($"{ui.ascensionNumber.text}: {ui.ascensionDescription.text}; run ascension {run.ascensionLevel}, previous calamity {Managers.S.save.previousCalamity}");
+        foreach (var step in new[] { -1, +1 })
+        {
+            Do($"{(step < 0 ? "Lower" : "Raise")} the slider one step: {ui.ascensionSlider.value} -> {ui.ascensionSlider.value + step}");
+            Player.SetSlider(ui.ascensionSlider, ui.ascensionSlider.value + step);
+            Show($"{ui.ascensionNumber.text}: {ui.ascensionDescription.text}; run ascension {run.ascensionLevel}, previous calamity {Managers.S.save.previousCalamity}");
+        }
         int calamity = run.ascensionLevel;
         Do("Submit: validate");
         Player.Press(Managers.INPUT.Submit);
         ok &= Check(Player.WaitForNextScene(level) && Player.WaitForHeroTurn(), "the new run's first room loaded");
         run = Managers.S.currentRun;
-        Show($"Room {run.currentRoom}: {Scene}, calamity {run.ascensionLevel}, enemy health +{Managers.U.data.AscensionEnemyHealthBonus()}%");
+        Show($"Room {run.currentRoom}: {Scene}, calamity {run.ascensionLevel} (HUD: {Managers.UI.hUD.calamityProgression.text}), enemy health +{Managers.U.data.AscensionEnemyHealthBonus()}%");
+        for (int i = 0; i < 4 && !Managers.U.enemies.Any(); i++) ok &= Player.WaitTurn(); // until the room's first enemies are there
         foreach (var e in Managers.U.enemies)
             Show($"{e.name}: {e.GetMaxHealth()} HP (base {e.data.baseStats.maxHealth.value})");
         return ok & Check(run.ascensionLevel == calamity && calamity > 0 && Managers.U.enemies.Any(e => e.GetMaxHealth() > e.data.baseStats.maxHealth.value), "the run is at the chosen calamity and its enemies have more health");

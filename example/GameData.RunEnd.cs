@@ -35,6 +35,8 @@ public static partial class GameData
         challengePortalUpgrade = PowerOf("ChallengePortal", Power.Type.Upgrade, 20, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1);
         (ld.allUpgrades ??= new List<Power>()).Add(challengePortalUpgrade);
 
+        ld.hellReward = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Coins, RewardSpawner.Reward.MoonShards }; // the challenge room's rewards
+
         // The in-run merchant: two powers and the mango; powers from the run's pool.
         ld.inRunMerchantItems = new List<InRunItem.Type> { InRunItem.Type.MinorPower, InRunItem.Type.MinorPower, InRunItem.Type.Mango };
         ld.baseMerchantSlots = 3;
@@ -56,6 +58,7 @@ public static partial class GameData
             bd.mangoPrefab.gameObject.AddComponent<HealthPackReward>().healAmount = 2;
         }
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        unitData.healFXPrefab ??= AssetPrefab("HealFX");
         bd.commonData ??= Quality(Color.white);
         bd.rareData ??= Quality(Color.blue);
         bd.epicData ??= Quality(Color.red);
@@ -75,7 +78,7 @@ public static partial class GameData
         nothingToClear = Asset<QuestData>();
         nothingToClear.progressCondition = Quest.ProgressCondition.TideActivated; // done as the board starts
 
-        // World2's enemy and its boss.
+        // World2's enemy.
         warden = UnitDataOf(UnitData.Team.Enemy, hp: 6, damage: 1, precision: 60, move: 2);
         warden.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
 
@@ -83,10 +86,14 @@ public static partial class GameData
         ld.enableAscension = true;
         unitData.enemyHealthBonusPerAscension = 25;
         unitData.fragmentDropBonusPerAscension = 20;
+        bd.hubVictoryLighting = Asset<WorldData>(); // the hub after a won run
+        bd.hubVictoryLighting.directional = Color.yellow;
+        bd.hubVictoryLighting.intensity = 1.2f;
+        bd.hubVictoryLighting.waterPrefab = world.waterPrefab;
         bd.calamityTitle = Loc("Calamity");
-        bd.calamityNumber = Loc("Calamity {0}");
+        bd.calamityNumber = Loc("Calamity [X]");
         bd.calamityDescriptionNormal = Loc("The world as it is.");
-        bd.calamityDescription = Loc("Enemies have {0}% more health; fragments drop {1}% more.");
+        bd.calamityDescription = Loc("Enemies have [X]% more health; fragments drop [Y]% more.");
     }
 
     public static LocalizedString Loc(string key) => new LocalizedString { TableEntryReference = key };
