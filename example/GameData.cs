@@ -113,7 +113,6 @@ public static partial class GameData
         ud.precisionColors = ud.enemyPrecisionColors = ud.framerateColors =
             new List<UnitManagerData.ColorRange> { new UnitManagerData.ColorRange { minValue = -1, maxValue = 100000 } };
         ud.startTurnFX = AssetPrefab("StartTurnFX");
-        ud.defaultHeroAnimator = CombatRoom.Controller(); // the hero's clips, under a weapon with no override of its own
         ud.attackNextTurnTooltip = new Tooltip.Content { title = "Attacks next turn", description = "This enemy attacks on its next turn." };
 
         hero = UnitDataOf(UnitData.Team.Ally, hp: 5, damage: 2, precision: 95, move: 3);
