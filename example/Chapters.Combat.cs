@@ -1,13 +1,10 @@
 // The combat area's chapters: a run's combat rooms played as a player would, printing what changes
 // (J14 camera, targets and tooltips; J16 spawns, waves, bones and the boss intro; J17 hazards; J18
-// the tide; J19 powers in combat). roomPlays tells how each of these rooms is played to its clear
-// and left by its portal, for a run whose rooms the data chooses.
+// the tide; J19 powers in combat); and the helpers of these rooms' plays in a run (Scenes.Combat.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 
 public static partial class Chapters
 {
@@ -19,9 +16,6 @@ public static partial class Chapters
         c.Add(("A run's fight: the tide rises", TheTide));
         c.Add(("The World1 boss: its intro, then the fight", BossFight));
         c.Add(("A run's fight with its powers: explosion on a kill, a bonus on full-health enemies, fire rounds", Powers));
-        foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.SpawnsScene, CombatRoom.HazardsScene, CombatRoom.TideScene })
-            roomPlays[scene] = ClearAndLeave;
-        roomPlays[CombatRoom.BossScene] = () => BossIntroLines().Count > 0 & ClearAndLeave();
     }
 
     // Enters a room scene: until the hub's run leads there, the game is started again straight in
@@ -171,7 +165,7 @@ public static partial class Chapters
         return Check(ok, "the room was cleared and left");
     }
 
-    static string Board() => string.Join(" | ", Managers.U.enemies.Where(e => e != null).Select(e => $"{e.name.Replace("(Clone)", "")} {e.tile?.pos} {Hp(e)}")
+    public static string Board() => string.Join(" | ", Managers.U.enemies.Where(e => e != null).Select(e => $"{e.name.Replace("(Clone)", "")} {e.tile?.pos} {Hp(e)}")
         .Concat(Managers.U.otherTurnEntities.OfType<SkeletonBones>().Select(b => $"bones {b.tile.pos} rise in {b.currentRespawnDelay}"))
         .Concat(Managers.U.spawners.Where(s => s.spotFX != null).Select(s => $"spawn rune {s.tile.pos}")));
 
@@ -194,13 +188,8 @@ public static partial class Chapters
         Show($"nothing to shoot there: the hero {(room.hero.tile.pos == new Vector2Int(4, 4) ? "walked" : "stays at " + room.hero.tile.pos)}");
 
         bool rose = false;
-        for (int turn = 0; turn < 30 && !Managers.B.freeMove; turn++)
-        {
-            var enemy = Player.NearestEnemy();
-            ok &= enemy != null ? Player.Shoot(enemy) : Player.WaitTurn();
-            rose |= Managers.U.enemies.Any(e => e != null && e.revived);
-            Show($"[phase {Managers.U.currentPhase}] {Board()}; {Managers.L.mainQuest.remainingProgress} waves to go");
-        }
+        Managers.U.OnEnemySpawned.AddListener(() => rose |= Managers.U.enemies.Any(e => e != null && e.revived));
+        ok &= Player.FightThroughWaves();
         Check(log.Count(l => l == "wave") >= 3 && log.Count(l => l == "spawn") >= 2, "each wave ended, and each spawner brought its enemy");
         Check(rose, "the skeleton rose again from its bones");
         ok &= Managers.B.freeMove && LeaveByPortal();
@@ -269,7 +258,7 @@ public static partial class Chapters
     }
 
     // The boss's lines as the player passes each one.
-    static List<string> BossIntroLines()
+    public static List<string> BossIntroLines()
     {
         var lines = Player.ReadDialogue();
         lines.ForEach(l => { Show($"the boss: \"{l}\""); Do("Next line"); });

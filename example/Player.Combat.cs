@@ -33,4 +33,18 @@ public static partial class Player
         PressWait();
         return WaitForHeroTurn();
     }
+
+    // Shoots the nearest enemy in sight each turn, or waits for the next wave, until the room's
+    // quest is done (the board's free move).
+    public static bool FightThroughWaves(int maxTurns = 30)
+    {
+        bool ok = true;
+        for (int turn = 0; turn < maxTurns && ok && !Managers.B.freeMove; turn++)
+        {
+            var enemy = NearestEnemy();
+            ok = enemy != null ? Shoot(enemy) : WaitTurn();
+            Chapters.Show($"[phase {Managers.U.currentPhase}] {Chapters.Board()}; {Managers.L.mainQuest.remainingProgress} to go");
+        }
+        return Managers.B.freeMove;
+    }
 }
