@@ -52,7 +52,7 @@ public static partial class CombatRoom
 
     static partial void AddRunEndUI(UIManager ui)
     {
-        ui.universalMerchant = BuildUniversalMerchant(ui.transform);
+        ui.universalMerchant ??= BuildUniversalMerchant(ui.transform);
         ui.inRunMerchant = Hidden("InRunMerchant", ui.transform).AddComponent<InRunMerchant>(); // the legacy shop, closed; stat powers reload its prices
         BuildCalamityMenu(ui);
         if (ui.hUD.powerIconPrefab != null) return;

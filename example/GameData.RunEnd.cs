@@ -104,6 +104,7 @@ public static partial class GameData
         p.type = type;
         p.powerNameLoc = p.descriptionLoc = Loc(name);
         p.shopPrice = new Price { amount = price, currency = currency };
+        p.rarity = minorPowerRarity;
         p.unlockCondition = new LifetimeQuest();
         var e = p.gameObject.AddComponent<PowerEffectChangeStat>();
         e.advancedStat = stat;

@@ -1,7 +1,9 @@
 // The fight-play helpers that every room's play reuses: fight until the room is clear (or the hero
 // falls), and step on a tile (a pickup, a portal), as a player does with the mouse.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public static partial class Player
 {
@@ -9,12 +11,13 @@ public static partial class Player
     public static bool RoomClear => Managers.L.mainQuest?.completed == true || Managers.U.enemies.Count == 0;
 
     // Each hero turn: points at an enemy it can hit and clicks; else moves toward the nearest one
-    // (or waits). Ends when the room's enemies are dead or the hero dies; true when it came to that end.
+    // (or waits); a tutorial box that opens is read and closed with OK. Ends when the room's enemies are dead or the hero dies; true when it came to that end.
     public static bool FightUntilClear(int maxTurns = 60)
     {
         for (int turn = 0; turn < maxTurns; turn++)
         {
-            if (!WaitFor(() => HeroAwaitsInput || RoomClear || HeroDead, 30 * 120)) return false;
+            if (!WaitFor(() => HeroAwaitsInput || RoomClear || HeroDead || Managers.UI.tutorialBox?.open == true, 30 * 120)) return false;
+            if (Managers.UI.tutorialBox?.open == true) ClickButton(Managers.UI.tutorialBox.okButton.GetComponent<UnityEngine.UI.Button>()); // read, then OK
             if (RoomClear || HeroDead) return true;
             EngineHost.Step(15);
             var hero = Managers.HERO;
@@ -75,4 +78,19 @@ public static partial class Player
         EngineHost.Step(15);
         return Managers.HERO.tile.pos == tile;
     }
+
+    // The pointer moves onto a UI element: what the EventSystem tells it (pointer enter) and the
+    // mouse-enter message that Unity sends to what is under the mouse.
+    public static void PointAtUI(Component target)
+    {
+        foreach (var h in target.GetComponentsInChildren<IPointerEnterHandler>()) h.OnPointerEnter(new PointerEventData(EventSystem.current));
+        target.gameObject.SendMessage("OnMouseEnter", null, SendMessageOptions.DontRequireReceiver);
+        EngineHost.Step();
+    }
+
+    // Every pickup lying on the board (landed: its step trigger is on its tile), nearest first.
+    public static List<EventTrigger> Pickups() => Object.FindObjectsOfType<EventTrigger>()
+        .Where(t => t.active && t.tiles.FirstOrDefault()?.triggers.Contains(t) == true
+            && (t.GetComponent<CoinReward>() || t.GetComponent<HealthPackReward>() || t.GetComponent<MoonShardReward>() || t.GetComponent<PowerReward>()))
+        .OrderBy(t => Managers.HERO.DistanceTo(t.tiles.FirstOrDefault())).ToList();
 }
