@@ -42,7 +42,7 @@ public static partial class CombatRoom
         ui.NPCUIHolder = Child("NPCUI", t);
 
         // The powers menu: its cards hide themselves as they wake, until the menu fills them.
-        ui.powers = Child("Powers", t).gameObject;
+        ui.powers = Hidden("Powers", t); // closed: UIManager opens it (and tooltips wait while it is open)
         ui.powersCanvasGroup = ui.powers.AddComponent<CanvasGroup>();
         ui.powersSelectTitle = Text("Title", ui.powers.transform);
         ui.powerCards = new List<PowerCard>();

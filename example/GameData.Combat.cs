@@ -45,15 +45,15 @@ public static partial class GameData
         boss.healthBarWidth = 200;
         boss.behavior = Behavior(AIPatternMaker.Pattern.Carabiner, range: 6f);
         bossData = Asset<BossData>();
-        bossData.bossName = Loc("Combat", "Gravelord Oskar");
-        bossData.bossTitle = Loc("Combat", "Keeper of the First Shore");
+        bossData.bossName = Loc("Gravelord Oskar");
+        bossData.bossTitle = Loc("Keeper of the First Shore");
         bossData.bossDialogue = Asset<NPCDialogueData>();
         bossData.bossDialogue.firstEncounterDialogue = Asset<DialogueData>();
         bossData.bossDialogue.firstEncounterDialogue.name = "BossW1Intro";
         bossData.bossDialogue.firstEncounterDialogue.dialogueLines = new List<DialogueLine>
         {
-            new DialogueLine { text = Loc("Combat", "So the shell walks again.") },
-            new DialogueLine { text = Loc("Combat", "This shore is mine. Turn back, or sink.") },
+            new DialogueLine { text = Loc("So the shell walks again.") },
+            new DialogueLine { text = Loc("This shore is mine. Turn back, or sink.") },
         };
 
         unitData.protectedFX ??= AssetPrefab("ProtectedFX"); // a protected unit's shield, which a hazard's blow breaks
@@ -78,9 +78,9 @@ public static partial class GameData
         powerData.isMarkedFX = AssetPrefab("IsMarkedFX");
         powerData.markingConnectionLineFX = AssetPrefab("MarkingLineFX");
         powerData.markingConnectionLineFX.AddComponent<LineRenderer>();
-        unitData.markFeedbackText = Loc("Combat", "Marked");
+        unitData.markFeedbackText = Loc("Marked");
         powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
-        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
+        powderKeg = CombatPower("PowderKeg"); // a kill explodes around the enemy (the run's explosion damage and radius)
         var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();
         keg.conditionalTrigger = new ConditionalTriggerPower
         {
@@ -90,7 +90,7 @@ public static partial class GameData
             conditionThreshold = new PowerEffect.Variable(), chanceTriggeringVariable = new PowerEffect.Variable(),
             amountVariable = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType(), dealDamageTypeVariable = new PowerEffect.VariableType(),
         };
-        duelist = PowerOf("Duelist", Power.Type.MinorPower); // +1 damage on an enemy at full health
+        duelist = CombatPower("Duelist"); // +1 damage on an enemy at full health
         duelist.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
         {
             condition = ConditionalEffectPower.EffectCondition.AttackingFullHealthEnemy,
@@ -98,11 +98,22 @@ public static partial class GameData
             amountVariable = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = 1 },
             conditionThreshold = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "base" },
         };
-        fireRounds = PowerOf("FireRounds", Power.Type.MinorPower); // the hero's shots deal fire
+        fireRounds = CombatPower("FireRounds"); // the hero's shots deal fire
         var fire = fireRounds.gameObject.AddComponent<PowerEffectDamageType>();
         fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
         fire.value = new PowerEffect.Variable();
         foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
+    }
+
+    // A minor power's prefab; its effects are added, then baked.
+    static Power CombatPower(string name)
+    {
+        var p = AssetPrefab(name).AddComponent<Power>();
+        p.type = Power.Type.MinorPower;
+        p.powerNameLoc = p.descriptionLoc = Loc(name);
+        p.rarity = minorPowerRarity;
+        p.unlockCondition = new LifetimeQuest();
+        return p;
     }
 
 }
