@@ -187,7 +187,7 @@ public static partial class Chapters
         Do("Cancel");
         Player.Press(Managers.INPUT.Cancel);
         ok &= Check(Player.WaitFor(() => !ui.ascensionMenu.activeInHierarchy && Player.HeroAwaitsInput) && Scene == CombatRoom.HubScene, "the menu closed and the hero stays in the hub");
-        Show($"Hero at {Managers.HERO.tile.pos}");
+        Show($"Hero at {Managers.HERO.tile.pos} (closing the menu steps the hero one tile left, where the board has one)");
         if (Managers.HERO.tile == portal.tile)
         {
             Do("Step off the portal");

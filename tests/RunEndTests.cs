@@ -8,9 +8,9 @@ using A = Achievements.Type;
 public class RunEndTests
 {
     // Boots into the scene, sets the run as the rooms before it leave it, and enters the scene again.
-    static void Resume(string scene, int room, Action<Save> prepare = null, int seed = 1)
+    static void Resume(string scene, int room, Action<Save> prepare = null)
     {
-        Game.Boot(seed, scene);
+        Game.Boot(1, scene);
         var save = Managers.S.save;
         save.currentRun.currentRoom = room;
         prepare?.Invoke(save);
@@ -110,7 +110,6 @@ public class RunEndTests
     public void J24_AFirstRunWonGoesToTheCreditsAfterItsEndingCutscene()
     {
         Resume(GameData.W2BossLevel, 9);
-        Chapters.All();
         Assert.True(Chapters.RunToItsEnd());
         Assert.Equal(("Credit_Scene", 1), (SceneManager.GetActiveScene().name, Lifetime(A.PLAYED_RUNS)));
     }
