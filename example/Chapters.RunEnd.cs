@@ -36,14 +36,15 @@ public static partial class Chapters
             if (level.isCutscene) ok &= SkipCutscene();
             else
             {
-                ok &= Player.WaitForHeroTurn();
+                // The room has started: the hero's turn, or a boss's intro talking first.
+                ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.INPUT.TopLayer() == Managers.INPUT.dialogue, 30 * 10), "the room started");
                 var room = Managers.L.currentRoom;
                 Show($"Room {run.currentRoom} of {Managers.L.GetRooms().Count}: {Scene} ({Managers.L.GetCurrentRoomType()}, {room.world}){(run.currentlyInChallengeArea ? ", in the challenge area" : "")}");
                 if (finishedHell != Lifetime(A.FINISHED_HELL))
                     Show($"Back from the challenge area: FINISHED_HELL {finishedHell} -> {Lifetime(A.FINISHED_HELL)}");
                 finishedHell = Lifetime(A.FINISHED_HELL);
                 if (Managers.PORTALS.evilPortal.isActiveAndEnabled) ok &= TakeEvilPortal();
-                else if (roomPlays.TryGetValue(Scene, out var play)) ok &= play();
+                else if (roomPlays.TryGetValue(Scene, out var play)) ok &= Check(play(), $"{Scene} was played to its exit");
                 else return Check(false, "a play for the room " + Scene);
             }
             ok &= Check(Player.WaitForNextScene(level), "the next scene loaded");

@@ -58,7 +58,9 @@ public static partial class GameData
             bd.mangoPrefab.gameObject.AddComponent<HealthPackReward>().healAmount = 2;
         }
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        powerData.criticsFXHit ??= AssetPrefab("CritHitFX"); // a crit power bought here lands its crits
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
+        powerData.criticsFXHit ??= AssetPrefab("CritHitFX"); // a crit power bought here lands its crits
         bd.commonData ??= Quality(Color.white);
         bd.rareData ??= Quality(Color.blue);
         bd.epicData ??= Quality(Color.red);
