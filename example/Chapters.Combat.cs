@@ -10,26 +10,113 @@ public static partial class Chapters
 {
     static partial void AddCombat(List<(string, Func<bool>)> c)
     {
-        c.Add(("A run's fight: camera, target cycling, tooltips", CameraAndTargets));
-        c.Add(("A run's fight: waves, spawners, bones that rise", Waves));
-        c.Add(("A run's fight: hazards, a door, darkness", Hazards));
-        c.Add(("A run's fight: the tide rises", TheTide));
+        c.Add(("The new run's rooms, from the hub portal to the merchant", RunRooms));
+        c.Add(("A run's fight: camera, target cycling, tooltips", () => Standalone(CombatRoom.SceneName)));
+        c.Add(("A run's fight: waves, spawners, bones that rise", () => Standalone(CombatRoom.SpawnsScene)));
+        c.Add(("A run's fight: hazards, a door, darkness", () => Standalone(CombatRoom.HazardsScene)));
+        c.Add(("A run's fight: the tide rises", () => Standalone(CombatRoom.TideScene)));
         c.Add(("The World1 boss: its intro, then the fight", BossFight));
         c.Add(("A run's fight with its powers: explosion on a kill, a bonus on full-health enemies, fire rounds", Powers));
     }
 
-    // Enters a room scene: until the hub's run leads there, the game is started again straight in
-    // that room (the save folder kept).
+    // What each fight room of a run shows, by its scene.
+    static readonly Dictionary<string, Func<bool>> featurePlays = new Dictionary<string, Func<bool>>
+    {
+        [CombatRoom.SceneName] = CameraAndTargets, [CombatRoom.SpawnsScene] = Waves,
+        [CombatRoom.HazardsScene] = Hazards, [CombatRoom.TideScene] = TheTide,
+    };
+    static readonly HashSet<string> playedInRun = new HashSet<string>();
+
+    static string ActiveScene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    // The run that the hub's portal started: each room as data and the seed chose it, its features
+    // shown, then cleared and left, until the merchant's room (the run's end goes on from there).
+    public static bool RunRooms()
+    {
+        var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        if (level == null || Managers.S.currentRun.currentRoom < 1 || Managers.B.isHub)
+            return Check(false, "the hub's portal started a run (its first room)");
+        bool ok = true;
+        for (int rooms = 0; ok && rooms < 6 && Managers.L.GetCurrentRoomType() != ProcDifRoom.Type.Merchant; rooms++)
+        {
+            string scene = ActiveScene;
+            Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: {scene} ({Managers.L.GetCurrentRoomType()})");
+            if (featurePlays.TryGetValue(scene, out var play))
+            {
+                playedInRun.Add(scene);
+                ok &= play();
+            }
+            else ok &= Player.WaitForHeroTurn() && (Managers.L.GetCurrentRoomType() != ProcDifRoom.Type.PowerReward || PickAPower());
+            if (Managers.PORTALS.enteredPortal == null)
+                ok &= roomPlays.TryGetValue(scene, out var leave) ? leave() : LeaveByPortal();
+            ok &= Check(Player.WaitForNextScene(level), "the next room loaded");
+            level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        }
+        return Check(ok && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Merchant, "the run reached the merchant's room");
+    }
+
+    // The power reward: the hero steps on its pickup and picks a card, one of the combat powers
+    // when one is offered.
+    static bool PickAPower()
+    {
+        var ui = Managers.UI;
+        bool ok = Check(Player.WaitFor(() => Player.Pickups().Any(p => p.GetComponent<PowerReward>()), 120), "the power pickup spawns");
+        if (!ok) return false;
+        Do("Step on the power pickup");
+        Player.StepOn(Player.Pickups().First(p => p.GetComponent<PowerReward>()).tiles.First().pos);
+        ok &= Check(Player.WaitFor(() => ui.powers.activeSelf && ui.powerCards.Any(c => c.interactible) && ui.powerCards.All(c => c.interactible || !c.gameObject.activeSelf), 90), "the powers menu opens");
+        var offered = ui.powerCards.Where(c => c.gameObject.activeSelf && c.power != null).ToList();
+        Show("offered: " + string.Join(" | ", offered.Select(c => c.power.name)));
+        var combat = new[] { GameData.powderKeg, GameData.duelist, GameData.fireRounds };
+        var card = offered.FirstOrDefault(c => combat.Contains(c.power)) ?? offered.FirstOrDefault();
+        if (!Check(card != null, "a card to pick")) return false;
+        Do($"Pick {card.power.name}");
+        Player.PointAtUI(card);
+        Player.ClickButton(card.button);
+        ok &= Check(Player.WaitFor(() => !ui.powers.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 120), "the menu closes");
+        Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Where(p => p.Value.level > 0).Select(p => p.Key)));
+        return ok;
+    }
+
+    // A fight room's features, when the run did not lead there: the game started again in it.
+    static bool Standalone(string scene)
+    {
+        if (playedInRun.Contains(scene)) { Show("played in the run above"); return true; }
+        return featurePlays[scene]();
+    }
+
+    // The room as it stands when the run has just entered it; otherwise the game is started again
+    // straight in that room (the save folder kept).
     public static CombatRoom.Handles Enter(string scene)
     {
-        Game.Restart(scene);
+        if (ActiveScene != scene || Managers.B.freeMove || Managers.HERO.turnsPlayed > 0) Game.Restart(scene);
+        else EngineHost.Step(2); // the room's objects have started
         return CombatRoom.current;
     }
 
+    // Steps on the portal that opened (the single one, or the left or right one when the next
+    // rooms offer a choice).
     public static bool LeaveByPortal()
     {
-        Do("Step on the portal");
-        return Player.StepOn(Managers.PORTALS.singlePortal.tile.pos);
+        var spawner = Managers.PORTALS.rewardSpawner;
+        if (Managers.B.quest.giveReward && spawner != null && spawner.isActiveAndEnabled)
+        {
+            Player.WaitFor(() => spawner.alreadySpawned && Player.Pickups().Count(p => p.transform.parent == spawner.transform) == spawner.spawnedRewardCount, 90);
+            TakeAll(); // the portals open once every reward is taken
+        }
+        Player.WaitFor(() => Managers.PORTALS.allPortals.Any(p => p.open), 60);
+        var portal = Managers.PORTALS.allPortals.FirstOrDefault(p => p.open && p != Managers.PORTALS.evilPortal);
+        if (!Check(portal != null, "a portal opened")) return false;
+        Do($"Step on the {portal.name} at {portal.tile.pos}");
+        Player.StepOn(portal.tile.pos);
+        return Check(Managers.PORTALS.enteredPortal == portal, $"the hero entered the {portal.name}");
+    }
+
+    // A fight room of a run, played to its clear and left.
+    public static bool FightAndLeave()
+    {
+        Do("Fight the room to its clear");
+        return Check(Player.FightUntilClear(), "the room's quest is done") & LeaveByPortal();
     }
 
     // One move: the hero walks to the tile, then the others play until the hero's next turn.
@@ -94,6 +181,11 @@ public static partial class Chapters
         EngineHost.Step(30);
         Show($"{Camera()}, turning to {Managers.CAM.targetOrientation}°");
         Check(Managers.CAM.targetOrientation == 90 && Math.Abs(Mathf.DeltaAngle(Managers.CAM.GetOrientation(), 90)) < 2, "the camera turned a quarter");
+        Do("Turn the camera back and let go of the pan");
+        Player.Hold(Managers.INPUT.OrientCamera, 2, -1f);
+        Player.Press(Managers.INPUT.PanCamera, Vector2.zero);
+        EngineHost.Step(30);
+        Show(Camera());
         return Check(ok, "the hero got its turn back after each action");
     }
 
@@ -283,7 +375,7 @@ public static partial class Chapters
         GivePowers(GameData.powderKeg, GameData.duelist, GameData.fireRounds);
         var keg = GameData.powderKeg.GetComponent<PowerEffectConditionalTrigger>().conditionalTrigger;
         var fired = new List<string>();
-        (keg.OnTrigger ??= new UnityEngine.Events.UnityEvent2()).AddListener(() => { fired.Add(keg.powerName); Show($"{keg.powerName} fires on {keg.triggerCondition}: {keg.trigger}"); });
+        keg.OnTrigger.AddListener(() => { fired.Add(keg.powerName); Show($"{keg.powerName} fires on {keg.triggerCondition}: {keg.trigger}"); });
         var (first, second) = (room.units["Raider"], room.units["Sentry"]);
 
         string Damages(Attack.EntityHit h) => string.Join(" + ", h.damages.Select(d => $"{d.amount} {d.damageType} ({d.source})")) + $" = {h.totalDamage}";

@@ -70,8 +70,7 @@ public static partial class GameData
         boardData.finalRadius = 2; // the portal's tile and the shore in front of the reward spawner stay
         boardData.tideSpeed = 1;
 
-        // Powers that act in combat, given to the run by its save (not in the pools that rewards and
-        // merchants draw from, whose offers other areas' plays rely on).
+        // Powers that act in combat, among the minor powers that rewards and merchants offer.
         unitData.damageData.damages.Add(new DamageType { damageID = "fire", damageFeedbackColor = Color.red });
         unitData.damageData.damages.Add(new DamageType { damageID = "thunder", damageFeedbackColor = Color.yellow });
         powerData.getMarkedFX = AssetPrefab("GetMarkedFX");
@@ -103,6 +102,7 @@ public static partial class GameData
         fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
         fire.value = new PowerEffect.Variable();
         foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
+        levelData.allMinorPowers.AddRange(new[] { powderKeg, duelist, fireRounds });
     }
 
     // A minor power's prefab; its effects are added, then baked.

@@ -9,9 +9,9 @@ public static partial class Game
         CombatRoom.Register(CombatRoom.TideRoom);
         CombatRoom.Register(CombatRoom.BossRoom);
         foreach (var scene in new[] { CombatRoom.SceneName, CombatRoom.HazardsScene })
-            Chapters.roomPlays[scene] = Chapters.ClearAndLeave;
+            Chapters.roomPlays[scene] = Chapters.FightAndLeave;
         Chapters.roomPlays[CombatRoom.TideScene] = Chapters.LeaveByPortal; // open from the start: out before the tide
         Chapters.roomPlays[CombatRoom.SpawnsScene] = () => Player.FightThroughWaves() && Chapters.LeaveByPortal();
-        Chapters.roomPlays[CombatRoom.BossScene] = () => Chapters.BossIntroLines().Count > 0 & Chapters.ClearAndLeave();
+        Chapters.roomPlays[CombatRoom.BossScene] = () => Chapters.BossIntroLines().Count > 0 & Chapters.FightAndLeave();
     }
 }

@@ -47,26 +47,26 @@ public class PowerIcon : MonoBehaviour
         image.sprite = power.type == Power.Type.Weapon ? power.GetCurrentWeaponPrefab().smallIcon : power.smallIcon;
         ReloadDisplayText();
 
-        // Icons bound to a conditional effect follow that effect's own preview events; the rest
-        // fall back to the HUD's generic attack preview.
+        // Icons bound to a conditional effect follow that effect's own preview events (made here:
+        // they are not serialized); the rest fall back to the HUD's generic attack preview.
         bool bound = false;
         power.effects.ForEach((effect) =>
         {
             if (effect is PowerEffectConditionalBonus bonus)
             {
                 bound = true;
-                bonus.conditionalEffect.OnStartPreview.AddListener(BeginTriggerPreview);
-                bonus.conditionalEffect.OnStopPreview.AddListener(StopTriggerPreview);
-                bonus.conditionalEffect.OnTrigger.AddListener(PowerIsTriggered);
-                bonus.conditionalEffect.OnStartPreviewNoTrigger.AddListener(BeginNotTriggerPreview);
+                (bonus.conditionalEffect.OnStartPreview ??= new()).AddListener(BeginTriggerPreview);
+                (bonus.conditionalEffect.OnStopPreview ??= new()).AddListener(StopTriggerPreview);
+                (bonus.conditionalEffect.OnTrigger ??= new()).AddListener(PowerIsTriggered);
+                (bonus.conditionalEffect.OnStartPreviewNoTrigger ??= new()).AddListener(BeginNotTriggerPreview);
             }
             else if (effect is PowerEffectConditionalTrigger trigger)
             {
                 bound = true;
-                trigger.conditionalTrigger.OnStartPreview.AddListener(BeginTriggerPreview);
-                trigger.conditionalTrigger.OnStopPreview.AddListener(StopTriggerPreview);
-                trigger.conditionalTrigger.OnTrigger.AddListener(PowerIsTriggered);
-                trigger.conditionalTrigger.OnStartPreviewNoTrigger.AddListener(BeginNotTriggerPreview);
+                (trigger.conditionalTrigger.OnStartPreview ??= new()).AddListener(BeginTriggerPreview);
+                (trigger.conditionalTrigger.OnStopPreview ??= new()).AddListener(StopTriggerPreview);
+                (trigger.conditionalTrigger.OnTrigger ??= new()).AddListener(PowerIsTriggered);
+                (trigger.conditionalTrigger.OnStartPreviewNoTrigger ??= new()).AddListener(BeginNotTriggerPreview);
             }
         });
         if (!bound && !isWeapon)

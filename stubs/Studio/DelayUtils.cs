@@ -1,5 +1,6 @@
 // Stand-in for the studio's Renrovio.CoolUtils.DelayUtils / Delay (library not in the repo): a scheduler run on
-// UnityEngine.EngineHost.onUpdate with Time.time (scaled) and Time.frameCount; callbacks run in order, exceptions logged.
+// UnityEngine.EngineHost.onUpdate with Time.time (scaled) and Time.frameCount; callbacks run in order, exceptions logged;
+// a delay whose host has been destroyed stops, as the host's coroutine would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +10,7 @@ namespace Renrovio.CoolUtils
 {
     public class Delay
     {
+        internal MonoBehaviour host;
         internal Func<bool> step;
         internal bool over;
     }
@@ -31,13 +33,14 @@ namespace Renrovio.CoolUtils
             {
                 if (gen != generation) return;
                 if (d.over) continue;
+                if (d.host is object && d.host == null) { d.over = true; continue; } // a destroyed host's coroutines stop, as in Unity
                 try { if (d.step()) d.over = true; }
                 catch (Exception e) { d.over = true; Debug.LogException(e); }
             }
             queue.RemoveAll(d => d.over);
         }
 
-        static Delay Add(Func<bool> step) { var d = new Delay { step = step }; queue.Add(d); return d; }
+        static Delay Add(MonoBehaviour host, Func<bool> step) { var d = new Delay { host = host, step = step }; queue.Add(d); return d; }
         static Delay Done() => new Delay { over = true };
         static void Run(Action a) { try { a?.Invoke(); } catch (Exception e) { Debug.LogException(e); } }
 
@@ -47,7 +50,7 @@ namespace Renrovio.CoolUtils
         public static Delay Wait(this MonoBehaviour host, float seconds, Action action)
         {
             float end = Time.time + seconds; int frame = Time.frameCount;
-            return Add(() => { if (Time.frameCount <= frame || Time.time < end) return false; Run(action); return true; });
+            return Add(host, () => { if (Time.frameCount <= frame || Time.time < end) return false; Run(action); return true; });
         }
 
         public static Delay Wait(this float seconds, MonoBehaviour host, Action action) => Wait(host, seconds, action);
@@ -56,7 +59,7 @@ namespace Renrovio.CoolUtils
         public static Delay WaitForFrames(this MonoBehaviour host, int frames, Action action)
         {
             int target = Time.frameCount + Math.Max(frames, 1);
-            return Add(() => { if (Time.frameCount < target) return false; Run(action); return true; });
+            return Add(host, () => { if (Time.frameCount < target) return false; Run(action); return true; });
         }
 
         // Checks at once, then every interval (0: every frame); gives up (action not run) after checkLimit checks (-1: never).
@@ -64,7 +67,7 @@ namespace Renrovio.CoolUtils
         {
             if (condition()) { Run(action); return Done(); }
             int checks = 1; float next = Time.time + interval;
-            return Add(() =>
+            return Add(host, () =>
             {
                 if (Time.time < next) return false;
                 next = Time.time + interval;
@@ -88,7 +91,7 @@ namespace Renrovio.CoolUtils
             if (!condition()) { Run(onEnd); return Done(); }
             count++; Run(body);
             float next = Time.time + interval;
-            return Add(() =>
+            return Add(host, () =>
             {
                 if (Time.time < next) return false;
                 next = Time.time + interval;
@@ -114,7 +117,7 @@ namespace Renrovio.CoolUtils
             int n = 0;
             Run(() => body(n++));
             float next = Time.time + interval;
-            return Add(() =>
+            return Add(host, () =>
             {
                 if (n >= count) { Run(onEnd); return true; }
                 if (Time.time < next) return false;
