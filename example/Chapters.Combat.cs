@@ -75,6 +75,8 @@ public static partial class Chapters
         Player.ClickButton(card.button);
         ok &= Check(Player.WaitFor(() => !ui.powers.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 120), "the menu closes");
         Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Where(p => p.Value.level > 0).Select(p => p.Key)));
+        var trigger = card.power.GetComponent<PowerEffectConditionalTrigger>()?.conditionalTrigger;
+        trigger?.OnTrigger?.AddListener(() => Show($"{trigger.powerName} fires on {trigger.triggerCondition}: {trigger.trigger}"));
         return ok;
     }
 
