@@ -26,6 +26,8 @@ public static partial class Chapters
         [CombatRoom.HazardsScene] = Hazards, [CombatRoom.TideScene] = TheTide,
     };
     static readonly HashSet<string> playedInRun = new HashSet<string>();
+    static readonly List<string> picked = new List<string>();
+    static bool inRun, runGoesOn; // runGoesOn: the run stands at its merchant, for the run's end to go on
 
     static string ActiveScene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
@@ -33,10 +35,11 @@ public static partial class Chapters
     // shown, then cleared and left, until the merchant's room (the run's end goes on from there).
     public static bool RunRooms()
     {
+        if (Managers.B?.isHub == true && !HubNewRun()) return false;
         var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
-        if (level == null || Managers.S.currentRun.currentRoom < 1 || Managers.B.isHub)
-            return Check(false, "the hub's portal started a run (its first room)");
+        if (!Check(level != null && Managers.S.currentRun.currentRoom >= 1 && !Managers.B.isHub, "the hub's portal started a run (its first room)")) return false;
         bool ok = true;
+        inRun = true;
         for (int rooms = 0; ok && rooms < 6 && Managers.L.GetCurrentRoomType() != ProcDifRoom.Type.Merchant; rooms++)
         {
             string scene = ActiveScene;
@@ -52,7 +55,9 @@ public static partial class Chapters
             ok &= Check(Player.WaitForNextScene(level), "the next room loaded");
             level = UnityEngine.Object.FindObjectOfType<LevelManager>();
         }
-        return Check(ok && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Merchant, "the run reached the merchant's room");
+        inRun = false;
+        runGoesOn = ok && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Merchant;
+        return Check(runGoesOn, "the run reached the merchant's room");
     }
 
     // The power reward: the hero steps on its pickup and picks a card, one of the combat powers
@@ -68,9 +73,10 @@ public static partial class Chapters
         var offered = ui.powerCards.Where(c => c.gameObject.activeSelf && c.power != null).ToList();
         Show("offered: " + string.Join(" | ", offered.Select(c => c.power.name)));
         var combat = new[] { GameData.powderKeg, GameData.duelist, GameData.fireRounds };
-        var card = offered.FirstOrDefault(c => combat.Contains(c.power)) ?? offered.FirstOrDefault();
+        var card = combat.Select(p => offered.FirstOrDefault(c => c.power == p)).FirstOrDefault(c => c != null) ?? offered.FirstOrDefault();
         if (!Check(card != null, "a card to pick")) return false;
         Do($"Pick {card.power.name}");
+        picked.Add(card.power.name);
         Player.PointAtUI(card);
         Player.ClickButton(card.button);
         ok &= Check(Player.WaitFor(() => !ui.powers.activeSelf && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 120), "the menu closes");
@@ -84,14 +90,21 @@ public static partial class Chapters
     static bool Standalone(string scene)
     {
         if (playedInRun.Contains(scene)) { Show("played in the run above"); return true; }
-        return featurePlays[scene]();
+        return Outside("this room was not met in the run") || featurePlays[scene]();
     }
 
-    // The room as it stands when the run has just entered it; otherwise the game is started again
-    // straight in that room (the save folder kept).
+    // True (and said) when the run goes on: a chapter outside it would start the game again.
+    static bool Outside(string what)
+    {
+        if (runGoesOn) Show(what + "; the run goes on from its merchant");
+        return runGoesOn;
+    }
+
+    // The room as the run has just entered it; outside the run, the game is started again straight
+    // in that room (the save folder kept).
     public static CombatRoom.Handles Enter(string scene)
     {
-        if (ActiveScene != scene || Managers.B.freeMove || Managers.HERO.turnsPlayed > 0) Game.Restart(scene);
+        if (!inRun) Game.Restart(scene);
         else EngineHost.Step(2); // the room's objects have started
         return CombatRoom.current;
     }
@@ -294,6 +307,7 @@ public static partial class Chapters
     // title, then the fight.
     public static bool BossFight()
     {
+        if (Outside("the World1 boss comes after the merchant: the run's end plays its room (its intro, then the fight)")) return true;
         var room = Enter(CombatRoom.BossScene);
         var boss = room.units["Boss"];
         var intro = UnityEngine.Object.FindObjectOfType<BossIntro>();
@@ -372,6 +386,7 @@ public static partial class Chapters
     // explosion, which hurts the sentry beside it.
     public static bool Powers()
     {
+        if (Outside($"the run's power, picked at its reward, acted in the rooms above: {string.Join(", ", picked)}")) return true;
         var room = Enter(CombatRoom.SpawnsScene);
         bool ok = Player.WaitForHeroTurn();
         GivePowers(GameData.powderKeg, GameData.duelist, GameData.fireRounds);

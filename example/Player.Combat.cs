@@ -20,7 +20,8 @@ public static partial class Player
     {
         var hit = AimAt(enemy);
         int hp = enemy.currentHealth;
-        Chapters.Do($"Shoot {enemy.name} at {enemy.tile.pos}: {hit?.result} for {hit?.totalDamage} (precision {Managers.HERO.attack?.displayedPrecision}%)");
+        var parts = hit?.damages.Count > 1 ? $" ({string.Join(" + ", hit.damages.Select(d => $"{d.amount} {d.damageType}"))})" : "";
+        Chapters.Do($"Shoot {enemy.name} at {enemy.tile.pos}: {hit?.result} for {hit?.totalDamage}{parts} (precision {Managers.HERO.attack?.displayedPrecision}%)");
         Click();
         bool ok = WaitForHeroTurn();
         Chapters.Show($"{enemy.name}: {hp} -> {(enemy == null || enemy.isDead ? "dead" : enemy.currentHealth + " HP")}");
