@@ -268,7 +268,7 @@ public static partial class Chapters
             Show($"aiming at {sentry.name} after the rocks cleared the darkness: precision {hero.attack.displayedPrecision}%");
             Check(hero.attack.displayedPrecision > darkPrecision, "the darkness lowered the precision");
         }
-        ok &= Player.FightUntilClear() && LeaveByPortal();
+        ok &= FightAndLeave();
         return Check(ok, "the room was cleared and left");
     }
 
