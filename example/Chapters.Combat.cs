@@ -266,7 +266,7 @@ public static partial class Chapters
         {
             Player.AimAt(sentry);
             Show($"aiming at {sentry.name} after the rocks cleared the darkness: precision {hero.attack.displayedPrecision}%");
-            Check(hero.attack.displayedPrecision > darkPrecision, "the darkness lowered the precision");
+            Check(hero.attack.displayedPrecision - darkPrecision >= 30, "the darkness had taken 30 off the precision");
         }
         ok &= FightAndLeave();
         return Check(ok, "the room was cleared and left");

@@ -227,6 +227,7 @@ public static class LOSUtils {
 		darkness = null;
 		// A tile gives no cover against itself.
 		if (target == attacker) return null;
+		darkness = attacker.GetLineOfSightTo(target).SelectMany(t => t.darknessArea).FirstOrDefault(d => !d.isDissipated);
 		if (!excludeHighCover) {
 			// Any high cover on the sight line wins over adjacent cover, regardless of angle.
 			var highCover = attacker.GetLineOfSightTo(target).FirstOrDefault(t => t.cover?.isHigh is true);

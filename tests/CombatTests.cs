@@ -61,6 +61,8 @@ public class CombatTests
         }
         Assert.True(Player.WaitForHeroTurn());
         Assert.False(CombatRoom.doorPos.ToTile().IsFree());
+        Player.AimAt(sentry);
+        int inDarkness = hero.attack.displayedPrecision;
         Assert.True(Player.WalkTo(CombatRoom.embersPos) && Player.WaitForHeroTurn()); // the hero's turn starts on the embers
         Assert.Equal(new[] { "Embers touch", "Embers damage" }, events);
         Assert.Equal(heroHpAtDamage - 1, hero.currentHealth);
@@ -77,6 +79,8 @@ public class CombatTests
         Assert.Equal(new[] { "Rockfall start", "Rockfall touch", "Rockfall miss" }, events);
         Assert.Equal(sentry.GetMaxHealth(), sentry.currentHealth);
         Assert.False(sentry.GetProtected());
+        Player.AimAt(sentry); // the rocks cleared the darkness; from a tile a little nearer
+        Assert.True(hero.attack.displayedPrecision - inDarkness >= 30);
     }
 
     [Fact]
