@@ -23,15 +23,10 @@ public static partial class Chapters
     }
 
     // The meta jobs play in a room, with its UI: the one the playthrough is in, or (when the chain
-    // before isn't there) the first fight's room, loaded as the first fight's chapter loads it; once
-    // its input has settled.
+    // before isn't there) the game started again in the first fight's room; once its input has settled.
     static void InARoom()
     {
-        if (Managers.UI?.cheatMenu == null || Managers.B == null)
-        {
-            SceneManager.LoadScene(CombatRoom.SceneName);
-            EngineHost.Step();
-        }
+        if (Managers.UI?.cheatMenu == null || Managers.B == null) Game.Restart(CombatRoom.SceneName);
         if (Managers.B.enableFight) WaitForHeroTurn(30 * 10);
         else WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10);
     }

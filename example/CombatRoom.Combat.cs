@@ -167,12 +167,5 @@ public static partial class CombatRoom
         tooltip.title = Text("Title", tooltip.transform);
         tooltip.description = Text("Description", tooltip.transform);
         ui.tooltipPrefab = tooltip;
-        if (ui.dialogueHolder != null) return;
-        var dialogue = ui.dialogueHolder = Child("Dialogue", ui.transform).gameObject.AddComponent<DialogueHolder>();
-        dialogue.holder = Child("Holder", dialogue.transform).gameObject;
-        dialogue.canvasGroup = dialogue.holder.AddComponent<CanvasGroup>();
-        dialogue.text = Text("Text", dialogue.holder.transform);
-        dialogue.portrait = Child("Portrait", dialogue.holder.transform).gameObject.AddComponent<Image>();
-        dialogue.inputIcon = Child("InputIcon", dialogue.holder.transform).gameObject.AddComponent<Image>();
     }
 }

@@ -17,10 +17,7 @@ public static partial class CombatRoom
     // What the hub's chapters and tests look at once the hub is loaded.
     public class HubHandles
     {
-        public NPC runemaster, blacksmith, tailor, warden;
-        public Turtle turtle;
-        public RewardSpawner weaponAltar;
-        public UniversalMerchantOpener opener;
+        public NPC runemaster, blacksmith, tailor;
         public Portal portal => Managers.PORTALS.singlePortal;
     }
 
@@ -44,7 +41,7 @@ public static partial class CombatRoom
     static void BuildHub(Handles h)
     {
         var hh = hub = new HubHandles();
-        var opener = hh.opener = Root("MerchantOpener").AddComponent<UniversalMerchantOpener>();
+        var opener = Root("MerchantOpener").AddComponent<UniversalMerchantOpener>();
         opener.upgradeData = GameData.upgradeShop;
         opener.weaponData = GameData.weaponShop;
         opener.skinData = GameData.skinShop;
@@ -55,13 +52,12 @@ public static partial class CombatRoom
         hh.runemaster = BuildNPC("Runemaster", RunemasterTalkTile + Vector2Int.left, RunemasterTalkTile, GameData.runemasterTalk, opener.OpenUpgrades);
         hh.blacksmith = BuildNPC("Blacksmith", BlacksmithTalkTile + Vector2Int.left, BlacksmithTalkTile, GameData.blacksmithTalk, opener.OpenWeaponUpgrades);
         hh.tailor = BuildNPC("Tailor", TailorTalkTile + Vector2Int.right, TailorTalkTile, GameData.tailorTalk, opener.OpenSkins);
-        hh.warden = BuildNPC("Warden", WardenTalkTile + Vector2Int.right, WardenTalkTile, GameData.wardenTalk, null);
-        hh.warden.isHubWarden = true;
+        BuildNPC("Warden", WardenTalkTile + Vector2Int.right, WardenTalkTile, GameData.wardenTalk, null).isHubWarden = true;
 
         // The turtle, petted from the tile in front of it; its celebration clip ends the celebration.
         var turtleGo = Root("Turtle");
         turtleGo.transform.position = new Vector3(TurtleTile.x, 0, TurtleTile.y + 1);
-        var turtle = hh.turtle = turtleGo.AddComponent<Turtle>();
+        var turtle = turtleGo.AddComponent<Turtle>();
         turtle.turtleAnimator = turtleGo.AddComponent<Animator>();
         var clips = new RuntimeAnimatorController();
         clips.events["CELEBRATION"] = new List<AnimationEvent> { new AnimationEvent { functionName = nameof(Turtle.FinishCelebration), time = 0.4f } };
@@ -80,7 +76,7 @@ public static partial class CombatRoom
         pick.OnTrigger.AddListener(found.Interact);
 
         // The weapon altar: the portal manager's reward spawner, which offers a weapon once the altar is unlocked.
-        var altar = hh.weaponAltar = Spawner(h);
+        var altar = Spawner(h);
         altar.transform.position = new Vector3(AltarTile.x, 0, AltarTile.y);
         altar.overrideRewards = true;
         altar.overriddenRewards = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Weapon };
@@ -122,12 +118,11 @@ public static partial class CombatRoom
         dh.portrait = Child("Portrait", dh.holder.transform).gameObject.AddComponent<Image>();
         dh.inputIcon = Child("InputIcon", dh.holder.transform).gameObject.AddComponent<Image>();
 
-        if (ui.NPCUIHolder == null) ui.NPCUIHolder = Child("NPCUI", t);
         var box = ui.npcStatusBoxPrefab = Prefab("NPCStatusBox").AddComponent<NPCStatusBox>();
         box.icon = Child("Icon", box.transform).gameObject.AddComponent<Image>();
         box.bg = Child("Background", box.transform).gameObject.AddComponent<Image>();
 
-        if (ui.unlockPopup == null) BuildUnlockPopup(ui);
+        BuildUnlockPopup(ui);
         if (current?.spec.hub == true) // the hub's shops turn the camera to their stall, and back as they close
         {
             ui.universalMerchant = BuildUniversalMerchant(t);
