@@ -36,7 +36,7 @@ public static partial class Chapters
             if (level.isCutscene) ok &= SkipCutscene();
             else
             {
-                ok &= Player.WaitForHeroTurn();
+                ok &= Player.WaitFor(() => Player.HeroAwaitsInput || Managers.UI.dialogueHolder.inDialogue, 30 * 120); // a boss's intro speaks before the hero's turn
                 var room = Managers.L.currentRoom;
                 Show($"Room {run.currentRoom} of {Managers.L.GetRooms().Count}: {Scene} ({Managers.L.GetCurrentRoomType()}, {room.world}){(run.currentlyInChallengeArea ? ", in the challenge area" : "")}");
                 if (finishedHell != Lifetime(A.FINISHED_HELL))
