@@ -36,8 +36,7 @@ public static partial class Chapters
             if (level.isCutscene) ok &= SkipCutscene();
             else
             {
-                // The room has started: the hero's turn, or a boss's intro talking first.
-                ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.INPUT.TopLayer() == Managers.INPUT.dialogue, 30 * 10), "the room started");
+                ok &= Player.WaitFor(() => Player.HeroAwaitsInput || Managers.UI.dialogueHolder.inDialogue, 30 * 120); // a boss's intro speaks before the hero's turn
                 var room = Managers.L.currentRoom;
                 Show($"Room {run.currentRoom} of {Managers.L.GetRooms().Count}: {Scene} ({Managers.L.GetCurrentRoomType()}, {room.world}){(run.currentlyInChallengeArea ? ", in the challenge area" : "")}");
                 if (finishedHell != Lifetime(A.FINISHED_HELL))
