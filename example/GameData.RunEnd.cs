@@ -47,7 +47,7 @@ public static partial class GameData
             PowerOf("MangoLover", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance, 100),
             PowerOf("Haggler", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.SmugglerDiscountFlat, 10),
         });
-        ld.mangoPrefab.shopPrice = new Price { amount = 50, currency = CurrencyType.Gold };
+        ld.mangoPrefab.shopPrice = new Price { amount = 30, currency = CurrencyType.Gold };
         ld.mangoPrefab.gameObject.AddComponent<PowerEffectHeal>();
         ld.mangoPrefab.Bake();
         ld.lockedPrefab = AssetPrefab("LockedSlot").AddComponent<Power>();
