@@ -56,13 +56,6 @@ public static partial class CombatRoom
         ui.inRunMerchant = Hidden("InRunMerchant", ui.transform).AddComponent<InRunMerchant>(); // the legacy shop, closed; stat powers reload its prices
         BuildCalamityMenu(ui);
         ui.hUD.calamityProgression = Text("CalamityProgression", ui.hUD.transform); // the run's Calamity level on the HUD
-        if (ui.hUD.powerIconPrefab != null) return;
-        var icon = ui.hUD.powerIconPrefab = Prefab("PowerIcon").AddComponent<PowerIcon>(); // the HUD's icon of a power the run holds
-        icon.image = icon.gameObject.AddComponent<Image>();
-        icon.selectable = icon.gameObject.AddComponent<Button>();
-        icon.backgroundImage = Child("Background", icon.transform).gameObject.AddComponent<Image>();
-        icon.outline = Child("Outline", icon.transform).gameObject.AddComponent<Image>();
-        icon.text = Text("Text", icon.transform);
     }
 
     public static UniversalMerchant BuildUniversalMerchant(Transform parent)

@@ -33,16 +33,14 @@ public static partial class GameData
         evil.evilPortalSpawnRate = 100;
         evil.evilPortalCondition = new LifetimeQuest { progressCondition = Achievements.Type.PLAYED_RUNS, targetProgress = 1 };
         challengePortalUpgrade = PowerOf("ChallengePortal", Power.Type.Upgrade, 20, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1);
-        (ld.allUpgrades ??= new List<Power>()).Add(challengePortalUpgrade);
+        ld.allUpgrades.Add(challengePortalUpgrade);
 
         ld.hellReward = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Coins, RewardSpawner.Reward.MoonShards }; // the challenge room's rewards
 
         // The in-run merchant: two powers and the mango; powers from the run's pool.
         ld.inRunMerchantItems = new List<InRunItem.Type> { InRunItem.Type.MinorPower, InRunItem.Type.MinorPower, InRunItem.Type.Mango };
         ld.baseMerchantSlots = 3;
-        if (ld.powerRarityMixedBag == 0) ld.powerRarityMixedBag = 10;
-        ld.rewardPoolDropRates ??= new Dictionary<PowerReward.PowerPool, int> { [PowerReward.PowerPool.NewPower] = 1 };
-        (ld.allMinorPowers ??= new List<Power>()).AddRange(new[]
+        ld.allMinorPowers.AddRange(new[]
         {
             PowerOf("MangoLover", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance, 100),
             PowerOf("Haggler", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.SmugglerDiscountFlat, 10),
@@ -51,20 +49,7 @@ public static partial class GameData
         ld.mangoPrefab.gameObject.AddComponent<PowerEffectHeal>();
         ld.mangoPrefab.Bake();
         ld.lockedPrefab = AssetPrefab("LockedSlot").AddComponent<Power>();
-        var bd = boardData;
-        if (bd.mangoPrefab == null)
-        {
-            bd.mangoPrefab = AssetPrefab("MangoPickup").AddComponent<EventTrigger>();
-            bd.mangoPrefab.gameObject.AddComponent<HealthPackReward>().healAmount = 2;
-        }
-        unitData.healFXPrefab ??= AssetPrefab("HealFX");
         powerData.criticsFXHit ??= AssetPrefab("CritHitFX"); // a crit power bought here lands its crits
-        unitData.healFXPrefab ??= AssetPrefab("HealFX");
-        powerData.criticsFXHit ??= AssetPrefab("CritHitFX"); // a crit power bought here lands its crits
-        bd.commonData ??= Quality(Color.white);
-        bd.rareData ??= Quality(Color.blue);
-        bd.epicData ??= Quality(Color.red);
-        if (bd.freeMoveMaxMovement == 0) bd.freeMoveMaxMovement = 20;
 
         var item = MerchantItemPrefab();
         merchantDefaults = Asset<MerchantData>();
@@ -88,6 +73,7 @@ public static partial class GameData
         ld.enableAscension = true;
         unitData.enemyHealthBonusPerAscension = 25;
         unitData.fragmentDropBonusPerAscension = 20;
+        var bd = boardData;
         bd.hubVictoryLighting = Asset<WorldData>(); // the hub after a won run
         bd.hubVictoryLighting.directional = Color.yellow;
         bd.hubVictoryLighting.intensity = 1.2f;
@@ -99,12 +85,6 @@ public static partial class GameData
     }
 
     public static LocalizedString Loc(string key) => new LocalizedString { TableEntryReference = key };
-
-    static BoardManagerData.QualityData Quality(Color color) => new BoardManagerData.QualityData
-    {
-        name = Loc(""), color = color,
-        itemBackgroundForSale = new BoardManagerData.QualityData.ItemBackground(), itemBackgroundOwned = new BoardManagerData.QualityData.ItemBackground(),
-    };
 
     // A power prefab kept as an asset; its effects are added, then baked as the editor leaves it.
     public static Power PowerOf(string name, Power.Type type)
