@@ -132,6 +132,7 @@ public static partial class Chapters
             Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's powers: {string.Join(", ", run.powers.Where(p => p.Value.level > 0).Select(p => p.Key))}");
             ok &= Check(power.power.GetCurrentLevel() == 1, $"{power.power.name} is active");
         }
+        else if (power == null) Show($"No power for sale within the run's {run.coins} coins");
         var mangoItem = forSale.First(i => i.power == mango);
         if (mangoItem.power.CanAfford())
         {
