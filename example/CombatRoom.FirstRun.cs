@@ -12,24 +12,19 @@ public static partial class CombatRoom
     static partial void AddFirstRun(Handles h)
     {
         Spawner(h);
-        h.portals.teleportFx = Prefab("TeleportFX");
-        h.portals.teleportFxEvil = Prefab("TeleportFXEvil");
         var bt = h.board.transform;
         h.board.interactiblesHolder = Child("Interactibles", bt);
         h.board.coinsHolder = Child("Coins", bt);
         h.board.coinFXPrefab = Prefab("CoinFX");
-        // What the fallen hero drops: one lost item per power, and lost coins.
-        GameObject Lost(string name) { var go = Prefab(name); Child("Mesh", go.transform).gameObject.AddComponent<MeshRenderer>(); return go; }
-        (h.board.minorPowerLostPrefab, h.board.scrollLostPrefab, h.board.cardLostPrefab) = (Lost("MinorPowerLost"), Lost("ScrollLost"), Lost("CardLost"));
-        (h.board.relicLostPrefab, h.board.weaponLostPrefab, h.board.coinsLostPrefab) = (Lost("RelicLost"), Lost("WeaponLost"), Lost("CoinsLost"));
         h.level.OnDefeat.AddListener(() => Managers.UI.ShowPostRunRecap(false));
     }
 
-    // The room's reward spawner, by the portals (built with the room, or first by the room's extras).
+    // The room's reward spawner, by the portals (built with the room, or first by the room's extras),
+    // with the light ball that flies each reward out and the landing effect.
     public static RewardSpawner Spawner(Handles h)
     {
-        if (h.portals.rewardSpawner != null) return h.portals.rewardSpawner;
-        var spawner = h.portals.rewardSpawner = Child("RewardSpawner", h.portals.transform, new Vector3(3, 0, 4)).gameObject.AddComponent<RewardSpawner>();
+        var spawner = h.portals.rewardSpawner ??= Child("RewardSpawner", h.portals.transform, new Vector3(3, 0, 4)).gameObject.AddComponent<RewardSpawner>();
+        if (spawner.lightBallFX != null) return spawner;
         spawner.lightBallFX = Prefab("LightBallFX");
         Child("Ball", spawner.lightBallFX.transform);
         spawner.rewardLandingFX = Prefab("RewardLandingFX");

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Coffee.UIExtensions;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Localization;
 using static Kit;
 
 public static partial class GameData
@@ -40,7 +39,6 @@ public static partial class GameData
         (unitData.baseDropRates ??= new List<LootData>()).AddRange(new[] { new LootData(RewardSpawner.Reward.Coins, 1f), new LootData(RewardSpawner.Reward.HealthPack, 1f) });
         unitData.dropRateMixedBagSize = 10;
         unitData.healFXPrefab ??= AssetPrefab("HealFX");
-        unitData.defaultHeroAnimator ??= CombatRoom.Controller(); // what a weapon without its own override plays
         unitData.powerupMinorFXPrefab ??= AssetPrefab("PowerupMinorFX");
         unitData.minStats = Stats(0, 1, 0, 0, 0, 0);
         unitData.maxStats = Stats(10, 99, 100, 10, 50, 100);
