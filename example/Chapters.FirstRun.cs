@@ -111,11 +111,13 @@ public static partial class Chapters
         return ok;
     }
 
-    static bool LeaveByPortal(string next)
+    // Steps on the open portal; with the next scene named, waits for it and shows the room counter.
+    public static bool LeaveByPortal(string next)
     {
-        var portal = CombatRoom.current.portals.singlePortal;
+        var portal = Managers.PORTALS.singlePortal;
         int room = Managers.S.currentRun.currentRoom;
         Do($"Step on the open portal at {portal.tile.pos}");
+        if (next == null) return Player.StepOn(portal.tile.pos);
         Player.StepOn(portal.tile.pos);
         bool ok = LoadedScene(next);
         EngineHost.Step(5);
@@ -123,23 +125,33 @@ public static partial class Chapters
         return ok && Check(Managers.S.currentRun.currentRoom == room + 1, "the room counter went up");
     }
 
-    public static bool TutorialPower()
+    public static bool TutorialPower() => PowerRoom() & LeaveByPortal("Tuto_Fight_Death");
+
+    // A PowerReward room's play: the power pickup, the cards offered, Reroll while any reroll is left
+    // (then once more: none left, the mistake), a card that raises a stat; the portal opens.
+    public static bool PowerRoom()
     {
         var ui = Managers.UI;
         bool ok = Check(Player.WaitFor(() => Player.Pickups().Any(p => p.GetComponent<PowerReward>()), 120), "the power pickup spawns");
         Show($"room type: {Managers.L.GetCurrentRoomType()}; pickup at {Player.Pickups()[0].tiles.First().pos}");
         Do("Step on the power pickup");
         Player.StepOn(Player.Pickups()[0].tiles.First().pos);
-        ok &= Check(Player.WaitFor(() => ui.powers.activeSelf && ui.powerCards.Any(c => c.interactible) && ui.powerCards.All(c => c.interactible || !c.gameObject.activeSelf), 90), "the powers menu opens");
-        var offered = ui.powerCards.Where(c => c.gameObject.activeSelf).ToList();
-        Show($"'{ui.powersSelectTitle.text}': {string.Join(" | ", offered.Select(c => $"{c.title.text}: {c.description.text} ({c.subtitle.text})"))}");
+        bool MenuReady() => ui.powers.activeSelf && ui.powerCards.Any(c => c.interactible) && ui.powerCards.All(c => c.interactible || !c.gameObject.activeInHierarchy);
+        List<PowerCard> Offered() => ui.powerCards.Where(c => c.gameObject.activeInHierarchy).ToList();
+        void ShowCards() => Show($"'{ui.powersSelectTitle.text}': {string.Join(" | ", Offered().Select(c => $"{c.title.text}: {c.description.text} ({c.subtitle.text})"))}");
+        ok &= Check(Player.WaitFor(MenuReady, 90), "the powers menu opens");
+        ShowCards();
+        for (int i = 0; i < 3; i++)
+        {
+            Do($"Click Reroll ({ui.rerollButton.text.text})");
+            if (!Player.ClickButton(ui.rerollButton.button)) break;
+            ok &= Check(Player.WaitFor(() => !MenuReady(), 30) && Player.WaitFor(MenuReady, 90), "new cards are dealt");
+            ShowCards();
+        }
+        Show($"no reroll left (free {ui.availableFreeRerolls}, bought {Managers.S.save.powerRerolls}, used {Managers.S.currentRun.usedRerolls}): the button is hidden, nothing happens");
+        ok &= Check(MenuReady(), "a reroll with none left does nothing");
 
-        Do("Click Reroll");
-        bool rerolled = Player.ClickButton(ui.rerollButton.button);
-        Show(rerolled ? "rerolled" : $"no reroll left (free {ui.availableFreeRerolls}, bought {Managers.S.save.powerRerolls}): the button is hidden, nothing happens");
-        ok &= Check(!rerolled && offered.All(c => c.interactible), "a reroll with none left does nothing");
-
-        var card = offered.FirstOrDefault(c => c.power.GetComponent<PowerEffectChangeStat>()?.isBasicStat == true) ?? offered[0]; // one that raises a stat
+        var card = Offered().FirstOrDefault(c => c.power.GetComponent<PowerEffectChangeStat>()?.isBasicStat == true) ?? Offered()[0]; // one that raises a stat
         var effect = card.power.GetComponent<PowerEffectChangeStat>();
         float before = Managers.HERO.GetStat(effect.basicStat).value;
         Do($"Point at the card '{card.title.text}' and click it");
@@ -149,8 +161,7 @@ public static partial class Chapters
         float after = Managers.HERO.GetStat(effect.basicStat).value;
         Show($"{effect.basicStat}: {before} -> {after}; RunSave.powers: {string.Join(", ", Managers.S.currentRun.powers.Where(p => p.Value.level > 0).Select(p => $"{p.Key} level {p.Value.level}"))}");
         ok &= Check(after > before && Managers.S.currentRun.HasPower(card.power.name), "the power is active and kept in the run save");
-        ok &= Check(Player.WaitFor(() => CombatRoom.current.portals.singlePortal.open, 60), "the portal is open");
-        return ok & LeaveByPortal("Tuto_Fight_Death");
+        return ok & Check(Player.WaitFor(() => Managers.PORTALS.singlePortal.open, 60), "the portal is open");
     }
 
     public static bool TutorialDeath()

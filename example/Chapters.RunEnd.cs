@@ -58,7 +58,7 @@ public static partial class Chapters
     public static bool ClearAndLeave()
     {
         Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = Check(Player.FightUntilClear() && Player.RoomClear, "the room's quest is done");
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
         return ok & TakeAll() & TakePortal(Managers.PORTALS.singlePortal); // the portal opens once the room's rewards are taken
     }
@@ -77,7 +77,7 @@ public static partial class Chapters
         var run = Managers.S.currentRun;
         Show($"The evil portal opened: chance {room.evilPortalSpawnRate}%, condition {room.evilPortalCondition.progressCondition} >= {room.evilPortalCondition.targetProgress}, challenge portal unlocked {Managers.S.save.challengePortalUnlocked}");
         Do("Fight the room to its clear");
-        bool ok = Check(Player.FightToClear(), "the room's quest is done");
+        bool ok = Check(Player.FightUntilClear() && Player.RoomClear, "the room's quest is done");
         int reached = Lifetime(A.REACHED_HELL), roomBefore = run.currentRoom;
         ok &= TakePortal(Managers.PORTALS.evilPortal);
         ok &= Check(Player.WaitFor(() => run.currentlyInChallengeArea), "the run is in the challenge area");

@@ -8,10 +8,11 @@ using UnityEngine.EventSystems;
 public static partial class Player
 {
     public static bool HeroDead => Managers.HERO == null || Managers.HERO.isDead || Managers.HERO.currentHealth <= 0;
-    public static bool RoomClear => Managers.L.mainQuest?.completed == true || Managers.U.enemies.Count == 0;
+    public static bool RoomClear => Managers.B.freeMove; // the room's quest is done: the board lets the hero walk freely
 
     // Each hero turn: points at an enemy it can hit and clicks; else moves toward the nearest one
-    // (or waits); a tutorial box that opens is read and closed with OK. Ends when the room's enemies are dead or the hero dies; true when it came to that end.
+    // (or waits, as between waves); a tutorial box that opens is read and closed with OK. Ends when
+    // the room's quest is done or the hero dies; true when it came to that end.
     public static bool FightUntilClear(int maxTurns = 60)
     {
         for (int turn = 0; turn < maxTurns; turn++)

@@ -83,6 +83,7 @@ public static partial class Game
             heroPos = new Vector2Int(3, 1),
             enemies = { ("Crusher", GameData.crusher, new Vector2Int(1, 4)), ("Crusher2", GameData.crusher, new Vector2Int(5, 4)) },
         });
+        Chapters.roomPlays["W1_PowerReward_01"] = () => Chapters.PowerRoom() & Chapters.LeaveByPortal(null);
         RegisterMinimalHub();
     }
 
