@@ -51,7 +51,7 @@ public static partial class Chapters
     {
         Show($"Cutscene {Scene}");
         Do("Hold Submit to skip it");
-        Player.Hold(Managers.INPUT.Submit, 45);
+        Player.Hold(Managers.INPUT.Submit, 62); // the bar fills in 2 s
         return Check(Managers.CUTSCENE.skipped, "the cutscene was skipped: its end goes on with the run");
     }
 

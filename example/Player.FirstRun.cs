@@ -62,10 +62,12 @@ public static partial class Player
     static bool CanMove => !HeroDead && Managers.INPUT.TopLayer() == Managers.INPUT.combat && Managers.HERO.cachedPath.Count == 0
         && (HeroAwaitsInput || Managers.B.freeMove);
 
-    // Walks the hero onto the tile (pointing and clicking, several moves if it is far); true once it stands there.
+    // Walks the hero onto the tile (pointing and clicking, several moves if it is far); true once it
+    // stands there.
     public static bool StepOn(Vector2Int tile, int maxMoves = 6)
     {
-        for (int i = 0; i < maxMoves && Managers.HERO.tile.pos != tile; i++)
+        var hero = Managers.HERO; // the room's hero, even once a portal it stepped on has left the room
+        for (int i = 0; i < maxMoves && hero.tile.pos != tile; i++)
         {
             if (!WaitFor(() => CanMove)) return false;
             EngineHost.Step(15);
@@ -74,10 +76,10 @@ public static partial class Player
             if (Managers.CONTROLS.hoveredPos == step.pos) PointAt(Managers.HERO.tile.pos);
             PointAt(step.pos);
             Click();
-            WaitFor(() => Managers.HERO.cachedPath.Count == 0);
+            WaitFor(() => hero.cachedPath.Count == 0);
         }
         EngineHost.Step(15);
-        return Managers.HERO.tile.pos == tile;
+        return hero.tile.pos == tile;
     }
 
     // The pointer moves onto a UI element: what the EventSystem tells it (pointer enter) and the
