@@ -132,7 +132,9 @@ public static partial class Chapters
     public static bool PowerRoom()
     {
         var ui = Managers.UI;
-        bool ok = Check(Player.WaitFor(() => Player.Pickups().Any(p => p.GetComponent<PowerReward>()), 120), "the power pickup spawns");
+        bool PickupLies() => Player.Pickups().Any(p => p.GetComponent<PowerReward>());
+        bool ok = Check(Player.WaitFor(() => PickupLies() || Managers.PORTALS.singlePortal.open, 120), "the power pickup spawns");
+        if (!PickupLies()) return ok; // the power was chosen already: the portal is open
         Show($"room type: {Managers.L.GetCurrentRoomType()}; pickup at {Player.Pickups()[0].tiles.First().pos}");
         Do("Step on the power pickup");
         Player.StepOn(Player.Pickups()[0].tiles.First().pos);

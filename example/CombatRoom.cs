@@ -191,7 +191,7 @@ public static partial class CombatRoom
         portal.trigger = Child("Trigger", portal.transform).gameObject.AddComponent<EventTrigger>();
         portal.trigger.tileArea.oldPosition = new Vector3(pos.x, 0, pos.y); // baked footprint
         portal.trigger.triggerOnce = false; // a step before it opens does nothing; once open, a step enters
-        portal.trigger.OnTrigger.AddListener(portal.CheckAscensionOrEnter);
+        portal.trigger.OnTrigger.AddListener(current.spec.hub ? portal.CheckAscensionOrEnter : portal.Enter); // the hub portal first offers the Calamity level
         Child("Sounds", portal.transform).gameObject.AddComponent<InteractibleSounds>();
         portal.meshRenderer = Child("Mesh", portal.transform).gameObject.AddComponent<MeshRenderer>();
         portal.triggerCollider = Child("TriggerCollider", portal.transform).gameObject;

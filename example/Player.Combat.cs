@@ -20,7 +20,8 @@ public static partial class Player
     {
         var hit = AimAt(enemy);
         int hp = enemy.currentHealth;
-        Chapters.Do($"Shoot {enemy.name} at {enemy.tile.pos}: {hit?.result} for {hit?.totalDamage} (precision {Managers.HERO.attack?.displayedPrecision}%)");
+        var parts = hit?.damages.Count > 1 ? $" ({string.Join(" + ", hit.damages.Select(d => $"{d.amount} {d.damageType}"))})" : "";
+        Chapters.Do($"Shoot {enemy.name} at {enemy.tile.pos}: {hit?.result} for {hit?.totalDamage}{parts} (precision {Managers.HERO.attack?.displayedPrecision}%)");
         Click();
         bool ok = WaitForHeroTurn();
         Chapters.Show($"{enemy.name}: {hp} -> {(enemy == null || enemy.isDead ? "dead" : enemy.currentHealth + " HP")}");
@@ -32,5 +33,19 @@ public static partial class Player
         Chapters.Do("Wait");
         PressWait();
         return WaitForHeroTurn();
+    }
+
+    // Shoots the nearest enemy in sight each turn, or waits for the next wave, until the room's
+    // quest is done (the board's free move).
+    public static bool FightThroughWaves(int maxTurns = 30)
+    {
+        bool ok = true;
+        for (int turn = 0; turn < maxTurns && ok && !Managers.B.freeMove; turn++)
+        {
+            var enemy = NearestEnemy();
+            ok = enemy != null ? Shoot(enemy) : WaitTurn();
+            Chapters.Show($"[phase {Managers.U.currentPhase}] {Chapters.Board()}; {Managers.L.mainQuest.remainingProgress} to go");
+        }
+        return Managers.B.freeMove;
     }
 }
