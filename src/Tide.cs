@@ -30,8 +30,6 @@ public static class Tide
         ended = false;
         excludedTiles = new List<Tile>();
         lastUpdate = -1;
-        speed = 0; // the last map's tide speed and protections don't carry over to this map
-        protectionsUsed = 0;
         // Start radius is the distance to the farther board corner, so the first ring covers the
         // whole board.
         startRadius = Mathf.Max(boardCenter.DistanceTo(Managers.B.minTilePosition), boardCenter.DistanceTo(Managers.B.maxTilePosition));
