@@ -373,11 +373,19 @@ public static partial class Chapters
         return lines;
     }
 
-    // The powers that the run picked at its power reward, in its save (until the reward room leads
-    // here, the run is given them as that pick would).
+    // The powers that the run picked at its power reward; outside the run, given through the cheat
+    // menu's "Give minor power" list, as a tester would.
     public static void GivePowers(params Power[] powers)
     {
-        foreach (var p in powers) p.Activate();
+        foreach (var p in powers)
+        {
+            Do($"Cheat menu: Give minor power, {p.displayName}");
+            Player.SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+            Player.Cheat("Give minor power");
+            Check(Player.ClickCheatListed(p.displayName), p.displayName + " is listed");
+            Player.Press(Managers.INPUT.Cancel); // back to the default cheats
+            Player.Press(Managers.INPUT.Cancel); // the panel closes
+        }
         Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Keys));
     }
 
