@@ -35,7 +35,8 @@ public static partial class Chapters
         else if (Scene != "Narration_Cutscene_Intro_1") Game.Boot(1, "Narration_Cutscene_Intro_1"); // started on its own (a test)
         var cut = Cutscene.current;
         Player.WaitFor(() => cut.cinematics.dialoguesParent.GetChild(0).gameObject.activeSelf, 60);
-        Show($"the cutscene shows: {string.Join(" / ", Enumerable.Range(0, cut.cinematics.dialoguesParent.childCount).Select(i => cut.cinematics.dialoguesParent.GetChild(i).GetComponent<TMPro.TMP_Text>().text))}");
+        Show($"the cutscene shows: {string.Join(" / ", Enumerable.Range(0, cut.cinematics.dialoguesParent.childCount).Select(i => cut.cinematics.dialoguesParent.GetChild(i).GetComponent<TMPro.TMP_Text>().text))}"
+            + $"; cameras: {string.Join(", ", cut.cinematics.camerasParent.GetComponentsInChildren<Unity.Cinemachine.CinemachineCamera>().Select(c => $"{c.name} priority {c.Priority}"))}");
 
         Do("Press Click and let go early (a third of a second)");
         Player.Hold(Managers.INPUT.Click, 10);
