@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Coffee.UIExtensions;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Localization;
 using static Kit;
 
 public static partial class GameData

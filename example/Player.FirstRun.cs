@@ -8,10 +8,11 @@ using UnityEngine.EventSystems;
 public static partial class Player
 {
     public static bool HeroDead => Managers.HERO == null || Managers.HERO.isDead || Managers.HERO.currentHealth <= 0;
-    public static bool RoomClear => Managers.L.mainQuest?.completed == true || Managers.U.enemies.Count == 0;
+    public static bool RoomClear => Managers.B.freeMove; // the room's quest is done: the board lets the hero walk freely
 
     // Each hero turn: points at an enemy it can hit and clicks; else moves toward the nearest one
-    // (or waits); a tutorial box that opens is read and closed with OK. Ends when the room's enemies are dead or the hero dies; true when it came to that end.
+    // (or waits, as between waves); a tutorial box that opens is read and closed with OK. Ends when
+    // the room's quest is done or the hero dies; true when it came to that end.
     public static bool FightUntilClear(int maxTurns = 60)
     {
         for (int turn = 0; turn < maxTurns; turn++)
@@ -61,10 +62,12 @@ public static partial class Player
     static bool CanMove => !HeroDead && Managers.INPUT.TopLayer() == Managers.INPUT.combat && Managers.HERO.cachedPath.Count == 0
         && (HeroAwaitsInput || Managers.B.freeMove);
 
-    // Walks the hero onto the tile (pointing and clicking, several moves if it is far); true once it stands there.
+    // Walks the hero onto the tile (pointing and clicking, several moves if it is far); true once it
+    // stands there.
     public static bool StepOn(Vector2Int tile, int maxMoves = 6)
     {
-        for (int i = 0; i < maxMoves && Managers.HERO.tile.pos != tile; i++)
+        var hero = Managers.HERO; // the room's hero, even once a portal it stepped on has left the room
+        for (int i = 0; i < maxMoves && hero.tile.pos != tile; i++)
         {
             if (!WaitFor(() => CanMove)) return false;
             EngineHost.Step(15);
@@ -73,10 +76,10 @@ public static partial class Player
             if (Managers.CONTROLS.hoveredPos == step.pos) PointAt(Managers.HERO.tile.pos);
             PointAt(step.pos);
             Click();
-            WaitFor(() => Managers.HERO.cachedPath.Count == 0);
+            WaitFor(() => hero.cachedPath.Count == 0);
         }
         EngineHost.Step(15);
-        return Managers.HERO.tile.pos == tile;
+        return hero.tile.pos == tile;
     }
 
     // The pointer moves onto a UI element: what the EventSystem tells it (pointer enter) and the
