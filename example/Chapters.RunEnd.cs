@@ -50,7 +50,7 @@ public static partial class Chapters
         }
         var wonWith = Enum.GetValues<A>().Where(a => a.ToString().StartsWith("WON_WITH_") && Lifetime(a) > 0);
         Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
-        Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}");
+        Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}; a weapon that the world ends unlocked: {Managers.S.currentRun.unlockedWeapon}");
         return Check(ok && (Scene == CombatRoom.HubScene || Scene == CreditsScene && Lifetime(A.PLAYED_RUNS) == 1), "the won run ends in the hub (in the credits after a first run's win)");
     }
 
