@@ -108,12 +108,16 @@ public static partial class Chapters
         bool ok = Check(WaitShopOpen(), "the runemaster's shop opened");
         ShowShop();
 
-        var altar = Item("Upgrade_WeaponAltar");
-        Show($"Before: {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
-        Do($"Buy {altar.power.name} for {altar.priceText.text}");
-        Player.ClickButton(altar.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
-        Show($"After:  {Currencies()}, save.unlockWeapons {SaveData.unlockWeapons}, purchased upgrades {SaveData.purchasedUpgrades}");
-        ok &= Check(SaveData.unlockWeapons == 1 && altar.state == UniversalMerchantItem.State.Owned, "the upgrade's effect set save.unlockWeapons and the item is owned");
+        // The weapon altar, then the challenge portal (a run's evil portal opens with it).
+        foreach (var (name, stat, field) in new (string, Func<int>, string)[] { ("Upgrade_WeaponAltar", () => SaveData.unlockWeapons, "unlockWeapons"), ("ChallengePortal", () => SaveData.challengePortalUnlocked, "challengePortalUnlocked") })
+        {
+            var item = Item(name);
+            Show($"Before: {Currencies()}, save.{field} {stat()}, purchased upgrades {SaveData.purchasedUpgrades}");
+            Do($"Buy {name} for {item.priceText.text}");
+            Player.ClickButton(item.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
+            Show($"After:  {Currencies()}, save.{field} {stat()}, purchased upgrades {SaveData.purchasedUpgrades}");
+            ok &= Check(stat() == 1 && item.state == UniversalMerchantItem.State.Owned, $"the upgrade's effect set save.{field} and the item is owned");
+        }
         EngineHost.Step(10);
         ShowShop();
         ok &= Check(Managers.S.HasSave(), "the save is written");

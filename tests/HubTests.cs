@@ -48,8 +48,9 @@ public class HubTests
         Assert.True(Chapters.HubShops());
         Assert.Equal(0, SaveData.moonShards);
         Assert.Equal(1, SaveData.unlockWeapons);
-        Assert.Equal(1, SaveData.purchasedUpgrades);
-        Assert.Equal(new[] { "Upgrade_WeaponAltar" }, SaveData.powers.Where(p => p.Value.level > 0 && p.Key.StartsWith("Upgrade")).Select(p => p.Key));
+        Assert.Equal(1, SaveData.challengePortalUnlocked);
+        Assert.Equal(2, SaveData.purchasedUpgrades);
+        Assert.Equal(new[] { "Upgrade_WeaponAltar", "ChallengePortal" }, SaveData.powers.Where(p => p.Value.level > 0 && (p.Key.StartsWith("Upgrade") || p.Key == "ChallengePortal")).Select(p => p.Key));
         Assert.Equal(1, SaveData.weaponLevel[Power.WeaponType.Revolver]);
         Assert.Equal("Skin_Sailor", SaveData.currentSkin);
     }
