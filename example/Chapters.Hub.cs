@@ -108,15 +108,16 @@ public static partial class Chapters
         bool ok = Check(WaitShopOpen(), "the runemaster's shop opened");
         ShowShop();
 
-        // The weapon altar, then the challenge portal (a run's evil portal opens with it).
-        foreach (var (name, stat, field) in new (string, Func<int>, string)[] { ("Upgrade_WeaponAltar", () => SaveData.unlockWeapons, "unlockWeapons"), ("ChallengePortal", () => SaveData.challengePortalUnlocked, "challengePortalUnlocked") })
+        // The weapon altar, the challenge portal (a run's evil portal opens with it), then the starting coins.
+        foreach (var (name, stat, field, value) in new (string, Func<int>, string, int)[] { ("Upgrade_WeaponAltar", () => SaveData.unlockWeapons, "unlockWeapons", 1),
+                     ("ChallengePortal", () => SaveData.challengePortalUnlocked, "challengePortalUnlocked", 1), ("Upgrade_StartingCoins", () => SaveData.coinsAtRunStart, "coinsAtRunStart", 100) })
         {
             var item = Item(name);
             Show($"Before: {Currencies()}, save.{field} {stat()}, purchased upgrades {SaveData.purchasedUpgrades}");
             Do($"Buy {name} for {item.priceText.text}");
             Player.ClickButton(item.forSaleHolder.GetComponentInChildren<UnityEngine.UI.Button>());
             Show($"After:  {Currencies()}, save.{field} {stat()}, purchased upgrades {SaveData.purchasedUpgrades}");
-            ok &= Check(stat() == 1 && item.state == UniversalMerchantItem.State.Owned, $"the upgrade's effect set save.{field} and the item is owned");
+            ok &= Check(stat() == value && item.state == UniversalMerchantItem.State.Owned, $"the upgrade's effect set save.{field} and the item is owned");
         }
         EngineHost.Step(10);
         ShowShop();

@@ -126,7 +126,7 @@ public static partial class Chapters
             return Check(run.coins == coins - price && item.state == UniversalMerchantItem.State.Owned, $"{item.power.name} bought for {price}");
         }
 
-        var power = forSale.Where(i => i.power != mango && i.power.CanAfford()).OrderBy(i => i.price.GetAmount()).FirstOrDefault();
+        var power = forSale.Where(i => i.power != mango && i.power.CanAfford()).OrderBy(i => i.price.GetAmount()).LastOrDefault(); // the dearest the coins allow
         if (power != null && (ok &= Buy(power)))
         {
             Show($"{power.power.name} is active: level {power.power.GetCurrentLevel()}, the run's powers: {string.Join(", ", run.powers.Where(p => p.Value.level > 0).Select(p => p.Key))}");

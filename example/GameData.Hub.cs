@@ -16,10 +16,11 @@ public static partial class GameData
     {
         var ld = levelData;
         ld.enableWeapons = true;
-        // Permanent upgrades (moon shards): the weapon altar and the challenge portal (GameData.RunEnd) cost what the first run brings (a small shard pile), the others more.
+        // Permanent upgrades (moon shards): the weapon altar, the starting coins (a power and the mango at the in-run merchant)
+        // and the challenge portal (GameData.RunEnd) cost what the first run brings (a small shard pile), the others more.
         const Power.Type Up = Power.Type.Upgrade;
         ld.allUpgrades.Add(PowerOf("Upgrade_WeaponAltar", Up, 1, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.UnlockWeapons, 1));
-        ld.allUpgrades.Add(PowerOf("Upgrade_StartingCoins", Up, 30, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.CoinsAtRunStart, 20));
+        ld.allUpgrades.Add(PowerOf("Upgrade_StartingCoins", Up, 1, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.CoinsAtRunStart, 100));
         ld.allUpgrades.Add(PowerOf("Upgrade_MerchantSlot", Up, 80, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ExtraMerchantSlots, 1));
         var rerolls = PowerOf("Upgrade_Rerolls", Up, 40, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.PowerReroll, 1);
         rerolls.upgradesToUnlock = 1; // shown locked until one upgrade is bought

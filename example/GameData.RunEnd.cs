@@ -32,7 +32,7 @@ public static partial class GameData
         evil.evilPortal = true;
         evil.evilPortalSpawnRate = 100;
         evil.evilPortalCondition = new LifetimeQuest { progressCondition = Achievements.Type.PLAYED_RUNS, targetProgress = 1 };
-        challengePortalUpgrade = PowerOf("ChallengePortal", Power.Type.Upgrade, 2, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1);
+        challengePortalUpgrade = PowerOf("ChallengePortal", Power.Type.Upgrade, 1, CurrencyType.Crystal, PowerEffectChangeStat.AdvancedStat.ChallengePortalUnlocked, 1);
         ld.allUpgrades.Add(challengePortalUpgrade);
 
         ld.hellReward = new List<RewardSpawner.Reward> { RewardSpawner.Reward.Coins, RewardSpawner.Reward.MoonShards }; // the challenge room's rewards

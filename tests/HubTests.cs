@@ -49,8 +49,9 @@ public class HubTests
         Assert.Equal(0, SaveData.moonShards);
         Assert.Equal(1, SaveData.unlockWeapons);
         Assert.Equal(1, SaveData.challengePortalUnlocked);
-        Assert.Equal(2, SaveData.purchasedUpgrades);
-        Assert.Equal(new[] { "Upgrade_WeaponAltar", "ChallengePortal" }, SaveData.powers.Where(p => p.Value.level > 0 && (p.Key.StartsWith("Upgrade") || p.Key == "ChallengePortal")).Select(p => p.Key));
+        Assert.Equal(100, SaveData.coinsAtRunStart);
+        Assert.Equal(3, SaveData.purchasedUpgrades);
+        Assert.Equal(new[] { "Upgrade_WeaponAltar", "Upgrade_StartingCoins", "ChallengePortal" }, SaveData.powers.Where(p => p.Value.level > 0 && (p.Key.StartsWith("Upgrade") || p.Key == "ChallengePortal")).Select(p => p.Key));
         Assert.Equal(1, SaveData.weaponLevel[Power.WeaponType.Revolver]);
         Assert.Equal("Skin_Sailor", SaveData.currentSkin);
     }

@@ -34,7 +34,7 @@ public class RunEndTests
         Assert.Equal(3, run.cachedMerchantItems.Count);
         Assert.True(Chapters.roomPlays[GameData.MerchantLevel]());
         Assert.Equal(2, run.cachedMerchantItems.FindAll(i => i.owned).Count);
-        Assert.Equal(30, run.coins); // 150 - 90 (the power at 100 -10%) - 30 (the mango); the other power (100) stays unbought
+        Assert.Equal(20, run.coins); // 150 - 100 (the dearer power within the coins) - 30 (the mango); the other power (100 -10%) stays unbought
         Assert.True(run.HasPower(run.cachedMerchantItems.Find(i => i.owned && i.power.type == Power.Type.MinorPower).power.name));
         var mango = Managers.B.data.mangoPrefab.GetComponent<HealthPackReward>().healAmount + run.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MangoMoreHealChance) / 100;
         Assert.Equal(2 + mango, Managers.HERO.currentHealth); // its heal, one more with MangoLover
