@@ -11,7 +11,7 @@ public static partial class Chapters
     static partial void AddHub(List<(string, Func<bool>)> c)
     {
         c.Add(("The hub: talk to the NPCs, pet the turtle", HubTalk));
-        c.Add(("The hub's shops: an upgrade, a weapon upgrade, a skin", HubShops));
+        c.Add(("The hub's shops: three upgrades, a weapon upgrade, a skin", HubShops));
         c.Add(("The weapon altar: pick the starting weapon", HubWeapon));
         c.Add(("A new run from the hub portal", HubNewRun));
         c.Add(("Pause and view the build", PauseAndViewBuild));
