@@ -27,7 +27,7 @@ public static partial class Chapters
     };
     static readonly HashSet<string> playedInRun = new HashSet<string>();
     static readonly List<string> picked = new List<string>();
-    static bool inRun, runGoesOn; // runGoesOn: the run stands at its merchant (or evil portal), for the run's end to go on
+    static bool inRun, runGoesOn; // runGoesOn: the run stands at its merchant, for the run's end to go on
 
     static string ActiveScene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
@@ -40,9 +40,7 @@ public static partial class Chapters
         if (!Check(level != null && Managers.S.currentRun.currentRoom >= 1 && !Managers.B.isHub, "the hub's portal started a run (its first room)")) return false;
         bool ok = true;
         inRun = true;
-        // the merchant, or a room whose evil portal opened: the run's end takes it (TakeEvilPortal)
-        bool Reached() => Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Merchant || Player.WaitForHeroTurn() && Managers.PORTALS.evilPortal.isActiveAndEnabled;
-        for (int rooms = 0; ok && rooms < 6 && !Reached(); rooms++)
+        for (int rooms = 0; ok && rooms < 6 && Managers.L.GetCurrentRoomType() != ProcDifRoom.Type.Merchant; rooms++)
         {
             string scene = ActiveScene;
             Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: {scene} ({Managers.L.GetCurrentRoomType()})");
@@ -58,8 +56,8 @@ public static partial class Chapters
             level = UnityEngine.Object.FindObjectOfType<LevelManager>();
         }
         inRun = false;
-        runGoesOn = ok && Reached();
-        return Check(runGoesOn, "the run reached the merchant's room (or a room whose evil portal opened)");
+        runGoesOn = ok && Managers.L.GetCurrentRoomType() == ProcDifRoom.Type.Merchant;
+        return Check(runGoesOn, "the run reached the merchant's room");
     }
 
     // The power reward: the hero steps on its pickup and picks a card, one of the combat powers
@@ -122,7 +120,7 @@ public static partial class Chapters
             TakeAll(); // the portals open once every reward is taken
         }
         Player.WaitFor(() => Managers.PORTALS.allPortals.Any(p => p.open), 60);
-        var portal = Managers.PORTALS.allPortals.FirstOrDefault(p => p.open && p != Managers.PORTALS.evilPortal);
+        var portal = Managers.PORTALS.allPortals.Where(p => p.open).OrderBy(p => p != Managers.PORTALS.evilPortal).FirstOrDefault(); // the challenge first, when its portal opened
         if (!Check(portal != null, "a portal opened")) return false;
         Do($"Step on the {portal.name} at {portal.tile.pos}");
         Player.StepOn(portal.tile.pos);

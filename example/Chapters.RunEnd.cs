@@ -210,7 +210,12 @@ public static partial class Chapters
         ok &= Check(Player.WaitForNextScene(level) && Player.WaitForHeroTurn(), "the new run's first room loaded");
         run = Managers.S.currentRun;
         Show($"Room {run.currentRoom}: {Scene}, calamity {run.ascensionLevel} (HUD: {Managers.UI.hUD.calamityProgression.text}), enemy health +{Managers.U.data.AscensionEnemyHealthBonus()}%");
-        for (int i = 0; i < 4 && !Managers.U.enemies.Any(); i++) ok &= Player.WaitTurn(); // until the room's first enemies are there
+        for (int i = 0; i < 3 && ok && !Managers.U.enemies.Any() && roomPlays.TryGetValue(Scene, out var leave); i++) // a room with no enemy yet: on to the next
+        {
+            level = Object.FindObjectOfType<LevelManager>();
+            ok &= leave() && Player.WaitForNextScene(level) && Player.WaitForHeroTurn();
+            Show($"Room {run.currentRoom}: {Scene}");
+        }
         foreach (var e in Managers.U.enemies)
             Show($"{e.name}: {e.GetMaxHealth()} HP (base {e.data.baseStats.maxHealth.value})");
         return ok & Check(run.ascensionLevel == calamity && calamity > 0 && Managers.U.enemies.Any(e => e.GetMaxHealth() > e.data.baseStats.maxHealth.value), "the run is at the chosen calamity and its enemies have more health");
