@@ -257,7 +257,7 @@ public static class TitleScenes
         scroll.canvasGroup = scroll.gameObject.AddComponent<CanvasGroup>();
         var content = scroll.credits = Child("Content", scroll.transform).gameObject.AddComponent<RectTransform>();
         content.sizeDelta = new Vector2(1920, 6400);
-        var lines = new[] { "Day of the Shell", "Game design", "Programming", "Art", "Music and sound", "Localization", "Playtesters", "Thank you for playing" };
+        var lines = new[] { "Credits", "Game design", "Programming", "Art", "Music and sound", "Localization", "Playtesters", "Thank you for playing" };
         for (int i = 0; i < lines.Length; i++) Text(lines[i], content).transform.localPosition = new Vector3(0, -800 * i, 0);
         scroll.tween = content.gameObject.AddComponent<TweenPositionYBy>();
         scroll.tween.incremental = true;
