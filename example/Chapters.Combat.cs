@@ -29,8 +29,6 @@ public static partial class Chapters
     static readonly List<string> picked = new List<string>();
     static bool inRun, runGoesOn; // runGoesOn: the run stands at its merchant, for the run's end to go on
 
-    static string ActiveScene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-
     // The run that the hub's portal started: each room as data and the seed chose it, its features
     // shown, then cleared and left, until the merchant's room (the run's end goes on from there).
     public static bool RunRooms()
@@ -42,7 +40,7 @@ public static partial class Chapters
         inRun = true;
         for (int rooms = 0; ok && rooms < 6 && Managers.L.GetCurrentRoomType() != ProcDifRoom.Type.Merchant; rooms++)
         {
-            string scene = ActiveScene;
+            string scene = Scene;
             Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: {scene} ({Managers.L.GetCurrentRoomType()})");
             if (featurePlays.TryGetValue(scene, out var play))
             {

@@ -169,7 +169,7 @@ public static partial class Chapters
     public static bool TutorialDeath()
     {
         var room = CombatRoom.current;
-        int played = AchievementUtils.Get(Managers.S.save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS);
+        int played = Lifetime(Achievements.Type.PLAYED_RUNS);
         Report(room, "Two crushers wait");
         Do("Fight as before");
         Player.FightUntilClear();
@@ -180,13 +180,13 @@ public static partial class Chapters
         EngineHost.Step(30 * 4);
         Show($"recap: {recap.outcomeText.text}; run: {recap.runRecap.text.Replace("\n", ", ")}; damage {recap.statDamage.text}, precision {recap.statPrecision.text}, max health {recap.statMaxHealth.text}, evasion {recap.statEvasion.text}");
         var save = Managers.S.save;
-        Show($"PLAYED_RUNS {played} -> {AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");
-        ok &= Check(AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS) == played + 1 && save.currentRun.currentLevelIsLose, "the defeat is counted and the run flagged lost");
+        Show($"PLAYED_RUNS {played} -> {Lifetime(Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");
+        ok &= Check(Lifetime(Achievements.Type.PLAYED_RUNS) == played + 1 && save.currentRun.currentLevelIsLose, "the defeat is counted and the run flagged lost");
         ok &= LoadedScene("Narration_Cutscene_FirstDeath");
         Do("Watch the cutscene to its end");
         ok &= LoadedScene("Hub");
         ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.B.freeMove && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10), "the hub starts (a new run) and the hero may move");
-        Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; a new run: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}; kept: moon shards {Managers.S.save.moonShards}, played runs {AchievementUtils.Get(save.lifetimeAchievements, Achievements.Type.PLAYED_RUNS)}");
+        Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; a new run: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}; kept: moon shards {Managers.S.save.moonShards}, played runs {Lifetime(Achievements.Type.PLAYED_RUNS)}");
         return ok && Check(Managers.B.isHub, "the hub is loaded");
     }
 }

@@ -22,7 +22,6 @@ public static partial class Chapters
 
     static CombatRoom.HubHandles Hub => CombatRoom.hub;
     static Save SaveData => Managers.S.save;
-    static int Count(Achievements.Type type) => AchievementUtils.Get(SaveData.lifetimeAchievements, type);
 
     // The hub's currencies as its HUD shows them, once their counters have run.
     static string Currencies()
@@ -66,11 +65,11 @@ public static partial class Chapters
     public static bool HubTalk()
     {
         Player.WaitForHeroTurn();
-        Show($"The hub, after the first run: PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, {Currencies()}");
+        Show($"The hub, after the first run: PLAYED_RUNS {Lifetime(Achievements.Type.PLAYED_RUNS)}, {Currencies()}");
 
         bool ok = TalkTo("warden", CombatRoom.WardenTalkTile).Count == 0;
         ok &= Check(!Managers.UI.dialogueHolder.inDialogue && Shop.uiPanel.state == UIPanel.State.Closed,
-            $"the hub warden stays silent while PLAYED_RUNS ({Count(Achievements.Type.PLAYED_RUNS)}) is 1 or less");
+            $"the hub warden stays silent while PLAYED_RUNS ({Lifetime(Achievements.Type.PLAYED_RUNS)}) is 1 or less");
 
         Show($"Status boxes: {StatusBoxes()}");
         var lines = TalkTo("runemaster", CombatRoom.RunemasterTalkTile);
@@ -91,11 +90,11 @@ public static partial class Chapters
         ok &= CloseShop();
 
         Show($"Status boxes now: {StatusBoxes()} (hidden once met)");
-        int pets = Count(Achievements.Type.TURTLE_PET);
+        int pets = Lifetime(Achievements.Type.TURTLE_PET);
         Do("Walk to the turtle and pet it");
         Player.WalkTo(CombatRoom.TurtleTile);
-        ok &= Check(Player.WaitFor(() => Count(Achievements.Type.TURTLE_PET) == pets + 1) && Player.WaitForHeroTurn(), "the celebration ends and the hero plays again");
-        Show($"TURTLE_PET {pets} -> {Count(Achievements.Type.TURTLE_PET)}, hero on {Managers.HERO.tile.pos}");
+        ok &= Check(Player.WaitFor(() => Lifetime(Achievements.Type.TURTLE_PET) == pets + 1) && Player.WaitForHeroTurn(), "the celebration ends and the hero plays again");
+        Show($"TURTLE_PET {pets} -> {Lifetime(Achievements.Type.TURTLE_PET)}, hero on {Managers.HERO.tile.pos}");
         return ok;
     }
 
@@ -191,8 +190,8 @@ public static partial class Chapters
     // ---------------------------------------------------------------- J06
     public static bool HubNewRun()
     {
-        Show($"This hub's run start: STARTED_RUNS {Count(Achievements.Type.STARTED_RUNS)}, PLAYED_RUNS {Count(Achievements.Type.PLAYED_RUNS)}, hub upgrades recomputed (save.unlockWeapons {SaveData.unlockWeapons})");
-        Show($"WIN_RUNS {Count(Achievements.Type.WIN_RUNS)}: the calamity menu is {(Portal.NeedOpenCalamityMenu() ? "offered" : "not offered, the portal enters")}");
+        Show($"This hub's run start: STARTED_RUNS {Lifetime(Achievements.Type.STARTED_RUNS)}, PLAYED_RUNS {Lifetime(Achievements.Type.PLAYED_RUNS)}, hub upgrades recomputed (save.unlockWeapons {SaveData.unlockWeapons})");
+        Show($"WIN_RUNS {Lifetime(Achievements.Type.WIN_RUNS)}: the calamity menu is {(Portal.NeedOpenCalamityMenu() ? "offered" : "not offered, the portal enters")}");
         bool ok = Check(Hub.portal.open, "the hub portal opened once the altar's reward was taken");
         Do($"Step on the hub portal at {Hub.portal.tile.pos}");
         Player.WalkTo(Hub.portal.tile.pos);
@@ -247,21 +246,21 @@ public static partial class Chapters
     public static bool GiveUp()
     {
         string room = Scene;
-        int played = Count(Achievements.Type.PLAYED_RUNS);
+        int played = Lifetime(Achievements.Type.PLAYED_RUNS);
         Do("Escape, Give up, then cancel the confirmation");
         Player.Press(Managers.INPUT.Escape);
         Player.WaitFor(() => !Pause.inAnim);
         Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
         Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
         EngineHost.Step(30);
-        bool ok = Check(Scene == room && Count(Achievements.Type.PLAYED_RUNS) == played && Pause.open, "cancelling keeps the run");
+        bool ok = Check(Scene == room && Lifetime(Achievements.Type.PLAYED_RUNS) == played && Pause.open, "cancelling keeps the run");
         Do("Give up again, and confirm");
         Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
         Player.ClickButton(ButtonOf(Pause.confirmPopup.gameObject, "Confirm"));
         ok &= Check(Managers.ANALYTICS.level.isGiveUp, "the give-up is recorded for analytics");
         ok &= Check(Player.WaitFor(() => Scene == CombatRoom.HubScene, 30 * 10) && Player.WaitForHeroTurn(), "the hub loads");
-        Show($"PLAYED_RUNS {played} -> {Count(Achievements.Type.PLAYED_RUNS)}, STARTED_RUNS {Count(Achievements.Type.STARTED_RUNS)}");
-        ok &= Check(Count(Achievements.Type.PLAYED_RUNS) == played + 1, "the abandoned run counts as played");
+        Show($"PLAYED_RUNS {played} -> {Lifetime(Achievements.Type.PLAYED_RUNS)}, STARTED_RUNS {Lifetime(Achievements.Type.STARTED_RUNS)}");
+        ok &= Check(Lifetime(Achievements.Type.PLAYED_RUNS) == played + 1, "the abandoned run counts as played");
         return ok;
     }
 

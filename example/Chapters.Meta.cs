@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using static Player;
 
 public static partial class Chapters
@@ -54,7 +53,7 @@ public static partial class Chapters
         ok &= Check(FormsReceived(before + 1), "the form reached the forms service");
         var form = ShowForms(before).LastOrDefault();
         ok &= Check(form?.formId == "FORM_ID_PLACEHOLDER" && form[bug.GetIssueFieldName()] == "Feedback"
-            && form[bug.GetLevelFieldName()] == SceneManager.GetActiveScene().name && form[bug.GetContactFieldName()] == "player@example.com",
+            && form[bug.GetLevelFieldName()] == Scene && form[bug.GetContactFieldName()] == "player@example.com",
             "the bug form holds the issue type, scene and contact");
         Show($"The form is closed ({!bug.open}), cleared (\"{bug.description.text}\"), the thank-you shows; reports this week in the save: {Managers.S.save.bugReportDatetimes.Count} (the button hides at 20)");
         return ok & Check(!bug.open && Managers.S.save.bugReportDatetimes.Count >= 1, "the report's time is kept in the save");
@@ -175,7 +174,7 @@ public static partial class Chapters
         Do("Click \"Erase achievements\", Cancel");
         Cheat("Erase achievements");
         Press(Managers.INPUT.Cancel);
-        Show("Steam achievements unlocked: " + (Unlocked().Count == 0 ? "none" : string.Join(", ", Unlocked())) + $"; the save's counters stay (kills {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.KILL_ENEMIES)})");
+        Show("Steam achievements unlocked: " + (Unlocked().Count == 0 ? "none" : string.Join(", ", Unlocked())) + $"; the save's counters stay (kills {Lifetime(Achievements.Type.KILL_ENEMIES)})");
         return ok & Check(Unlocked().Count == 0, "the cheat clears the unlocked achievements");
     }
 
@@ -199,7 +198,7 @@ public static partial class Chapters
         ok &= Check(level?[analytics.GetDeathCoordsFieldName()] == at.ToString() && run?[analytics.GetTagsFieldName()].Contains("defeat") == true,
             "the level form holds where the hero died, the run form the defeat");
         ok &= Check(forms.Any(f => f.formId == "YOUR_RUN_DURATION_FORM_ID"), "the run-duration tool posts on defeat");
-        Show($"The save after the defeat: runs played {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.PLAYED_RUNS)}, died with {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.DIE_WITH_COINS)} coins");
+        Show($"The save after the defeat: runs played {Lifetime(Achievements.Type.PLAYED_RUNS)}, died with {Lifetime(Achievements.Type.DIE_WITH_COINS)} coins");
         var all = GoogleForms.received;
         Show($"Over the playthrough the forms service received {all.Count} forms ({string.Join(", ", all.GroupBy(f => f.formId).Select(g => $"{g.Key} x{g.Count()}"))}):");
         ShowForms(0, brief: true);
@@ -256,13 +255,13 @@ public static partial class Chapters
             Show("The demo end screen stays open");
             Do("Click Wishlist, then Discord");
             ok &= Check(ClickButton("Wishlist", screen) & ClickButton("Discord", screen), "the wishlist and Discord buttons are shown");
-            int finished = Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS), before = GoogleForms.received.Count;
+            int finished = Lifetime(Achievements.Type.FINISH_LEVELS), before = GoogleForms.received.Count;
             Do("Click Resume");
             ClickButton("Resume", screen);
             ok &= Check(FormsReceived(before + 3), "leaving the room posts the level, run and run-duration forms");
             ok &= Check(ShowForms(before).Any(f => f.formId == "RUN_FORM_ID" && f[Managers.ANALYTICS.GetTagsFieldName()] == "victory"), "the demo's run ends in victory");
-            Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS)}, runs won {Managers.S.save.lifetimeAchievements.Get(Achievements.Type.WIN_RUNS)}");
-            return ok & Check(!screen.open && Managers.S.save.lifetimeAchievements.Get(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");
+            Show($"Closed: {!screen.open}; the room is left: levels finished {finished} -> {Lifetime(Achievements.Type.FINISH_LEVELS)}, runs won {Lifetime(Achievements.Type.WIN_RUNS)}");
+            return ok & Check(!screen.open && Lifetime(Achievements.Type.FINISH_LEVELS) == finished + 1, "Resume goes on: the room is left");
         }
         finally
         {

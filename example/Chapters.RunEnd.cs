@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using A = Achievements.Type;
@@ -18,9 +17,7 @@ public static partial class Chapters
         c.Add(("The Calamity choice after a won run", CalamityChoice));
     }
 
-    static string Scene => SceneManager.GetActiveScene().name;
     const string CreditsScene = "Credit_Scene";
-    static int Lifetime(A a) => AchievementUtils.Get(Managers.S.save.lifetimeAchievements, a);
     static string Lifetimes(params A[] a) => string.Join(", ", a.Select(x => $"{x} {Lifetime(x)}"));
 
     // Plays each room that loads, by its play (or the evil portal when it opens), and skips the world-end cutscenes, to the hub.

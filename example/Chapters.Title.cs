@@ -8,7 +8,6 @@ using System.Linq;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
-using UnityEngine.SceneManagement;
 using static TitleScenes;
 
 public static partial class Chapters
@@ -22,25 +21,24 @@ public static partial class Chapters
         c.Add(("Credits", Credits));
     }
 
-    static string SceneName => SceneManager.GetActiveScene().name;
     static string Locale => LocalizationSettings.SelectedLocale?.Identifier.Code;
 
     // The title screen once it has started (one of Continue and New game shown) and faded in.
-    static bool OnTitle() => Player.WaitFor(() => SceneName == "MenuTitle" && menu.continueButton.activeSelf != menu.newGameButton.activeSelf
+    static bool OnTitle() => Player.WaitFor(() => Scene == "MenuTitle" && menu.continueButton.activeSelf != menu.newGameButton.activeSelf
         && !menu.transition.gameObject.activeSelf);
 
     // The language picker with its buttons (first boot), then the title in the locale picked.
     public static bool FirstBoot()
     {
-        bool ok = Check(Player.WaitFor(() => SceneName == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
+        bool ok = Check(Player.WaitFor(() => Scene == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
             "the splash goes on to the language picker");
         var buttons = picker.GetComponentsInChildren<ButtonMenuTitle>();
-        Show($"Splash, then {SceneName}; no locale saved (settings file: {Managers.S.HasSettingSave()}), so one button per locale: {string.Join(", ", buttons.Select(b => b.text.text))}");
+        Show($"Splash, then {Scene}; no locale saved (settings file: {Managers.S.HasSettingSave()}), so one button per locale: {string.Join(", ", buttons.Select(b => b.text.text))}");
         var french = buttons.First(b => b.text.text == "Français");
         Do($"Click \"{french.text.text}\"");
         Player.ClickMenu(french);
         ok &= Check(OnTitle(), "the pick leads to the title screen");
-        Show($"{SceneName}: locale {Locale}, kept in the settings: {Managers.S.settingSave.gameplay.locale} (settings file written: {Managers.S.HasSettingSave()})");
+        Show($"{Scene}: locale {Locale}, kept in the settings: {Managers.S.settingSave.gameplay.locale} (settings file written: {Managers.S.HasSettingSave()})");
         return ok & Check(Locale == "fr" && Managers.S.settingSave.gameplay.locale == "fr" && Managers.S.HasSettingSave(),
             "the title applies the locale picked and writes it to the settings");
     }
@@ -185,7 +183,7 @@ public static partial class Chapters
 
         Do("Quit and start the game again");
         Game.Restart();
-        ok &= Check(Player.WaitFor(() => SceneName == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
+        ok &= Check(Player.WaitFor(() => Scene == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
             "the language is reset too: the picker shows again");
         Do("Click \"English\"");
         Player.ClickMenu(picker.GetComponentsInChildren<ButtonMenuTitle>().First(b => b.text.text == "English"));
@@ -202,7 +200,7 @@ public static partial class Chapters
     {
         Do("Click Credits");
         Player.ClickMenu(credits);
-        bool ok = Check(Player.WaitFor(() => SceneName == "Credit_Scene" && creditScroll.tween.enabled), "the credits start scrolling");
+        bool ok = Check(Player.WaitFor(() => Scene == "Credit_Scene" && creditScroll.tween.enabled), "the credits start scrolling");
         float Pos() => creditScroll.pos;
         float before = Pos();
         EngineHost.Step(30);
@@ -213,18 +211,18 @@ public static partial class Chapters
         float fast = Pos() - before;
         Show($"Scrolled {normal:0} units in a second, {fast:0} with Click held; {creditScroll.credits.childCount} entries over {creditScroll.maxPos:0} units");
         ok &= Check(fast > 2 * normal, "holding Click speeds the credits up");
-        ok &= Check(Player.WaitFor(() => SceneName == "MenuTitle"), "the credits end and go back to the title");
-        Show($"Back on {SceneName} once the credits reached their end");
+        ok &= Check(Player.WaitFor(() => Scene == "MenuTitle"), "the credits end and go back to the title");
+        Show($"Back on {Scene} once the credits reached their end");
 
         Do("Click Credits again");
         Player.ClickMenu(credits);
-        ok &= Check(Player.WaitFor(() => SceneName == "Credit_Scene" && creditScroll.tween.enabled && !Managers.UI.transition.gameObject.activeSelf),
+        ok &= Check(Player.WaitFor(() => Scene == "Credit_Scene" && creditScroll.tween.enabled && !Managers.UI.transition.gameObject.activeSelf),
             "the credits start again");
         Do("Press Cancel");
         Player.Press(Managers.INPUT.Cancel);
         float left = creditScroll.pos, end = creditScroll.maxPos;
         ok &= Check(OnTitle(), "Cancel ends the credits and goes back to the title");
-        Show($"Back on {SceneName} from {left:0} of {end:0} units; shown: {Shown()}");
+        Show($"Back on {Scene} from {left:0} of {end:0} units; shown: {Shown()}");
         return ok;
     }
 }

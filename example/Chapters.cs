@@ -105,6 +105,11 @@ public static partial class Chapters
         return Check(ok, "the hero got its turn back after each action");
     }
 
+    public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    // A lifetime counter that the save keeps.
+    public static int Lifetime(Achievements.Type type) => Managers.S.save.lifetimeAchievements.Get(type);
+
     public static string Name(IDamageableEntity e) => (e as Component)?.name;
 
     public static void Report(CombatRoom.Handles room, string title)

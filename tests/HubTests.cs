@@ -8,7 +8,6 @@ using Xunit;
 public class HubTests
 {
     static Save SaveData => Managers.S.save;
-    static int Count(Achievements.Type type) => AchievementUtils.Get(SaveData.lifetimeAchievements, type);
 
     // The Hub as the tutorial run's death leaves the save: one played run, the moon shards it brought;
     // with the weapon altar's upgrade already bought when asked.
@@ -29,7 +28,7 @@ public class HubTests
         Assert.True(Chapters.HubTalk());
         Assert.Equal(new[] { "Runemaster_FirstEncounter", "Blacksmith_FirstEncounter" }, SaveData.playedDialogues);
         Assert.DoesNotContain("Warden", SaveData.lifetimeAchievements.milestoneTags);
-        Assert.Equal(1, Count(Achievements.Type.TURTLE_PET));
+        Assert.Equal(1, Chapters.Lifetime(Achievements.Type.TURTLE_PET));
     }
 
     [Fact]
@@ -75,12 +74,12 @@ public class HubTests
     public void J06_TheHubPortalStartsANormalRunInRoomOne()
     {
         StartHub(altarBought: true);
-        int started = Count(Achievements.Type.STARTED_RUNS);
+        int started = Chapters.Lifetime(Achievements.Type.STARTED_RUNS);
         Assert.True(Chapters.HubWeapon());
         var weapon = Managers.HERO.player.currentWeapon;
         Assert.True(Chapters.HubNewRun());
         Assert.Contains(GameData.levelData.procDifLevels, l => l.level == SceneManager.GetActiveScene().name && l.type == ProcDifRoom.Type.Fight && l.world == ProcDifRoom.World.World1);
-        Assert.Equal(started, Count(Achievements.Type.STARTED_RUNS)); // counted once, when the hub started the run
+        Assert.Equal(started, Chapters.Lifetime(Achievements.Type.STARTED_RUNS)); // counted once, when the hub started the run
         Assert.Same(weapon, Managers.HERO.player.currentWeapon);
         Assert.NotNull(Managers.HERO.player.weaponVisuals);
     }
@@ -91,7 +90,7 @@ public class HubTests
         RoomFixture.Start();
         SaveData.lifetimeAchievements.initialized = 1; // a game started from New game
         Assert.True(Player.WaitForHeroTurn());
-        int played = Count(Achievements.Type.PLAYED_RUNS);
+        int played = Chapters.Lifetime(Achievements.Type.PLAYED_RUNS);
         Assert.True(Chapters.PauseAndViewBuild());
         Assert.False(Managers.L.paused);
         Assert.True(Chapters.QuitAndContinue());
@@ -99,6 +98,6 @@ public class HubTests
         Assert.Equal(1, Managers.S.currentRun.currentRoom);
         Assert.True(Chapters.GiveUp());
         Assert.Equal(CombatRoom.HubScene, SceneManager.GetActiveScene().name);
-        Assert.Equal(played + 1, Count(Achievements.Type.PLAYED_RUNS));
+        Assert.Equal(played + 1, Chapters.Lifetime(Achievements.Type.PLAYED_RUNS));
     }
 }
