@@ -66,10 +66,7 @@ public static partial class Chapters
     public static bool ClearAndTakeRewards()
     {
         Do("Fight the room to its clear");
-        bool ok = true;
-        for (int i = 0; i < 4 && ok && Managers.L.mainQuest?.completed != true; i++) // a room in waves is clear between them
-            ok = Player.FightUntilClear() && (Managers.L.mainQuest?.completed == true || Player.WaitTurn());
-        ok = Check(ok && Managers.L.mainQuest?.completed == true, "the room's quest is done");
+        bool ok = Check(Player.FightUntilClear() && Managers.L.mainQuest?.completed == true, "the room's quest is done"); // through every wave: clear is the board's free move
         Show($"Room clear: hero {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()} HP, {Managers.S.currentRun.coins} coins");
         var portal = Managers.PORTALS.singlePortal;
         for (int i = 0; i < 3 && !portal.open; i++) // the rewards land one after another; the portals open once all are taken
