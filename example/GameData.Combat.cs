@@ -79,7 +79,7 @@ public static partial class GameData
         powerData.markingConnectionLineFX.AddComponent<LineRenderer>();
         unitData.markFeedbackText = Loc("Marked");
         powerData.explosionFX_3tiles = powerData.explosionFX_5tiles = powerData.explosionFX_7tiles = powerData.explosionFX_9tiles = AssetPrefab("ExplosionFX");
-        powderKeg = CombatPower("PowderKeg"); // a kill explodes around the enemy (the run's explosion damage and radius)
+        powderKeg = PowerOf("PowderKeg", Power.Type.MinorPower); // a kill explodes around the enemy (the run's explosion damage and radius)
         var keg = powderKeg.gameObject.AddComponent<PowerEffectConditionalTrigger>();
         keg.conditionalTrigger = new ConditionalTriggerPower
         {
@@ -89,7 +89,7 @@ public static partial class GameData
             conditionThreshold = new PowerEffect.Variable(), chanceTriggeringVariable = new PowerEffect.Variable(),
             amountVariable = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType(), dealDamageTypeVariable = new PowerEffect.VariableType(),
         };
-        duelist = CombatPower("Duelist"); // +1 damage on an enemy at full health
+        duelist = PowerOf("Duelist", Power.Type.MinorPower); // +1 damage on an enemy at full health
         duelist.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
         {
             condition = ConditionalEffectPower.EffectCondition.AttackingFullHealthEnemy,
@@ -97,23 +97,11 @@ public static partial class GameData
             amountVariable = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = 1 },
             conditionThreshold = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "base" },
         };
-        fireRounds = CombatPower("FireRounds"); // the hero's shots deal fire
+        fireRounds = PowerOf("FireRounds", Power.Type.MinorPower); // the hero's shots deal fire
         var fire = fireRounds.gameObject.AddComponent<PowerEffectDamageType>();
         fire.damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "fire" };
         fire.value = new PowerEffect.Variable();
         foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
         levelData.allMinorPowers.AddRange(new[] { powderKeg, duelist, fireRounds });
     }
-
-    // A minor power's prefab; its effects are added, then baked.
-    static Power CombatPower(string name)
-    {
-        var p = AssetPrefab(name).AddComponent<Power>();
-        p.type = Power.Type.MinorPower;
-        p.powerNameLoc = p.descriptionLoc = Loc(name);
-        p.rarity = minorPowerRarity;
-        p.unlockCondition = new LifetimeQuest();
-        return p;
-    }
-
 }
