@@ -22,19 +22,13 @@ public static class Kit
     {
         EngineHost.RegisterScene(name, () =>
         {
-            var outer = roots.ToList();
-            var outerPrefabs = prefabs;
             roots.Clear();
             prefabs = Root("Prefabs").transform;
             GameData.Ensure();
             Persistent.builtInThisScene = null;
             if (SaveManager.instance == null) Persistent.Build();
             build();
-            var mine = roots.Where(r => r.transform != prefabs).ToList();
-            roots.Clear();
-            roots.AddRange(outer);
-            prefabs = outerPrefabs;
-            mine.ForEach(r => r.SetActive(true));
+            roots.Where(r => r.transform != prefabs).ToList().ForEach(r => r.SetActive(true));
         });
     }
 
