@@ -23,7 +23,6 @@ using Object = UnityEngine.Object;
 public class RoomSpec
 {
     public string scene;
-    public int width = 7, height = 7;
     public Vector2Int heroPos = new Vector2Int(1, 1);
     public List<(string name, UnitData data, Vector2Int pos)> enemies = new List<(string, UnitData, Vector2Int)>();
     public QuestData quest;
@@ -126,14 +125,14 @@ public static partial class CombatRoom
         board.relicLostPrefab = Prefab("RelicLost");
         board.defaultWeapon = GameData.defaultWeapon;
 
-        // A floor of ground tiles, baked into the grid as the editor leaves it.
+        // A 7 x 7 floor of ground tiles, baked into the grid as the editor leaves it.
         var tilesHolder = Child("Tiles", bt);
         board.grid = new TileGrid();
-        for (int x = 0; x < spec.width; x++)
+        for (int x = 0; x < 7; x++)
         {
             var column = new TileGrid.Column(x);
             board.grid.columns.Add(column);
-            for (int y = 0; y < spec.height; y++) column.tiles.Add(BuildTile(x, y, tilesHolder));
+            for (int y = 0; y < 7; y++) column.tiles.Add(BuildTile(x, y, tilesHolder));
         }
 
         // Portals
