@@ -359,6 +359,11 @@ public static class PowerUtilsPlayer
     {
         if (Managers.HERO.attack == null || Managers.HERO.attack.completedEntityHits == null || target == null) return;
         
+        // One more owl once this attack's owls have landed their shots, up to the run's
+        // MaxOwlCount, so the next preview counts the owls that will shoot with the next attack.
+        Managers.HERO.player.currentOwlCount = Mathf.Min(Managers.HERO.player.currentOwlCount + 1, Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MaxOwlCount));
+        TrySpawnOwl(Managers.HERO.player);
+        
         // The list cached at OnAttackTry is replayed on the tile when its entity is gone.
         if (target.damageableEntity == null)
         {
