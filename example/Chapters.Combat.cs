@@ -419,4 +419,51 @@ public static partial class Chapters
         if (first.isDead) Check(fired.Contains(keg.powerName) && (second.isDead || second.currentHealth < secondHp), "the kill set off the explosion, which hurt the sentry beside it");
         return Check(ok, "the hero got its turn back after each action");
     }
+
+    // J19, the turret (a chapter of its own after the run's end: the powers chapter above is played
+    // inside the run when the run goes on): given through the cheat menu, an owl comes with each of
+    // the hero's attacks, up to the run's MaxOwlCount; the owls shoot with the next attacks, their
+    // damage in the previewed hit; a move takes one away.
+    public static bool Owls()
+    {
+        Game.Boot(1, CombatRoom.SpawnsScene);
+        var player = CombatRoom.current.hero.player;
+        bool ok = Player.WaitForHeroTurn();
+        GivePowers(GameData.turret);
+        int max = Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MaxOwlCount);
+        var heard = new HashSet<TurretOwl>();
+        int heroDealt = 0;
+        Unit enemy = null;
+        player.unit.OnAttackImpact.AddListener(h => { heroDealt += h.totalDamage; Show($"the hero's shot hits {enemy.name} for {h.totalDamage}"); });
+        string Count() => $"owls {player.currentOwlCount} of {max}, {player.spawnedOwls.Count} spawned";
+        bool hurt = false;
+        for (int shot = 0; ok && shot <= max; shot++)
+        {
+            enemy = Managers.U.enemies.Where(e => e != null && !e.isDead && e.isVisible).OrderByDescending(e => e.currentHealth).FirstOrDefault();
+            if (!Check(enemy != null, "an enemy to shoot")) return false;
+            var hit = Player.AimAt(enemy);
+            Show($"previewed on {enemy.name}: {hit.totalPreviewedDamage}, the owls' {hit.totalPreviewedDamage - hit.totalDamage} with the shot's {hit.totalDamage} ({Count()})");
+            Check(hit.totalPreviewedDamage - hit.totalDamage == Math.Min(shot, max), "the preview adds one damage per owl");
+            foreach (var owl in player.spawnedOwls.Where(heard.Add))
+                owl.OnProjectileImpact.AddListener(() => Show($"an owl's shot lands on {owl.projectileTarget.pos}: {enemy.name} {Hp(enemy)}"));
+            int hp = enemy.currentHealth;
+            heroDealt = 0;
+            ok &= Player.Shoot(enemy);
+            hurt |= hp - (enemy.isDead ? 0 : enemy.currentHealth) > heroDealt;
+            Show(Count());
+            Check(player.currentOwlCount == Math.Min(shot + 1, max) && player.spawnedOwls.Count == player.currentOwlCount, "an owl comes with the attack, up to the maximum");
+        }
+        Check(hurt, "the owls' shots hurt the target");
+        var far = new Vector2Int(6, 0);
+        Do($"Click {far}, out of the hero's reach");
+        Player.PointAt(far);
+        Player.Click();
+        EngineHost.Step(10);
+        Show($"the hero stays at {player.unit.tile.pos}: {Count()}");
+        Check(!player.unit.tilesInWalkRange.Contains(far.ToTile()) && player.currentOwlCount == max, "a tile out of reach is no move: the owls stay");
+        ok &= Walk(player.unit.tile.pos + new Vector2Int(0, 1));
+        Show(Count());
+        Check(player.currentOwlCount == max - 1 && player.spawnedOwls.Count == max - 1, "a move takes one owl away");
+        return Check(ok, "the hero got its turn back after each action");
+    }
 }

@@ -18,6 +18,7 @@ public static partial class Chapters
         AddRunEnd(c);
         AddMeta(c);
         c.Add(("A combat room: move, shoot, wait", FirstFight));
+        c.Add(("A run's fight with its powers: the turret's owls come with the hero's attacks", Owls));
         return c;
     }
 

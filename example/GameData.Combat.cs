@@ -11,7 +11,7 @@ public static partial class GameData
     public static UnitData raider, skeleton, sentry, boss;
     public static QuestData waves, tideQuest, killBoss;
     public static BossData bossData;
-    public static Power powderKeg, duelist, fireRounds;
+    public static Power powderKeg, duelist, fireRounds, turret;
 
     static partial void FillCombat()
     {
@@ -103,5 +103,20 @@ public static partial class GameData
         fire.value = new PowerEffect.Variable();
         foreach (var p in new[] { powderKeg, duelist, fireRounds }) p.Bake();
         levelData.allMinorPowers.AddRange(new[] { powderKeg, duelist, fireRounds });
+
+        // The turret: an owl comes with each attack, up to 2; they shoot with the hero's attacks. The
+        // owl's attack clip shoots its projectile. It requests a tag that no power here gives, so no
+        // roll offers it and the seeded runs roll as before; the cheat menu's list gives it.
+        turret = PowerOf("Turret", Power.Type.MinorPower, 100, CurrencyType.Gold, PowerEffectChangeStat.AdvancedStat.MaxOwlCount, 2);
+        turret.requestTag = "Owls";
+        levelData.allMinorPowers.Add(turret);
+        var owl = AssetPrefab("TurretOwl").AddComponent<TurretOwl>();
+        owl.animator = owl.gameObject.AddComponent<Animator>();
+        owl.animator.runtimeAnimatorController = new RuntimeAnimatorController();
+        owl.animator.runtimeAnimatorController.events["ATTACK"] = new List<AnimationEvent> { new AnimationEvent { functionName = nameof(TurretOwl.ShootProjectile), time = 0.2f } };
+        powerData.TurretOwl = owl.gameObject;
+        powerData.TurretOwlProjectile = AssetPrefab("TurretOwlProjectile").AddComponent<Projectile>();
+        powerData.TurretOwlProjectile.speed = 10;
+        powerData.TurretOwlProjectile.bullet = Child("Bullet", powerData.TurretOwlProjectile.transform);
     }
 }
