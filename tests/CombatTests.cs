@@ -114,4 +114,27 @@ public class CombatTests
         Assert.True(gunner.ai.isLinkMarked);
         Assert.Equal(new[] { gunner }, room.hero.player.linkMarkedEnemies);
     }
+
+    [Fact]
+    public void J19_OwlsComeWithTheAttacksUpToTheMaximumShootWithThemAndAMoveTakesOneAway()
+    {
+        Game.Boot(1, CombatRoom.SpawnsScene);
+        var room = CombatRoom.current;
+        var (player, sentry) = (room.hero.player, room.units["Sentry"]);
+        Assert.True(Player.WaitForHeroTurn());
+        Managers.S.currentRun.AddAdvancedStat(PowerEffectChangeStat.AdvancedStat.MaxOwlCount, 2); // the run's save holds the turret
+        var owls = new List<int>();
+        foreach (var enemy in new[] { sentry, sentry, room.units["Raider"] })
+        {
+            Player.AimAt(enemy);
+            Player.Click();
+            Assert.True(Player.WaitForHeroTurn());
+            owls.Add(player.spawnedOwls.Count);
+        }
+        Assert.Equal(new[] { 1, 2, 2 }, owls);
+        Assert.True(sentry.isDead); // 5 HP: the hero's two hits of 2, then the owl's shot
+        Assert.True(Player.WalkTo(room.hero.tile.pos + new Vector2Int(0, 1)) && Player.WaitForHeroTurn());
+        Assert.Equal(1, player.currentOwlCount);
+        Assert.Single(player.spawnedOwls);
+    }
 }
