@@ -21,11 +21,11 @@ public static class TitleScenes
 {
     public static LanguageSelection picker;
     public static MenuTitle menu;
-    // The title's entries: Continue and New game over a save (shown with a save), New game (without one).
-    public static ButtonMenuTitle continueGame, newGameOverSave, newGame, settingsEntry, credits, discord, wishlist, quit;
-    public static Button titleConfirm, settingsConfirm;
+    // The title's entries: Continue, New game over a save and Replay tutorial (shown with a save), New game (without one).
+    public static ButtonMenuTitle continueGame, newGameOverSave, replayTutorial, newGame, settingsEntry, credits, discord, wishlist, quit;
+    public static Button titleConfirm, settingsConfirm, changeLanguage; // changeLanguage: the Controls tab's Language row
     public static SettingsControls settings;
-    public static Dictionary<string, Button> settingsButtons = new Dictionary<string, Button>(); // tabs and Reset all
+    public static Dictionary<string, Button> settingsButtons = new Dictionary<string, Button>(); // the main tab's: tabs, Reset all, Delete all data
     public static CreditScroll creditScroll;
 
     // The entry that starts a new game in the title's current state.
@@ -104,6 +104,7 @@ public static class TitleScenes
         m.continueButton = Child("WithSave", holder).gameObject;
         continueGame = Entry("Continue", m.continueButton.transform, m.Continue, m);
         newGameOverSave = Entry("New game", m.continueButton.transform, m.NewGame, m);
+        replayTutorial = Entry("Replay tutorial", m.continueButton.transform, m.ReplayTutorial, m);
         m.newGameButton = Child("WithoutSave", holder).gameObject;
         newGame = Entry("New game", m.newGameButton.transform, m.NewGame, m);
         settingsEntry = Entry("Settings", holder, m.settings.uiPanel.Open, m);
@@ -158,11 +159,16 @@ public static class TitleScenes
             settingsButtons[name] = Button(name, main.transform, () => v.EnableTab(tab));
             return tab;
         }
-        var reset = Row("Reset all settings", main.transform, UIPanelItem.Param.None);
-        reset.askForConfirmation = true;
-        reset.confirmPopup = v.confirmPopup;
-        reset.OnInteract.AddListener(c.ResetAllSettings);
-        settingsButtons["Reset all settings"] = reset.GetComponent<Button>();
+        // A row that acts when clicked; with ask, the panel's confirm popup asks first.
+        Button Act(string name, Transform tab, UnityAction act, bool ask)
+        {
+            var row = Row(name, tab, UIPanelItem.Param.None);
+            (row.askForConfirmation, row.confirmPopup) = (ask, v.confirmPopup);
+            row.OnInteract.AddListener(act);
+            return row.GetComponent<Button>();
+        }
+        settingsButtons["Reset all settings"] = Act("Reset all settings", main.transform, c.ResetAllSettings, true);
+        settingsButtons["Delete all data"] = Act("Delete all data", main.transform, c.DeleteAllData, true);
 
         var vt = Sub("Visuals").transform;
         c.fullscreen = Toggle("Fullscreen", vt, c.SaveFullscreen);
@@ -193,6 +199,7 @@ public static class TitleScenes
         c.lockCursor = Toggle("Lock cursor", ct, c.SaveLockCursor);
         c.keepMovingOnHoldDirection = Toggle("Keep moving on hold", ct, c.SaveKeepMovingOnHoldDirection);
         c.rumble = Slider("Rumble", ct, c.SaveRumble);
+        changeLanguage = Act("Language", ct, c.GoToLanguageSelectScene, false);
         ct.GetComponent<SettingsTab>().firstSelected = c.easyMode.toggle;
         main.firstSelected = settingsButtons["Visuals"];
         return v;
