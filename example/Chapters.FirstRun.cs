@@ -57,15 +57,10 @@ public static partial class Chapters
     public static bool TutorialFight()
     {
         var room = CombatRoom.current;
-        var ui = Managers.UI;
         Player.WaitFor(() => Managers.U.enemies.Count > 0 && room.enemies.All(e => e.ai != null), 60);
         EngineHost.Step(5);
         Show($"enemy loot from the drop rates: {string.Join(", ", room.enemies.Select(e => $"{e.name} drops {e.ai.lootOnDeath}"))}");
-        bool ok = Check(Player.WaitFor(() => ui.tutorialBox.open), "the tutorial box opens at the hero's turn start");
-        Show($"tutorial box: '{ui.tutorialBox.description.text}'; the hero waits: {!Player.HeroAwaitsInput}");
-        Do("Click OK");
-        Player.ClickButton(ui.tutorialBox.okButton.GetComponent<UnityEngine.UI.Button>());
-        ok &= Check(!ui.tutorialBox.open && Player.WaitForHeroTurn(), "the box closes and the hero acts");
+        bool ok = ReadTutorialBox();
 
         Do("Fight: shoot an enemy in reach, else walk toward one");
         Player.FightUntilClear();
@@ -86,6 +81,17 @@ public static partial class Chapters
         ok &= Check(Player.WaitFor(() => portal.open, 60), "once every reward is taken, the portals open");
         Show($"portal: unlocked {portal.unlocked}, open {portal.open}");
         return ok & LeaveByPortal("Tuto_Power");
+    }
+
+    // The tutorial box that opens at the hero's turn start, read and closed with OK.
+    public static bool ReadTutorialBox()
+    {
+        var box = Managers.UI.tutorialBox;
+        bool ok = Check(Player.WaitFor(() => box.open), "the tutorial box opens at the hero's turn start");
+        Show($"tutorial box: '{box.description.text}'; the hero waits: {!Player.HeroAwaitsInput}");
+        Do("Click OK");
+        Player.ClickButton(box.okButton.GetComponent<UnityEngine.UI.Button>());
+        return ok & Check(!box.open && Player.WaitForHeroTurn(), "the box closes and the hero acts");
     }
 
     // Takes the room's rewards and loot: once the reward spawner's pickups have landed (or the portals

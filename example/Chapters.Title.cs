@@ -1,6 +1,7 @@
 // The title's chapters: the first boot through the splash and the language pick, the title screen,
-// what the save keeps over a restart, the settings, the credits. They end on the title screen, with
-// a started save (Continue shows) and nothing clicked that starts a run.
+// what the save keeps over a restart, the settings and the language changed there, the credits, the
+// tutorial replayed over the save, the data deleted in the settings. They end on the title screen
+// with a fresh save (New game only) and the settings kept.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,10 @@ public static partial class Chapters
         c.Add(("The title screen", TitleScreen));
         c.Add(("The game again: what the save kept", SaveKept));
         c.Add(("Settings, and what lasts", SettingsLast));
+        c.Add(("Settings: change language", ChangeLanguage));
         c.Add(("Credits", Credits));
+        c.Add(("Replay tutorial over the save", ReplayTutorial));
+        c.Add(("Settings: delete all data", DeleteAllData));
     }
 
     static string Locale => LocalizationSettings.SelectedLocale?.Identifier.Code;
@@ -224,5 +228,102 @@ public static partial class Chapters
         ok &= Check(OnTitle(), "Cancel ends the credits and goes back to the title");
         Show($"Back on {Scene} from {left:0} of {end:0} units; shown: {Shown()}");
         return ok;
+    }
+
+    // The Controls tab's Language row: the settings forget the locale and the game quits; at the next
+    // start the picker asks again, and the player picks the other locale.
+    public static bool ChangeLanguage()
+    {
+        string before = Locale;
+        OpenSettings();
+        OpenTab("Controls");
+        bool quitting = false;
+        Application.quitting += () => quitting = true;
+        Do("Click Language");
+        Player.ClickButton(changeLanguage);
+        Show($"Locale was {before}; the settings now hold: {Managers.S.settingSave.gameplay.locale ?? "no locale"} (settings file: {Managers.S.HasSettingSave()}); the game quits: {quitting}");
+        bool ok = Check(Managers.S.settingSave.gameplay.locale == null && quitting, "the locale is cleared and the game quits");
+
+        Do("Start the game again");
+        Game.Restart();
+        ok &= Check(Player.WaitFor(() => Scene == "LanguageSelection" && picker.GetComponentsInChildren<ButtonMenuTitle>().Length > 0),
+            "the language picker asks again");
+        var buttons = picker.GetComponentsInChildren<ButtonMenuTitle>();
+        var locales = Managers.S.buildData.gameConfig.metaData.locales; // one button each, in this order
+        var other = locales.First(l => l.Identifier.Code != before);
+        Show($"{Scene}: one button per locale: {string.Join(", ", buttons.Select(b => b.text.text))}");
+        Do($"Click \"{buttons[locales.IndexOf(other)].text.text}\"");
+        Player.ClickMenu(buttons[locales.IndexOf(other)]);
+        ok &= Check(OnTitle(), "the pick leads to the title screen");
+        Show($"{Scene}: locale {Locale}, kept in the settings: {Managers.S.settingSave.gameplay.locale}; the language dropdown shows {menu.languageDropdown.options[menu.languageDropdown.value].text}");
+        return ok & Check(Locale == other.Identifier.Code && Managers.S.settingSave.gameplay.locale == Locale, "the title is in the other locale, kept in the settings");
+    }
+
+    static string RunAndSave() => $"run: room {Managers.S.currentRun.currentRoom}, tutorial run {Managers.S.currentRun.isTutorialRun}; save: started {Managers.S.save.lifetimeAchievements.initialized}, "
+        + $"played runs {Lifetime(Achievements.Type.PLAYED_RUNS)}, started runs {Lifetime(Achievements.Type.STARTED_RUNS)}, time played {Lifetime(Achievements.Type.SPEND_MILLISECONDS)} ms, moon shards {Managers.S.save.moonShards}";
+
+    static (int, int, int, int) Counters() => (Managers.S.save.lifetimeAchievements.initialized, Lifetime(Achievements.Type.PLAYED_RUNS),
+        Lifetime(Achievements.Type.STARTED_RUNS), Managers.S.save.moonShards);
+
+    // Replay tutorial over a save: a new run, the intro cutscene (skipped), the tutorial's first room
+    // with its box again; the save's lifetime counters and moon shards stay. Then back to the title
+    // through the pause menu (Quit to title, cancelled once).
+    public static bool ReplayTutorial()
+    {
+        bool ok = Check(menu.continueButton.activeSelf && replayTutorial.gameObject.activeInHierarchy, "with a save, Replay tutorial shows");
+        Show($"Shown: {Shown()}; {RunAndSave()}");
+        var kept = Counters();
+        int played = Lifetime(Achievements.Type.SPEND_MILLISECONDS);
+        Do("Click Replay tutorial");
+        Player.ClickMenu(replayTutorial);
+        ok &= LoadedScene("Narration_Cutscene_Intro_1") && IntroCutscene() && ReadTutorialBox();
+        Show($"In {Scene}: {RunAndSave()}");
+        ok &= Check(Counters() == kept && Lifetime(Achievements.Type.SPEND_MILLISECONDS) >= played,
+            "a tutorial run anew; the save's counters and moon shards stay");
+
+        Do("Escape, then Quit to title; think again: Cancel");
+        Player.Press(Managers.INPUT.Escape);
+        Player.WaitFor(() => !Pause.inAnim);
+        Player.ClickButton(ButtonOf(Pause.holder, "QuitToTitle"));
+        Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
+        EngineHost.Step(30);
+        Show($"Still in {Scene}: {PauseState()}");
+        ok &= Check(Scene == "Tuto_Fight_1" && Pause.open, "cancelling keeps the room");
+        Do("Quit to title again, and confirm");
+        Player.ClickButton(ButtonOf(Pause.holder, "QuitToTitle"));
+        Player.ClickButton(ButtonOf(Pause.confirmPopup.gameObject, "Confirm"));
+        ok &= Check(OnTitle() && menu.continueButton.activeSelf, "the title screen loads, with Continue");
+        Show($"Shown: {Shown()}; {RunAndSave()}");
+        return ok;
+    }
+
+    static string SettingsKept() => $"settings: locale {Managers.S.settingSave.gameplay.locale}, general volume {Managers.S.settingSave.audio.generalVolume:0.##}, max framerate {Managers.S.settingSave.visuals.maxFramerate}";
+
+    // Delete all data in the settings: the panel asks first (cancelled once: the save stays); confirmed,
+    // the save is wiped and the title loads again with New game only; the settings stay.
+    public static bool DeleteAllData()
+    {
+        string kept = SettingsKept();
+        OpenSettings();
+        Show($"Shown: {Shown()}; {RunAndSave()}; {kept}");
+        var popup = settings.visuals.confirmPopup;
+        Do("Click Delete all data");
+        Player.ClickButton(settingsButtons["Delete all data"]);
+        Show($"The game asks first: popup open {popup.gameObject.activeSelf}");
+        bool ok = Check(popup.gameObject.activeSelf, "Delete all data asks first");
+        Do("Think again: click Cancel");
+        Player.ClickButton(popup.cancelButton as UnityEngine.UI.Button);
+        EngineHost.Step(30);
+        Show($"Popup open: {popup.gameObject.activeSelf}; {Scene}; save kept: started {Managers.S.save.lifetimeAchievements.initialized}, save in the file: {Managers.S.HasSave()}");
+        ok &= Check(!popup.gameObject.activeSelf && Scene == "MenuTitle" && Managers.S.save.lifetimeAchievements.initialized == 1, "cancelling keeps the save");
+
+        Do("Click Delete all data again, and confirm");
+        int scenes = loaded.Count;
+        Player.ClickButton(settingsButtons["Delete all data"]);
+        Player.ClickButton(settingsConfirm);
+        ok &= Check(Player.WaitFor(() => loaded.Count > scenes) && OnTitle(), "the title screen loads again");
+        Show($"Shown: {Shown()}; {RunAndSave()}; {SettingsKept()}");
+        ok &= Check(!menu.continueButton.activeSelf && menu.newGameButton.activeSelf && Counters() == (0, 0, 0, 0), "the save is wiped: New game only, the counters read 0");
+        return ok & Check(SettingsKept() == kept, "the settings stay");
     }
 }
