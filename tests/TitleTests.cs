@@ -1,5 +1,6 @@
 // The start of the game through the program's own chapters: first boot and language (J01), the title
-// screen (J02), the save over a restart (J03), the settings over restarts (J04), the credits (J27).
+// screen and Replay tutorial (J02, J28), the save over a restart (J03), the settings over restarts,
+// Change language and Delete all data (J04), the credits (J27).
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using Xunit;
@@ -56,5 +57,41 @@ public class TitleTests
         FirstBoot();
         Assert.True(Chapters.Run("credits", Chapters.Credits));
         Assert.Equal("MenuTitle", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    // The title over a started save: New game, then a restart onto Continue.
+    static void TitleWithASave()
+    {
+        FirstBoot();
+        Chapters.Run("title screen", Chapters.TitleScreen);
+        Chapters.Run("save kept", Chapters.SaveKept);
+    }
+
+    [Fact]
+    public void J28_ReplayTutorialStartsATutorialRunAndKeepsTheSave()
+    {
+        TitleWithASave();
+        Assert.True(Chapters.Run("replay tutorial", Chapters.ReplayTutorial));
+        Assert.True(Managers.S.currentRun.isTutorialRun);
+        Assert.Equal(1, Managers.S.save.lifetimeAchievements.initialized);
+    }
+
+    [Fact]
+    public void J04_ChangeLanguageClearsTheLocaleAndQuits_ThePickerAsksAgain()
+    {
+        FirstBoot();
+        Assert.True(Chapters.Run("change language", Chapters.ChangeLanguage));
+        Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+        Assert.Equal("en", Managers.S.settingSave.gameplay.locale);
+    }
+
+    [Fact]
+    public void J04_DeleteAllDataAsksFirst_ThenWipesTheSaveAndKeepsTheSettings()
+    {
+        TitleWithASave();
+        Assert.True(Chapters.Run("delete all data", Chapters.DeleteAllData));
+        Assert.Equal(0, Managers.S.save.lifetimeAchievements.initialized);
+        Assert.True(TitleScenes.newGame.gameObject.activeInHierarchy);
+        Assert.Equal("en", Managers.S.settingSave.gameplay.locale);
     }
 }
