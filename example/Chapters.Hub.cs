@@ -248,11 +248,7 @@ public static partial class Chapters
         string room = Scene;
         int played = Lifetime(Achievements.Type.PLAYED_RUNS);
         Do("Escape, Give up, then cancel the confirmation");
-        Player.Press(Managers.INPUT.Escape);
-        Player.WaitFor(() => !Pause.inAnim);
-        Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
-        Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
-        EngineHost.Step(30);
+        PauseThenCancel("GiveUp");
         bool ok = Check(Scene == room && Lifetime(Achievements.Type.PLAYED_RUNS) == played && Pause.open, "cancelling keeps the run");
         Do("Give up again, and confirm");
         Player.ClickButton(ButtonOf(Pause.holder, "GiveUp"));
@@ -262,6 +258,16 @@ public static partial class Chapters
         Show($"PLAYED_RUNS {played} -> {Lifetime(Achievements.Type.PLAYED_RUNS)}, STARTED_RUNS {Lifetime(Achievements.Type.STARTED_RUNS)}");
         ok &= Check(Lifetime(Achievements.Type.PLAYED_RUNS) == played + 1, "the abandoned run counts as played");
         return ok;
+    }
+
+    // Escape, the pause menu's button, then Cancel on the popup that asks first.
+    static void PauseThenCancel(string button)
+    {
+        Player.Press(Managers.INPUT.Escape);
+        Player.WaitFor(() => !Pause.inAnim);
+        Player.ClickButton(ButtonOf(Pause.holder, button));
+        Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
+        EngineHost.Step(30);
     }
 
     static UnityEngine.UI.Button ButtonOf(GameObject holder, string name) =>

@@ -282,11 +282,7 @@ public static partial class Chapters
             "a tutorial run anew; the save's counters and moon shards stay");
 
         Do("Escape, then Quit to title; think again: Cancel");
-        Player.Press(Managers.INPUT.Escape);
-        Player.WaitFor(() => !Pause.inAnim);
-        Player.ClickButton(ButtonOf(Pause.holder, "QuitToTitle"));
-        Player.ClickButton(Pause.confirmPopup.cancelButton as UnityEngine.UI.Button);
-        EngineHost.Step(30);
+        PauseThenCancel("QuitToTitle");
         Show($"Still in {Scene}: {PauseState()}");
         ok &= Check(Scene == "Tuto_Fight_1" && Pause.open, "cancelling keeps the room");
         Do("Quit to title again, and confirm");
