@@ -179,6 +179,8 @@ public static partial class Chapters
         ok &= Check(Player.WaitFor(() => recap.canvasGroup.alpha > 0.9f && recap.runRecap.text.Any(char.IsDigit), 120), "the recap shows");
         EngineHost.Step(30 * 4);
         Show($"recap: {recap.outcomeText.text}; run: {recap.runRecap.text.Replace("\n", ", ")}; damage {recap.statDamage.text}, precision {recap.statPrecision.text}, max health {recap.statMaxHealth.text}, evasion {recap.statEvasion.text}");
+        Show("recap's unlock conditions: " + string.Join(" | ", recap.questRecaps.Select(q => q.gameObject.activeSelf ? $"{q.questLabel.text}: {q.loadingBarText.text}" : "(hidden)")));
+        ok &= Check(recap.questRecaps.Count(q => q.gameObject.activeSelf) == 1, "one condition that the run moved (the Knife's damage), the other slots hidden");
         var save = Managers.S.save;
         Show($"PLAYED_RUNS {played} -> {Lifetime(Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");
         ok &= Check(Lifetime(Achievements.Type.PLAYED_RUNS) == played + 1 && save.currentRun.currentLevelIsLose, "the defeat is counted and the run flagged lost");

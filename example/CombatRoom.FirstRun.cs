@@ -62,6 +62,13 @@ public static partial class CombatRoom
         (recap.statDamage, recap.statPrecision, recap.statMaxHealth, recap.statEvasion) = (Text("Damage", rt), Text("Precision", rt), Text("MaxHealth", rt), Text("Evasion", rt));
         recap.arcanaHolder = Child("Arcana", rt);
         recap.questRecaps = new List<QuestRecap>();
+        for (int i = 0; i < 3; i++) // the right panel: an unlock condition's label over its bar
+        {
+            var slot = Child("Quest" + i, rt).gameObject.AddComponent<QuestRecap>();
+            (slot.questLabel, slot.loadingBarText) = (Text("Label", slot.transform), Text("BarText", slot.transform));
+            slot.loadingBarFill = Child("BarFill", slot.transform).gameObject.AddComponent<Image>();
+            recap.questRecaps.Add(slot);
+        }
 
         var icon = Prefab("PowerIcon").AddComponent<PowerIcon>();
         (icon.image, icon.text) = (icon.gameObject.AddComponent<Image>(), Text("Text", icon.transform));

@@ -28,9 +28,11 @@ public static partial class GameData
 
         // Starting weapons, offered three at a time by the hub's weapon altar.
         foreach (var (name, type, ammo) in new[] { ("Revolver", Power.WeaponType.Revolver, 0), ("Crossbow", Power.WeaponType.Crossbow, 1),
-                     ("Rifle", Power.WeaponType.Rifle, 3), ("Sword", Power.WeaponType.Sword, 0) })
+                     ("Rifle", Power.WeaponType.Rifle, 3), ("Sword", Power.WeaponType.Sword, 0), ("Knife", Power.WeaponType.ThrowingKnife, 0) })
             ld.allWeapons.Add(Weapon(name, type, ammo));
         defaultWeapon = ld.allWeapons[0]; // what a room equips when the run has no weapon yet
+        // The Knife's damage stays far off: every fight moves it, so the post-run recap shows its bar.
+        ld.allWeapons[4].unlockCondition = new LifetimeQuest { progressCondition = Achievements.Type.DEAL_DAMAGE, targetProgress = 500 };
 
         // Weapon upgrades (boss souls); the first level is the blacksmith's welcome gift.
         const Power.Type WUp = Power.Type.WeaponUpgrade;

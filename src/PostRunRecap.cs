@@ -65,7 +65,19 @@ public class PostRunRecap : MonoBehaviour
 
     public void InitRightPanel()
     {
-
+        // Shows the weapons' unlock conditions that this run moved and that it met or that are
+        // still to meet, one per slot in data order, each bar filling 0.5s after the one above.
+        // Slots left over are hidden.
+        List<LifetimeQuest> quests = Managers.L.data.allWeapons.Select(w => w.unlockCondition)
+            .Where(q => q.runProgress > 0 && (q.WasFulfilledThisRun() || !q.IsFulfilled())).ToList();
+        for (int i = 0; i < questRecaps.Count; i++)
+        {
+            questRecaps[i].gameObject.SetActive(i < quests.Count);
+            if (i < quests.Count)
+            {
+                questRecaps[i].SetQuest(quests[i], 1 + 0.5f * i, 2);
+            }
+        }
     }
 
     public void ClickButton()
