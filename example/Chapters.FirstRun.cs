@@ -189,6 +189,8 @@ public static partial class Chapters
         ok &= LoadedScene("Hub");
         ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.B.freeMove && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10), "the hub starts (a new run) and the hero may move");
         Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; a new run: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}; kept: moon shards {Managers.S.save.moonShards}, played runs {Lifetime(Achievements.Type.PLAYED_RUNS)}");
+        Show($"the weapon the run unlocked: {Managers.S.save.lastRunUnlockedWeapon}; unlock popup {Managers.UI.unlockPopup.uiPanel.state}");
+        ok &= Check(Managers.UI.unlockPopup.uiPanel.state == UIPanel.State.Closed, "a run that unlocked nothing: no popup");
         return ok && Check(Managers.B.isHub, "the hub is loaded");
     }
 }

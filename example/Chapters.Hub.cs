@@ -167,24 +167,56 @@ public static partial class Chapters
 
     public static bool HubWeapon()
     {
+        bool ok = OpenAltar();
+        if (!ok) return false;
+        var offered = Managers.L.offeredPowers;
+        if (firstOffer != null) ok &= Check(firstOffer.SequenceEqual(offered.Select(w => w.name)), "the run was given up in room 1: the kept weapon choice is offered again");
+        firstOffer = offered.Select(w => w.name).ToList();
+        return ok & PickWeapon(Managers.UI.powerCards[0]);
+    }
+
+    // Steps on the weapon altar's pickup and shows the weapons offered.
+    static bool OpenAltar()
+    {
         bool ok = Check(Player.WaitFor(() => UnityEngine.Object.FindObjectOfType<PowerReward>() != null), "the weapon altar placed its pickup (save.unlockWeapons > 0)");
         Do("Step on the weapon pickup");
         Player.WalkTo(CombatRoom.AltarTile);
-        ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect && Managers.UI.powerCards[0].interactible), "the weapons menu opened");
-        if (!ok) return false;
-        var offered = Managers.L.offeredPowers;
-        Show($"Weapons offered: {string.Join(", ", offered.Select(w => $"{w.name} ({w.weaponType})"))}");
-        if (firstOffer != null) ok &= Check(firstOffer.SequenceEqual(offered.Select(w => w.name)), "the run was given up in room 1: the kept weapon choice is offered again");
-        firstOffer = offered.Select(w => w.name).ToList();
-        var card = Managers.UI.powerCards[0];
+        ok &= Check(Player.WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.powerSelect
+            && Managers.UI.powerCards.All(c => c.interactible || !c.gameObject.activeInHierarchy)), "the weapons menu opened");
+        if (ok) Show($"Weapons offered: {string.Join(", ", Managers.L.offeredPowers.Select(w => $"{w.name} ({w.weaponType})"))}");
+        return ok;
+    }
+
+    static bool PickWeapon(PowerCard card)
+    {
         Do($"Point at {card.power.name} and click it");
         Player.PointAtUI(card);
         Player.ClickButton(card.button);
         var weapon = Managers.HERO.player.currentWeapon;
-        ok &= Check(weapon == card.power && Managers.S.currentRun.powers[weapon.name].level == 1, "the picked weapon is the run's weapon");
+        bool ok = Check(weapon == card.power && Managers.S.currentRun.powers[weapon.name].level == 1, "the picked weapon is the run's weapon");
         Show($"Run weapon {weapon?.name}, ammo {Managers.S.currentRun.currAmmoMax} (uses ammo: {Managers.S.currentRun.currWeaponUsesAmmo}), weapon choice kept: {string.Join(", ", SaveData.cachedWeaponSelection.Keys)}");
-        ok &= Check(Player.WaitForHeroTurn(), "the menu closed and the hero plays again");
-        return ok;
+        return ok & Check(Player.WaitForHeroTurn(), "the menu closed and the hero plays again");
+    }
+
+    // The hub after a run that unlocked a weapon: its popup, closed with OK; the altar offers that weapon.
+    public static bool HubUnlockedWeapon()
+    {
+        var popup = Managers.UI.unlockPopup;
+        bool ok = Check(Player.WaitFor(() => popup.uiPanel.state == UIPanel.State.Open), "the hub opens with the unlock popup");
+        Show($"Popup: {popup.title.text}: {popup.powerName.text} ({popup.prompt.text}); save.lastRunUnlockedWeapon {SaveData.lastRunUnlockedWeapon}, top layer {Managers.INPUT.TopLayer()?.GetType().Name}");
+        var tile = Managers.HERO.tile.pos + Vector2Int.right;
+        Do($"Click the tile {tile} behind the popup");
+        Player.PointAt(tile);
+        Player.Click();
+        EngineHost.Step(30);
+        Show($"the hero stays on {Managers.HERO.tile.pos}, the popup {popup.uiPanel.state}");
+        ok &= Check(Managers.HERO.tile.pos == tile - Vector2Int.right && popup.uiPanel.state == UIPanel.State.Open, "the popup holds the input: the hero stays");
+        Do("OK");
+        Player.ClickButton(popup.uiPanel.firstSelected.GetComponent<UnityEngine.UI.Button>());
+        ok &= Check(Player.WaitFor(() => popup.uiPanel.state == UIPanel.State.Closed) && Player.WaitForHeroTurn(), "OK closes the popup and the hero plays");
+        if (!(ok &= OpenAltar())) return false;
+        var card = Managers.UI.powerCards.FirstOrDefault(c => c.gameObject.activeInHierarchy && c.power.weaponType == SaveData.lastRunUnlockedWeapon);
+        return Check(card != null, "the altar offers the unlocked weapon") && ok & PickWeapon(card);
     }
 
     // ---------------------------------------------------------------- J06

@@ -14,6 +14,7 @@ public static partial class Chapters
     static partial void AddRunEnd(List<(string, Func<bool>)> c)
     {
         c.Add(("The run's end: merchant, evil portal, world end, World2, victory", RunToItsEnd));
+        c.Add(("Back in the hub after the win: the weapon it unlocked", HubUnlockedWeapon));
         c.Add(("The Calamity choice after a won run", CalamityChoice));
     }
 
@@ -42,6 +43,8 @@ public static partial class Chapters
                 if (Managers.PORTALS.evilPortal.isActiveAndEnabled) ok &= TakeEvilPortal();
                 else if (roomPlays.TryGetValue(Scene, out var play)) ok &= Check(play(), $"{Scene} was played to its exit");
                 else return Check(false, "a play for the room " + Scene);
+                if (Managers.L.GetRooms().Count == run.currentRoom && Player.WaitFor(() => Managers.S.save.lastRunWasVictory && Managers.UI.transition.gameObject.activeSelf))
+                    Show($"Victory: the run unlocked {run.unlockedWeapon}; the ending cutscene loads at once, the recap stays hidden (alpha {Managers.UI.postRunRecap.canvasGroup.alpha})");
             }
             ok &= Check(Player.WaitForNextScene(level), "the next scene loaded");
         }

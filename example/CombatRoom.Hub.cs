@@ -41,6 +41,7 @@ public static partial class CombatRoom
     static void BuildHub(Handles h)
     {
         var hh = hub = new HubHandles();
+        h.level.OnLevelStart.AddListener(_ => Managers.L.ShowWeaponUnlockPopup()); // after the hub's run start: the weapon the last run unlocked
         var opener = Root("MerchantOpener").AddComponent<UniversalMerchantOpener>();
         opener.upgradeData = GameData.upgradeShop;
         opener.weaponData = GameData.weaponShop;

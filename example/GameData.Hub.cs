@@ -31,7 +31,10 @@ public static partial class GameData
                      ("Rifle", Power.WeaponType.Rifle, 3), ("Sword", Power.WeaponType.Sword, 0), ("Knife", Power.WeaponType.ThrowingKnife, 0) })
             ld.allWeapons.Add(Weapon(name, type, ammo));
         defaultWeapon = ld.allWeapons[0]; // what a room equips when the run has no weapon yet
-        // The Knife's damage stays far off: every fight moves it, so the post-run recap shows its bar.
+        // The Crossbow unlocks as the last world ends, which only a won run does: LevelManager.OnWorldEnd records a weapon
+        // that its world-end counters unlock, and the next hub shows it. The Knife's damage stays far off: every fight
+        // moves it, so the post-run recap shows its bar.
+        ld.allWeapons[1].unlockCondition = new LifetimeQuest { progressCondition = Achievements.Type.FINISHED_WORLD_2, targetProgress = 1 };
         ld.allWeapons[4].unlockCondition = new LifetimeQuest { progressCondition = Achievements.Type.DEAL_DAMAGE, targetProgress = 500 };
 
         // Weapon upgrades (boss souls); the first level is the blacksmith's welcome gift.
