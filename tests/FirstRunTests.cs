@@ -142,6 +142,24 @@ public class FirstRunTests
         Assert.True(Managers.B.isHub);
     }
 
+    // The recap's right panel: a slot for the unlock condition that the run moved (the Knife's damage), none for
+    // an unmoved one (the Crossbow's world end), nor once earlier runs had met it.
+    [Fact]
+    public void J25_TheRecapShowsTheUnlockConditionsThatTheRunMoved_NotUnmovedOrMetOnes()
+    {
+        RoomFixture.Start(1, "Tuto_Fight_Death");
+        Player.FightUntilClear();
+        var recap = Managers.UI.postRunRecap;
+        Assert.True(Player.WaitFor(() => recap.canvasGroup.alpha > 0.9f, 120));
+        Player.WaitFor(() => false, 30 * 3); // the bars fill
+        var knife = GameData.levelData.allWeapons.Single(w => w.weaponType == Power.WeaponType.ThrowingKnife).unlockCondition;
+        Assert.Equal(new[] { true, false, false }, recap.questRecaps.Select(q => q.gameObject.activeSelf));
+        Assert.Equal((knife.GetDescription(), $"{knife.runProgress} / 500"), (recap.questRecaps[0].questLabel.text, recap.questRecaps[0].loadingBarText.text));
+        Managers.S.save.lifetimeAchievements.Add(Achievements.Type.DEAL_DAMAGE, 500); // as earlier runs would have left it
+        Managers.UI.ShowPostRunRecap(false);
+        Assert.All(recap.questRecaps, q => Assert.False(q.gameObject.activeSelf));
+    }
+
     // The tutorial's first room, lost: it starts again (no run counted), and its box shows again to the
     // new room's hero.
     [Fact]

@@ -96,6 +96,23 @@ public class RunEndTests
         Assert.All(Managers.U.enemies, e => Assert.Equal(MathF.Round(e.data.baseStats.maxHealth.value * 1.25f, MidpointRounding.AwayFromZero), e.GetMaxHealth()));
     }
 
+    // The weapon that the won run unlocked: the next hub's popup, OK, the altar offers it; the hub after the next run shows none.
+    [Fact]
+    public void J07_TheWonRunsUnlockedWeaponPopsUpInTheNextHubOnly()
+    {
+        Resume(GameData.W2BossLevel, 9, s =>
+        {
+            s.lifetimeAchievements.achievements[A.PLAYED_RUNS] = 1;
+            s.powers["Upgrade_WeaponAltar"] = new Save.PowerData(false, false, false, 1);
+        });
+        Assert.True(Chapters.RunToItsEnd());
+        Assert.True(Chapters.HubUnlockedWeapon());
+        Assert.Equal(("Crossbow", Power.WeaponType.Crossbow), (Managers.UI.unlockPopup.powerName.text, Managers.HERO.player.currentWeapon.weaponType));
+        SceneManager.LoadScene(CombatRoom.HubScene); // the hub again, after the run that it started
+        EngineHost.Step(30);
+        Assert.Equal((Power.WeaponType.None, UIPanel.State.Closed), (Managers.S.save.lastRunUnlockedWeapon, Managers.UI.unlockPopup.uiPanel.state));
+    }
+
     [Fact]
     public void J23_TheStockKeptInTheRunSaveIsOfferedAgainWhenTheRoomIsEnteredAgain()
     {
