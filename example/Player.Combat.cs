@@ -35,15 +35,15 @@ public static partial class Player
         return WaitForHeroTurn();
     }
 
-    // Shoots the nearest enemy in sight each turn, or waits for the next wave, until the room's
-    // quest is done (the board's free move).
+    // Shoots the nearest enemy in sight each turn, or waits for the next wave (or, out of ammo, for the
+    // reload that a turn without an attack brings), until the room's quest is done (the board's free move).
     public static bool FightThroughWaves(int maxTurns = 30)
     {
         bool ok = true;
         for (int turn = 0; turn < maxTurns && ok && !Managers.B.freeMove; turn++)
         {
             var enemy = NearestEnemy();
-            ok = enemy != null ? Shoot(enemy) : WaitTurn();
+            ok = enemy != null && !Managers.HERO.player.OutOfAmmo() ? Shoot(enemy) : WaitTurn();
             Chapters.Show($"[phase {Managers.U.currentPhase}] {Chapters.Board()}; {Managers.L.mainQuest.remainingProgress} to go");
         }
         return Managers.B.freeMove;
