@@ -185,6 +185,8 @@ public static partial class Chapters
         ok &= Check(Player.WaitFor(() => recap.canvasGroup.alpha > 0.9f && recap.runRecap.text.Any(char.IsDigit), 120), "the recap shows");
         EngineHost.Step(30 * 4);
         Show($"recap: {recap.outcomeText.text}; run: {recap.runRecap.text.Replace("\n", ", ")}; damage {recap.statDamage.text}, precision {recap.statPrecision.text}, max health {recap.statMaxHealth.text}, evasion {recap.statEvasion.text}");
+        Show("recap's unlock conditions: " + string.Join(" | ", recap.questRecaps.Select(q => q.gameObject.activeSelf ? $"{q.questLabel.text}: {q.loadingBarText.text}" : "(hidden)")));
+        ok &= Check(recap.questRecaps.Count(q => q.gameObject.activeSelf) == 1, "one condition that the run moved (the Knife's damage), the other slots hidden");
         var save = Managers.S.save;
         Show($"PLAYED_RUNS {played} -> {Lifetime(Achievements.Type.PLAYED_RUNS)}; run lost: {save.currentRun.currentLevelIsLose}; last run won: {save.lastRunWasVictory}");
         ok &= Check(Lifetime(Achievements.Type.PLAYED_RUNS) == played + 1 && save.currentRun.currentLevelIsLose, "the defeat is counted and the run flagged lost");
@@ -193,6 +195,8 @@ public static partial class Chapters
         ok &= LoadedScene("Hub");
         ok &= Check(Player.WaitFor(() => Player.HeroAwaitsInput || Managers.B.freeMove && Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10), "the hub starts (a new run) and the hero may move");
         Show($"hub: isHub {Managers.B.isHub}, fight {Managers.B.enableFight}; a new run: room {Managers.S.currentRun.currentRoom}, coins {Managers.S.currentRun.coins}, HP {Managers.HERO.currentHealth}/{Managers.HERO.GetMaxHealth()}; kept: moon shards {Managers.S.save.moonShards}, played runs {Lifetime(Achievements.Type.PLAYED_RUNS)}");
+        Show($"the weapon the run unlocked: {Managers.S.save.lastRunUnlockedWeapon}; unlock popup {Managers.UI.unlockPopup.uiPanel.state}");
+        ok &= Check(Managers.UI.unlockPopup.uiPanel.state == UIPanel.State.Closed, "a run that unlocked nothing: no popup");
         return ok && Check(Managers.B.isHub, "the hub is loaded");
     }
 }
