@@ -129,9 +129,12 @@ namespace UnityEngine.SceneManagement
             }
         }
 
+        // As the engine unloads a scene: every object is deactivated (OnDisable) before any is destroyed (OnDestroy).
         static void DestroyRoots(SceneData sd)
         {
-            foreach (var go in new Scene(sd).GetRootGameObjects()) EngineCore.DestroyNow(go);
+            var roots = new Scene(sd).GetRootGameObjects();
+            foreach (var go in roots) if (go.activeInHierarchy) EngineCore.Deactivate(go);
+            foreach (var go in roots) EngineCore.DestroyNow(go);
         }
 
         static void Unload(SceneData sd)
