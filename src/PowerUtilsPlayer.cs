@@ -364,6 +364,10 @@ public static class PowerUtilsPlayer
         Managers.HERO.player.currentOwlCount = Mathf.Min(Managers.HERO.player.currentOwlCount + 1, Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.MaxOwlCount));
         TrySpawnOwl(Managers.HERO.player);
         
+        // This attack joins the combo once its damage is dealt: it was computed with the count from
+        // before it (the first attack gives zero), and the next preview reads the raised one.
+        Managers.HERO.player.currentConsecutiveAttackCount++;
+        
         // The list cached at OnAttackTry is replayed on the tile when its entity is gone.
         if (target.damageableEntity == null)
         {
