@@ -466,4 +466,45 @@ public static partial class Chapters
         Check(player.currentOwlCount == max - 1 && player.spawnedOwls.Count == max - 1, "a move takes one owl away");
         return Check(ok, "the hero got its turn back after each action");
     }
+
+    // J19, consecutive attacks (a chapter of its own, after the owls): momentum, given through the
+    // cheat menu, adds one damage per consecutive attack of the hero, none on the first, and a move
+    // ends the combo; its icon counts the attacks that add. The target is a crusher of the
+    // tutorial's last room, with the cheat menu's "Enemies don't play" on: it outlasts the shots.
+    public static bool Combo()
+    {
+        Game.Boot(1, "Tuto_Fight_Death");
+        var (player, crusher) = (CombatRoom.current.hero.player, CombatRoom.current.units["Crusher2"]);
+        bool ok = Player.WaitForHeroTurn();
+        GivePowers(GameData.momentum);
+        Do("Cheat menu: Enemies don't play");
+        Player.SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+        Player.SetToggle(Player.CheatToggle("Enemies don't play"), true);
+        Player.Press(Managers.INPUT.Cancel); // the panel closes
+        var icon = Managers.UI.hUD.powerIconHolder.GetComponentsInChildren<PowerIcon>().Single(i => i.power == GameData.momentum);
+        int dealt = 0;
+        player.unit.OnAttackImpact.AddListener(h => dealt += h.totalDamage);
+        string Multiplier() => System.Text.RegularExpressions.Regex.Replace(icon.text.text, "<.*?>", ""); // as it reads, without its size tags
+        string Count() => $"consecutive attacks {player.currentConsecutiveAttackCount}, the icon's multiplier {Multiplier()}";
+        Show(Count());
+        var bonuses = new List<int>();
+        for (int shot = 1; ok && shot <= 4; shot++)
+        {
+            if (shot == 4)
+            {
+                ok &= Walk(player.unit.tile.pos + new Vector2Int(1, 0));
+                Show("after the move: " + Count());
+                Check(player.currentConsecutiveAttackCount == 1 && Multiplier() == "0", "a move ends the combo");
+            }
+            var hit = Player.AimAt(crusher);
+            int bonus = hit.damages.Where(d => d.source == AttackUtils.DamageSource.Power).Sum(d => d.amount);
+            dealt = 0;
+            ok &= Player.Shoot(crusher);
+            Show($"previewed {hit.totalDamage}, the combo's {bonus}; dealt {dealt}; {Count()}");
+            Check(dealt == hit.totalDamage, "the damage dealt is the previewed one");
+            bonuses.Add(bonus);
+        }
+        return Check(bonuses.SequenceEqual(new[] { 0, 1, 2, 0 }), "the bonus grows with each shot and is none after the move")
+            & Check(ok, "the hero got its turn back after each action");
+    }
 }

@@ -19,6 +19,7 @@ public static partial class Chapters
         AddMeta(c);
         c.Add(("A combat room: move, shoot, wait", FirstFight));
         c.Add(("A run's fight with its powers: the turret's owls come with the hero's attacks", Owls));
+        c.Add(("A run's fight with its powers: consecutive attacks hit harder, until a move", Combo));
         return c;
     }
 

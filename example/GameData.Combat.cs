@@ -11,7 +11,7 @@ public static partial class GameData
     public static UnitData raider, skeleton, sentry, boss;
     public static QuestData waves, tideQuest, killBoss;
     public static BossData bossData;
-    public static Power powderKeg, duelist, fireRounds, turret;
+    public static Power powderKeg, duelist, fireRounds, turret, momentum;
 
     static partial void FillCombat()
     {
@@ -118,5 +118,21 @@ public static partial class GameData
         powerData.TurretOwlProjectile = AssetPrefab("TurretOwlProjectile").AddComponent<Projectile>();
         powerData.TurretOwlProjectile.speed = 10;
         powerData.TurretOwlProjectile.bullet = Child("Bullet", powerData.TurretOwlProjectile.transform);
+
+        // Momentum: one more damage per consecutive attack (the first gives none; a move ends the
+        // combo). Its icon shows its x times the consecutive attacks. A tag that no power gives, as
+        // the turret's: only the cheat menu's list gives it.
+        momentum = PowerOf("Momentum", Power.Type.MinorPower);
+        momentum.requestTag = "Combo";
+        (momentum.baseX, momentum.powerTextDisplay, momentum.hudMultiplier) = (1, Power.HUDPowerTextDisplay.XTimes, Power.HUDMultiplier.ConsecutiveAttacks);
+        momentum.gameObject.AddComponent<PowerEffectConditionalBonus>().conditionalEffect = new ConditionalEffectPower
+        {
+            condition = ConditionalEffectPower.EffectCondition.NoCondition,
+            bonusType = ConditionalEffectPower.EffectBonus.Damage,
+            amountVariable = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSECUTIVE_ATTACKS, dynamicFactor = 1 },
+            conditionThreshold = new PowerEffect.Variable(), damageTypeVariable = new PowerEffect.VariableType { type = PowerEffect.VariableType.Type.CONSTANT, value = "base" },
+        };
+        momentum.Bake();
+        levelData.allMinorPowers.Add(momentum);
     }
 }
