@@ -137,4 +137,23 @@ public class CombatTests
         Assert.Equal(1, player.currentOwlCount);
         Assert.Single(player.spawnedOwls);
     }
+
+    [Fact]
+    public void J19_TheBonusGrowsOverConsecutiveAttacksAndAMoveEndsIt()
+    {
+        Game.Boot(1, "Tuto_Fight_Death");
+        var (hero, crusher) = (CombatRoom.current.hero, CombatRoom.current.units["Crusher2"]);
+        Assert.True(Player.WaitForHeroTurn());
+        GameData.momentum.ActivateWithMinQuality(); // the run holds momentum
+        Managers.S.cheats.enemiesDontPlay = true; // the crushers (30 HP) stay put
+        var bonuses = new List<int>();
+        for (int shot = 0; shot < 4; shot++)
+        {
+            if (shot == 3) Assert.True(Player.WalkTo(hero.tile.pos + new Vector2Int(1, 0)) && Player.WaitForHeroTurn());
+            bonuses.Add(Player.AimAt(crusher).damages.Where(d => d.source == AttackUtils.DamageSource.Power).Sum(d => d.amount));
+            Player.Click();
+            Assert.True(Player.WaitForHeroTurn());
+        }
+        Assert.Equal(new[] { 0, 1, 2, 0 }, bonuses); // one per attack before it in the combo, hit or missed
+    }
 }
