@@ -267,6 +267,12 @@ public static partial class CombatRoom
         var heart = Prefab("Heart").AddComponent<HeartHPIcon>();
         heart.heartImage = heart.gameObject.AddComponent<Image>();
         hud.hpHeartPrefab = heart.gameObject;
+        // The lifetime unlock banner: its label and the group it fades; the holder lists the newest first.
+        hud.lifetimeAchievementsHolder = Child("LifetimeAchievements", ht);
+        var banner = Prefab("LifetimeAchievement").AddComponent<LifetimeAchievementVisuals>();
+        banner.labelText = Text("Label", banner.transform);
+        banner.canvasGroup = banner.gameObject.AddComponent<CanvasGroup>();
+        hud.lifetimeAchievementVisualsPrefab = banner;
 
         // Prefabs the UI instantiates: the floating text and the enemy info box.
         var feedback = Prefab("TextFeedback").AddComponent<TextFeedback>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Renrovio.CoolUtils;
 using static Managers;
 
@@ -22,6 +23,8 @@ public static class AchievementUtils {
 	/// </summary>
 	public static void AddToAchievement( this SaveManager s, Achievements.Type type, int value ) {
 		if( s == null ) return;
+		// Before the add: each weapon whose unlock condition this add meets gets its banner, where a HUD is up.
+		if( UI?.hUD != null ) L.data.allWeapons.Where( w => w.unlockCondition.progressCondition == type && w.unlockCondition.IsNotFulfilledButWouldBeWith( value ) ).ForEach( w => UI.hUD.CompleteLifetimeAchievement( w.displayName ) );
 		s.save?.lifetimeAchievements?.Add( type, value );
 		s.currentRun?.achievements?.Add( type, value );
 

@@ -28,6 +28,22 @@ public class MetaTests
         Assert.Equal(new[] { "ACH_FIRST_KILL" }, Chapters.Unlocked());
     }
 
+    // The Knife unlocks at DEAL_DAMAGE 500: the add that meets it shows its banner on the HUD, which fades out by itself.
+    [Fact]
+    public void J29_TheAddThatMeetsAWeaponsUnlockConditionShowsItsBannerOnce()
+    {
+        RoomFixture.Start();
+        var holder = Managers.UI.hUD.lifetimeAchievementsHolder;
+        Managers.S.AddToAchievement(Achievements.Type.DEAL_DAMAGE, 499);
+        Assert.Equal(0, holder.childCount);
+        Managers.S.AddToAchievement(Achievements.Type.DEAL_DAMAGE, 1);
+        Managers.S.AddToAchievement(Achievements.Type.DEAL_DAMAGE, 1);
+        EngineHost.Step(30);
+        Assert.Equal(new[] { "Knife" }, holder.GetComponentsInChildren<LifetimeAchievementVisuals>().Select(b => b.labelText.text));
+        EngineHost.Step(30 * 7);
+        Assert.Equal(0, holder.childCount);
+    }
+
     [Fact]
     public void J30_TheHerosDeathPostsTheLevelRunAndRunDurationForms()
     {
