@@ -18,6 +18,7 @@ public static partial class Chapters
         c.Add(("Meta: the cheat menu, and the time-to-kill test room", CheatsAndPlaytest));
         c.Add(("Meta: achievements and lifetime stats; the cheat that erases them", AchievementsAndStats));
         c.Add(("Meta: the hero dies (F6): the forms of a defeat, and all the forms received", DefeatForms));
+        c.Add(("Meta: a second win through the cheat menu: FINISHED_WORLD_2 again, no second unlock banner", SecondWin));
         c.Add(("Meta: a demo build's last room, the demo end screen, wishlist and Discord", DemoEnd));
     }
 
@@ -269,6 +270,42 @@ public static partial class Chapters
             GameData.content = BuildData.ContentContext.Full;
             Game.Restart(CombatRoom.SceneName);
         }
+    }
+
+    // ---------------------------------------------------------------- J29
+    // A second win through the cheat menu (the run's last room, move everywhere, open portal): the win adds
+    // FINISHED_WORLD_2 again, but the Crossbow's unlock condition is met already, so its HUD banner does not show again.
+    public static bool SecondWin()
+    {
+        InARoom();
+        WaitFor(() => !Managers.UI.transition.gameObject.activeSelf); // the hub's arrival fade
+        var menu = Managers.UI.cheatMenu;
+        var last = Managers.L.GetRooms().Last().DisplayName();
+        Do($"Open the cheat menu, \"Go to room\", click the last room ({last}), Cancel");
+        SetToggle(menu.cheatToggle, true);
+        Cheat("Go to room");
+        bool ok = Check(ClickCheatListed(last), "the run's rooms are listed");
+        ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && Managers.UI.cheatMenu != menu && Managers.B != null), "the last room loads");
+        Press(Managers.INPUT.Cancel);
+        ok &= WaitForHeroTurn();
+        Do("Open the cheat menu, tick \"Move everywhere\", Cancel, wait a turn; open it again, click \"Open portal\", Cancel");
+        SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+        SetToggle(CheatToggle("Move everywhere"), true);
+        Press(Managers.INPUT.Cancel);
+        PressWait();
+        ok &= WaitForHeroTurn();
+        SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+        Cheat("Open portal");
+        Press(Managers.INPUT.Cancel);
+        int before = Lifetime(Achievements.Type.FINISHED_WORLD_2);
+        var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        var holder = Managers.UI.hUD.lifetimeAchievementsHolder;
+        ok &= ClearAndLeave() & Check(WaitFor(() => Lifetime(Achievements.Type.FINISHED_WORLD_2) == before + 1), "the win adds FINISHED_WORLD_2");
+        EngineHost.Step(15); // a banner would show its label by now
+        Show($"Victory: FINISHED_WORLD_2 {before} -> {Lifetime(Achievements.Type.FINISHED_WORLD_2)}, the Crossbow unlocked already: {holder.childCount} banner(s) on the HUD");
+        ok &= Check(holder.childCount == 0, "no second banner for a condition already met");
+        ok &= Check(WaitForNextScene(level), "the ending cutscene loaded") && SkipCutscene();
+        return ok & Check(WaitForNextScene(UnityEngine.Object.FindObjectOfType<LevelManager>()) && Scene == CombatRoom.HubScene, "the won run ends in the hub");
     }
 
     // ---------------------------------------------------------------- the forms service

@@ -44,7 +44,10 @@ public static partial class Chapters
                 else if (roomPlays.TryGetValue(Scene, out var play)) ok &= Check(play(), $"{Scene} was played to its exit");
                 else return Check(false, "a play for the room " + Scene);
                 if (Managers.L.GetRooms().Count == run.currentRoom && Player.WaitFor(() => Managers.S.save.lastRunWasVictory && Managers.UI.transition.gameObject.activeSelf))
+                {
                     Show($"Victory: the run unlocked {run.unlockedWeapon}; the ending cutscene loads at once, the recap stays hidden (alpha {Managers.UI.postRunRecap.canvasGroup.alpha})");
+                    ok &= UnlockBanner(run.unlockedWeapon);
+                }
             }
             ok &= Check(Player.WaitForNextScene(level), "the next scene loaded");
         }
@@ -52,6 +55,24 @@ public static partial class Chapters
         Show("Lifetime: " + Lifetimes(new[] { A.WIN_RUNS, A.PLAYED_RUNS, A.FINISHED_WORLD_1, A.FINISHED_WORLD_2, A.REACHED_HELL, A.FINISHED_HELL }.Concat(wonWith).ToArray()));
         Show($"Last run was a victory: {Managers.S.save.lastRunWasVictory}; a weapon that the world ends unlocked: {Managers.S.currentRun.unlockedWeapon}");
         return Check(ok && (Scene == CombatRoom.HubScene || Scene == CreditsScene && Lifetime(A.PLAYED_RUNS) == 1), "the won run ends in the hub (in the credits after a first run's win)");
+    }
+
+    // J29: the win's FINISHED_WORLD_2 met the weapon's unlock condition: its banner on the HUD, newest first, its label shown
+    // as it slides in; none for the counters that met nothing. The room leaves for the ending cutscene at once.
+    static bool UnlockBanner(Power.WeaponType unlocked)
+    {
+        var holder = Managers.UI.hUD.lifetimeAchievementsHolder;
+        var banner = holder.childCount > 0 ? holder.GetChild(0).GetComponent<LifetimeAchievementVisuals>() : null;
+        float met = Time.time;
+        Player.WaitFor(() => banner == null || banner.labelText.text != "", 30);
+        if (!Check(banner != null, "a banner shows on the HUD")) return false;
+        var knife = Managers.L.data.allWeapons.Find(w => w.weaponType == Power.WeaponType.ThrowingKnife).unlockCondition;
+        Show($"HUD banner, {holder.childCount} in its holder: \"{banner.labelText.text}\", sliding in (alpha {banner.canvasGroup.alpha:0.00}), as FINISHED_WORLD_2 went to {Lifetime(A.FINISHED_WORLD_2)}; "
+             + $"none for the win's WIN_RUNS {Lifetime(A.WIN_RUNS)}, PLAYED_RUNS {Lifetime(A.PLAYED_RUNS)} or the run's DEAL_DAMAGE {Lifetime(A.DEAL_DAMAGE)} (the Knife's {knife.targetProgress} unmet)");
+        bool ok = Check(holder.childCount == 1 && banner.labelText.text == Managers.L.data.allWeapons.Find(w => w.weaponType == unlocked).displayName, "one banner, with the unlocked weapon's name");
+        Player.WaitFor(() => banner == null, 30 * 6);
+        Show($"{Time.time - met:0.0} s later: no banner; it went with the boss room's HUD as {Scene} loaded, before its own fade-out at 5 s");
+        return ok & Check(banner == null, "the banner is gone a few seconds later");
     }
 
     static bool SkipCutscene()
