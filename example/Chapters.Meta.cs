@@ -222,23 +222,12 @@ public static partial class Chapters
             Show($"Minor powers the demo may give: {string.Join(", ", L.data.allMinorPowers.Where(p => p.CanActivate()).Select(p => p.name))}; hidden in the demo: {string.Join(", ", hidden.Select(p => p.name))}");
             ok &= Check(hidden.All(p => !p.CanActivate()), "powers hidden in the demo are never given");
 
-            Do("Open the cheat menu, \"Go to room\", click the last room");
-            SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            Cheat("Go to room");
-            var last = L.GetRooms().Last().DisplayName();
-            ok &= Check(ClickCheatListed(last), "the demo's rooms are listed");
-            ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && !Managers.UI.cheatMenu.cheatsPanel.activeSelf && Managers.S.currentRun.currentRoom == 2 && Managers.B != null), "the last room loads");
-            Press(Managers.INPUT.Cancel);
-            ok &= WaitForHeroTurn();
+            ok &= GoToLastRoom() && Check(Managers.S.currentRun.currentRoom == 2, "the demo's last room is its second");
             Show($"Room {Managers.S.currentRun.currentRoom} of {Managers.L.GetRooms().Count}: the run is over when it is left ({Managers.L.RunIsOver()})");
 
             var portal = Managers.PORTALS.singlePortal;
             Do($"Tick \"Move everywhere\", Cancel, wait a turn, walk onto the portal at {portal.tile.pos}");
-            SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-            SetToggle(CheatToggle("Move everywhere"), true);
-            Press(Managers.INPUT.Cancel);
-            PressWait();
-            ok &= WaitForHeroTurn();
+            ok &= MoveEverywhere();
             PointAt(portal.tile.pos);
             Click();
             ok &= Check(WaitForHeroTurn() && Managers.HERO.tile == portal.tile, "the hero stands on the portal");
@@ -279,21 +268,9 @@ public static partial class Chapters
     {
         InARoom();
         WaitFor(() => !Managers.UI.transition.gameObject.activeSelf); // the hub's arrival fade
-        var menu = Managers.UI.cheatMenu;
-        var last = Managers.L.GetRooms().Last().DisplayName();
-        Do($"Open the cheat menu, \"Go to room\", click the last room ({last}), Cancel");
-        SetToggle(menu.cheatToggle, true);
-        Cheat("Go to room");
-        bool ok = Check(ClickCheatListed(last), "the run's rooms are listed");
-        ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && Managers.UI.cheatMenu != menu && Managers.B != null), "the last room loads");
-        Press(Managers.INPUT.Cancel);
-        ok &= WaitForHeroTurn();
+        bool ok = GoToLastRoom();
         Do("Open the cheat menu, tick \"Move everywhere\", Cancel, wait a turn; open it again, click \"Open portal\", Cancel");
-        SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
-        SetToggle(CheatToggle("Move everywhere"), true);
-        Press(Managers.INPUT.Cancel);
-        PressWait();
-        ok &= WaitForHeroTurn();
+        ok &= MoveEverywhere();
         SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
         Cheat("Open portal");
         Press(Managers.INPUT.Cancel);
@@ -306,6 +283,30 @@ public static partial class Chapters
         ok &= Check(holder.childCount == 0, "no second banner for a condition already met");
         ok &= Check(WaitForNextScene(level), "the ending cutscene loaded") && SkipCutscene();
         return ok & Check(WaitForNextScene(UnityEngine.Object.FindObjectOfType<LevelManager>()) && Scene == CombatRoom.HubScene, "the won run ends in the hub");
+    }
+
+    // The cheat menu's "Go to room", its list's last room, then Cancel once that room has loaded.
+    static bool GoToLastRoom()
+    {
+        var menu = Managers.UI.cheatMenu;
+        var last = Managers.L.GetRooms().Last().DisplayName();
+        Do($"Open the cheat menu, \"Go to room\", click the last room ({last}), Cancel");
+        SetToggle(menu.cheatToggle, true);
+        Cheat("Go to room");
+        bool ok = Check(ClickCheatListed(last), "the run's rooms are listed");
+        ok &= Check(WaitFor(() => Managers.UI?.cheatMenu != null && Managers.UI.cheatMenu != menu && Managers.B != null), "the last room loads");
+        Press(Managers.INPUT.Cancel);
+        return ok & WaitForHeroTurn();
+    }
+
+    // The cheat menu's "Move everywhere" ticked, the menu closed, a turn waited.
+    static bool MoveEverywhere()
+    {
+        SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
+        SetToggle(CheatToggle("Move everywhere"), true);
+        Press(Managers.INPUT.Cancel);
+        PressWait();
+        return WaitForHeroTurn();
     }
 
     // ---------------------------------------------------------------- the forms service
