@@ -361,9 +361,9 @@ public class TileChoice
     private float OnPathToHeroSelector(Tile tile, Unit unit)
     {
         if (AIPatternMakerUtils.currBestPathToHero == null || AIPatternMakerUtils.currBestPathToHero.IsEmpty() || !AIPatternMakerUtils.currBestPathToHero.Contains(tile)) {
-            // Tiles off the path score -1, which is lower than any path index, so the lowest-value
-            // pick takes them ahead of every path tile.
-            return -1;
+            // Tiles off the path score past every path index in the selector's direction, so the
+            // lowest-value pick takes every path tile ahead of them, reversed or not.
+            return float.MaxValue.NegativeIf(selector.reversed);
         }
         return AIPatternMakerUtils.currBestPathToHero.IndexOf(tile);
     }
