@@ -92,6 +92,7 @@ public class AIInfoBox : AnchoredUI
     {
         isHovered = false;
         hasLostHp = false;
+        StopBlinkingDamage();
         isBlinking = false;
         // The cast sprite set in the prefab is captured once as the default, so a reused box can
         // restore it before choosing a per-entity icon.
