@@ -259,7 +259,8 @@ public static class AttackUtils {
         if (target.HasCoverFrom(a.source))
             res += Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.PrecisionIfCovered);
         
-        res += Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.PrecisionIfFlanking);
+        if (!target.HasCoverFrom(a.source))
+            res += Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.PrecisionIfFlanking);
         
         if (PowerUtilsPlayer.HasTurretPrecisionBonus(Managers.HERO.player, target))
             res += Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.TurretPrecision);
