@@ -55,6 +55,11 @@ public static class AttackUtilsPlayer
 
         if (darkness != null)
         {
+            if (Managers.UI.darknessWarning != null)
+            {
+                Managers.UI.darknessWarning.FadeOut();
+            }
+
             Managers.UI.darknessWarning = TextFeedback.NewPermanent()
                 .Init(darkness.tile, Managers.U.data.darknessFeedbackText.GetLocalizedString(),
                     TextFeedback.Color.BLACK);
@@ -94,6 +99,8 @@ public static class AttackUtilsPlayer
         if (target.GetTile().HasCoverFrom(Managers.HERO) &&
             Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.DamageFromCover) > 0)
         {
+            if (aimFromCoverFX != null)
+                Object.Destroy(aimFromCoverFX);
             aimFromCoverFX = Object.Instantiate(Managers.U.aimFromCoverPrefab, Managers.HERO.chest, Quaternion.identity,
                 Managers.HERO.transform);
             Managers.HERO.TweenMaterialParamTo("_isShadow", 1, 0.25f);
@@ -101,6 +108,8 @@ public static class AttackUtilsPlayer
 
         if (Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.PrecisionIfFlanking) > 0)
         {
+            if (flankingPrecision != null)
+                Object.Destroy(flankingPrecision);
             flankingPrecision = Object.Instantiate(Managers.U.flankingPrecisionPrefab,
                 Managers.HERO.transform.position.AddY(0.2f), Quaternion.Euler(90, 0, 0), Managers.B.VFXHolder);
             if (target.GetTile().HasCoverFrom(Managers.HERO))
@@ -211,14 +220,16 @@ public static class AttackUtilsPlayer
         Managers.HERO.TweenMaterialParamTo("_isShadow", 0, 0.25f);
         if (aimFromCoverFX != null)
         {
-            // Each FX is faded or shrunk over one second, then destroyed. The static field still
-            // holds the reference until the next enable.
+            // Each FX is faded or shrunk over one second, then destroyed. The static field is
+            // cleared once the fade starts.
             aimFromCoverFX.TweenAlphaTo(0, 1, Style.EASE).ThenDestroy(aimFromCoverFX);
+            aimFromCoverFX = null;
         }
 
         if (flankingPrecision != null)
         {
             flankingPrecision.ScaleTo(Vector3.zero, 1, Style.EASE).ThenDestroy(flankingPrecision);
+            flankingPrecision = null;
         }
         
         if(Managers.HERO.player.bullseyeFX)
@@ -295,8 +306,8 @@ public static class AttackUtilsPlayer
             // Entities with no player hit fall back to the total followed by the generic damage
             // icon.
             damagePreviewStringSimpler.TryAdd(d.Key, d.Value + Utils.iconDamage);
-            // Assumes every entity in the totals has an info box. A null box here throws.
-            d.Key.TryGetInfoBox().StartBlinkingDamage(d.Value, damagePreviewStringSimpler[d.Key]);
+            // Entities in the totals without an info box are skipped for blinking.
+            d.Key.TryGetInfoBox()?.StartBlinkingDamage(d.Value, damagePreviewStringSimpler[d.Key]);
             d.Key.SetPreviewedDamage(d.Value);
         });
     }
