@@ -380,7 +380,7 @@ public class BoardManager : MonoBehaviour
     /// </summary>
     public EventTrigger CreateRewardWherePossible(EventTrigger prefab, Tile tile)
     {
-        Tile target = tile.uniqueTrigger == null? tile : tile.AdjacentTiles().First(t => t.IsFree() && t.uniqueTrigger == null);
+        Tile target = tile.uniqueTrigger == null? tile : tile.AdjacentTiles().FirstOrDefault(t => t.IsFree() && t.uniqueTrigger == null);
         if (target != null)
         {
             var reward = Instantiate(prefab, target.highPos, Quaternion.identity, interactiblesHolder);
