@@ -66,6 +66,7 @@ public class ButtonMenuTitle : MonoBehaviour, IPointerEnterHandler, IPointerExit
   /// Deselect runs first so the highlight lines are hidden before the click action changes screens.
   /// </summary>
   public void Submit() {
+    if (!active) return;
     Deselect();
     OnClick.Invoke();
   }
