@@ -201,6 +201,7 @@ public class Cover : MonoBehaviour {
             isBlinking = false;
             then?.Invoke();
         }).OnKill(() => {
+            if (!isBlinking) return;
             isBlinking = false;
             then?.Invoke();
         });;
