@@ -122,6 +122,7 @@ public class CursorManager : MonoBehaviour
 		SetCursor(null, true);
 		ResetOSCursor();
 		SetOSCursorVisible(false);
+		previousCursorType = CursorType.None;
 	}
 
 	public void UpdateCursor(bool force = false)
