@@ -52,12 +52,13 @@ public class DarknessArea : MonoBehaviour, ITurnBaseEntity {
             // With dissipateDefinitely, the area leaves the tile at once. The object is destroyed
             // half a second later.
             this.Wait(0.5f, () => {
-                Destroy(gameObject);
+                Destroy();
             });
         }
     }
 
     public void Destroy() {
+        Managers.U.otherTurnEntitiesWaitingForTurn.Remove(this);
         Managers.U.otherTurnEntities.Remove(this);
         Destroy(gameObject);
     }
