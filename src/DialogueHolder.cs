@@ -163,10 +163,12 @@ public class DialogueHolder : MonoBehaviour
             if (!data.onDialogueAddMilestoneTag.IsEmpty())
                 Managers.S.save.lifetimeAchievements.milestoneTags.AddUnique(data.onDialogueAddMilestoneTag);
 
-            // An empty dialogue exits at once; Close does nothing while the box is not open.
+            // An empty dialogue exits at once: the pause it just requested is released, and it ends
+            // a frame later, once the caller's OnDialogueEnd listeners are in place.
             if (currentDialogueData.dialogueLines.Count == 0)
             {
-                Close();
+                Managers.L.RequestResume();
+                this.WaitOneFrame(EndDialogue);
                 return;
             }
 
