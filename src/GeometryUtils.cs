@@ -35,7 +35,7 @@ public static class GeometryUtils {
     /// <summary>
     /// Squared distance skips the square root when only comparing, e.g. (0,0) to (3,4) is 25.
     /// </summary>
-    public static float SqrDistanceTo(this Tile tile, Tile other) {return tile == null ? Mathf.Infinity : (other.pos-tile.pos).sqrMagnitude;}
+    public static float SqrDistanceTo(this Tile tile, Tile other) {return tile == null || other == null ? Mathf.Infinity : (other.pos-tile.pos).sqrMagnitude;}
     public static float SqrDistanceTo(this Unit unit, Tile tile) {return tile == null ? Mathf.Infinity : (tile.pos - unit.tile.pos).sqrMagnitude;}
     public static float SqrDistanceTo(this ITargetableEntity entity, Tile tile) {return tile == null ? Mathf.Infinity : (tile.pos - entity.GetTile().pos).sqrMagnitude;}
     public static float SqrDistanceTo(this IDamageableEntity entity, Tile tile) {return tile == null ? Mathf.Infinity : (tile.pos - entity.GetTile().pos).sqrMagnitude;}
@@ -164,6 +164,7 @@ public static class GeometryUtils {
         // The column range uses the radius rounded up while heights get the exact value, e.g. 1.5
         // scans columns -2..2.
         for (int x = -roundedRadius; x <= roundedRadius; x++) {
+            if (Mathf.Abs(x) > radius) continue;
             List<int> heights = func(x, radius);
             if (heights == null) continue;
             for (int i = 0; i < heights.Count; i++) {
