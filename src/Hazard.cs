@@ -324,7 +324,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
         // finishes the turn.
         impactSent = 0;
         
-        if (hazardStartPrefabOnlyInCenterTile)
+        if (hazardStartPrefabOnlyInCenterTile || hazardStartPrefab == null)
         {
             HazardStartFeedbackOnTile(tile);
         }
@@ -530,8 +530,7 @@ public class Hazard : MonoBehaviour, ITargetableEntity
             }
             else
             {
-                // With no start prefab, centre-only mode still hits the whole area once per call,
-                // so calling it for every AOE tile multiplies the impacts.
+                // With no start prefab, the one call from the centre hits the whole area at once.
                 impactSent += GetHazardAOE().Count;
                 GetHazardAOE().ForEach(HazardImpactFeedbackOnTile);
             }
