@@ -90,6 +90,7 @@ public class InRunItem : MonoBehaviour {
 
     //CHANGE ITEM ICON values
     public void SetPrice(float basePrice) {
+	    price = Mathf.CeilToInt(basePrice);
 	    priceText.text = basePrice.ToString();
     }
 
