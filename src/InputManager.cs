@@ -242,6 +242,7 @@ public class InputManager : MonoBehaviour
                 if (controlScheme == ControlScheme.Mouse) return false;
 
                 SetPointerMode(true);
+                pointerIsWakingUp = false;
                 return true;
             }
             
@@ -337,7 +338,7 @@ public class InputManager : MonoBehaviour
                 
                 // While the pan modifier is held, move input pans the camera instead of moving.
                 if (panCameraEnabler)TopLayer()?.PanCamera(value);
-                else SetMove(context);
+                if (!panCameraEnabler || context.canceled) SetMove(context);
             }
             public void Submit(InputAction.CallbackContext context)
             {
