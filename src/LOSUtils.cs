@@ -157,10 +157,10 @@ public static class LOSUtils {
 		var line = new List<Tile>(tiles.Count);
 		var wasABlocker = false;
 		foreach (var t in tiles) {
-			if (t.seeThrough) line.Add(t);
+			if (t.seeThrough && !wasABlocker) line.Add(t);
 			else {
-				// The first blocker is kept as visible; the second ends the line, so a wall face
-				// can be seen but not through.
+				// The first blocker is kept as visible; any tile after it ends the line, so a wall
+				// face can be seen but not through.
 				if (wasABlocker) break;
 				line.Add(t);
 				wasABlocker = true;
