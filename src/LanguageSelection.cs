@@ -36,7 +36,7 @@ public class LanguageSelection : MonoBehaviour
                 clone.GetComponent<ButtonMenuTitle>().menuLanguage = this;
                 // Each locale's name is looked up in that same locale, so each option shows in its
                 // own language.
-                clone.GetComponent<TMP_Text>().text = LocalizationSettings.StringDatabase.GetLocalizedString(localeNames.TableEntryReference, l);
+                clone.GetComponent<TMP_Text>().text = LocalizationSettings.StringDatabase.GetLocalizedString(localeNames.TableReference, localeNames.TableEntryReference, l);
             }
             );
         }
