@@ -91,7 +91,9 @@ public class LevelManager : MonoBehaviour
    public static LevelManager instance
    {
       // This lazy lookup lets callers reach the instance before Awake has run on it.
-      get { return _instance ?? (_instance = FindObjectOfType<LevelManager>()); }
+      // A destroyed instance reads as null, so the scene is searched again; a scene without one
+      // (the credits) keeps the last, for CreditScroll.Finish.
+      get { return _instance != null ? _instance : (_instance = FindObjectOfType<LevelManager>() ?? _instance); }
    }
 
    public void Awake()
@@ -791,7 +793,7 @@ public class LevelManager : MonoBehaviour
 
       // The check needs currentRoom > 2 so that index currentRoom - 2 points at a real finished
       // room and not at the start of the list.
-      if (Managers.B != null && !Managers.B.isHub && Managers.S.currentRun.currentRoom > 2)
+      if (!takenEvilPortal && Managers.B != null && !Managers.B.isHub && Managers.S.currentRun.currentRoom > 2)
       {
          // With currentRoom already advanced, index currentRoom - 2 is the room just finished. If
          // its world differs from the new room's world, OnWorldEnd plays the world-end cutscene
