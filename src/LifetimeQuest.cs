@@ -116,8 +116,8 @@ public class LifetimeQuest
         if (complexValue)
             return false;      
             
-        // A quest with no condition always counts as fulfilled.
-        if (progressCondition == Achievements.Type.NONE)
+        // A non-milestone quest with no condition always counts as fulfilled.
+        if (progressCondition == Achievements.Type.NONE && !isMilestoneString)
             return true;
         
         return amount >= GetTargetProgress();
