@@ -231,6 +231,7 @@ public class MusicManager : MonoBehaviour
 
     void OnDestroy()
     {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
         SoundUtils.StopLoop(musicInstance);
     }
 
