@@ -168,13 +168,13 @@ public class Orb : MonoBehaviour {
 
     public void StartHovering() {
         SetAltitude(0.5f);
-        // Loops forever; the Stop methods tween the same transforms back but do not cancel this
-        // loop themselves.
+        // Loops until StopHovering kills it and tweens the transform back.
         visualsHolder.MoveLocalYBy(0.2f, 3f, Style.SineInOut).ThenRestart(-1);
     }
 
     void StopHovering() {
         SetAltitude(1f);
+        visualsHolder.KillTweens();
         visualsHolder.MoveLocalYTo(0f, 0.5f, Style.QuintOut);
     }
 
@@ -185,6 +185,7 @@ public class Orb : MonoBehaviour {
 
     void StopRotating() {
         SetSideOffset(0f);
+        visualsRotator.KillTweens();
         visualsRotator.RotateLocalYTo(0f, 2f, Style.QuintOut);
     }
 
