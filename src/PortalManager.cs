@@ -60,7 +60,7 @@ public class PortalManager : MonoBehaviour
     /// <summary>
     /// Falls back to a scene search when accessed before Awake has run.
     /// </summary>
-    public static PortalManager instance => _instance ?? (_instance = FindObjectOfType<PortalManager>());
+    public static PortalManager instance => _instance != null ? _instance : (_instance = FindObjectOfType<PortalManager>() ?? _instance);
 
     public void Awake()
     {
