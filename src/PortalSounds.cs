@@ -23,8 +23,8 @@ public class PortalSounds : MonoBehaviour
     public void OnActivate()
     {
         if (onActivate) { SoundUtils.OneShot(onActivateEventRef, transform.position); }
-        // Starts even with the flag off; each new activation overwrites the previous handle.
-        droneLoopInstance = SoundUtils.StartLoop(droneLoopEventRef, gameObject);
+        // Starts only with the flag on; each new activation overwrites the previous handle.
+        if (droneLoop) { droneLoopInstance = SoundUtils.StartLoop(droneLoopEventRef, gameObject); }
     }
 
     public void OnDestroy() { StopUpdateLoop(); }
