@@ -440,9 +440,11 @@ public class Power : MonoBehaviour
 			if (type == Type.MinorPower || type == Type.Scroll)
 				AchievementUtils.IncrementAchievement(Managers.S, Achievements.Type.PICK_UP_POWERS);
 			Managers.UI.hUD.UpdatePowerIcons();
-			// The upgrade path returns here, so weapon, skin and used-data handling below run only
-			// on first activation.
-			return;
+			// The upgrade path returns here, except for weapon upgrades, which still re-activate
+			// the held weapon below; otherwise weapon, skin and used-data handling run only on
+			// first activation.
+			if (type != Type.WeaponUpgrade)
+				return;
 		}
 		else
 		{
