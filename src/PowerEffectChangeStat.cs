@@ -213,7 +213,7 @@ public class PowerEffectChangeStat : PowerEffect {
         // Listed stats write straight into the save and last across runs; all others fall to the
         // default arm and only affect the current run.
         var fun = advancedStat switch {
-            AdvancedStat.EndOfMapRegen => new System.Action<int> (i => Managers.S.save.endOfMapRegen = i),
+            AdvancedStat.EndOfMapRegen => new System.Action<int> (i => Managers.S.save.endOfMapRegen += i),
 
             AdvancedStat.PowerReroll => new System.Action<int> (i => Managers.S.save.powerRerolls += i),
             AdvancedStat.PowerSkipGold => new System.Action<int> (i => Managers.S.save.powerSkipGold += i),
