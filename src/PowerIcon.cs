@@ -241,9 +241,9 @@ public class PowerIcon : MonoBehaviour
         {
             tweenerScale.Kill();
         }
-        // Scale drops to half before the punch so every trigger plays a visible pop even if one
+        // Scale resets to full before the punch so every trigger plays a visible pop even if one
         // was already running.
-        backgroundImage.transform.localScale = Vector3.one * 0.5f;
+        backgroundImage.transform.localScale = Vector3.one;
         tweenerScale = backgroundImage.transform.DOPunchScale(Vector3.one * 0.4f, 0.2f, 10);
     }
 }
