@@ -9,8 +9,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// ExecuteAlways makes Start and Update run in the editor too, so the panel is shifted off screen
-/// and scrolled outside play mode as well.
+/// ExecuteAlways makes Start and Update run in the editor too, so the panel is scrolled outside
+/// play mode as well; the off-screen shift in Start is applied only in play mode.
 /// </summary>
 [ExecuteAlways]
 public class PowerMerchant : MonoBehaviour
@@ -34,6 +34,10 @@ public class PowerMerchant : MonoBehaviour
         // The resting Y is captured before the offset below; Open tweens back to it and Close
         // tweens to it plus 1100, so both depend on this value.
         originalPositionY = holder.transform.localPosition.y;
+        if (!Application.isPlaying)
+        {
+            return;
+        }
         // The panel starts 1100 units above its resting position, the same offset Close slides it
         // back to.
         holder.transform.localPosition += Vector3.up * 1100;
