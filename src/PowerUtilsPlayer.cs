@@ -2788,6 +2788,7 @@ public static class PowerUtilsPlayer
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.FirstAttacksOfCombat, (Managers.HERO.attackCountThisCombat));
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.FirstTurnsOfCombat, (Managers.HERO.turnsPlayed));
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.DamageEnemyCount, (Managers.U.CountDamagedEnemies()));
+        Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.LowLife, Managers.HERO.currentHealth);
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.TargetEnemyIsAttacking, DoesConditionTrigger(ConditionalEffectPower.EffectCondition.TargetEnemyIsAttacking) ? 1 : 0);
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.HeroIsEvasive, DoesConditionTrigger(ConditionalEffectPower.EffectCondition.HeroIsEvasive) ? 1 : 0);
         Managers.HERO.player.cachedAttackConditions.Add(ConditionalEffectPower.EffectCondition.HeroHasIceShield, DoesConditionTrigger(ConditionalEffectPower.EffectCondition.HeroHasIceShield) ? 1 : 0);
