@@ -201,6 +201,12 @@ public class SaveManager : SerializedMonoBehaviour
     public void NewRun()
     {
         bool completedPreviousRun = save.currentRun == null || !save.currentRun.isInitialized || save.currentRun.currentRoom >= 2;
+        // With no initialized run, an empty one stands in as the previous run, so the reads below
+        // do not call NewRun again.
+        if (save.currentRun?.isInitialized != true)
+        {
+            save.currentRun = new RunSave();
+        }
         if (completedPreviousRun)
         {
             save.lastRunWeapon = Managers.HERO?.player?.currentWeapon?.weaponType ?? Power.WeaponType.None;
