@@ -369,9 +369,9 @@ public class SettingsControls : MonoBehaviour
 
         // The saved index must be below the number of connected displays.
         DisplayInfo display = screens[Managers.S.settingSave.visuals.mainScreen];
-        // The window is placed at the centre of the chosen display: a 1920x1080 display gives
-        // (960, 540).
-        Vector2Int position = new Vector2Int(display.width / 2, display.height / 2);
+        // The window is placed at the centre of the chosen display: its top-left is offset by half
+        // the leftover space.
+        Vector2Int position = new Vector2Int((display.width - Screen.width) / 2, (display.height - Screen.height) / 2);
         Screen.MoveMainWindowTo(ref display, position);
     }
     #endregion
