@@ -56,7 +56,8 @@ public class SkeletonBones : DestructibleObject, ITurnBaseEntity
         if (tile == null)
             tile = Managers.B.grid.Get(new Vector2Int(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z)));
 
-        tile.entity = this;
+        if (tile != null)
+            tile.entity = this;
         SetVisible(tile != null && !tile.isInFog, true);
         
         currentRespawnDelay = respawnDelay;
@@ -225,7 +226,7 @@ public class SkeletonBones : DestructibleObject, ITurnBaseEntity
 
     public void SpawnBurstFX()
     {
-        if (unitPrefab == null || !unitPrefab.data.SpawnFX)
+        if (unitPrefab == null || !unitPrefab.data.SpawnFX || tile == null)
             return;
 
         Instantiate(unitPrefab.data.SpawnFX, tile.highPos, Quaternion.identity, Managers.B.VFXHolder);
