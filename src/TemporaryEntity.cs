@@ -72,6 +72,7 @@ public class TemporaryEntity : MonoBehaviour, ITurnBaseEntity
 	{
 		Managers.U?.otherTurnEntities?.Remove(this);
 		Managers.U?.otherTurnEntitiesWaitingForTurn?.Remove(this);
+		Managers.U?.OnLevelCompleted?.RemoveListener(KillEntity);
 		// Cover changes are announced so turn logic sees the removed cover.
 		if(GetComponent<Cover>() != null)
 		{
