@@ -115,7 +115,7 @@ public static partial class CombatRoom
     }
 
     // The portal is open from the start and the tide rises toward it each phase end; a sentry comes
-    // ashore in the fourth phase, on a tile that sinks soon after.
+    // ashore in the third phase, on a tile that sinks soon after.
     public static RoomSpec TideRoom() => new RoomSpec
     {
         scene = TideScene,
@@ -128,7 +128,7 @@ public static partial class CombatRoom
             var landing = Root("Landing").AddComponent<EventTrigger>();
             landing.transform.position = landing.tileArea.oldPosition = new Vector3(0, 0, 6); // on the portal's tile, which stays
             landing.triggerType = EventTrigger.TriggerType.Turn;
-            landing.startDelay = 3;
+            landing.startDelay = 2;
             landing.OnTrigger.AddListener(spawner.SpawnEnemyNextTurn);
             if (h.portals.rewardSpawner == null)
             {

@@ -47,6 +47,7 @@ public static class Tide
             duration = Managers.B.survivalDuration;
         // Per-turn shrink; with start 12, end 3 and 6 turns it is 1.5.
         speed = (startRadius - endRadius) / duration;
+        nextTurnRadius = startRadius - speed;
         started = true;
 
         Managers.B.OnTideStart.Invoke();
