@@ -147,6 +147,7 @@ public static class TileUtils
         Channel channel = feedback.GetChannel();
 
         Renderer renderer = tile.GetRenderer(index);
+        if (renderer == null) return;
         // Values are clamped to 0..1 before writing; GetFeedback reads them back from
         // sharedMaterial.
         renderer.SetFeedback(channel, value.Clamp01());
