@@ -599,7 +599,7 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
    public void DecrementIceShield() {
       // The ice shield only counts down while the hero's chain is at zero or below, so chained
       // turns do not use it up.
-      if (isProtected && isIceShielded && iceShieldRemainingDuration > 0 && player.currentChain <= 0) {
+      if (isProtected && isIceShielded && iceShieldRemainingDuration > 0 && (player?.currentChain ?? 0) <= 0) {
          iceShieldRemainingDuration--;
          if (iceShieldRemainingDuration <= 0) {
             // The flags are set directly rather than through SetProtection(false), so expiry skips
@@ -814,7 +814,9 @@ public partial class Unit : TileContent, ITurnBaseEntity, IDamageableEntity, ITa
          if (h != null && h.GetHazardAOE().Contains(tile) && h.triggerType == HazardTriggerType.TriggerOnStartTurnInside && h.isDangerous) {
             h.OnStartTurnInside(this);
          }
-         h.GetComponent<TemporaryEntity>()?.CheckCloudRemainingTurns();
+         if (h != null) {
+            h.GetComponent<TemporaryEntity>()?.CheckCloudRemainingTurns();
+         }
       });
    }
 
