@@ -395,6 +395,11 @@ public class UnitControllerAI : UnitController
         if (digNextTurn)
         {
             StartDig();
+
+            if (currentlyStunned)
+            {
+                Skip();
+            }
         }
         else if (delayLeft <= 0)
         {
