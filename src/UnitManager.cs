@@ -618,6 +618,7 @@ public class UnitManager : MonoBehaviour
         // stayed, NextTurn would wait on them forever.
         Managers.U.turnSequenceStandby.Clear();
         Managers.U.queuedTriggers.Clear();
+        triggeringQueue = false;
         
         // With no playing entity, there is no FinishTurn call to advance play, so NextTurn is
         // called directly.
