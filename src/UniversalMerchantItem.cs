@@ -143,8 +143,8 @@ public class UniversalMerchantItem : MonoBehaviour {
 			int turnsToMax = power.maxLevel - power.GetCurrentLevel();
 			// Quality is capped at one below the levels still left, so an item one level from max
 			// shows as Common. If the power is already at max, turnsToMax - 1 is negative and
-			// casts to an enum value below Common.
-			quality = (Power.PowerQuality) Mathf.Min((int) q, turnsToMax - 1);
+			// the quality is held at Common.
+			quality = (Power.PowerQuality) Mathf.Max((int) Power.PowerQuality.Common, Mathf.Min((int) q, turnsToMax - 1));
 		} else quality = q;
 
 		int basePrice = price.amount;
