@@ -109,8 +109,8 @@ public class W3BossSounds : MonoBehaviour
     }
 
     /// <summary>
-    /// Fake and real death only play one-shots; neither stops the held loops, which rely on the VFX
-    /// stop events.
+    /// Fake death only plays its one-shot; the held loops still end on the VFX stop events. Real
+    /// death stops both held loops, then plays its one-shot.
     /// </summary>
     public void FakeDeath()
     {
@@ -119,7 +119,15 @@ public class W3BossSounds : MonoBehaviour
 
     public void RealDeath()
     {
+        StopInvokeChargedLoop();
+        StopSwordLiftedLoop();
         SoundUtils.OneShot(w3BossSounds?.realDeath, transform.position);
+    }
+
+    void OnDestroy()
+    {
+        StopInvokeChargedLoop();
+        StopSwordLiftedLoop();
     }
 
     public void IntroAnimStart()
