@@ -11,16 +11,34 @@ public class W3InvokerSounds : MonoBehaviour
     /// The field name differs from its start and stop methods; it holds the invoke-charge loop.
     /// </summary>
     private EventInstance aboutToInvokeLoopInstance;
+    private bool invokeLoopActive;
+    private bool resumeLoopOnEnable;
+
+    void OnDisable()
+    {
+        bool wasActive = invokeLoopActive;
+        StopInvokeChargedLoop();
+        resumeLoopOnEnable = wasActive;
+    }
+
+    void OnEnable()
+    {
+        if (!resumeLoopOnEnable) return;
+        resumeLoopOnEnable = false;
+        StartInvokeChargedLoop();
+    }
 
     void StartInvokeChargedLoop()
     {
         StopInvokeChargedLoop();
         aboutToInvokeLoopInstance = SoundUtils.StartLoop(w3InvokerSounds?.invokeChargedLoop, gameObject);
+        invokeLoopActive = true;
     }
 
     void StopInvokeChargedLoop()
     {
         SoundUtils.StopLoop(aboutToInvokeLoopInstance);
+        invokeLoopActive = false;
     }
 
     public void InvokeChargeAnimStart()
