@@ -134,6 +134,8 @@ public class WeaponVisuals : MonoBehaviour
 
     public void SpawnImpactPosition()
     {
+        // A miss that hits no cover has no struck tile, so no marker is spawned.
+        if (heroActualTarget == null) return;
         // Rotated to face back from the struck tile toward the hero.
         Quaternion rotation = QuaternionUtil.LookAt(heroActualTarget.worldPos, Managers.HERO.tile.worldPos);
         // The marker is destroyed after 5 seconds.
