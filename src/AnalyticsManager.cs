@@ -17,7 +17,7 @@ public class AnalyticsManager : MonoBehaviour
     /// The lazy getter falls back to a scene search, so it can return null before any instance
     /// exists or after the one found is destroyed.
     /// </summary>
-    public static AnalyticsManager instance => _instance ??= FindObjectOfType<AnalyticsManager>();
+    public static AnalyticsManager instance => _instance != null ? _instance : (_instance = FindObjectOfType<AnalyticsManager>() ?? _instance);
 
     /// <summary>
     /// The first instance to wake claims the singleton and any later copy destroys its own

@@ -120,10 +120,10 @@ public class BoardManager : MonoBehaviour
     {
         get
         {
-            // Lazily resolves the singleton: the cached reference is reused, otherwise the scene
-            // is searched once and the result cached, so access before Awake still finds the
-            // board.
-            return _instance = _instance ?? FindObjectOfType<BoardManager>();
+            // Lazily resolves the singleton: the cached reference is reused while it lives, otherwise
+            // the scene is searched and a found board cached, so access before Awake still finds
+            // the board.
+            return _instance = _instance != null ? _instance : FindObjectOfType<BoardManager>() ?? _instance;
         }
     }
 

@@ -172,7 +172,7 @@ public class CameraManager : MonoBehaviour
     /// <summary>
     /// Falls back to a scene search when accessed before Awake has run.
     /// </summary>
-    public static CameraManager instance { get { return _instance ?? (_instance = FindObjectOfType<CameraManager>()); } }
+    public static CameraManager instance { get { return _instance != null ? _instance : (_instance = FindObjectOfType<CameraManager>() ?? _instance); } }
     
     public void Awake()
     {

@@ -22,7 +22,7 @@ public class ControlsManager : MonoBehaviour
 
 
 	private static ControlsManager _instance;
-	public static ControlsManager instance { get { return _instance ?? (_instance = FindObjectOfType<ControlsManager>()); } }
+	public static ControlsManager instance { get { return _instance != null ? _instance : (_instance = FindObjectOfType<ControlsManager>() ?? _instance); } }
 
 	[NotNull] [HideInInspector] public bool editState = false;
 	[NotNull] [HideInInspector] public Vector2Int hoveredPos;

@@ -15,7 +15,7 @@ public class CreditScroll : MonoBehaviour
   /// <summary>
   /// Falls back to a scene search if accessed before Awake has run.
   /// </summary>
-  public static CreditScroll instance => _instance ?? (_instance = FindObjectOfType<CreditScroll>());
+  public static CreditScroll instance => _instance != null ? _instance : (_instance = FindObjectOfType<CreditScroll>() ?? _instance);
   public void Awake() {
     if (_instance == null) {
       _instance = this;

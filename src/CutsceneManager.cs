@@ -6,7 +6,7 @@ using Renrovio;
 public class CutsceneManager : MonoBehaviour
 {
 	private static CutsceneManager _instance;
-	public static CutsceneManager instance { get { return _instance ?? (_instance = FindObjectOfType<CutsceneManager>()); } }
+	public static CutsceneManager instance { get { return _instance != null ? _instance : (_instance = FindObjectOfType<CutsceneManager>() ?? _instance); } }
 
 
 	// set in inspector

@@ -31,7 +31,7 @@ public class MenuTitle : MonoBehaviour
   // event comes with ButtonMenuTitle component
   
     private static MenuTitle _instance;
-  public static MenuTitle instance => _instance ?? (_instance = FindObjectOfType<MenuTitle>());
+  public static MenuTitle instance => _instance != null ? _instance : (_instance = FindObjectOfType<MenuTitle>() ?? _instance);
   public void Awake() {
     if (_instance == null) {
       _instance = this;

@@ -19,7 +19,7 @@ public class UIManager : MonoBehaviour {
 
     private static UIManager _instance;
 
-    public static UIManager instance => _instance ?? (_instance = FindObjectOfType<UIManager>()); 
+    public static UIManager instance => _instance != null ? _instance : (_instance = FindObjectOfType<UIManager>() ?? _instance); 
 
     public void Awake() {
         if (_instance == null) { _instance = this; }

@@ -97,7 +97,7 @@ public class UnitManager : MonoBehaviour
     {
         get
         {
-            return _instance ?? (_instance = FindObjectOfType<UnitManager>());
+            return _instance != null ? _instance : (_instance = FindObjectOfType<UnitManager>() ?? _instance);
         }
     }
     #endregion
