@@ -61,10 +61,10 @@ public class PowerReward : MonoBehaviour {
                 var powers = GetPowersList(qualities);
                 for (int i = 0; i < qualities.Count; i++) {
                     // Caps quality so an upgrade cannot exceed the max level. With max 5 and
-                    // current level 3, quality is capped at 1.
+                    // current level 3, quality is capped at 1; a power at max is held at Common.
                     if (powers[i] != null && powers[i].canUpgrade && powers[i].maxLevel > 0) {
                         var levelsToMax = powers[i].maxLevel - powers[i].GetCurrentLevel();
-                        qualities[i] = (Power.PowerQuality) Mathf.Min((int) qualities[i], levelsToMax - 1);
+                        qualities[i] = (Power.PowerQuality) Mathf.Max((int) Power.PowerQuality.Common, Mathf.Min((int) qualities[i], levelsToMax - 1));
                     }
                 }
                 Managers.UI.OpenPowersMenu(powers, GetPowerType(), true, qualities);
