@@ -84,12 +84,61 @@ public class CombatTests
     }
 
     [Fact]
+    public void ARockfallWithNoStartPrefabHitsItsAreaOnceBeforeTheNextTurn()
+    {
+        Game.Boot(1, CombatRoom.HazardsScene);
+        var sentry = CombatRoom.current.units["Sentry"];
+        var rockfall = Managers.B.hazards.Single(h => h.name == "Rockfall");
+        rockfall.hazardStartPrefabOnlyInCenterTile = false; // each tile its own impact (no start prefab)
+        var events = new List<string>();
+        rockfall.OnHazardStart.AddListener(() => events.Add("start"));
+        rockfall.OnElementTouch.AddListener(() => events.Add("touch"));
+        rockfall.OnElementDamage.AddListener(() => events.Add("damage"));
+        sentry.OnTurnStart.AddListener(() => events.Add("sentry's turn"));
+        Assert.True(Player.WaitForHeroTurn());
+        for (int turn = 0; turn < 3; turn++) { Player.PressWait(); Assert.True(Player.WaitForHeroTurn()); }
+        Assert.Equal(new[] { "start", "touch", "damage", "sentry's turn" }, events.SkipWhile(e => e != "start"));
+        Assert.Equal(sentry.GetMaxHealth() - rockfall.damage, sentry.currentHealth);
+    }
+
+    [Fact]
+    public void ADarknessThatDissipatesForGoodLeavesThePhaseAndActsNoMore()
+    {
+        Game.Boot(1, CombatRoom.HazardsScene);
+        var sentry = CombatRoom.current.units["Sentry"];
+        var darkness = Object.FindObjectOfType<DarknessArea>();
+        darkness.dissipateDefinitely = true; // the scene's darkness, set to go for good once dissipated
+        darkness.dissipatedDuration = 1; // it would come back at its next turn
+        int actedAfterDestroy = 0;
+        darkness.OnActivate.AddListener(() => { if (darkness == null) actedAfterDestroy++; });
+        Assert.True(Player.WaitForHeroTurn());
+        Player.AimAt(sentry);
+        Player.Click(); // the shot goes through the darkness
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.True(darkness == null);
+        Assert.DoesNotContain(darkness, Managers.U.otherTurnEntities);
+        Assert.DoesNotContain(darkness, Managers.U.otherTurnEntitiesWaitingForTurn);
+        Assert.Equal(0, actedAfterDestroy);
+    }
+
+    [Fact]
     public void J18_TheTideSinksTilesDrownsTheEnemyAndWashesTheHeroUp()
     {
         Game.Boot(1, CombatRoom.TideScene);
         Assert.True(Chapters.Run("J18", Chapters.TheTide));
         Assert.Equal(1, Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA));
         Assert.True(Managers.B.grid.GetAsList().Count < 49);
+    }
+
+    [Fact]
+    public void TheTideShrinksOnItsFirstStep()
+    {
+        Tide.speed = 0; // a new process (the engine's reset keeps the statics): no map before this one
+        Game.Boot(1, CombatRoom.TideScene);
+        Assert.True(Player.WaitForHeroTurn());
+        Player.PressWait();
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.True(Tide.currentRadius < Tide.startRadius);
     }
 
     [Fact]
@@ -113,6 +162,19 @@ public class CombatTests
         Assert.True(gunner.currentHealth < gunner.GetMaxHealth());
         Assert.True(gunner.ai.isLinkMarked);
         Assert.Equal(new[] { gunner }, room.hero.player.linkMarkedEnemies);
+    }
+
+    [Fact]
+    public void AnEnemysIceShieldCountsDownAtItsTurnStart()
+    {
+        var room = RoomFixture.Start();
+        Assert.True(Player.WaitForHeroTurn());
+        var gunner = room.gunner;
+        gunner.isProtected = gunner.isIceShielded = true; // an ice shield for two turns (no FX in the example)
+        gunner.iceShieldRemainingDuration = 2;
+        Player.PressWait();
+        Assert.True(Player.WaitForHeroTurn());
+        Assert.Equal(1, gunner.iceShieldRemainingDuration);
     }
 
     [Fact]
