@@ -3,6 +3,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Renrovio.CoolUtils;
 using Xunit;
 
 public class HubTests
@@ -41,6 +42,34 @@ public class HubTests
     }
 
     [Fact]
+    public void ADialogueWithNoLinesEndsAFrameLaterAndReleasesItsPause()
+    {
+        StartHub();
+        Assert.True(Player.WaitForHeroTurn());
+        var holder = Managers.UI.dialogueHolder;
+        var empty = ScriptableObject.CreateInstance<DialogueData>();
+        empty.dialogueLines = new();
+        int pauses = Managers.L.pauseRequested, before = 0, after = 0;
+        holder.OnDialogueEnd.AddListener(() => before++);
+        holder.StartDialogue(empty);
+        holder.OnDialogueEnd.AddOneTimeListener(() => after++); // as an NPC waits on it, after the start
+        EngineHost.Step(3);
+        Assert.Equal(pauses, Managers.L.pauseRequested);
+        Assert.False(holder.inDialogue);
+        Assert.Equal((1, 1), (before, after));
+    }
+
+    [Fact]
+    public void AMilestoneQuestIsFulfilledOnlyOnceItsTagIsEarned()
+    {
+        StartHub();
+        var quest = new LifetimeQuest { isMilestoneString = true, milestoneTag = "Warden" }; // no progress condition
+        Assert.False(quest.IsFulfilled());
+        SaveData.lifetimeAchievements.milestoneTags.Add("Warden");
+        Assert.True(quest.IsFulfilled());
+    }
+
+    [Fact]
     public void J08_ShopsBuyWhatIsAffordable_EquipAFoundSkin()
     {
         StartHub();
@@ -53,6 +82,30 @@ public class HubTests
         Assert.Equal(new[] { "Upgrade_WeaponAltar", "Upgrade_StartingCoins", "ChallengePortal" }, SaveData.powers.Where(p => p.Value.level > 0 && (p.Key.StartsWith("Upgrade") || p.Key == "ChallengePortal")).Select(p => p.Key));
         Assert.Equal(1, SaveData.weaponLevel[Power.WeaponType.Revolver]);
         Assert.Equal("Skin_Sailor", SaveData.currentSkin);
+    }
+
+    [Fact]
+    public void OwnedPowersTakenAgainAddUpAndAWeaponUpgradeKeepsTheHeldWeapon()
+    {
+        StartHub(altarBought: true);
+        Assert.True(Chapters.HubWeapon());
+        // An upgradable regen upgrade, taken twice: its level's regen adds to the first.
+        var regen = GameData.PowerOf("Upgrade_Regen", Power.Type.Upgrade);
+        var effect = regen.gameObject.AddComponent<PowerEffectChangeStat>();
+        effect.advancedStat = PowerEffectChangeStat.AdvancedStat.EndOfMapRegen;
+        effect.value = new PowerEffect.Variable { type = PowerEffect.Variable.Type.CONSTANT, value = 2 };
+        (regen.canUpgrade, regen.xPerLevel) = (true, 1);
+        regen.Bake();
+        regen.Activate();
+        regen.Activate();
+        Assert.Equal(3, SaveData.endOfMapRegen);
+        // An upgradable weapon upgrade, taken twice: the picked weapon stays the run's.
+        var weapon = Managers.HERO.player.currentWeapon;
+        var upgrade = GameData.levelData.allWeaponUpgrades[0];
+        upgrade.canUpgrade = true;
+        upgrade.Activate();
+        upgrade.Activate();
+        Assert.Same(weapon, Managers.HERO.player.currentWeapon);
     }
 
     [Fact]
@@ -82,6 +135,14 @@ public class HubTests
         Assert.Equal(started, Chapters.Lifetime(Achievements.Type.STARTED_RUNS)); // counted once, when the hub started the run
         Assert.Same(weapon, Managers.HERO.player.currentWeapon);
         Assert.NotNull(Managers.HERO.player.weaponVisuals);
+    }
+
+    [Fact]
+    public void ASaveWithNoRunStartsOneWhenTheRunIsRead()
+    {
+        Game.Boot(1, CombatRoom.HubScene);
+        SaveData.currentRun = null; // as a save written without a run loads
+        Assert.True(Managers.S.currentRun.isInitialized);
     }
 
     [Fact]
