@@ -41,6 +41,18 @@ public class AttackHitsTests
     }
 
     [Fact]
+    public void FlankingPrecisionAddsOnlyToAShotAtATargetOutOfCover()
+    {
+        var room = RoomFixture.Start();
+        Managers.U.data.coverEvasionBonus = 30;
+        Managers.U.data.coverAngle = 90;
+        Managers.S.currentRun.AddAdvancedStat(PowerEffectChangeStat.AdvancedStat.PrecisionIfFlanking, 5); // as a power's stat effect adds it
+        Assert.Equal(87 + 5, Aim(room.brute.tile, 0).displayedPrecision);
+        Board.SetCover(Board.At(4, 1), TileBuilder.Cover.Low);
+        Assert.Equal(87 - 30, Aim(room.brute.tile, 0).displayedPrecision);
+    }
+
+    [Fact]
     public void HighCoverOnTheLineBlocksEveryShot()
     {
         var room = RoomFixture.Start();

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public static class Board
@@ -85,5 +86,38 @@ public class PathfindingTests
             float cheapest = Mathf.Max(dx, dy) + 0.4f * Mathf.Min(dx, dy); // diagonal steps cost 1.4
             Assert.True(reach.Contains(t.pos) == cheapest <= 3f, $"{t.pos} costs {cheapest}");
         }
+    }
+
+    [Fact]
+    public void TheLineOfSightEndsAtTheFirstWall()
+    {
+        var room = RoomFixture.Start();
+        Board.SetCover(Board.At(3, 1), TileBuilder.Cover.High);
+        Assert.Equal("(1, 1) (2, 1) (3, 1)", Show(room.hero.GetLineOfSightTo(Board.At(6, 1)))); // not the open floor behind it
+    }
+
+    [Fact]
+    public void ACircleOfAFractionalRadiusHoldsTheTilesWithinIt()
+    {
+        RoomFixture.Start();
+        var circle = GeometryUtils.Circle(Board.At(3, 3), 1.5f);
+        Assert.Equal(9, circle.Count);
+        Assert.All(circle, t => Assert.True(Vector2Int.Distance(t.pos, new Vector2Int(3, 3)) <= 1.5f, $"{t.pos}"));
+    }
+
+    // Keys put the pointer to sleep; one nudge of the mouse, then a click wakes it (that click is
+    // swallowed): the scheme turns to Mouse and the next click walks the hero.
+    [Fact]
+    public void AClickAfterKeysAndAMouseNudgeWakesThePointerAndTheNextClickWalks()
+    {
+        RoomFixture.Start();
+        Assert.True(Player.WaitForHeroTurn());
+        Player.Press(Managers.INPUT.NextEnemy); // a key: the pointer sleeps
+        Assert.Equal(InputManager.ControlScheme.Keyboard, Managers.INPUT.controlScheme);
+        Managers.INPUT.Point(new InputAction.CallbackContext(InputActionPhase.Performed, Vector2.zero)); // one frame: too short to wake it
+        EngineHost.Step();
+        Player.Click();
+        Assert.Equal(InputManager.ControlScheme.Mouse, Managers.INPUT.controlScheme);
+        Assert.True(Player.WalkTo(new Vector2Int(2, 1)));
     }
 }

@@ -65,6 +65,21 @@ public class RunEndTests
     }
 
     [Fact]
+    public void EvilPortalInTheNextWorldsFirstRoomLeadsToTheChallengeRoomNotThePreviousWorldsEnd()
+    {
+        Resume(GameData.W2FightLevel, 8, s => // World2's first room, given an evil portal and a World2 challenge room
+        {
+            s.challengePortalUnlocked = 1;
+            (GameData.levelData.procDifRooms[7].evilPortal, GameData.levelData.procDifRooms[7].evilPortalSpawnRate) = (true, 100);
+            GameData.levelData.procDifLevels.Add(GameData.Level(GameData.ChallengeLevel, ProcDifRoom.World.World2, ProcDifRoom.Type.OptionalFight));
+        });
+        Assert.True(Player.WaitForHeroTurn() && Managers.PORTALS.evilPortal.isActiveAndEnabled && Chapters.ClearAndTakeRewards());
+        var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+        Assert.True(Player.WalkTo(Managers.PORTALS.evilPortal.tile.pos) && Player.WaitForNextScene(level));
+        Assert.Equal((GameData.ChallengeLevel, 0), (SceneManager.GetActiveScene().name, Lifetime(A.FINISHED_WORLD_1)));
+    }
+
+    [Fact]
     public void J24_LastRoomsOfTheWorldsEndInTheirCutscenesThenVictoryAndTheHub()
     {
         Resume(CombatRoom.SceneName, 7, s => // the last World1 room

@@ -59,6 +59,15 @@ public class TitleTests
         Assert.Equal("MenuTitle", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
+    [Fact]
+    public void ADisabledTitleEntryDoesNothingWhenClicked()
+    {
+        FirstBoot();
+        TitleScenes.credits.Disable();
+        Assert.True(Player.ClickMenu(TitleScenes.credits));
+        Assert.False(Player.WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MenuTitle", 30 * 5));
+    }
+
     // The title over a started save: New game, then a restart onto Continue.
     static void TitleWithASave()
     {
