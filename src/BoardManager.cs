@@ -120,10 +120,10 @@ public class BoardManager : MonoBehaviour
     {
         get
         {
-            // Lazily resolves the singleton: the cached reference is reused, otherwise the scene
-            // is searched once and the result cached, so access before Awake still finds the
-            // board.
-            return _instance = _instance ?? FindObjectOfType<BoardManager>();
+            // Lazily resolves the singleton: the cached reference is reused while it lives, otherwise
+            // the scene is searched and a found board cached, so access before Awake still finds
+            // the board.
+            return _instance = _instance != null ? _instance : FindObjectOfType<BoardManager>() ?? _instance;
         }
     }
 
@@ -380,7 +380,7 @@ public class BoardManager : MonoBehaviour
     /// </summary>
     public EventTrigger CreateRewardWherePossible(EventTrigger prefab, Tile tile)
     {
-        Tile target = tile.uniqueTrigger == null? tile : tile.AdjacentTiles().First(t => t.IsFree() && t.uniqueTrigger == null);
+        Tile target = tile.uniqueTrigger == null? tile : tile.AdjacentTiles().FirstOrDefault(t => t.IsFree() && t.uniqueTrigger == null);
         if (target != null)
         {
             var reward = Instantiate(prefab, target.highPos, Quaternion.identity, interactiblesHolder);
