@@ -96,7 +96,7 @@ public class Attack
         // Crit is decided once per attack, and every hit built from it shares that roll.
         isCrit = RandomUtils.PercentChance(attacker.crit.value);
         // critChance keeps the rounded chance, for example 37.6 stored as 38.
-        critChance = (int) attacker.crit.value.Round();
+        critChance = attacker.crit.value.Round();
         // With no explicit main target, the entity on the projectile's destination tile is used.
         // It is null when that entity is not damageable.
         this.intendedMainTarget = intendedMainTarget ?? projectileDestination.entity as IDamageableEntity;

@@ -151,7 +151,7 @@ public static class AttackUtils {
         // The shown chance subtracts the losses in a row and clamps only after evasion, so the sum
         // can dip below zero before the clamp.
         int valueWithoutTarget =
-            (int)a.GetBasePrecision(target, isDisplay: true)
+            a.GetBasePrecision(target, isDisplay: true)
                 .Minus(a.GetDistanceLoss(sampleTile))
                 .Minus(a.GetCoverLoss(sampleTile, isPreview: true))
                 .Minus(a.GetDarknessLoss(sampleTile));
@@ -173,7 +173,7 @@ public static class AttackUtils {
         Attack.HitResult res = Attack.HitResult.Successful;
         // Built with isDisplay false, so the assisted aim bonus counts in the real roll but never
         // in the shown percentage.
-        int precision = (int)a.GetBasePrecision(target as ITargetableEntity, false);
+        int precision = a.GetBasePrecision(target as ITargetableEntity, false);
         int rng = a.rng;
         
         // Evocation Ability
@@ -375,7 +375,7 @@ public static class AttackUtils {
         // The roll and the stored chance use the same sum, so the shown crit chance matches the
         // roll.
         bool isCrit = (attack.attacker.crit.value + critMalus).PercentChance();
-        attack.critChance = (int)(attack.attacker.crit.value + critMalus).Round();
+        attack.critChance = (attack.attacker.crit.value + critMalus).Round();
         
         return isCrit;
     }

@@ -108,7 +108,7 @@ public static class EnemyUtils
         }
 
         // This always assigns a new attack, so the null assignments above have no lasting effect.
-        e.unit.attack = new Attack(e.unit, e.unit.tile, Managers.HERO.tile, (Tile)null);
+        e.unit.attack = new Attack(e.unit, e.unit.tile, Managers.HERO.tile, null);
         e.unit.attack.friendlyFire = e.unit.currentAttackData.friendlyFire;
         e.unit.attack.targetType = e.unit.currentAttackData.targetType;
     }

@@ -12,7 +12,7 @@ public class InputsPause : InputLayer
     /// This is null when the pause menu or its popup is missing, and Cancel and Menu dereference it
     /// without a check.
     /// </summary>
-    public GameObject confirmPopup => Managers.UI?.pauseMenu?.confirmPopup?.gameObject as GameObject;
+    public GameObject confirmPopup => Managers.UI?.pauseMenu?.confirmPopup?.gameObject;
 
 
 

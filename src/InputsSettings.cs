@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 public class InputsSettings : InputLayer
 {
-    public GameObject confirmPopup => Managers.UI.settings.confirmPopup.gameObject as GameObject;
+    public GameObject confirmPopup => Managers.UI.settings.confirmPopup.gameObject;
 
     /// <summary>
     /// This is null when the dropdown itself is selected, meaning it is closed. It is non-null only

@@ -147,7 +147,7 @@ public class TextFeedback : AnchoredUI
 		this.offset = offset;
 		// The object is named after its text so each instance can be picked out in the hierarchy.
 		base.name = "\"" + s + "\" feedback";
-		((UnityEngine.UI.Graphic)text).color = color switch
+		text.color = color switch
 		{
 			Color.RED => Managers.UI.data.red, 
 			Color.PURPLE => Managers.UI.data.purple, 
@@ -169,7 +169,7 @@ public class TextFeedback : AnchoredUI
 		text.text = s;
 		this.offset = offset;
 		base.name = "\"" + s + "\" feedback";
-		((UnityEngine.UI.Graphic)text).color = color;
+		text.color = color;
 		Update();
 		return this;
 	}
