@@ -313,7 +313,6 @@ public static class AttackUtilsPlayer
 
     public static Attack GetPlayerAttack(Tile target)
     {
-        var attack = new Attack(Managers.HERO, Managers.HERO.tile, target);
-        return attack;
+        return new Attack(Managers.HERO, Managers.HERO.tile, target);
     }
 }

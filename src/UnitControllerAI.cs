@@ -528,7 +528,7 @@ public class UnitControllerAI : UnitController
     /// </summary>
     public void FinishDig()
     {
-        var txt = TextFeedback.NewTransient()
+        TextFeedback.NewTransient()
             .Init(unit, Managers.U.data.untargetableFeedbackText.GetLocalizedString(), TextFeedback.Color.WHITE);
     }
 

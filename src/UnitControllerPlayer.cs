@@ -863,7 +863,7 @@ public class UnitControllerPlayer : UnitController
         // Shows slowdown feedback only when speed clearly drops, not for small changes.
         if (visualsSpeedLastFrame.IsClearlyHigherThan(speed) && !Managers.B.freeMove)
         {
-            TextFeedback t = TextFeedback.NewTransient(0.75f).Init(unit, Managers.U.data.slowFeedbackText.GetLocalizedString(), TextFeedback.Color.WHITE);
+            TextFeedback.NewTransient(0.75f).Init(unit, Managers.U.data.slowFeedbackText.GetLocalizedString(), TextFeedback.Color.WHITE);
         }
 
         visualsSpeedLastFrame = speed;
