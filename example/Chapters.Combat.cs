@@ -1,6 +1,6 @@
 // The combat area's chapters: a run's combat rooms played as a player would, printing what changes
-// (J14 camera, targets and tooltips; J16 spawns, waves, bones and the boss intro; J17 hazards; J18
-// the tide; J19 powers in combat); and the helpers of these rooms' plays in a run (Scenes.Combat.cs).
+// (camera, targets and tooltips; spawns, waves, bones and the boss intro; hazards; the tide; powers
+// in combat); and the helpers of these rooms' plays in a run (Scenes.Combat.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,7 +147,7 @@ public static partial class Chapters
 
     static string Tooltips() => string.Join(" / ", Managers.UI.tooltipsHolder.GetComponentsInChildren<Tooltip>().Select(t => $"{t.title.text}: {t.description.text}"));
 
-    // J14: the hovered enemy cycles, the camera pans, zooms and turns, a hovered enemy shows its
+    // The hovered enemy cycles, the camera pans, zooms and turns, a hovered enemy shows its
     // tooltip.
     public static bool CameraAndTargets()
     {
@@ -204,7 +204,7 @@ public static partial class Chapters
 
     static string Hp(Unit u) => u == null || u.isDead ? "dead" : $"{u.currentHealth}/{u.GetMaxHealth()} HP";
 
-    // J17: a delayed hazard turns dangerous a turn before it strikes the sentry in its area (and
+    // A delayed hazard turns dangerous a turn before it strikes the sentry in its area (and
     // the darkness there); embers burn the hero who starts a turn on them; a door blocks the way
     // until its plate is stepped on; the darkness lowers the previewed precision.
     public static bool Hazards()
@@ -274,7 +274,7 @@ public static partial class Chapters
         .Concat(Managers.U.otherTurnEntities.OfType<SkeletonBones>().Select(b => $"bones {b.tile.pos} rise in {b.currentRespawnDelay}"))
         .Concat(Managers.U.spawners.Where(s => s.spotFX != null).Select(s => $"spawn rune {s.tile.pos}")));
 
-    // J16: three waves; each spawner shows its rune and brings its enemy the turn after the wave
+    // Three waves; each spawner shows its rune and brings its enemy the turn after the wave
     // before it died; the skeleton's bones rise again after their turns; the quest counts waves.
     public static bool Waves()
     {
@@ -301,7 +301,7 @@ public static partial class Chapters
         return Check(ok, "the room was cleared and left");
     }
 
-    // J16: the boss waits for its intro: its dialogue (the player passes each line), its name and
+    // The boss waits for its intro: its dialogue (the player passes each line), its name and
     // title, then the fight.
     public static bool BossFight()
     {
@@ -330,7 +330,7 @@ public static partial class Chapters
 
     static int Drowned() => Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA);
 
-    // J18: the portal opens at once and the tide rises toward it each phase end: tiles sink, a
+    // The portal opens at once and the tide rises toward it each phase end: tiles sink, a
     // sentry coming ashore on a sinking tile drowns, and the hero who lingers on one is washed up
     // in front of the reward spawner, counted as a fall into the sea.
     public static bool TheTide()
@@ -387,7 +387,7 @@ public static partial class Chapters
         Show("the run's powers: " + string.Join(", ", Managers.S.currentRun.powers.Keys));
     }
 
-    // J19: the powers act through the hero's hooks when their condition is met: the bonus damage on
+    // The powers act through the hero's hooks when their condition is met: the bonus damage on
     // an enemy at full health and the fire rounds show in the previewed hit; a kill sets off the
     // explosion, which hurts the sentry beside it.
     public static bool Powers()
@@ -420,7 +420,7 @@ public static partial class Chapters
         return Check(ok, "the hero got its turn back after each action");
     }
 
-    // J19, the turret (a chapter of its own after the run's end: the powers chapter above is played
+    // The turret (a chapter of its own after the run's end: the powers chapter above is played
     // inside the run when the run goes on): given through the cheat menu, an owl comes with each of
     // the hero's attacks, up to the run's MaxOwlCount; the owls shoot with the next attacks, their
     // damage in the previewed hit; a move takes one away.
@@ -467,7 +467,7 @@ public static partial class Chapters
         return Check(ok, "the hero got its turn back after each action");
     }
 
-    // J19, consecutive attacks (a chapter of its own, after the owls): momentum, given through the
+    // Consecutive attacks (a chapter of its own, after the owls): momentum, given through the
     // cheat menu, adds one damage per consecutive attack of the hero, none on the first, and a move
     // ends the combo; its icon counts the attacks that add. The target is a crusher of the
     // tutorial's last room, with the cheat menu's "Enemies don't play" on: it outlasts the shots.

@@ -1,4 +1,4 @@
-// The hub's chapters (J09 J08 J07 J06 J05): they start in the Hub as the first (tutorial) run's death
+// The hub's chapters (NPCs, shops, the weapon altar, a new run, the pause menu): they start in the Hub as the first (tutorial) run's death
 // leaves it, and end back in the Hub with a weapon picked and two played runs.
 using System;
 using System.Collections.Generic;
@@ -58,7 +58,7 @@ public static partial class Chapters
         return Check(Player.WaitFor(() => Shop.uiPanel.state == UIPanel.State.Closed) && Player.WaitForHeroTurn(), "the shop closed and the hero steps back to play");
     }
 
-    // ---------------------------------------------------------------- J09
+    // ---------------------------------------------------------------- the NPCs and the turtle
     static string StatusBoxes() => string.Join(", ", new[] { Hub.runemaster, Hub.blacksmith, Hub.tailor }
         .Select(n => $"{n.id} {(n.npcStatusBox.icon.gameObject.activeSelf ? "!" : "-")}"));
 
@@ -98,7 +98,7 @@ public static partial class Chapters
         return ok;
     }
 
-    // ---------------------------------------------------------------- J08
+    // ---------------------------------------------------------------- the hub's shops
     static UniversalMerchantItem Item(string power) => Shop.items.First(i => i.power.name == power);
 
     public static bool HubShops()
@@ -162,7 +162,7 @@ public static partial class Chapters
         return ok;
     }
 
-    // ---------------------------------------------------------------- J07
+    // ---------------------------------------------------------------- the starting weapon
     static List<string> firstOffer;
 
     public static bool HubWeapon()
@@ -219,7 +219,7 @@ public static partial class Chapters
         return Check(card != null, "the altar offers the unlocked weapon") && ok & PickWeapon(card);
     }
 
-    // ---------------------------------------------------------------- J06
+    // ---------------------------------------------------------------- a new run from the hub
     public static bool HubNewRun()
     {
         Show($"This hub's run start: STARTED_RUNS {Lifetime(Achievements.Type.STARTED_RUNS)}, PLAYED_RUNS {Lifetime(Achievements.Type.PLAYED_RUNS)}, hub upgrades recomputed (save.unlockWeapons {SaveData.unlockWeapons})");
@@ -237,7 +237,7 @@ public static partial class Chapters
         return ok;
     }
 
-    // ---------------------------------------------------------------- J05
+    // ---------------------------------------------------------------- the pause menu
     static PauseMenu Pause => Managers.UI.pauseMenu;
 
     static string PauseState() => $"pause menu {(Pause.open ? "open" : "closed")}, pause requests {Managers.L.pauseRequested}, top layer {Managers.INPUT.TopLayer()?.GetType().Name}";

@@ -31,7 +31,7 @@ public static partial class Chapters
         else WaitFor(() => Managers.INPUT.TopLayer() == Managers.INPUT.combat, 30 * 10);
     }
 
-    // ---------------------------------------------------------------- J31
+    // ---------------------------------------------------------------- a bug report
     public static bool BugReport()
     {
         InARoom();
@@ -60,7 +60,7 @@ public static partial class Chapters
         return ok & Check(!bug.open && Managers.S.save.bugReportDatetimes.Count >= 1, "the report's time is kept in the save");
     }
 
-    // ---------------------------------------------------------------- J32, J30 (TTK test)
+    // ---------------------------------------------------------------- the cheat menu and the time-to-kill test room
     public static bool CheatsAndPlaytest()
     {
         InARoom();
@@ -155,7 +155,7 @@ public static partial class Chapters
             "the form holds the room and its two enemies");
     }
 
-    // ---------------------------------------------------------------- J29
+    // ---------------------------------------------------------------- achievements and stats
     public static bool AchievementsAndStats()
     {
         InARoom();
@@ -182,7 +182,7 @@ public static partial class Chapters
     public static List<string> Unlocked() => GameData.metaData.achievementData.achievements
         .Where(a => SteamUserStats.GetAchievement(a.id, out bool done) && done).Select(a => a.id).ToList();
 
-    // ---------------------------------------------------------------- J30
+    // ---------------------------------------------------------------- the forms of a defeat
     public static bool DefeatForms()
     {
         InARoom();
@@ -206,7 +206,7 @@ public static partial class Chapters
         return ok;
     }
 
-    // ---------------------------------------------------------------- J33
+    // ---------------------------------------------------------------- the demo's end
     public static bool DemoEnd()
     {
         Do("Start the demo build (its build data: Demo), in its first room");
@@ -261,7 +261,7 @@ public static partial class Chapters
         }
     }
 
-    // ---------------------------------------------------------------- J29
+    // ---------------------------------------------------------------- a second win
     // A second win through the cheat menu (the run's last room, move everywhere, open portal): the win adds
     // FINISHED_WORLD_2 again, but the Crossbow's unlock condition is met already, so its HUD banner does not show again.
     public static bool SecondWin()

@@ -57,7 +57,7 @@ public static partial class Chapters
         return Check(ok && (Scene == CombatRoom.HubScene || Scene == CreditsScene && Lifetime(A.PLAYED_RUNS) == 1), "the won run ends in the hub (in the credits after a first run's win)");
     }
 
-    // J29: the win's FINISHED_WORLD_2 met the weapon's unlock condition: its banner on the HUD, newest first, its label shown
+    // The win's FINISHED_WORLD_2 met the weapon's unlock condition: its banner on the HUD, newest first, its label shown
     // as it slides in; none for the counters that met nothing. The room leaves for the ending cutscene at once.
     static bool UnlockBanner(Power.WeaponType unlocked)
     {
@@ -119,7 +119,7 @@ public static partial class Chapters
         return ok & Check(Lifetime(A.REACHED_HELL) == reached + 1 && run.currentRoom == roomBefore, "REACHED_HELL counted, the room counter kept");
     }
 
-    // J23: the smuggler's shop: a power and the mango for run coins, one item too dear, then Cancel.
+    // The smuggler's shop: a power and the mango for run coins, one item too dear, then Cancel.
     public static bool MerchantRoom()
     {
         var run = Managers.S.currentRun;
@@ -177,7 +177,7 @@ public static partial class Chapters
         return ok & TakePortal(Managers.PORTALS.singlePortal);
     }
 
-    // J06: at the hub portal after a won run, the Calamity menu: Cancel keeps the hero in the hub; one level up and Submit starts the run.
+    // At the hub portal after a won run, the Calamity menu: Cancel keeps the hero in the hub; one level up and Submit starts the run.
     public static bool CalamityChoice()
     {
         if (!Check(Scene == CombatRoom.HubScene, "the won run left the hero in the hub")) return false;
