@@ -1,4 +1,4 @@
-// One test per job of a run's combat rooms (J14 J16 J17 J18 J19), through the same room builders
+// One test per job of a run's combat rooms (camera and targets, waves, hazards, the tide, powers), through the same room builders
 // and the player's controls (or the chapter that plays the room).
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ public class CombatTests
     static string Tooltips() => string.Join("/", Managers.UI.tooltipsHolder.GetComponentsInChildren<Tooltip>().Select(t => t.title.text));
 
     [Fact]
-    public void J14_TargetsCycleWithTheirTooltipAndTheCameraZoomsToItsLimit()
+    public void TargetsCycleWithTheirTooltipAndTheCameraZoomsToItsLimit()
     {
         var room = RoomFixture.Start();
         Assert.True(Player.WaitForHeroTurn());
@@ -35,16 +35,16 @@ public class CombatTests
     }
 
     [Fact]
-    public void J16_WavesComeBySpawnersAndBonesRise()
+    public void WavesComeBySpawnersAndBonesRise()
     {
         Game.Boot(1, CombatRoom.SpawnsScene);
-        Assert.True(Chapters.Run("J16", Chapters.Waves));
+        Assert.True(Chapters.Run("waves", Chapters.Waves));
         Assert.True(Managers.L.currentWave >= Managers.L.waveCount);
         Assert.True(Managers.L.mainQuest.completed);
     }
 
     [Fact]
-    public void J17_HazardsStrikeOnTheirTurnAndRaiseTheirElementEvents()
+    public void HazardsStrikeOnTheirTurnAndRaiseTheirElementEvents()
     {
         Game.Boot(1, CombatRoom.HazardsScene);
         var room = CombatRoom.current;
@@ -84,24 +84,24 @@ public class CombatTests
     }
 
     [Fact]
-    public void J18_TheTideSinksTilesDrownsTheEnemyAndWashesTheHeroUp()
+    public void TheTideSinksTilesDrownsTheEnemyAndWashesTheHeroUp()
     {
         Game.Boot(1, CombatRoom.TideScene);
-        Assert.True(Chapters.Run("J18", Chapters.TheTide));
+        Assert.True(Chapters.Run("the tide", Chapters.TheTide));
         Assert.Equal(1, Managers.S.currentRun.achievements.Get(Achievements.Type.FALL_INTO_SEA));
         Assert.True(Managers.B.grid.GetAsList().Count < 49);
     }
 
     [Fact]
-    public void J19_PowersActWhenTheirConditionIsMet()
+    public void PowersActWhenTheirConditionIsMet()
     {
         Game.Boot(1, CombatRoom.SpawnsScene);
-        Assert.True(Chapters.Run("J19", Chapters.Powers));
+        Assert.True(Chapters.Run("powers", Chapters.Powers));
         Assert.Equal(3, Managers.S.currentRun.conditionalTriggers.Count + Managers.S.currentRun.conditionalBonus.Count + (Managers.S.currentRun.attackBaseDamageType == "fire" ? 1 : 0));
     }
 
     [Fact]
-    public void J19_AHitWithTheLinkMarkPowerMarksTheEnemy()
+    public void AHitWithTheLinkMarkPowerMarksTheEnemy()
     {
         var room = RoomFixture.Start(); // seed 1: the shot hits
         Assert.True(Player.WaitForHeroTurn());
@@ -116,7 +116,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void J19_OwlsComeWithTheAttacksUpToTheMaximumShootWithThemAndAMoveTakesOneAway()
+    public void OwlsComeWithTheAttacksUpToTheMaximumShootWithThemAndAMoveTakesOneAway()
     {
         Game.Boot(1, CombatRoom.SpawnsScene);
         var room = CombatRoom.current;
@@ -139,7 +139,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void J19_TheBonusGrowsOverConsecutiveAttacksAndAMoveEndsIt()
+    public void TheBonusGrowsOverConsecutiveAttacksAndAMoveEndsIt()
     {
         Game.Boot(1, "Tuto_Fight_Death");
         var (hero, crusher) = (CombatRoom.current.hero, CombatRoom.current.units["Crusher2"]);

@@ -1,4 +1,4 @@
-// One test per job of the first run (J20-J22, J24-J26, J28): the cutscene and the rooms started
+// One test per job of the first run (rewards, loot, the power cards, the portal, the defeat, the intro cutscene, the tutorial): the cutscene and the rooms started
 // through their builders (or the chapters that lead there) and played through the player's controls.
 using System.Linq;
 using UnityEngine;
@@ -12,7 +12,7 @@ public class FirstRunTests
     static Unit Enemy(string name) => CombatRoom.current.units[name];
 
     [Fact]
-    public void J26_HoldingClickFillsTheSkipBarAndStartsTheTutorialRun_AShortPressDoesNot()
+    public void HoldingClickFillsTheSkipBarAndStartsTheTutorialRun_AShortPressDoesNot()
     {
         Game.Boot(1, "Narration_Cutscene_Intro_1");
         var cut = Cutscene.current.manager;
@@ -29,7 +29,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J28_TheTutorialBoxOpensAtTheHerosTurnAndOkClosesIt()
+    public void TheTutorialBoxOpensAtTheHerosTurnAndOkClosesIt()
     {
         Game.Boot(1, "Narration_Cutscene_Intro_1");
         Assert.True(Chapters.IntroCutscene());
@@ -45,7 +45,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J20_ClearingTheRoomSpawnsTheRewards_ThePortalsOpenOnceAllAreTaken()
+    public void ClearingTheRoomSpawnsTheRewards_ThePortalsOpenOnceAllAreTaken()
     {
         var room = RoomFixture.Start(1, "Tuto_Fight_1");
         Assert.True(Player.FightUntilClear());
@@ -61,7 +61,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J21_EnemiesDropTheirLoot_StepsTakeCoinsAndHealth()
+    public void EnemiesDropTheirLoot_StepsTakeCoinsAndHealth()
     {
         var room = RoomFixture.Start(1, "Tuto_Fight_1");
         Player.WaitForHeroTurn();
@@ -84,7 +84,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J22_TheFreeRerollDealsNewCards_ThenNoneIsLeft_APickedCardRaisesItsStat()
+    public void TheFreeRerollDealsNewCards_ThenNoneIsLeft_APickedCardRaisesItsStat()
     {
         Game.Boot(1, "Narration_Cutscene_Intro_1");
         Assert.True(Chapters.IntroCutscene() && Chapters.TutorialFight());
@@ -113,7 +113,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J24_TheOpenPortalLeadsToTheLevelThatDataPicksForTheNextRoom()
+    public void TheOpenPortalLeadsToTheLevelThatDataPicksForTheNextRoom()
     {
         var room = RoomFixture.Start(1, "Tuto_Fight_1");
         Assert.True(Player.FightUntilClear());
@@ -126,7 +126,7 @@ public class FirstRunTests
     }
 
     [Fact]
-    public void J25_TheHeroFalls_DefeatCountsTheRun_TheRecapShows_FirstDeathThenHub()
+    public void TheHeroFalls_DefeatCountsTheRun_TheRecapShows_FirstDeathThenHub()
     {
         RoomFixture.Start(1, "Tuto_Fight_Death");
         Player.FightUntilClear();
@@ -145,7 +145,7 @@ public class FirstRunTests
     // The recap's right panel: a slot for the unlock condition that the run moved (the Knife's damage), none for
     // an unmoved one (the Crossbow's world end), nor once earlier runs had met it.
     [Fact]
-    public void J25_TheRecapShowsTheUnlockConditionsThatTheRunMoved_NotUnmovedOrMetOnes()
+    public void TheRecapShowsTheUnlockConditionsThatTheRunMoved_NotUnmovedOrMetOnes()
     {
         RoomFixture.Start(1, "Tuto_Fight_Death");
         Player.FightUntilClear();

@@ -1,4 +1,4 @@
-// One test per hub job (J05-J09): the Hub (or the run's first room) started as the first run leaves
+// One test per hub job: the Hub (or the run's first room) started as the first run leaves
 // the save, then played by the hub's chapters, through the input handlers and UI controls.
 using System.Linq;
 using UnityEngine;
@@ -22,7 +22,7 @@ public class HubTests
     }
 
     [Fact]
-    public void J09_NPCsTalkOnceThenOpenTheirShop_WardenSilent_TurtlePetCounted()
+    public void NPCsTalkOnceThenOpenTheirShop_WardenSilent_TurtlePetCounted()
     {
         StartHub();
         Assert.True(Chapters.HubTalk());
@@ -41,7 +41,7 @@ public class HubTests
     }
 
     [Fact]
-    public void J08_ShopsBuyWhatIsAffordable_EquipAFoundSkin()
+    public void ShopsBuyWhatIsAffordable_EquipAFoundSkin()
     {
         StartHub();
         Assert.True(Chapters.HubShops());
@@ -56,7 +56,7 @@ public class HubTests
     }
 
     [Fact]
-    public void J07_TheAltarOffersThreeWeapons_ThePickIsTheRunsWeapon()
+    public void TheAltarOffersThreeWeapons_ThePickIsTheRunsWeapon()
     {
         StartHub(altarBought: true);
         Assert.Equal(1, SaveData.unlockWeapons); // recomputed from the owned upgrade at the hub's run start
@@ -71,7 +71,7 @@ public class HubTests
     }
 
     [Fact]
-    public void J06_TheHubPortalStartsANormalRunInRoomOne()
+    public void TheHubPortalStartsANormalRunInRoomOne()
     {
         StartHub(altarBought: true);
         int started = Chapters.Lifetime(Achievements.Type.STARTED_RUNS);
@@ -85,7 +85,7 @@ public class HubTests
     }
 
     [Fact]
-    public void J05_PauseViewBuildCancel_QuitAndContinue_GiveUpOnlyOnConfirm()
+    public void PauseViewBuildCancel_QuitAndContinue_GiveUpOnlyOnConfirm()
     {
         RoomFixture.Start();
         SaveData.lifetimeAchievements.initialized = 1; // a game started from New game

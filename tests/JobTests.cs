@@ -1,4 +1,4 @@
-// One test per job that the example runs (J10-J13, J15): the example's combat room is started
+// One test per job that the example runs (entering the room, turns, moving, shooting, the enemies' turn): the example's combat room is started
 // afresh and played through the input handlers, as a player would.
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ public class JobTests
     static List<Vector2Int> Tiles(IEnumerable<Tile> path) => path.Select(t => t.pos).ToList();
 
     [Fact]
-    public void J10_EnteringTheRoomSetsUpBoardUnitsQuestAndHeroTurn()
+    public void EnteringTheRoomSetsUpBoardUnitsQuestAndHeroTurn()
     {
         var room = RoomFixture.Start();
         Assert.True(Player.WaitForHeroTurn());
@@ -33,7 +33,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_TurnsGoHeroThenEnemiesThenNextPhase()
+    public void TurnsGoHeroThenEnemiesThenNextPhase()
     {
         var room = RoomFixture.Start();
         var ends = new List<(string, int)>();
@@ -56,7 +56,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_HoverShowsPathClickWalksItWaitStays()
+    public void HoverShowsPathClickWalksItWaitStays()
     {
         var room = RoomFixture.Start();
         var hero = room.hero;
@@ -92,7 +92,7 @@ public class JobTests
     [Theory]
     [InlineData(1)]  // the shot hits
     [InlineData(11)] // the shot misses
-    public void J13_AimBuildsTheHitAndTheShotAppliesIt(int seed)
+    public void AimBuildsTheHitAndTheShotAppliesIt(int seed)
     {
         var room = RoomFixture.Start(seed);
         var (hero, enemy) = (room.hero, room.gunner);
@@ -119,7 +119,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_EnemiesActByTheirBehavior()
+    public void EnemiesActByTheirBehavior()
     {
         var room = RoomFixture.Start();
         var (hero, brute, gunner) = (room.hero, room.brute, room.gunner);

@@ -1,4 +1,4 @@
-// One test per meta job (J29-J33): the first fight's room (or the demo build's) started afresh and
+// One test per meta job (achievements, forms, bug report, cheats, the demo's end): the first fight's room (or the demo build's) started afresh and
 // played through the cheat menu, the bug reporter and the keys, as a player would; the forms reach
 // the local replacement of Google Forms.
 using System;
@@ -14,7 +14,7 @@ public class MetaTests
     static void OpenCheats() => SetToggle(Managers.UI.cheatMenu.cheatToggle, true);
 
     [Fact]
-    public void J29_KillsRiseTheLifetimeCounterAndItsStatAndUnlockTheirAchievementOnly()
+    public void KillsRiseTheLifetimeCounterAndItsStatAndUnlockTheirAchievementOnly()
     {
         RoomFixture.Start();
         Assert.True(WaitForHeroTurn());
@@ -30,7 +30,7 @@ public class MetaTests
 
     // The Knife unlocks at DEAL_DAMAGE 500: the add that meets it shows its banner on the HUD, which fades out by itself.
     [Fact]
-    public void J29_TheAddThatMeetsAWeaponsUnlockConditionShowsItsBannerOnce()
+    public void TheAddThatMeetsAWeaponsUnlockConditionShowsItsBannerOnce()
     {
         RoomFixture.Start();
         var holder = Managers.UI.hUD.lifetimeAchievementsHolder;
@@ -45,7 +45,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void J30_TheHerosDeathPostsTheLevelRunAndRunDurationForms()
+    public void TheHerosDeathPostsTheLevelRunAndRunDurationForms()
     {
         RoomFixture.Start();
         Assert.True(WaitForHeroTurn());
@@ -70,7 +70,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void J31_ABugReportReachesTheFormsAndTwentyInAWeekHideTheButton()
+    public void ABugReportReachesTheFormsAndTwentyInAWeekHideTheButton()
     {
         RoomFixture.Start();
         Assert.True(Chapters.Run("bug report", Chapters.BugReport));
@@ -87,7 +87,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void J32_TheCheatMenuInARoomAndTheTimeToKillTestRoom()
+    public void TheCheatMenuInARoomAndTheTimeToKillTestRoom()
     {
         RoomFixture.Start();
         Assert.True(Chapters.Run("cheats", Chapters.CheatsAndPlaytest));
@@ -95,7 +95,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void J33_TheDemosLastRoomOpensTheDemoEndScreenWhoseButtonsOpenTheLinks()
+    public void TheDemosLastRoomOpensTheDemoEndScreenWhoseButtonsOpenTheLinks()
     {
         RoomFixture.Start();
         var output = new StringWriter();

@@ -1,4 +1,4 @@
-// The run's end (J23 J24 J06): each started in its room with the save as the run leaves it there.
+// The run's end (the merchant, leaving the room, the Calamity level): each started in its room with the save as the run leaves it there.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -22,7 +22,7 @@ public class RunEndTests
     static int Lifetime(A a) => AchievementUtils.Get(Managers.S.save.lifetimeAchievements, a);
 
     [Fact]
-    public void J23_MerchantSellsAPowerAndTheMangoForRunCoins()
+    public void MerchantSellsAPowerAndTheMangoForRunCoins()
     {
         Resume(GameData.MerchantLevel, 6, s =>
         {
@@ -42,7 +42,7 @@ public class RunEndTests
     }
 
     [Fact]
-    public void J24_EvilPortalLeadsToTheChallengeRoomThenBackToTheRoomsAfter()
+    public void EvilPortalLeadsToTheChallengeRoomThenBackToTheRoomsAfter()
     {
         Resume(CombatRoom.SceneName, GameData.EvilPortalPosition, s =>
         {
@@ -65,7 +65,7 @@ public class RunEndTests
     }
 
     [Fact]
-    public void J24_LastRoomsOfTheWorldsEndInTheirCutscenesThenVictoryAndTheHub()
+    public void LastRoomsOfTheWorldsEndInTheirCutscenesThenVictoryAndTheHub()
     {
         Resume(CombatRoom.SceneName, 7, s => // the last World1 room
         {
@@ -82,7 +82,7 @@ public class RunEndTests
     }
 
     [Fact]
-    public void J06_AfterAWonRunTheHubPortalOffersTheCalamityLevel()
+    public void AfterAWonRunTheHubPortalOffersTheCalamityLevel()
     {
         Resume(CombatRoom.HubScene, 0, s =>
         {
@@ -98,7 +98,7 @@ public class RunEndTests
 
     // The weapon that the won run unlocked: the next hub's popup, OK, the altar offers it; the hub after the next run shows none.
     [Fact]
-    public void J07_TheWonRunsUnlockedWeaponPopsUpInTheNextHubOnly()
+    public void TheWonRunsUnlockedWeaponPopsUpInTheNextHubOnly()
     {
         Resume(GameData.W2BossLevel, 9, s =>
         {
@@ -114,7 +114,7 @@ public class RunEndTests
     }
 
     [Fact]
-    public void J23_TheStockKeptInTheRunSaveIsOfferedAgainWhenTheRoomIsEnteredAgain()
+    public void TheStockKeptInTheRunSaveIsOfferedAgainWhenTheRoomIsEnteredAgain()
     {
         Resume(GameData.MerchantLevel, 6);
         var stock = Managers.S.currentRun.cachedMerchantItems.ConvertAll(i => (i.powerName, i.priceRandom, i.quality));
@@ -124,7 +124,7 @@ public class RunEndTests
     }
 
     [Fact]
-    public void J24_AFirstRunWonGoesToTheCreditsAfterItsEndingCutscene()
+    public void AFirstRunWonGoesToTheCreditsAfterItsEndingCutscene()
     {
         Resume(GameData.W2BossLevel, 9);
         Assert.True(Chapters.RunToItsEnd());

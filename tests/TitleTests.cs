@@ -1,6 +1,6 @@
-// The start of the game through the program's own chapters: first boot and language (J01), the title
-// screen and Replay tutorial (J02, J28), the save over a restart (J03), the settings over restarts,
-// Change language and Delete all data (J04), the credits (J27).
+// The start of the game through the program's own chapters: first boot and language, the title
+// screen and Replay tutorial, the save over a restart, the settings over restarts,
+// Change language and Delete all data, the credits.
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using Xunit;
@@ -15,7 +15,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J01_TheFirstBootAsksTheLanguageAndTheTitleKeepsIt()
+    public void TheFirstBootAsksTheLanguageAndTheTitleKeepsIt()
     {
         FirstBoot();
         Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
@@ -23,7 +23,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J02_NewGameWithoutASaveStartsAtOnceAndMarksTheSaveStarted()
+    public void NewGameWithoutASaveStartsAtOnceAndMarksTheSaveStarted()
     {
         FirstBoot();
         Assert.True(Chapters.Run("title screen", Chapters.TitleScreen));
@@ -32,7 +32,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J03_AfterARestartTheSavedLocaleSkipsThePickerAndContinueShows()
+    public void AfterARestartTheSavedLocaleSkipsThePickerAndContinueShows()
     {
         FirstBoot();
         Chapters.Run("title screen", Chapters.TitleScreen);
@@ -42,7 +42,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J04_SettingsLastOverARestartAndResetBringsTheDefaultsBack()
+    public void SettingsLastOverARestartAndResetBringsTheDefaultsBack()
     {
         FirstBoot();
         Assert.True(Chapters.Run("settings", Chapters.SettingsLast));
@@ -52,7 +52,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J27_TheCreditsGoBackToTheTitleAtTheirEndOrOnCancel()
+    public void TheCreditsGoBackToTheTitleAtTheirEndOrOnCancel()
     {
         FirstBoot();
         Assert.True(Chapters.Run("credits", Chapters.Credits));
@@ -68,7 +68,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J28_ReplayTutorialStartsATutorialRunAndKeepsTheSave()
+    public void ReplayTutorialStartsATutorialRunAndKeepsTheSave()
     {
         TitleWithASave();
         Assert.True(Chapters.Run("replay tutorial", Chapters.ReplayTutorial));
@@ -77,7 +77,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J04_ChangeLanguageClearsTheLocaleAndQuits_ThePickerAsksAgain()
+    public void ChangeLanguageClearsTheLocaleAndQuits_ThePickerAsksAgain()
     {
         FirstBoot();
         Assert.True(Chapters.Run("change language", Chapters.ChangeLanguage));
@@ -86,7 +86,7 @@ public class TitleTests
     }
 
     [Fact]
-    public void J04_DeleteAllDataAsksFirst_ThenWipesTheSaveAndKeepsTheSettings()
+    public void DeleteAllDataAsksFirst_ThenWipesTheSaveAndKeepsTheSettings()
     {
         TitleWithASave();
         Assert.True(Chapters.Run("delete all data", Chapters.DeleteAllData));
