@@ -533,7 +533,7 @@ public class UnitControllerAI : UnitController
     /// </summary>
     public void FinishDig()
     {
-        var txt = TextFeedback.NewTransient()
+        TextFeedback.NewTransient()
             .Init(unit, Managers.U.data.untargetableFeedbackText.GetLocalizedString(), TextFeedback.Color.WHITE);
     }
 
