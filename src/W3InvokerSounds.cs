@@ -16,9 +16,8 @@ public class W3InvokerSounds : MonoBehaviour
 
     void OnDisable()
     {
-        bool wasActive = invokeLoopActive;
+        resumeLoopOnEnable = invokeLoopActive;
         StopInvokeChargedLoop();
-        resumeLoopOnEnable = wasActive;
     }
 
     void OnEnable()
