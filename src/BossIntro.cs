@@ -92,9 +92,10 @@ public class BossIntro : MonoBehaviour
             }
             else
             {
-                // With no dialogue the zoom starts at once, before the one-time listener below is
-                // added.
+                // With no dialogue the zoom starts at once, and no listener is added for a later
+                // dialogue to replay the intro.
                 OnDialogueEnd();
+                return;
             }
 
             // The listener is one-time, so a later dialogue ending does not replay the intro.
