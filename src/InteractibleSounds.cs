@@ -67,10 +67,11 @@ public class InteractibleSounds : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts the drone even for portals, so an enabled portal plays its loop whatever Start skips.
+    /// Restarts the drone; a portal's only once StartLoop has made it, as loops are never released.
     /// </summary>
     public void OnEnable()
     {
+        if (isPortal && !droneLoopInstance.isValid()) return;
         SoundUtils.StopLoop(droneLoopInstance);
         droneLoopInstance = SoundUtils.StartLoop(interactibleSounds?.drone, this.gameObject);
     }
