@@ -37,6 +37,8 @@ public class RewardSpawner : MonoBehaviour
 		// Slots alternate around the centre in steps of transform.right, so at most five rewards
 		// have a slot; a sixth would index out of range.
 		var slots = new List<int> { 0, -1, 1, -2, 2 };
+		// Set before any spawn or TakeLastReward call, so TakeLastReward sees the right value.
+		noPower = rewards.None(r => r == Reward.MinorPower || r == Reward.Scroll || r == Reward.Weapon);
 		if (Managers.B.isHub)
 		{
 			// In the hub, rewards wait until weapons are unlocked, checking every 0.3 s with no
@@ -54,9 +56,6 @@ public class RewardSpawner : MonoBehaviour
 			this.For(rewards.Count, i => SpawnReward(rewards[i], slots[i]), 0.15f, null);
 			if (rewards.All(r => r == Reward.None)) TakeLastReward();
 		}
-
-		// Runs at once, before the delayed spawns, so TakeLastReward sees the right value.
-		noPower = rewards.None(r => r == Reward.MinorPower || r == Reward.Scroll || r == Reward.Weapon);
 	}
 
 	public List<Reward> GetRewards()
