@@ -33,10 +33,10 @@ public class UpgradeRune : MonoBehaviour
     {
         // Old diamonds are destroyed first so repeated refreshes don't pile up.
         diamonds.Children().Destroy();
-        // Full diamonds number the current level minus one; the empty count is one minus the
-        // level.
+        // Full diamonds number the current level minus one; the empty ones, the levels left up to
+        // maxLevel, or up to 1 for a power that can't upgrade.
         DelayUtils.For(this, power.GetCurrentLevel() - 1, () => Instantiate(Managers.UI.upgradeFullDiamondPrefab, diamonds));
-        DelayUtils.For(this, 1 - power.GetCurrentLevel(), () => Instantiate(Managers.UI.upgradeEmptyDiamondPrefab, diamonds));
+        DelayUtils.For(this, (power.canUpgrade ? power.maxLevel : 1) - power.GetCurrentLevel(), () => Instantiate(Managers.UI.upgradeEmptyDiamondPrefab, diamonds));
         SetActive(power.CanAfford());
     }
 
