@@ -217,9 +217,8 @@ public class MenuTitle : MonoBehaviour
   }
 
   public void SelectLanguage(string localeIndicator) {
-    // A code not in the configured locales leaves SelectedLocale null, and the next line then
-    // reads from it.
-    LocalizationSettings.SelectedLocale = configLocales.Find(l => l.Identifier.Code == localeIndicator);
+    // A code not in the configured locales keeps the selected locale, whose code is then stored.
+    LocalizationSettings.SelectedLocale = configLocales.Find(l => l.Identifier.Code == localeIndicator) ?? LocalizationSettings.SelectedLocale;
     Managers.S.settingSave.gameplay.locale = LocalizationSettings.SelectedLocale.Identifier.Code;
     languageDropdown.value = configLocales.Select((l) => l.Identifier.Code).ToList().IndexOf(Managers.S.settingSave.gameplay.locale);
     Managers.S.SaveSettings();
