@@ -78,7 +78,7 @@ public static class AttackUtilsPlayer
                 return;
             }
 
-            renderer.TweenMaterialParamTo("_isInShootingLine", 1, 0.15f, Style.EASE);
+            DelayUtils.WaitOneFrame(Managers.L, () => renderer.TweenMaterialParamTo("_isInShootingLine", 1, 0.15f, Style.EASE));
         });
         if (Managers.S.currentRun.GetAdvancedStat(PowerEffectChangeStat.AdvancedStat.DamageToAdjacent) > 0)
         {
@@ -92,7 +92,7 @@ public static class AttackUtilsPlayer
                     return;
                 }
 
-                renderer.TweenMaterialParamTo("_isInShootingLine", 0.20f, 0.15f, Style.EASE);
+                DelayUtils.WaitOneFrame(Managers.L, () => renderer.TweenMaterialParamTo("_isInShootingLine", 0.20f, 0.15f, Style.EASE));
             });
         }
 
@@ -210,8 +210,8 @@ public static class AttackUtilsPlayer
             Managers.UI.darknessWarning.FadeOut();
         }
 
-        // The reset waits one frame, so an enable in the same frame is overwritten back to 0. Call
-        // disable before enable.
+        // The reset waits one frame, as the highlight in EnableAimFeedbacks does, so a disable and
+        // an enable in the same frame take effect in the order they were called.
         Managers.U.units.ForEach(u => DelayUtils.WaitOneFrame(Managers.L, () =>
             u.TweenMaterialParamTo("_isInShootingLine", 0, 0.15f, Style.EASE)));
         Managers.U.otherDamageableEntities.ForEach(e =>
