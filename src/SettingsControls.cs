@@ -252,8 +252,8 @@ public class SettingsControls : MonoBehaviour
 
     public static void ApplyMaxFramerate()
     {
-        // The saved value is passed straight to targetFrameRate, so the maxFramerate dropdown
-        // index is used as the rate.
+        // The saved value is the rate itself: the maxFramerate dropdown converts its index to
+        // the listed value (UIPanelItem.convertValueToInt).
         Application.targetFrameRate = Managers.S.settingSave.visuals.maxFramerate;
     }
     #endregion
