@@ -8,6 +8,7 @@ using Xunit;
 public class CombatTests
 {
     static string Tooltips() => string.Join("/", Managers.UI.tooltipsHolder.GetComponentsInChildren<Tooltip>().Select(t => t.title.text));
+    static float InShootingLine(Unit u) => u.renderers[0].material.GetFloat("_isInShootingLine");
 
     [Fact]
     public void TargetsCycleWithTheirTooltipAndTheCameraZoomsToItsLimit()
@@ -24,6 +25,8 @@ public class CombatTests
             Assert.Equal(hovered.tooltipTrigger.content.Select(c => c.title), Tooltips().Split('/').Where(t => t != ""));
             seen.Add(hovered);
         }
+        EngineHost.Step(10); // aimed again while its highlight still fades, the target keeps it; the one left loses it
+        Assert.Equal((1f, 0f), (InShootingLine(seen[2]), InShootingLine(seen[1])));
         Assert.Equal(room.enemies.OrderBy(e => e.name), seen.Take(2).OrderBy(e => e.name));
         Assert.Same(seen[0], seen[2]);
         Player.Press(Managers.INPUT.ResetToHero);
@@ -198,6 +201,26 @@ public class CombatTests
         Assert.True(Player.WalkTo(room.hero.tile.pos + new Vector2Int(0, 1)) && Player.WaitForHeroTurn());
         Assert.Equal(1, player.currentOwlCount);
         Assert.Single(player.spawnedOwls);
+    }
+
+    // A boss met again, its first lines played: its intro starts at once, and a later dialogue's end
+    // does not play it again.
+    [Fact]
+    public void ABossWithNoDialogueLeftPlaysItsIntroOnce()
+    {
+        Game.Boot(1, CombatRoom.BossScene);
+        var lines = GameData.bossData.bossDialogue.firstEncounterDialogue;
+        Managers.S.save.playedDialogues.Add(lines.name);
+        Managers.S.Save();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(CombatRoom.BossScene);
+        EngineHost.Step();
+        int titles = 0;
+        Object.FindObjectOfType<BossIntro>().OnTitleEnters.AddListener(() => titles++);
+        Assert.True(Player.WaitForHeroTurn());
+        Managers.UI.dialogueHolder.StartDialogue(lines);
+        Assert.Equal(2, Player.ReadDialogue().Count);
+        EngineHost.Step(30 * 5);
+        Assert.Equal(1, titles);
     }
 
     [Fact]

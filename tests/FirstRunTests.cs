@@ -125,6 +125,17 @@ public class FirstRunTests
         Assert.Equal(2, Managers.S.currentRun.currentRoom);
     }
 
+    // Rewards that are all None spawn nothing: the cleared room is won at once and its portal opens.
+    [Fact]
+    public void ARoomWhoseRewardsAreAllNoneIsWonWhenCleared()
+    {
+        var room = RoomFixture.Start(1, "Tuto_Fight_1");
+        (room.portals.rewardSpawner.overrideRewards, room.portals.rewardSpawner.overriddenRewards, room.portals.rewardSpawner.overriddenRewardCount) = (true, new() { RewardSpawner.Reward.None }, 1);
+        Assert.True(Player.FightUntilClear());
+        Assert.True(Player.WaitFor(() => room.portals.singlePortal.open, 30));
+        Assert.True(Managers.S.currentRun.currentLevelIsWin);
+    }
+
     [Fact]
     public void TheHeroFalls_DefeatCountsTheRun_TheRecapShows_FirstDeathThenHub()
     {

@@ -94,6 +94,19 @@ public class TitleTests
         Assert.Equal("en", Managers.S.settingSave.gameplay.locale);
     }
 
+    // A stored locale that the build doesn't list keeps the selected one, and the title screen still
+    // sets up its entries.
+    [Fact]
+    public void AStoredLocaleNotInTheBuildKeepsTheSelectedOne()
+    {
+        FirstBoot();
+        Managers.S.settingSave.gameplay.locale = "xx";
+        Managers.S.SaveSettings();
+        Game.Restart();
+        Assert.True(Player.WaitFor(() => TitleScenes.menu.newGameButton.activeSelf && !TitleScenes.menu.continueButton.activeSelf, 30 * 5));
+        Assert.Equal(LocalizationSettings.SelectedLocale.Identifier.Code, Managers.S.settingSave.gameplay.locale);
+    }
+
     [Fact]
     public void DeleteAllDataAsksFirst_ThenWipesTheSaveAndKeepsTheSettings()
     {
