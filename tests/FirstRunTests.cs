@@ -130,7 +130,8 @@ public class FirstRunTests
     public void ARoomWhoseRewardsAreAllNoneIsWonWhenCleared()
     {
         var room = RoomFixture.Start(1, "Tuto_Fight_1");
-        (room.portals.rewardSpawner.overrideRewards, room.portals.rewardSpawner.overriddenRewards, room.portals.rewardSpawner.overriddenRewardCount) = (true, new() { RewardSpawner.Reward.None }, 1);
+        var spawner = room.portals.rewardSpawner;
+        (spawner.overrideRewards, spawner.overriddenRewards, spawner.overriddenRewardCount) = (true, new() { RewardSpawner.Reward.None }, 1);
         Assert.True(Player.FightUntilClear());
         Assert.True(Player.WaitFor(() => room.portals.singlePortal.open, 30));
         Assert.True(Managers.S.currentRun.currentLevelIsWin);
